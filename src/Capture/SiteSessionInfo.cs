@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Media.Imaging;
+using ManagedInterfaces;
+using BelsaTra.Utils;
+
+#nullable disable
+namespace Capture
+{
+  /// <summary>
+  /// Session info built from server site data. IsMethod is false, which separates it from the
+  /// shared per-method entries.
+  /// </summary>
+  public class SiteSessionInfo : CaptureSessionInfo
+  {
+    public SiteSessionInfo(Server_CaptureSiteData site)
+      : base(site.Method)
+    {
+      this.SiteName = site.Name;
+      this.SiteUrl = site.Url;
+      this.SiteSourceKey = site.SourceKey;
+      this.GroupName = site.GroupName;
+      this.Instructions = site.Text1;
+      this.HelpSection_TipsAndTricks = site.HelpSection1;
+      this.HelpSection_NotDetected = site.HelpSection2;
+      this.HelpSection_Failed = site.HelpSection3;
+      this.MovieNameQuality = site.MovieNameQuality;
+      this.EnableHighSpeedHooking = site.EnableHighSpeedHooking;
+      this.HideInitialTagsDialog = site.HideInitialTagsDialog;
+      this.AudiobooksAvailable = site.AudiobooksAvailable;
+      this.AllowMultiplePlayersInstances = site.AllowMultiplePlayersInstances;
+      this.ReduceScreenResolution = site.ReduceScreenResolution;
+      this.MaxVideoHeight = site.MaxVideoHeight;
+      this.Popular = site.Popular;
+      this.DarkSkinsLogoBitmap = site.DarkSkinsLogoBitmap;
+      this.LightSkinsLogoBitmap = site.LightSkinsLogoBitmap;
+      // A failed or missing conversion leaves the source null, and the flag below then stays
+      // false.
+      this.DarkSkinsLogoBitmapSource = this.GetBitmapImage(this.DarkSkinsLogoBitmap);
+      this.LightSkinsLogoBitmapSource = this.GetBitmapImage(this.LightSkinsLogoBitmap);
+      // Set only when both skin variants converted, so a view can rely on both logos being
+      // present.
+      if (this.DarkSkinsLogoBitmapSource != null && this.LightSkinsLogoBitmapSource != null)
+        this.IsBitmapSourcePresents = true;
+      this.TooltipIcon = site.TooltipIcon;
+      this.PlayerType = site.PlayerType;
+      this.PlayerName = site.PlayerName;
+      this.Browsers = site.Browsers;
+      // Must run after Browsers is assigned. The two are filled from the same site list.
+      this.setProtectedBrowsersData(site.Browsers);
+      this.PlayerApps = site.PlayerApps;
+      this.IsMethod = false;
+    }
+
+    /// <summary>
+    /// Converts a GDI+ bitmap to a WPF source. Any failure yields null rather than an exception.
+    /// </summary>
+    private BitmapSource GetBitmapImage(Bitmap bitmap)
+    {
+      if (bitmap == null)
+        return (BitmapSource) null;
+      try
+      {
+        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+      }
+      catch
+      {
+        return (BitmapSource) null;
+      }
+    }
+
+    /// <summary>
+    /// Fills only the empty help texts from the method entry, so site-specific text always wins.
+    /// </summary>
+    public void setDefaultMethodDataIfNeeded(CaptureSessionInfo info)
+    {
+      if (string.IsNullOrEmpty(this.Instructions))
+        this.Instructions = info.Instructions;
+      if (string.IsNullOrEmpty(this.HelpSection_TipsAndTricks))
+        this.HelpSection_TipsAndTricks = info.HelpSection_TipsAndTricks;
+      if (string.IsNullOrEmpty(this.HelpSection_NotDetected))
+        this.HelpSection_NotDetected = info.HelpSection_NotDetected;
+      if (!string.IsNullOrEmpty(this.HelpSection_Failed))
+        return;
+      this.HelpSection_Failed = info.HelpSection_Failed;
+    }
+
+    /// <summary>
+    /// Picks the browser to start and the list of usable names. A null or empty list leaves the
+    /// defaults from the base constructor.
+    /// </summary>
+    private void setProtectedBrowsersData(List<SiteHintBrowser> browsers)
+    {
+      if (browsers == null || browsers.Count <= 0)
+        return;
+      int num1 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled));
+      int num2 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsProtected));
+      int num3 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => !browser.IsProtected && browser.IsInstalled));
+      // Every listed browser is protected, so there is nothing to offer and the list is null, not
+      // empty.
+      if (num2 == browsers.Count)
+      {
+        this.StartableBrowser = (SiteHintBrowser) null;
+        this.UnprotectedBrowsersList = (string) null;
+      }
+      else if (num3 == 0)
+      {
+        this.StartableBrowser = (SiteHintBrowser) null;
+        this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
+      }
+      else
+      {
+        SiteHintBrowser siteHintBrowser = (SiteHintBrowser) null;
+        // The installed default browser is preferred. A default that is not installed counts as
+        // none.
+        if (0 < browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault)))
+        {
+          siteHintBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault));
+          if (!siteHintBrowser.IsInstalled)
+            siteHintBrowser = (SiteHintBrowser) null;
+        }
+        if (siteHintBrowser != null && !siteHintBrowser.IsProtected)
+          this.StartableBrowser = siteHintBrowser;
+        else
+          this.StartableBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsDefault && !browser.IsProtected));
+        // With no protected browsers there is nothing to contrast, so no list is shown.
+        if (num2 == 0)
+          this.UnprotectedBrowsersList = (string) null;
+        else
+          this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
+      }
+    }
+  }
+}

@@ -1,0 +1,16 @@
+namespace IxroVex
+{
+    //-----------------------------------------------------------------------//
+
+    public enum EllemexRegistration
+    {
+        /// <summary>
+        /// Registration status of the product.
+        /// </summary>
+        InTrial,
+        TrialEnded,
+        Registered
+    }
+
+    //-----------------------------------------------------------------------//
+}

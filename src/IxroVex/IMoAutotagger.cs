@@ -1,0 +1,19 @@
+using System;
+
+namespace IxroVex
+{
+    //-----------------------------------------------------------------------//
+
+    public interface IMoAutotagger
+    {
+        //-----------------------------------------------------------------------//
+
+        void startAutotaggerWorkerThread(Action workerThreadEndedNotification);
+        /// <summary>
+        /// Cancels a running autotagger worker.
+        /// </summary>
+        void cancelAutotagger();
+
+        //-----------------------------------------------------------------------//
+    }
+}

@@ -1,0 +1,14 @@
+namespace IxroVex
+{
+    //-----------------------------------------------------------------------//
+
+    public interface IMusicUniverseViewPort
+    {
+        /// <summary>
+        /// Notifications to the music universe view.
+        /// </summary>
+        void FilterChanged();
+        void ViewChanged();
+        void ViewLoaded();
+    }
+}

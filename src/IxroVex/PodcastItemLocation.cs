@@ -1,0 +1,15 @@
+namespace IxroVex
+{
+    //-----------------------------------------------------------------------//
+
+    public enum PodcastItemLocation
+    {
+        /// <summary>
+        /// Where a podcast item is shown.
+        /// </summary>
+        PodcastTab,
+        RadioSingleStation
+    }
+
+    //-----------------------------------------------------------------------//
+}

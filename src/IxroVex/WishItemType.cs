@@ -1,0 +1,19 @@
+namespace IxroVex
+{
+    //-----------------------------------------------------------------------//
+
+    public enum WishItemType
+    {
+        /// <summary>
+        /// Kinds of item in a wishlist tree.
+        /// </summary>
+        Artist,
+        ArtistAlbum,
+        Compilation,
+        WishedTrack,
+        ResultTrack,
+        EmptyArtistDummyTrack
+    }
+
+    //-----------------------------------------------------------------------//
+}
