@@ -10,7 +10,6 @@ using jData.broadcast;
 using BroadcastView;
 using BroadcastView.Behavior;
 using BelsaTra.Utils;
-using IxroVex.Dialog_API;
 using jData.media;
 using fastJSON;
 using Dialog_API;
@@ -147,9 +146,9 @@ namespace Dashboard
 		/// Builds the server request from the current base path, the search text and the item count
 		/// derived from the tile layout.
 		/// </summary>
-		public TormeraServerAPI.DashboardAPIParams getAPIParams(bool dashboard)
+		public IxroVex.TormeraServerAPI.DashboardAPIParams getAPIParams(bool dashboard)
 		{
-			TormeraServerAPI.DashboardAPIParams apiParams = new TormeraServerAPI.DashboardAPIParams();
+			IxroVex.TormeraServerAPI.DashboardAPIParams apiParams = new IxroVex.TormeraServerAPI.DashboardAPIParams();
 			apiParams.basePath = CurrentBasePath;
 			apiParams.query = SearchText;
 			apiParams.setItemsCount(TilesInfo, dashboard);

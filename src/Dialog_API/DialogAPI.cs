@@ -831,7 +831,7 @@ namespace Dialog_API
               Logger.Instance().DialogAPILog(LogLevels.logERROR, "DialogAPI.ExecuteAction: targetUrl is not a web address.");
             break;
           case eActionDescription_Type.ShowDialogByDescription:
-            sessionData.dlgManager.ShowDialog(ado.DialogDescription);
+            sessionData.dlgManager.ShowDialog(ado.DialogDescription, EnumTormeraFeatures.UNKNOWN);
             break;
           case eActionDescription_Type.BroadcastNavigation:
             if (ado.BroadcastNavigation != null)

@@ -434,7 +434,7 @@ namespace GlobalPlayer
             return false;
         }
 
-        protected SolneTor.ICustomLivePlayer customLivePlayer = null;
+        protected ICustomLivePlayer customLivePlayer = null;
 
         #endregion
 

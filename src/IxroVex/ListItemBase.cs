@@ -7,7 +7,7 @@ namespace IxroVex
     /// <summary>
     /// ListItem wrapper to create concrete ListItem wrappers from..
     /// </summary>
-    public class ListItemBase : IxroVex.GlobalPlayer.PlayableItem
+    public class ListItemBase : GlobalPlayer.PlayableItem
     {
         /// <summary>
         /// Every wrapper starts as not preferred and selectable; subclasses override IsSelectable

@@ -4,7 +4,6 @@ using System.Windows;
 
 using GlobalPlayer;
 using log4net;
-using GlobalPlayer.Player;
 
 using com.garrotra.superbeam.manag;
 using Microsoft.Shell;

@@ -160,7 +160,7 @@ namespace Podcast
             // turned back into a string.
             NameValueCollection overrideDefaultParams = HttpUtility.ParseQueryString(string.Empty);
             overrideDefaultParams.Add("resource", "podcast");
-            startNewWorkerAsync(TormeraServerAPI.BroadcastAPI.Back(overrideDefaultParams).Request);
+            startNewWorkerAsync(IxroVex.TormeraServerAPI.BroadcastAPI.Back(overrideDefaultParams).Request);
             TormeraConcept.resetCurrentTormeraConcept();
         }
 
@@ -300,7 +300,7 @@ namespace Podcast
 		/// </summary>
 		public void pinUnpinCurrentViewOrLabel(int? itemID, bool pinState)
 		{
-			if (TormeraServerAPI.PodcastAPI.setPinningState(itemID, pinState, dataModel.getCurrentParameters(false)))
+			if (IxroVex.TormeraServerAPI.PodcastAPI.setPinningState(itemID, pinState, dataModel.getCurrentParameters(false)))
 			{
 				refreshCurrentView();
 			}
@@ -329,13 +329,13 @@ namespace Podcast
 		/// </summary>
 		private void updateData(object requestObject)
 		{
-			if ((requestObject is TormeraServerAPI.PodcastAPI)||(requestObject is TormeraServerAPI.BroadcastAPI))
+			if ((requestObject is IxroVex.TormeraServerAPI.PodcastAPI)||(requestObject is IxroVex.TormeraServerAPI.BroadcastAPI))
 			{
 				// The cast to BroadcastAPI also covers PodcastAPI responses. currentApi is
 				// dereferenced without a null check, so any type accepted by the test above must
 				// derive from BroadcastAPI.
-				TormeraServerAPI.BroadcastAPI currentApi = requestObject as TormeraServerAPI.BroadcastAPI;
-				bool isRefreshRequest = (currentApi.RequestType == TormeraServerAPI.BroadcastAPI.eRequestType.refreshRequest);
+				IxroVex.TormeraServerAPI.BroadcastAPI currentApi = requestObject as IxroVex.TormeraServerAPI.BroadcastAPI;
+				bool isRefreshRequest = (currentApi.RequestType == IxroVex.TormeraServerAPI.BroadcastAPI.eRequestType.refreshRequest);
 				
 				// Update list data values
 				Autoscroll saveAutoscroll = dataModel.ListBoxAutoscrollType;
@@ -794,12 +794,12 @@ namespace Podcast
 			string podcastResourcetype = (podcasts.FirstOrDefault() as PodcastItem)?.OriginResource;
 			// The resource type is taken from the first item only, so all items are assumed to
 			// share one origin. An empty list gives null, which selects ResourceType.Podcast.
-			TormeraServerAPI.TormeraServerBaseAPI.ResourceType resourcetype = 
+			IxroVex.TormeraServerAPI.TormeraServerBaseAPI.ResourceType resourcetype = 
 				(podcastResourcetype == "dashboard" ? 
-				TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Dashboard : 
-				TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast);
+				IxroVex.TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Dashboard : 
+				IxroVex.TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast);
 				
-			return TormeraServerAPI.BroadcastAPI.setFavoriteStatus(resourcetype, podcasts.Select(podcast => podcast.ItemId), setFav, favState);
+			return IxroVex.TormeraServerAPI.BroadcastAPI.setFavoriteStatus(resourcetype, podcasts.Select(podcast => podcast.ItemId), setFav, favState);
 		}
 
 		public void setPlaylist(PlayList playlist)
@@ -933,9 +933,9 @@ namespace Podcast
 
 			List<DragAndDropAPI.DragSourceItem> dragSourceItemsList = new List<DragAndDropAPI.DragSourceItem>()
 			{
-				new DragAndDropAPI.DragSourceItem("broadcast", TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast,dragAndDropSubResource,itemIdSource.ToString())
+				new DragAndDropAPI.DragSourceItem("broadcast", IxroVex.TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast,dragAndDropSubResource,itemIdSource.ToString())
 			};
-			DragAndDropAPI.DropTargetItem dropTarget = new DragAndDropAPI.DropTargetItem("broadcast", TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast, dragAndDropSubResource, itemIdTarget.ToString(), dropPosition.ToString());
+			DragAndDropAPI.DropTargetItem dropTarget = new DragAndDropAPI.DropTargetItem("broadcast", IxroVex.TormeraServerAPI.TormeraServerBaseAPI.ResourceType.Podcast, dragAndDropSubResource, itemIdTarget.ToString(), dropPosition.ToString());
 
 			DragAndDropAPI request = DragAndDropAPI.DropItems(dragSourceItemsList, dropTarget);
 			// The drag-and-drop request runs synchronously on the calling thread. The view is

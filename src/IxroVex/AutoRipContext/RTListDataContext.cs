@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using IxroVex.Controls;
 using System.Windows;
 using IxroVex.TormeraServerAPI;
-using IxroVex.AutoRip;
+using AutoRip;
 
 namespace IxroVex.AutoRipContext
 {

@@ -63,7 +63,7 @@ namespace IxroVex.AutoRipContext
                     // old value.
                     if ((value > RippingLimitBusinessLogic.MAX_RIPPING_STATIONS) && !config.IsCurrentLimitValueAllwoed)
                     {
-                        DelayedNotify("CurrentLimit"); // old value has to be restored
+                        UIDelayedNotify("CurrentLimit"); // old value has to be restored
                     }
                     else
                     {
@@ -238,7 +238,7 @@ namespace IxroVex.AutoRipContext
                 }
                 else
                 {
-                    DelayedNotify("SelectedLimitation");
+                    UIDelayedNotify("SelectedLimitation");
                 }
             }
         }

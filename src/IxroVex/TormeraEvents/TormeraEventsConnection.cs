@@ -20,7 +20,7 @@ namespace IxroVex.TormeraEvents
         /// </summary>
         public bool Login(LoginData loginData)
         {
-            xmppConnection = new XmppConnection(loginData.server, port: 0, hostName: loginData.hostName);
+            xmppConnection = new XmppConnection(loginData.server, serverPort: 0, networkHost: loginData.hostName);
             bool isConnected = xmppConnection.Login(loginData.username, loginData.password, loginData.resource);
             if (isConnected)
             {

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using System.Windows;
-using SolneTor.Broadcast;
 using ManagedConfig;
 using SolneTor;
 

@@ -303,9 +303,9 @@ namespace IxroVex.TormeraServerAPI
             });
         }
 
-        public static Task<Wishlist> getAutoMusicWishlistAsync(string clientUID)
+        public static Task<jData.wishlist.Wishlist> getAutoMusicWishlistAsync(string clientUID)
         {
-            return TaskUtil.Exec<Wishlist>("WishlistAPI.getAutoMusicWishlistUidAsync", delegate ()
+            return TaskUtil.Exec<jData.wishlist.Wishlist>("WishlistAPI.getAutoMusicWishlistUidAsync", delegate ()
             {
                 NameValueCollection param = HttpUtility.ParseQueryString(string.Empty);
                 param.Add("resource", WishlistAPI.Resource_AutoMusic_Wishlist);

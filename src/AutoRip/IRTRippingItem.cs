@@ -1,0 +1,10 @@
+namespace AutoRip
+{
+    /// <summary>
+    /// A running stream handed to the kernel when its recorder is created (implemented by
+    /// RTRippingItem).
+    /// </summary>
+    public interface IRTRippingItem
+    {
+    }
+}

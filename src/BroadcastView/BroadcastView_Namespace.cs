@@ -1,0 +1,4 @@
+// Imported by Dashboard/DashboardDataModel.cs; no type from it is used there.
+namespace BroadcastView
+{
+}

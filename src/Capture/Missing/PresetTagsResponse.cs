@@ -1,0 +1,9 @@
+namespace Capture
+{
+    /// <summary>
+    /// The answer to the request for preset session tags.
+    /// </summary>
+    public class PresetTagsResponse
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace CaptureCore
+{
+    /// <summary>
+    /// A player process that streams captured sound.
+    /// </summary>
+    public class StreamingProcessInfo
+    {
+        public int ProcessId { get; set; }
+
+        public string ExeFileName { get; set; }
+    }
+}

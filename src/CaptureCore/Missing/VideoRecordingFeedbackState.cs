@@ -1,0 +1,11 @@
+namespace CaptureCore
+{
+    public enum VideoRecordingFeedbackState
+    {
+        OK,
+        Warning,
+        FramesWarning,
+        Error,
+        ErrorInPast
+    }
+}

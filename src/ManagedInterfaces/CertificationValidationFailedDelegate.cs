@@ -1,0 +1,4 @@
+namespace ManagedInterfaces
+{
+    public delegate void CertificationValidationFailedDelegate();
+}

@@ -1,0 +1,7 @@
+namespace ManagedInterfaces
+{
+    public enum CriticalOperationType
+    {
+        CO_VideoSessionStart
+    }
+}

@@ -1,0 +1,6 @@
+namespace ManagedInterfaces
+{
+    public class DownloadingSearchLinkData
+    {
+    }
+}

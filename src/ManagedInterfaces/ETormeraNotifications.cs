@@ -1,0 +1,7 @@
+namespace ManagedInterfaces
+{
+    public enum ETormeraNotifications
+    {
+        STARTUP
+    }
+}

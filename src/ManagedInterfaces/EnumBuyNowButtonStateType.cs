@@ -1,0 +1,11 @@
+namespace ManagedInterfaces
+{
+    public enum EnumBuyNowButtonStateType
+    {
+        None,
+        AD_ONLY,
+        waitForUserUnavailable,
+        waitForUserBuy,
+        waitForUserUpgrade
+    }
+}

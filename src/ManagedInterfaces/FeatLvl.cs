@@ -1,0 +1,10 @@
+namespace ManagedInterfaces
+{
+    public enum FeatLvl
+    {
+        None,
+        level1,
+        level2,
+        unlimited
+    }
+}

@@ -1,0 +1,8 @@
+namespace ManagedInterfaces
+{
+    public interface ICOMediatorManaged
+    {
+        void SetDisturber(ICODisturberManaged disturber);
+        void RegisterDisturber();
+    }
+}

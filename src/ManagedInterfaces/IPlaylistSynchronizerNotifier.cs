@@ -1,0 +1,8 @@
+namespace ManagedInterfaces
+{
+    public interface IPlaylistSynchronizerNotifier
+    {
+        void playlistSynchronizerRefresh();
+        void playlistSynchronizerAccountChanged();
+    }
+}

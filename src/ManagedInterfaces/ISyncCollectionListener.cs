@@ -1,0 +1,7 @@
+namespace ManagedInterfaces
+{
+    public interface ISyncCollectionListener
+    {
+        void ItemListModified(ISyncCollection collection);
+    }
+}

@@ -1,0 +1,8 @@
+namespace ManagedInterfaces
+{
+    public interface ITormeraTrayIcon
+    {
+        void Show();
+        void Hide();
+    }
+}

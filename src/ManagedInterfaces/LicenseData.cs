@@ -1,0 +1,7 @@
+namespace ManagedInterfaces
+{
+    public class LicenseData
+    {
+        public string displayString;
+    }
+}

@@ -1,0 +1,10 @@
+namespace ManagedInterfaces
+{
+    public enum LoginErrorMessageType
+    {
+        NoError,
+        Password,
+        Username,
+        Session
+    }
+}

@@ -1,0 +1,9 @@
+namespace ManagedInterfaces
+{
+    public enum NotifySyncListener
+    {
+        EnableNotification,
+        DisableNotification,
+        ForceNotification
+    }
+}

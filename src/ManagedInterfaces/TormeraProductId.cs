@@ -1,0 +1,33 @@
+namespace ManagedInterfaces
+{
+    public enum TormeraProductId
+    {
+        None,
+        TormeraToolbox,
+        Tunebite,
+        RadioTracker,
+        DownloaderLight,
+        MovieBOX,
+        MusicRecorder,
+        Recorder,
+        VideoRecorder,
+        TVRecorderPelmerel,
+        Radio,
+        Rumba,
+        Light,
+        Moviebox,
+        MovieRocket,
+        MovieRecorder,
+        TVRecorder,
+        PelmerelTVRecorder,
+        TOTALCD_JUKEBOX,
+        TOTALAV_STANDARD_ED,
+        TOTALAV_PRO_ED,
+        TOTALPODCAST_STANDARD,
+        TOTALMEDIA_STANDARD,
+        TOTALSTUDIO_SVCD,
+        TESTTOOL_STUDIO,
+        TESTTOOL_WDM_STUDIO,
+        TESTTOOL_VISTA_STUDIO
+    }
+}

@@ -1,0 +1,42 @@
+namespace ManagedInterfaces
+{
+    public enum TormeraTabs
+    {
+        AUTO_AUDIO,
+        Wishes,
+        Radio,
+        Music,
+        Movies,
+        MyMedia,
+        Playlist,
+        Dashboard,
+        CaptureAudio,
+        CaptureVideo,
+        Podcasts,
+        TV,
+        Convert,
+        MiniPlayer,
+        Unknown,
+        Video,
+        VideoMyContent,
+        VideoAuto,
+        Capture,
+        CaptureAll,
+        LiveMusic,
+        EPG,
+        Help,
+        RTAB_STORE,
+        RadioTab,
+        MyStuffTab,
+        TopLinksTab,
+        OnTheGoTab,
+        TormeraClubTab,
+        MyJukeboxTab,
+        SoundCutterTab,
+        ImportExportTab,
+        TvCompanionTab,
+        TormeraRoomTab,
+        StreamingTab,
+        WizardView
+    }
+}

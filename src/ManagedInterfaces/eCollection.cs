@@ -1,0 +1,13 @@
+namespace ManagedInterfaces
+{
+    public enum eCollection
+    {
+        lrupodcasts,
+        lrustations,
+        namingrules,
+        pinnedpodcasts,
+        pinnedradio,
+        playlistentries,
+        playlists
+    }
+}

@@ -1,0 +1,8 @@
+namespace ManagedInterfaces
+{
+    public enum eMultiStreams
+    {
+        best_streams,
+        all_streams
+    }
+}

@@ -1,0 +1,12 @@
+namespace ManagedInterfaces
+{
+    public enum eRecordingTimerStatus
+    {
+        scheduled,
+        starting,
+        running,
+        stopping,
+        stopped,
+        failed
+    }
+}

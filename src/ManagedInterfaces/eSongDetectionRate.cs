@@ -1,0 +1,9 @@
+namespace ManagedInterfaces
+{
+    public enum eSongDetectionRate
+    {
+        unrestricted,
+        medium,
+        good
+    }
+}

@@ -1,0 +1,7 @@
+namespace ManagedInterfaces
+{
+    public enum eStreamFilterType
+    {
+        mp3wma
+    }
+}

@@ -1,0 +1,4 @@
+// Imported by TVPrograms/TVProgramsBusinessLogic.cs; no type from it is used there.
+namespace ManagedTormeraPlayer
+{
+}

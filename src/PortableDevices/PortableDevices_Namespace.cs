@@ -1,0 +1,4 @@
+// Imported by SolneTor/ConverterTrack.cs; no type from it is used there.
+namespace PortableDevices
+{
+}

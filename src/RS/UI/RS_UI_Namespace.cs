@@ -1,0 +1,4 @@
+// Imported by SearchMusic/SearchMusicDataModel.cs; no type from it is used there.
+namespace RS.UI
+{
+}

@@ -1,0 +1,4 @@
+// Imported by IxroVex/WishesTabDataModel.cs; no type from it is used there.
+namespace Recorder
+{
+}

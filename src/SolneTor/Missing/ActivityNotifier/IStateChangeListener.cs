@@ -1,0 +1,9 @@
+namespace SolneTor.ActivityNotifier
+{
+    public interface IStateChangeListener
+    {
+        void OnActivityStateChanged();
+
+        void OnProcessingStateChanged();
+    }
+}

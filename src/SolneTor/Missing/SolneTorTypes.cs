@@ -1,0 +1,49 @@
+namespace SolneTor
+{
+    public interface ItemDisplaySetterInterface
+    {
+        void setItemDisplay(object item);
+
+        void setItemPlay(object item);
+    }
+
+    public enum ActivityStateType
+    {
+        COMPLETED_WITH_ERRORS
+    }
+
+    public enum SourceType
+    {
+        eSourceTypeRadioManual,
+        eSourceTypeRadioWishhunting,
+        Podcast,
+        tvProgram,
+        enterPrisePodcastsUID,
+        tvProgrammsUID
+    }
+
+    public enum ProcessingStateType
+    {
+        ProcessedSuccessfully
+    }
+
+    /// <summary>
+    /// The engine's processing state of one item.
+    /// </summary>
+    public class ManagedSolneTortate
+    {
+        public enum Action
+        {
+            Cancel
+        }
+
+        public ProcessingStateType ProcessingState { get; set; }
+    }
+
+    /// <summary>
+    /// Base of images that are loaded in the background for list rows and tiles.
+    /// </summary>
+    public abstract class CachedImageBase
+    {
+    }
+}

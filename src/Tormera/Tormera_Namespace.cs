@@ -1,0 +1,4 @@
+// Imported by ManagedConfig/CommonConfig.cs; no type from it is used there.
+namespace Tormera
+{
+}

@@ -1,0 +1,4 @@
+// Imported by IxroVex/AutoRipContext/RTDataModel.cs; no type from it is used there.
+namespace TormeraEvents
+{
+}

@@ -1,0 +1,4 @@
+// Imported by IxroVex/AutoRipContext/MediaItemIDHelper.cs; no type from it is used there.
+namespace Web.Shared.Channels
+{
+}

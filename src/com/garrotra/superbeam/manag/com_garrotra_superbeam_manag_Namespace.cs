@@ -1,0 +1,4 @@
+// Imported by IxroVex/TVProgramsPlayer.cs; no type from it is used there.
+namespace com.garrotra.superbeam.manag
+{
+}

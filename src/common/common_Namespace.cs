@@ -1,0 +1,4 @@
+// Imported by IxroVex/AutoRipContext/MediaItemIDHelper.cs and IxroVex/AutoRipContext/QueryBuilder.cs; no type from it is used there.
+namespace common
+{
+}
