@@ -1,0 +1,9 @@
+namespace ServerStandIn
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+        }
+    }
+}
