@@ -1,0 +1,48 @@
+using System.IO;
+using BelsaTra.BaseServicesNet;
+using BelsaTra.Utils;
+using ManagedConfig;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    public class SupportLibraryTests
+    {
+        [Fact]
+        public void CommonConfigKeysFallBackToTheirDefaultsAndPersistAndNotifyChanges()
+        {
+            CommonConfig.Instance.RegisterConfigValues();
+            string settingsFile = Path.Combine(GenUtils.GetUserDataDir(), "settings.xml");
+            ConfigChangeEventArgs notified = null;
+            System.EventHandler listener = (s, e) => notified = (ConfigChangeEventArgs)e;
+            Config.Instance.Changed += listener;
+            try
+            {
+                CommonConfig.Instance.AppGuiTabView = -1;
+                Assert.Equal(-1, CommonConfig.Instance.AppGuiTabView);
+
+                CommonConfig.Instance.AppGuiTabView = 7;
+
+                Assert.Equal(7, CommonConfig.Instance.AppGuiTabView);
+                Assert.Equal("7", notified.NewValues[CommonConfig.key_AppGuiTabView]);
+                Assert.Equal(7, new Config(settingsFile).GetInt(CommonConfig.key_AppGuiTabView));
+            }
+            finally
+            {
+                Config.Instance.Changed -= listener;
+                CommonConfig.Instance.AppGuiTabView = -1;
+            }
+        }
+
+        [Fact]
+        public void LoggerAppendsTheLineWithItsLevelToTheLogFile()
+        {
+            string marker = System.Guid.NewGuid().ToString();
+
+            Logger.Instance().WriteLog(LogLevels.llError, marker);
+
+            string log = File.ReadAllText(Path.Combine(GenUtils.GetUserDataDir(), "Logs", "Tormera.log"));
+            Assert.Contains("[ERROR] " + marker, log);
+        }
+    }
+}
