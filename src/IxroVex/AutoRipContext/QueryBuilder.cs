@@ -419,10 +419,10 @@ namespace IxroVex.AutoRipContext
         public NameValueCollection GetLeftSideRestrictionParams(bool addOwnItems, bool addLeftSideSelectedRestriction = true)
         {
             NameValueCollection col = HttpUtility.ParseQueryString(string.Empty);
-            // Sends the actual restriction only when a left side model exists, its layout is not
+            // Sends the actual restriction only when a left side model exists, its type is not
             // none and some restriction is set; otherwise the type "none" is sent so the server
             // does not fall back to a default.
-            if (_leftSideRestrictions != null && _leftSideRestrictions.LayoutView != eLeftSideNavigationType.none
+            if (_leftSideRestrictions != null && _leftSideRestrictions.LeftSideRestrictionType != eLeftSideNavigationType.none
                 && _leftSideRestrictions.IsNoRestriction() == false)
             {
                 col.Add(keyLeftSideRestrictionType, string.Format("{0}", getLeftSideRestrictionType()));

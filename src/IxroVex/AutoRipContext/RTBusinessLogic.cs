@@ -230,6 +230,7 @@ namespace IxroVex.AutoRipContext
                 playerDataModel.IsPositionSliderVisible = false;
 
                 GlobalPlayer.PlayList.AutoRipPlayerInstance = this;
+                MOP.RadioStationsManager.RadioBusinessLogic = this;
 
                 _processedStoppedEvenst = new DispatcherTimer();
                 // Stopped-server events are drained 50 ms after the first one arrives; the timer
@@ -778,8 +779,8 @@ namespace IxroVex.AutoRipContext
         }
 
         /// <summary>
-        /// True means the cut warning dialog must be shown. With "don't bother" set this always
-        /// returns true, and Continue in the dialog then forces continuous mode.
+        /// True means the cut warning dialog must be shown; never with "don't bother" set.
+        /// Continue in the dialog then forces continuous mode.
         /// </summary>
         private bool CheckCutWarning(List<RTListServerItem> serverList)
         {
@@ -793,7 +794,7 @@ namespace IxroVex.AutoRipContext
                 }
                 return false;
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -947,6 +948,7 @@ namespace IxroVex.AutoRipContext
 
         public void NewApiNavigateHome()
         {
+            _rtDataModel.IsMainInit = true;
             navigationAPI.navigateHome(false);
         }
 
@@ -1834,6 +1836,20 @@ namespace IxroVex.AutoRipContext
 
 
         #region // Helper methods for all events from server
+        private void TormeraMessageEventsHandler(TormeraAPIEventBase tormeraEvent)
+        {
+            if (tormeraEvent is jData.events.List.RefreshList)
+                RefreshEventHandler((jData.events.List.RefreshList)tormeraEvent);
+            else if (tormeraEvent is ReplaceItems)
+                ReplaceEventHandler((ReplaceItems)tormeraEvent);
+            else if (tormeraEvent is TrackBaseRealignment)
+                TrackCutRealignament_EventHandler((TrackBaseRealignment)tormeraEvent);
+            else if (tormeraEvent is jData.events.broadcaststream.StartListen)
+                StartListen_EventHandler(((jData.events.broadcaststream.StartListen)tormeraEvent).stream);
+            else if (tormeraEvent is jData.events.broadcaststream.StopListen)
+                RipManager.StopListenEventHandler(((jData.events.broadcaststream.StopListen)tormeraEvent).streamUID);
+        }
+
         private void RefreshEventHandler(jData.events.List.RefreshList refreshApi)
         {
             // A refresh is requested only when the event's revision is accepted for its resource.

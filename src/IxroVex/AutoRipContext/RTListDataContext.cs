@@ -193,7 +193,7 @@ namespace IxroVex.AutoRipContext
         {
             get
             {
-                return NavigationTypeBtnState == eLeftSideNavigationType.normal ? true : false;
+                return NavigationTypeBtnState == eLeftSideNavigationType.countries ? true : false;
             }
             set
             {

@@ -104,7 +104,8 @@ namespace IxroVex.AutoRipContext
         public void DeleteRecordingJob(RecordingTimerJob rc)
         {
             //if job is running stop it
-            _rtBusinessLogic.StopRecTimerJob(rc);
+            if (rc.RecordingStatus == eRecordingTimerStatus.running || rc.RecordingStatus == eRecordingTimerStatus.starting)
+                _rtBusinessLogic.StopRecTimerJob(rc);
 
             RecordingTimerDataModel.RecordingTimerList.Remove(rc);
 

@@ -131,7 +131,7 @@ namespace IxroVex.AutoRipContext
             // a resource name.
             if (itemIDs != null && itemIDs.Count > 0 && !String.IsNullOrEmpty(resource))
             {
-                Dictionary<string, object> methodParams = _radioBusinessLogic.QBuilder.GetResourceAndTilesParams(resource);
+                var methodParams = _radioBusinessLogic.QBuilder.GetResourceAndTilesParams(resource);
 
                 _broadcastAPI = BroadcastAPI.AddStreamIDsBlacklist(itemIDs, methodParams);
                 _broadcastAPI.Request();
@@ -149,7 +149,7 @@ namespace IxroVex.AutoRipContext
 
             if (itemIDs != null && itemIDs.Count > 0 && !String.IsNullOrEmpty(resource))
             {
-                Dictionary<string, object> methodParams = _radioBusinessLogic.QBuilder.GetResourceAndTilesParams(resource);
+                var methodParams = _radioBusinessLogic.QBuilder.GetResourceAndTilesParams(resource);
 
                 _broadcastAPI = BroadcastAPI.RemoveStreamIDsBlacklist(itemIDs, methodParams);
                 _broadcastAPI.Request();
