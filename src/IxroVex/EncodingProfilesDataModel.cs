@@ -222,6 +222,8 @@ namespace IxroVex
         /// </summary>
         private void setUseEncodingProfilesFlags(EncodingProfileViewWith viewWith, EncodingProfilesPreferredMedia preferredMedia)
         {
+            epViewWith = viewWith;
+            epPreferredMedia = preferredMedia;
             IsFormatLabelEnabled = viewWith != EncodingProfileViewWith.None;
             ShowProfilesForKeepOriginal = viewWith == EncodingProfileViewWith.Created;
             // Audio stays enabled for Audio or Both; only Video preference, or None, turns it off.
@@ -231,8 +233,8 @@ namespace IxroVex
 
 
         /// <summary>
-        /// These read epViewWith and epPreferredMedia. setUseEncodingProfilesFlags does not assign
-        /// those fields, and these getters raise no notifications.
+        /// These read epViewWith and epPreferredMedia, which setUseEncodingProfilesFlags stores;
+        /// these getters raise no notifications.
         /// </summary>
         public bool EncodingProfiles_ViewWithNone       { get => epViewWith == EncodingProfileViewWith.None; }
         public bool EncodingProfiles_ViewWithOriginal   { get => epViewWith == EncodingProfileViewWith.Original; }

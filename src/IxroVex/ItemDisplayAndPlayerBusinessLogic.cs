@@ -809,8 +809,8 @@ namespace IxroVex
             }
 
             // Rejects replies whose revision the helper does not accept for this resource, so an
-            // older answer cannot overwrite a newer one. ListView and ResultEntity replies carry a
-            // revision. The other single-entity shapes leave it null here.
+            // older answer cannot overwrite a newer one. ListView replies (the single-entity views
+            // among them) and ResultEntity replies carry a revision.
             if (!_requestResurceRevisionHelper.IsRevisionValid(resource, revision, false))
             {
                 Logger.Instance().WriteLog(LogLevels.LOG_LEVEL_ERROR, "OnServerRequestDone returns null because the revision is not valid!!!");

@@ -736,7 +736,7 @@ namespace IxroVex
                         {
                             // Items in the "points" band always stay points. Other bands take
                             // their size from the interpolated item-size thresholds.
-                            if (currentSwitchedPoint.ImportanceList[j].Key == (int)MusicUniverseItemSize.points)//vizibility
+                            if (currentSwitchedPoint.ImportanceList[j].Key == (int)MusicUniverseItemVisibility.points)//vizibility
                                 item.ItemSize = MusicUniverseItemSize.points;
                             else
                                 item.ItemSize = getSizeByImportance(item.Importance, currentItemSizePoint);

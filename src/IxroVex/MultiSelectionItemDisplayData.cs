@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SolneTor;
+using GlobalPlayer;
 
 using IxroVex.Utils;
 using System.Windows.Media;

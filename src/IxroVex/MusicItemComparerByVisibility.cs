@@ -11,7 +11,7 @@ namespace IxroVex
         {
             if (x.Visability > y.Visability)
                 return -1;
-            return 1;
+            return x.Visability < y.Visability ? 1 : 0;
         }
     }
 }

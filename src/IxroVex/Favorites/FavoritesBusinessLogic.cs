@@ -354,11 +354,11 @@ namespace IxroVex.Favorites
 					List<LivingAPIEventBase> pendingEvents;
 					lock (events)
 					{
-						// Stale events are removed, then only those at exactly the current
-						// revision run; later ones stay queued. For example, with revision 5 and
-						// queued revisions 4, 5 and 6: 4 is dropped, 5 runs, 6 waits.
-						events.RemoveAll(e => e.revision < currentRevision);
+						// Only the events at exactly the current revision run; they and stale
+						// ones are removed, later ones stay queued. For example, with revision 5
+						// and queued revisions 4, 5 and 6: 4 is dropped, 5 runs once, 6 waits.
 						pendingEvents = events.Where(e => e.revision == currentRevision).ToList();
+						events.RemoveAll(e => e.revision <= currentRevision);
 					}
 
 					// Handlers run outside the lock so they can queue new events without blocking.

@@ -61,11 +61,13 @@ namespace IxroVex.Utils
 
         }
         /// <summary>
-        /// Returns the IsWow64Process result, which is true for a 32-bit process on 64-bit Windows.
-        /// Returns false below OS version 5.1 or when no handle can be obtained.
+        /// Whether Windows is 64-bit: this program runs as a 64-bit process, or the process runs
+        /// under WOW64. Returns false below OS version 5.1 or when no handle can be obtained.
         /// </summary>
         public static bool IsWin64(Process process)
         {
+            if (Environment.Is64BitProcess)
+                return true;
             if ((Environment.OSVersion.Version.Major > 5) ||
                 ((Environment.OSVersion.Version.Major == 5) && (Environment.OSVersion.Version.Minor >= 1)))
             {
