@@ -59,7 +59,7 @@ namespace IxroVex
             }
         }
 
-        public void CollectInterfaces(InterfacesCollector collector)
+        public void CollectInterfaces(ManagedInterfaces.InterfacesCollector collector)
         {
             foreach (var item in componentsList)
             {

@@ -236,6 +236,26 @@ namespace IxroVex
             UsageStatistics.IncrementReport(string.Format("TabSwitch{0}", reportString), 1);	//don't localize
         }
 
+        /// <summary>
+        /// Listeners told when the notifier (the tray helper process) starts or stops.
+        /// </summary>
+        protected List<ITormeraNotifierListener> tormeraNotifierListeners = new List<ITormeraNotifierListener>();
+
+        public void addTormeraNotifierListener(ITormeraNotifierListener listener)
+        {
+            tormeraNotifierListeners.Add(listener);
+        }
+
+        public abstract bool IsTormeraNotifierRunning();
+
+        /// <summary>
+        /// The stop-all command of the window and tray: a full stop of all components.
+        /// </summary>
+        public void onStopAllButtonClicked()
+        {
+            StopAllComponents(false);
+        }
+
         public static void addActionThatCanPreventTormeraExit(CanExitTormeraDelegate deleg)
         {
             // There is no matching removal and no duplicate check, so every registered delegate is
@@ -437,7 +457,7 @@ namespace IxroVex
         /// Initializes different IxroVex
         /// Note: this method is intentionally not virtual, it defines order of component initialization
         /// </summary>
-        protected void initializeIxroVex(IDialogLauncher dialogAPILauncher, TormeraSettings tormeraSettings, InterfacesCollector collector)
+        protected void initializeIxroVex(IDialogLauncher dialogAPILauncher, TormeraSettings tormeraSettings, ManagedInterfaces.InterfacesCollector collector)
         {
             // use ixroVexList.initializeComponents in all derived classes
             // DlgAPI must be initialized in component list in derived classes!!!

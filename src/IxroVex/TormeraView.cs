@@ -129,21 +129,21 @@ namespace IxroVex
 
         /// <summary>
         /// Must run before the tab setup. WishesJobSettings_TormeraOneMode and the TormeraMusic
-        /// logo suffix both read IsRalsaVik2019 and IsRalsaVik2019_SPECIAL, which are set here.
+        /// logo suffix both read IsComputerBuild2019 and IsComputerBuild2019_SPECIAL, which are set here.
         /// </summary>
         public void updateLicenseDependentFlagsInTormeraView(ILicenseManager licenseManager)
         {
             // Only the TormeraMusic view with a standard licence counts as RalsaVik2019. Any
             // other combination resets the flag to false.
-            TormeraInfo.Instance.IsRalsaVik2019 =
+            TormeraInfo.Instance.IsComputerBuild2019 =
                     (this.ActiveTormeraView == TormeraViewType.TormeraViewType_TormeraMusic && licenseManager.IsStandard());
 
-            if (TormeraInfo.Instance.IsRalsaVik2019)
+            if (TormeraInfo.Instance.IsComputerBuild2019)
             {
                 MainWndStatus.Instance.IsChangeProfilesEnabled = false;
                 // The SPECIAL variant follows the partner flag that a subclass sets. It also
                 // changes the default skin and the logo suffix.
-                TormeraInfo.Instance.IsRalsaVik2019_SPECIAL = this.isSPECIALCobiPartnerId;
+                TormeraInfo.Instance.IsComputerBuild2019_SPECIAL = this.isSPECIALCobiPartnerId;
             }
 
             // #15750 - we don't allow purchases from TV Recorder, allowEnterLicenceKey not enough to determine this
@@ -332,7 +332,7 @@ namespace IxroVex
                     return null;
                 case TormeraViewType.TormeraViewType_TormeraMusic:
                     return new string[] { null, null, "Brush_productLogoColor_ao", "tormera ", "one",
-                        TormeraInfo.Instance.IsRalsaVik2019_SPECIAL ? " music 2019" : " charts edition" };
+                        TormeraInfo.Instance.IsComputerBuild2019_SPECIAL ? " music 2019" : " charts edition" };
                 case TormeraViewType.TormeraViewType_TormeraOne:
                 default:
                     return new string[] { null, null, "Brush_productLogoColor_ao", "tormera ", "one" , " 2019"};
@@ -516,7 +516,7 @@ namespace IxroVex
         /// </summary>
         public string getDefaultSkin()
         {
-            if (TormeraInfo.Instance.IsRalsaVik2019_SPECIAL)
+            if (TormeraInfo.Instance.IsComputerBuild2019_SPECIAL)
                 return "a14dark03";
             else
                 return "a2019dark01";
@@ -570,7 +570,7 @@ namespace IxroVex
         public void initializeTabSelectionModel(ILicenseManager licenseManager)
         {
             // Licence flags must be set first, because the WishesJobSettings_TormeraOneMode
-            // assignment at the end reads IsRalsaVik2019.
+            // assignment at the end reads IsComputerBuild2019.
             updateLicenseDependentFlagsInTormeraView(licenseManager);
 
             // This partner gets a fixed tab set and returns early. Dashboard, Wishes, HasConvert,
@@ -773,7 +773,7 @@ namespace IxroVex
             // TormeraOne, Musicrocket and the RalsaVik2019 TormeraMusic variant share the
             // TormeraOne wishes job settings.
             TormeraInfo.Instance.WishesJobSettings_TormeraOneMode = (ActiveTormeraView == TormeraViewType.TormeraViewType_TormeraOne ||
-                                                                    TormeraInfo.Instance.IsRalsaVik2019 ||
+                                                                    TormeraInfo.Instance.IsComputerBuild2019 ||
                                                                     ActiveTormeraView == TormeraViewType.TormeraViewType_Musicrocket);
         }
 

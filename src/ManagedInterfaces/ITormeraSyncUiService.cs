@@ -1,6 +1,6 @@
 namespace ManagedInterfaces
 {
-    public interface ITormeraSyncUiService
+    public interface ITormeraSyncUiService : IPlaylistSynchronizerNotifier
     {
     }
 }

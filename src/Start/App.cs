@@ -1,0 +1,60 @@
+using System;
+using System.Windows;
+using System.Windows.Interop;
+using ManagedInterfaces;
+
+namespace IxroVex.Start
+{
+    /// <summary>
+    /// The program's start: creates the kernel, starts it and shows the main window.
+    /// </summary>
+    public class App : Application, ITormeraSyncUiService
+    {
+        [STAThread]
+        public static void Main()
+        {
+            new App().Run();
+        }
+
+        private StartKernel kernel;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
+            kernel = new StartKernel();
+            if (!kernel.ICE_AllowsTormeraStart())
+            {
+                Shutdown();
+                return;
+            }
+            if (!kernel.StartUp(new StartDialogLauncher(kernel), this))
+            {
+                Shutdown(1);
+                return;
+            }
+            MainWindow window = new MainWindow(kernel);
+            MainWindow = window;
+            window.Loaded += (s, a) =>
+            {
+                HwndSource.FromHwnd(new WindowInteropHelper(window).Handle).AddHook(kernel.HwndSourceHookHandler);
+                kernel.initKernel_OnMainWndLoaded();
+            };
+            window.ContentRendered += (s, a) => kernel.AfterGuiIsDisplayed();
+            window.Closing += (s, a) =>
+            {
+                if (!kernel.IsExitTormeraInProgress)
+                {
+                    a.Cancel = true;
+                    Dispatcher.BeginInvoke(new Action(() => kernel.exitTormera(true)));
+                }
+            };
+            window.Closed += (s, a) => kernel.afterGuiWasClosed();
+            window.Show();
+        }
+
+        // The plain window shows no playlists, so there is nothing to refresh.
+        public void playlistSynchronizerRefresh() { }
+        public void playlistSynchronizerAccountChanged() { }
+    }
+}

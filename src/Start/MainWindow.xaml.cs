@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using IxroVex.Utils;
+using ManagedConfig;
+using ManagedInterfaces;
+
+namespace IxroVex.Start
+{
+    /// <summary>
+    /// The main window in its plainest form: one tab per entry of the edition's tab model.
+    /// </summary>
+    public partial class MainWindow : MainWndBase, ITormeraTrayIcon
+    {
+        private readonly List<object> dataModels = new List<object>();
+        private readonly List<object> businessLogics = new List<object>();
+        private ThreadPingMonitor threadMonitor = null;
+        private System.Windows.Forms.NotifyIcon trayIcon = null;
+
+        public MainWindow(StartKernel kernel) : base(kernel.Engine)
+        {
+            InitializeComponent();
+            tormeraKernel = kernel;
+            kernel.SetMainWindow(this);
+            Title = TormeraInfo.Instance.AppName4GUI;
+            reinitTabButtons(TormeraView.Instance.getTabSelectionModel());
+            initWindowState();
+            ZoomHasChangeInOptions(CommonConfig.Instance.ZoomFactor);
+            NavigateToItemFromOtherTab = (tab, item) => switchTab(tab, true, false, true);
+        }
+
+        /// <summary>
+        /// Asked by the kernel when the user exits while an activity runs.
+        /// </summary>
+        public bool confirmExitWhileActionsRun()
+        {
+            return MessageBox.Show(this, "An activity is still running. Exit anyway?", Title, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
+        }
+
+        public override void ApplyNullChrome() { WindowStyle = WindowStyle.None; }
+        public override void ApplyChrome() { WindowStyle = WindowStyle.SingleBorderWindow; }
+
+        public override void StartThreadMonitor()
+        {
+            if (threadMonitor == null)
+            {
+                threadMonitor = new ThreadPingMonitor("UI");
+                threadMonitor.OnPingRequested += () => Dispatcher.BeginInvoke(new Action(threadMonitor.Ping));
+            }
+            threadMonitor.Start();
+        }
+
+        public override void StopThreadMonitor() { threadMonitor?.Stop(); }
+        public override void AddDataModel(object dataModel) { dataModels.Add(dataModel); }
+        public override void AddBusinessLogic(object bussinessLogic) { businessLogics.Add(bussinessLogic); }
+
+        public override void MinimizeOrRestoreMainWndAsync(bool bMinimize)
+        {
+            Dispatcher.BeginInvoke(new Action(() => WindowState = bMinimize ? WindowState.Minimized : WindowState.Normal));
+        }
+
+        public override void MoveMainWndToBottomRightAsync()
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                Left = SystemParameters.WorkArea.Right - ActualWidth;
+                Top = SystemParameters.WorkArea.Bottom - ActualHeight;
+            }));
+        }
+
+        public override bool switchTab(TormeraTabViews newTab, bool sendStatistics, bool forceAllowTabSwitch, bool useDispatcher)
+        {
+            if (!forceAllowTabSwitch && !MainWndStatus.Instance.isValidTabViewSelection(newTab))
+            {
+                return false;
+            }
+            Action select = () =>
+            {
+                TormeraTabs tab = MainWndStatus.getTabTypeFromValidViewType(newTab);
+                tabs.SelectedItem = tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab) ?? tabs.SelectedItem;
+                MainWndStatus.Instance.CurrentTabSelection = newTab;
+                lastActiveViewsMap[tab] = newTab;
+                if (sendStatistics)
+                {
+                    tormeraKernel.reportUsageStatistics_TabSwitched(newTab);
+                }
+            };
+            if (useDispatcher)
+            {
+                Dispatcher.BeginInvoke(select);
+            }
+            else
+            {
+                select();
+            }
+            return true;
+        }
+
+        private void tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            TabItem item = tabs.SelectedItem as TabItem;
+            if (e.Source == tabs && item != null && MainWndStatus.getCurrentTormeraTab() != (TormeraTabs)item.Tag)
+            {
+                TormeraTabViews view;
+                if (lastActiveViewsMap.TryGetValue((TormeraTabs)item.Tag, out view))
+                {
+                    switchTab(view, true, false, false);
+                }
+            }
+        }
+
+        // The plain window has no rotating backgrounds.
+        public override void PauseRotatingBackgrounds() { }
+        public override void UnPauseRotatingBackgrounds() { }
+
+        public override void initWindowState()
+        {
+            Rect r = MainWndStatus.Instance.MainWndRect;
+            RepositionMainWindow(r.Width > 0 && r.Height > 0 ? r : (Rect?)null, false);
+        }
+
+        public override void afterGuiIsDisplayed() { StartThreadMonitor(); }
+
+        protected override void correctlyPositionMainWindowAtStartup()
+        {
+            Left = SystemParameters.WorkArea.Left + (SystemParameters.WorkArea.Width - ActualWidth) / 2;
+            Top = SystemParameters.WorkArea.Top + (SystemParameters.WorkArea.Height - ActualHeight) / 2;
+        }
+
+        public override void RepositionMainWindow(Rect? rRegistry, bool wantFullScreen)
+        {
+            if (rRegistry.HasValue)
+            {
+                Left = rRegistry.Value.Left;
+                Top = rRegistry.Value.Top;
+                Width = rRegistry.Value.Width;
+                Height = rRegistry.Value.Height;
+            }
+            WindowState = wantFullScreen ? WindowState.Maximized : WindowState.Normal;
+        }
+
+        public override void updateGuiOnLicenseChanged() { reinitTabButtons(TormeraView.Instance.getTabSelectionModel()); }
+
+        public override void stopBeforeClosing()
+        {
+            StopThreadMonitor();
+            Hide();
+        }
+
+        public override void LoadWpfSkin() { OnSkinChanged(); }
+
+        public override void ZoomHasChangeInOptions(int newPercent)
+        {
+            double scale = newPercent > 0 ? newPercent / 100.0 : 1.0;
+            tabs.LayoutTransform = new ScaleTransform(scale, scale);
+        }
+
+        public override void reinitTabButtons(IEnumerable<TabButtonSelectionData> tabSelectionModel)
+        {
+            tabs.Items.Clear();
+            foreach (TabButtonSelectionData data in tabSelectionModel)
+            {
+                tabs.Items.Add(new TabItem { Header = data.TabResourceType.ToString(), Tag = data.TabButtonsSelection,
+                                             Visibility = data.IsButtonVisible ? Visibility.Visible : Visibility.Collapsed });
+            }
+        }
+
+        public override List<ZoomFactorStrings> getZoomFactorList()
+        {
+            return new[] { 100, 125, 150, 200 }.Select(p => new ZoomFactorStrings(p, p + " %")).ToList();
+        }
+
+        // The radio settings dialogs belong to the radio area; the plain window has none.
+        public override void showStationsRestrictionsDialog() { }
+        public override void showFilterSettingsAdvancedDialog() { }
+
+        void ITormeraTrayIcon.Show()
+        {
+            if (trayIcon == null)
+            {
+                trayIcon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Text = Title };
+                trayIcon.DoubleClick += (s, e) => { trayIcon.Visible = false; MainWndCommands.Instance.Activate(); };
+            }
+            trayIcon.Visible = true;
+        }
+
+        void ITormeraTrayIcon.Hide()
+        {
+            if (trayIcon != null)
+            {
+                trayIcon.Visible = false;
+            }
+        }
+    }
+}

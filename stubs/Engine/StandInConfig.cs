@@ -1,0 +1,135 @@
+// Stands in for the engine's config store (RSConfig): keeps its settings in the program's settings store under "ENGINE." keys.
+using System.IO;
+using BelsaTra.BaseServicesNet;
+using BelsaTra.Utils;
+using ManagedInterfaces;
+
+namespace EngineStandIn
+{
+    public class StandInConfig : RSConfigWrapper, ICommonConfig, IAutoRipConfig, IPodcastConfig, IRadioStationsRestrictionsCfg,
+        IRadioLeftSideRestrictionConfig, IRippingThresholdConfig, ICaptureVideoConfig
+    {
+        public StandInConfig()
+        {
+            Instance = this;
+        }
+
+        public bool NotificationsThreadStopped { get; private set; }
+
+        private static string S(string key, string def = "") { string v = Config.Instance.GetString("ENGINE." + key); return v == "" ? def : v; }
+        private static int I(string key, int def = 0) { return S(key) == "" ? def : Config.Instance.GetInt("ENGINE." + key); }
+        private static bool B(string key) { return Config.Instance.Is("ENGINE." + key); }
+        private static void Set(string key, string value) { Config.Instance.Set("ENGINE." + key, value); }
+        private static void Set(string key, int value) { Config.Instance.Set("ENGINE." + key, value); }
+        private static void Set(string key, bool value) { Config.Instance.Set("ENGINE." + key, value); }
+        private static string DataDir(string sub) { string d = Path.Combine(GenUtils.GetUserDataDir(), sub) + Path.DirectorySeparatorChar; Directory.CreateDirectory(d); return d; }
+
+        public override IAutoRipConfig getAutoRipConfig() { return this; }
+        public override ICommonConfig getCommonConfig() { return this; }
+        public override IPodcastConfig getPodcastConfig() { return this; }
+        public override void stopRSConfigNotificationsThread() { NotificationsThreadStopped = true; }
+        public IRadioStationsRestrictionsCfg getRadioStationsRestrictionsCfg() { return this; }
+        public IRadioLeftSideRestrictionConfig getRadioLeftSideRestrictionCfg() { return this; }
+        public IRippingThresholdConfig getRippingThresholdConfig() { return this; }
+
+        // ICommonConfig
+        public string getLoginPassword() { return S("LoginPassword"); }
+        public void setLoginPassword(string password) { Set("LoginPassword", password); }
+        public bool getShowPinCategoriesWarningMessage() { return !B("PinCategoriesWarningOff"); }
+        public void setShowPinCategoriesWarningMessage(bool show) { Set("PinCategoriesWarningOff", !show); }
+        public bool getDebugShowUnfilteredWishlistState() { return false; }
+        public string getCommonAppDataPath() { return DataDir("Common"); }
+
+        // IAutoRipConfig
+        public bool StopStationIfLongSong { get { return B("StopStationIfLongSong"); } set { Set("StopStationIfLongSong", value); } }
+        public int MaxSongLengthMinutes { get { return I("MaxSongLengthMinutes", 15); } set { Set("MaxSongLengthMinutes", value); } }
+        public int CurrentSingleStationTab { get { return I("CurrentSingleStationTab"); } set { Set("CurrentSingleStationTab", value); } }
+        public string getBandwidthLimits() { return S("BandwidthLimits"); }
+        public int getUserBandwidth() { return I("UserBandwidth"); }
+        public void setUserBandwidth(int value) { Set("UserBandwidth", value); }
+        public bool getLimitBandwidth() { return B("LimitBandwidth"); }
+        public void setLimitBandwidth(bool value) { Set("LimitBandwidth", value); }
+        public string getListServersCount() { return S("ListServersCount"); }
+        public int getMaxNrOfServers() { return I("MaxNrOfServers", 10); }
+        public void setMaxNrOfServers(int value) { Set("MaxNrOfServers", value); }
+        public bool getLimitServers() { return B("LimitServers"); }
+        public void setLimitServers(bool value) { Set("LimitServers", value); }
+        public bool getNoLimitAutoRipRipping() { return B("NoLimitAutoRipRipping"); }
+        public void setNoLimitAutoRipRipping(bool value) { Set("NoLimitAutoRipRipping", value); }
+        public int getSortType() { return I("SortType"); }
+        public void setSortType(int value) { Set("SortType", value); }
+        public bool getShowOnlyLocalHistoryTracks() { return B("ShowOnlyLocalHistoryTracks"); }
+        public string getAutoRipLocalAppDataFolder() { return DataDir("AutoRip"); }
+        public bool getDebugShowRipCutSDK() { return false; }
+        public bool getDontBotherQualityWarning() { return B("DontBotherQualityWarning"); }
+        public bool getDebugDoNotStartPlayStationOnForwardBtn() { return false; }
+        public int getSoftStopTimeOut() { return I("SoftStopTimeOut", 10); }
+
+        // IPodcastConfig
+        public string PodcastFolder { get { return DataDir("Podcasts"); } }
+
+        // IRadioStationsRestrictionsCfg
+        public int getCurrentSettingsView() { return I("CurrentSettingsView"); }
+        public void setCurrentSettingsView(int value) { Set("CurrentSettingsView", value); }
+        public int getShowMultiStreamsFilter() { return I("ShowMultiStreamsFilter"); }
+        public void setShowMultiStreamsFilter(int value) { Set("ShowMultiStreamsFilter", value); }
+        public int getMinMP3BrowseBitrate() { return I("MinMP3BrowseBitrate"); }
+        public void setMinMP3BrowseBitrate(int value) { Set("MinMP3BrowseBitrate", value); }
+        public int getMinWMABrowseBitrate() { return I("MinWMABrowseBitrate"); }
+        public void setMinWMABrowseBitrate(int value) { Set("MinWMABrowseBitrate", value); }
+        public int getMinAACBrowseBitrate() { return I("MinAACBrowseBitrate"); }
+        public void setMinAACBrowseBitrate(int value) { Set("MinAACBrowseBitrate", value); }
+        public int getMinMP3MassRippingBitrate() { return I("MinMP3MassRippingBitrate"); }
+        public void setMinMP3MassRippingBitrate(int value) { Set("MinMP3MassRippingBitrate", value); }
+        public int getMinWMAMassRippingBitrate() { return I("MinWMAMassRippingBitrate"); }
+        public void setMinWMAMassRippingBitrate(int value) { Set("MinWMAMassRippingBitrate", value); }
+        public int getMinAACMassRippingBitrate() { return I("MinAACMassRippingBitrate"); }
+        public void setMinAACMassRippingBitrate(int value) { Set("MinAACMassRippingBitrate", value); }
+        public int getBrowsingSongDetectionRate() { return I("BrowsingSongDetectionRate"); }
+        public void setBrowsingSongDetectionRate(int value) { Set("BrowsingSongDetectionRate", value); }
+        public int getMassRippingSongDetectionRate() { return I("MassRippingSongDetectionRate"); }
+        public void setMassRippingSongDetectionRate(int value) { Set("MassRippingSongDetectionRate", value); }
+        public int getRadioSettingsSimpleMode() { return I("RadioSettingsSimpleMode", 1); }
+        public void setRadioSettingsSimpleMode(int value) { Set("RadioSettingsSimpleMode", value); }
+        public bool getEnableMP3Browse() { return !B("MP3BrowseOff"); }
+        public void setEnableMP3Browse(bool value) { Set("MP3BrowseOff", !value); }
+        public bool getEnableWMABrowse() { return !B("WMABrowseOff"); }
+        public void setEnableWMABrowse(bool value) { Set("WMABrowseOff", !value); }
+        public bool getEnableAACBrowse() { return !B("AACBrowseOff"); }
+        public void setEnableAACBrowse(bool value) { Set("AACBrowseOff", !value); }
+        public bool getEnableMP3MassRipping() { return !B("MP3MassRippingOff"); }
+        public void setEnableMP3MassRipping(bool value) { Set("MP3MassRippingOff", !value); }
+        public bool getEnableWMAMassRipping() { return !B("WMAMassRippingOff"); }
+        public void setEnableWMAMassRipping(bool value) { Set("WMAMassRippingOff", !value); }
+        public bool getEnableAACMassRipping() { return !B("AACMassRippingOff"); }
+        public void setEnableAACMassRipping(bool value) { Set("AACMassRippingOff", !value); }
+        public bool getMassRippingRecordabilityStationsCompleteSongs() { return B("MassRippingCompleteSongs"); }
+        public void setMassRippingRecordabilityStationsCompleteSongs(bool value) { Set("MassRippingCompleteSongs", value); }
+        public bool getBrowsingRecordabilityStationsCompleteSongs() { return B("BrowsingCompleteSongs"); }
+        public void setBrowsingRecordabilityStationsCompleteSongs(bool value) { Set("BrowsingCompleteSongs", value); }
+        public bool getShowBlackListedStations() { return B("ShowBlackListedStations"); }
+        public void setShowBlackListedStations(bool value) { Set("ShowBlackListedStations", value); }
+
+        // IRadioLeftSideRestrictionConfig
+        public int getColumnView() { return I("ColumnView"); }
+        public void setColumnView(int value) { Set("ColumnView", value); }
+        public string getRestrictionType() { return S("RestrictionType"); }
+        public void setRestrictionType(string value) { Set("RestrictionType", value); }
+
+        // IRippingThresholdConfig
+        public int BadLimit { get { return I("BadLimit", 3); } }
+        public int BadLimitThresholdRel { get { return I("BadLimitThresholdRel", 50); } }
+        public int GoodLimit { get { return I("GoodLimit", 3); } }
+        public int GoodLimitThresholdRel { get { return I("GoodLimitThresholdRel", 50); } }
+        public int UnitTime { get { return I("UnitTime", 60); } }
+        public int UnitTimeRel { get { return I("UnitTimeRel", 60); } }
+
+        // ICaptureVideoConfig
+        public bool VSyncAnalysis { get { return B("VSyncAnalysis"); } set { Set("VSyncAnalysis", value); } }
+        public bool ShowFilterBar { get { return B("ShowFilterBar"); } set { Set("ShowFilterBar", value); } }
+        public bool IgnoreRamRequirementsToStartRecording { get { return false; } }
+        public string QueuedRecordingStorageFilePath { get { return Path.Combine(DataDir("Capture"), "QueuedRecordings.json"); } }
+        public bool QueuedRecordingTestingEnabled { get { return false; } }
+        public int QueuedRecordingTestingTimePerTrack { get { return I("QueuedRecordingTestingTimePerTrack", 10); } }
+    }
+}

@@ -1,0 +1,50 @@
+// Stands in for the native recording engine (the kernel host): hands out its interfaces and calls the program's kernel back; records no media.
+using System;
+using ManagedInterfaces;
+
+namespace EngineStandIn
+{
+    public class StandInEngine : ITormeraInterfaces
+    {
+        private readonly ITormeraKernel kernel;
+
+        public StandInEngine(ITormeraKernel kernel, TormeraViewType view)
+        {
+            this.kernel = kernel;
+            LicenseManager = new StandInLicenseManager(view);
+            Config = new StandInConfig();
+        }
+
+        /// <summary>
+        /// The program's login; the kernel creates it once the config store is up.
+        /// </summary>
+        public ITormeraLogin Login { get; set; }
+
+        public StandInLicenseManager LicenseManager { get; private set; }
+        public StandInConfig Config { get; private set; }
+        public StandInPostProcessing PostProcessing { get; } = new StandInPostProcessing();
+        public StandInMusicOrganizer MusicOrganizer { get; } = new StandInMusicOrganizer();
+        public StandInCaptureCore CaptureCore { get; } = new StandInCaptureCore();
+        public StandInRipManager RipManager { get; } = new StandInRipManager();
+        public StandInJobManager JobManager { get; } = new StandInJobManager();
+
+        /// <summary>
+        /// No notifier (tray helper) process runs beside the stand-in.
+        /// </summary>
+        public bool IsNotifierRunning { get { return false; } }
+
+        public ITormeraKernel getTormeraKernel() { return kernel; }
+        public ITormeraLogin getTormeraLogin() { return Login; }
+        public ILicenseManager getLicenseManager() { return LicenseManager; }
+        public IFeaturesValidator getFeaturesValidator() { return LicenseManager; }
+        public PostProcessing.IPostProcessing getPostProcessing() { return PostProcessing; }
+        public MusicOrganizerManagedBase getMusicOrganizerManaged() { return MusicOrganizer; }
+        public ICaptureCoreManaged getCaptureCoreManaged() { return CaptureCore; }
+
+        /// <summary>
+        /// The engine's report that a recording device went away or came back.
+        /// </summary>
+        public void DeviceLost(string deviceName) { kernel.onDeviceBecameUnavailable(deviceName); }
+        public void DeviceBack() { kernel.onDeviceBecameAvailable(); }
+    }
+}

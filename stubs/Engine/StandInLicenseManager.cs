@@ -1,0 +1,42 @@
+// Stands in for the engine's licence manager and feature validator: always unlicensed (demo).
+using System;
+using System.Collections.Generic;
+using ManagedInterfaces;
+
+namespace EngineStandIn
+{
+    public class StandInLicenseManager : ILicenseManager, IFeaturesValidator
+    {
+        private readonly TormeraViewType view;
+
+        public StandInLicenseManager(TormeraViewType view)
+        {
+            this.view = view;
+        }
+
+        /// <summary>
+        /// Told when the licence or the view changes; the stand-in's never change.
+        /// </summary>
+        public IxroVex.IRSManagedLicenseManagerListener Listener { get; set; }
+
+        public string CurrentLicenseKey { get { return ""; } }
+        public bool IsDemoLicense() { return true; }
+        public bool IsStandard() { return false; }
+        public bool IsGenericPremiumLicense() { return false; }
+        public bool IsLicenseContainingAbo() { return false; }
+        public TormeraViewType getActiveTormeraView() { return view; }
+        public List<Tuple<TormeraProductId, TormeraRegistrationType>> getLicensedProducts() { return new List<Tuple<TormeraProductId, TormeraRegistrationType>>(); }
+        public List<LicenseDetailedInfo> getLicensesDetailedListSorted() { return new List<LicenseDetailedInfo>(); }
+
+        /// <summary>
+        /// The engine's licence dialog: no key can be entered, the dialog closes at once.
+        /// </summary>
+        public void openEditLicenseDlg(LicenseEditDialogParams dialogParams)
+        {
+            dialogParams.actionAfterDialogClosing?.Invoke();
+        }
+
+        public bool isFeatureAllowed(EnumTormeraFeatures feature, bool warnUserIfNotAllowed) { return false; }
+        public bool isFeatureVisible(EnumTormeraFeatures feature) { return true; }
+    }
+}
