@@ -93,7 +93,7 @@ namespace IxroVex.TormeraServerAPI
         /// Returns true only when the request finished with no error; an empty itemIDList sends an
         /// empty "items" value.
         /// </summary>
-        public static bool setFavoriteStatus(TormeraServerBaseAPI.ResourceType resourceType, IEnumerable<int> itemIDList, bool favorState, bool? subscribeState)
+        public static bool setFavoriteStatus(TormeraServerBaseAPI.ResourceType resourceType, IEnumerable<int> itemIDList, bool favorState, bool? subscribeState = null)
         {
             var postCmd = (favorState ? @"/broadcast/common/favor" : @"/broadcast/common/unfavor");
 

@@ -85,12 +85,18 @@ namespace IxroVex.TormeraServerAPI
 
         protected override Uri getRequestUrl()
         {
-            if (useHostResolving)
+            Uri resolved = useHostResolving ? ResolveHostname(mainRequestUrl) : null;
+            if (resolved != null)
             {
-                return ResolveHostname(mainRequestUrl);
+                return resolved;
             }
             else
             {
+                if (useHostResolving)
+                {
+                    useHostResolving = false;
+                    retryCount = 0;
+                }
                 var builder = new UriBuilder(mainRequestUrl);
                 // Inserts the attempt number after the first two characters of the host, for
                 // example "de.x" becomes "de1.x" and then "de2.x".

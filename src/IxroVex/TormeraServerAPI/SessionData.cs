@@ -53,6 +53,8 @@ namespace IxroVex.TormeraServerAPI
                 navigationUrl = string.Empty;
             if(queryParams == null)
                 queryParams = HttpUtility.ParseQueryString(string.Empty);
+            if(!string.IsNullOrEmpty(functionality))
+                queryParams.Set("functionality", functionality);
 
             // A navigation URL starting with "/" is taken as a full route under the session root
             // and replaces basePath.
@@ -63,7 +65,6 @@ namespace IxroVex.TormeraServerAPI
             }
 
             UriBuilder retval = CreateSecureHttpBuilder(server);
-            retval.Host = retval.Host;
 
             // prepare route path and query
             StringBuilder sb = new StringBuilder("3.0");

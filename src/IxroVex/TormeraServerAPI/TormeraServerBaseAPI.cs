@@ -659,6 +659,11 @@ namespace IxroVex.TormeraServerAPI
         /// A null postParams becomes an empty dictionary, because a null Parameters4POST would turn
         /// the request into a GET.
         /// </summary>
+        protected static TormeraServerBaseAPI POST(string functionality, string url, Dictionary<string, object> postParams)
+        {
+            return POST(functionality, url, postParams, false);
+        }
+
         protected static TormeraServerBaseAPI POST(string functionality, string url, Dictionary<string, object> postParams, bool gzip)
         {
             if (postParams == null)

@@ -47,6 +47,29 @@ namespace IxroVex.TormeraSync
         }
     }
 
+    /// <summary>
+    /// One level of a pinned breadcrumb path as it is synced: the server's navigation context of that level.
+    /// </summary>
+    public class BreadcrumbItem : IEquatable<BreadcrumbItem>
+    {
+        public string context { get; set; }
+
+        public bool Equals(BreadcrumbItem other)
+        {
+            return other != null && context == other.context;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as BreadcrumbItem);
+        }
+
+        public override int GetHashCode()
+        {
+            return (context ?? string.Empty).GetHashCode();
+        }
+    }
+
     internal class PinnedCategoryMetadata : PayloadMetadata<PinnedCategory>
     {
         protected override string _GenerateId(PinnedCategory pinnedCategory)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BelsaTra.Utils;
 using ManagedInterfaces;
 
@@ -31,15 +32,44 @@ namespace IxroVex.TormeraSync
 
         public SyncCollection<PlaylistDescription> Playlists { get; private set; }
         public SyncCollection<PlaylistEntry> PlaylistEntries { get; private set; }
+        public SyncCollection<LRUStation> LRUStations { get; private set; }
+        public SyncCollection<LRUPodcast> LRUPodcasts { get; private set; }
+        public SyncCollection<NamingRule> NamingRules { get; private set; }
+        public SyncCollection<PinnedCategory> PinnedRadioCategories { get; private set; }
+        public SyncCollection<PinnedCategory> PinnedPodcastCategories { get; private set; }
+
+        private readonly List<Action<ITormeraLoginAccount, bool>> loginStateChanges = new List<Action<ITormeraLoginAccount, bool>>();
+        private readonly List<Action> loginDones = new List<Action>();
 
         /// <summary>
-        /// Creates the collections for the login's current account. localDataPath must end with a
-        /// directory separator; uuid is sent with every upload as the event resource.
+        /// Creates the 7 per-account collections. localDataPath must end with a directory separator
+        /// (the local cache files are {localDataPath}{username}_{collection}.txt); uuid is sent with
+        /// every upload as the event resource.
         /// </summary>
         public void Initialize(ITormeraLogin tormeraLogin, string localDataPath, string uuid)
         {
             Playlists = new PlaylistsCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
             PlaylistEntries = new PlaylistEntryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            LRUStations = new LRUStationCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            LRUPodcasts = new LRUPodcastCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            NamingRules = new NamingRulesCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            PinnedRadioCategories = new PinnedRadioCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            PinnedPodcastCategories = new PinnedPodcastCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
+            loginStateChanges.Clear();
+            loginDones.Clear();
+            track(Playlists);
+            track(PlaylistEntries);
+            track(LRUStations);
+            track(LRUPodcasts);
+            track(NamingRules);
+            track(PinnedRadioCategories);
+            track(PinnedPodcastCategories);
+        }
+
+        private void track<T>(SyncCollection<T> collection) where T : new()
+        {
+            loginStateChanges.Add(collection.OnLoginStateChange);
+            loginDones.Add(collection.OnLoginDone);
         }
 
         /// <summary>
@@ -47,14 +77,8 @@ namespace IxroVex.TormeraSync
         /// </summary>
         public void onAccountChanged(ITormeraLoginAccount account, bool keepSyncData)
         {
-            if (Playlists == null || PlaylistEntries == null)
-                return;
-
-            Playlists.OnLoginStateChange(account, keepSyncData);
-            PlaylistEntries.OnLoginStateChange(account, keepSyncData);
-
-            Playlists.OnLoginDone();
-            PlaylistEntries.OnLoginDone();
+            loginStateChanges.ForEach(change => change(account, keepSyncData));
+            loginDones.ForEach(done => done());
         }
 
         private void onAuthenticationFailed()
