@@ -158,11 +158,7 @@ namespace Capture
       return num1 != 0;
     }
 
-    /// <summary>
-    /// The hash uses SiteName rather than SiteSourceKey, so it is not built from the same fields
-    /// that Equals compares.
-    /// </summary>
-    public override int GetHashCode() => string.Format("{0}:{1}:{2}", (object) this.SiteName, (object) this.SiteUrl, (object) this.Method).GetHashCode();
+    public override int GetHashCode() => string.Format("{0}:{1}:{2}", (object) this.SiteSourceKey, (object) this.SiteUrl, (object) this.Method).GetHashCode();
 
     public string Instructions { get; set; }
 

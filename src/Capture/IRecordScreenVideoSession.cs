@@ -258,7 +258,7 @@ namespace Capture
             _recordingMaxDurationSecByUser = 0;
         }
 
-        public IRecordScreenVideoSession(ICaptureDataModel dataModel, bool autoDetectVideo) : base(dataModel, autoDetectVideo ? CaptureSessionMethod.RecordScreenAutoDetect : CaptureSessionMethod.RecordScreenManual, CaptureFeature.Video)
+        public IRecordScreenVideoSession(ICaptureDataModel dataModel, bool autoDetectVideo) : base(dataModel, autoDetectVideo ? CaptureSessionMethod.RecordScreenAuto : CaptureSessionMethod.RecordScreenManual, CaptureFeature.VideoRecording)
         {
             this.Sticker = null;
             this.IsManualRecordingSession = !autoDetectVideo;

@@ -455,12 +455,14 @@ namespace Dashboard
 
         /// <summary>
         /// The first call only arms a 2-second timer for a local rebuild, so a server response that
-        /// comes in earlier can take its place. The handler is not removed, and later calls rebuild
-        /// at once.
+        /// comes in earlier can take its place (then the first call does nothing). The handler is not
+        /// removed, and later calls rebuild at once.
         /// </summary>
         public void firstRefresh() {
             if (isFirstRefresh) {
                 isFirstRefresh = false;
+                if (firstRefreshTimer == null)
+                    return;
                 firstRefreshTimer.Tick += onFirstRefresh;
                 firstRefreshTimer.Interval = new TimeSpan(0, 0, 0, 2, 0);
                 firstRefreshTimer.Start();
@@ -1243,7 +1245,7 @@ namespace Dashboard
 
         public void setSelectedItems(IList selectedItems) {
             dataModel.SelectedItems.Clear();
-            dataModel.SelectedItems.Add(new List<PodcastGUIItemBase>(selectedItems.OfType<PodcastGUIItemBase>()));
+            dataModel.SelectedItems.AddRange(selectedItems.OfType<PodcastGUIItemBase>());
             updateSelectionButtonsState();
         }
 

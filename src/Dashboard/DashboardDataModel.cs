@@ -32,6 +32,7 @@ namespace Dashboard
 
 		public DashboardDataModel()
 		{
+			ProposalsWebCtrlDataModel = DialogAPI.Instance.dashboardProposalsWebCtrlDataModel;
 			// Listens to its own notifications so that any change to SearchText re-evaluates
 			// whether the proposals web control is shown.
 			PropertyChanged += DashboardDataModel_PropertyChanged;
@@ -130,7 +131,6 @@ namespace Dashboard
 		#region Show/Hide Web browser
 		/// <summary>
 		/// The proposals are visible only while the search text is null, empty or whitespace.
-		/// ProposalsWebCtrlDataModel must be set before SearchText first changes.
 		/// </summary>
 		private void updateDashboardProposalsWebCtrlVisibility()
 		{

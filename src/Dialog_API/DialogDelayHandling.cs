@@ -23,6 +23,7 @@ public class DialogDelayHandling {
 		staticInstance = this;
 
 		UserActivityDetector.Instance.OnUserActivity += UserActionDetected;
+		isInited = true;
 	}
 
 	~DialogDelayHandling ( ) {

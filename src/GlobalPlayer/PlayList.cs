@@ -46,7 +46,7 @@ namespace GlobalPlayer
                         // leaves the next/prev buttons alone.
                         if (IsTormeraServerList && !(selectedItem is MultiSelectionItemDisplayData) && selectedItem.IsBroadcastItem)
                         {
-                            ItemDisplayAndPlayerBusinessLogic.Instance.SelectionChange_for_ServerList(selectedItem as LivingItemDisplayData, false, this);
+                            ItemDisplayAndPlayerBusinessLogic.Instance.SelectionChange_for_ServerList(selectedItem as LivingItemDisplayData, false, this, null);
                         }
                         else
                         {

@@ -9,7 +9,6 @@ namespace Capture
         PickVideo,
         RecordScreenAuto,
         RecordScreenManual,
-        RecordScreenAutoDetect,
         InternetRecordingAudio,
         SoundRecordingContinuosly,
         SoundRecordingWithTagging
@@ -20,7 +19,6 @@ namespace Capture
     {
         Primary = 1,
         VideoRecording = 2,
-        Video = 4,
         SoundRecording = 8,
         Tagging = 16
     }

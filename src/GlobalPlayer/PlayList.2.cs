@@ -1,0 +1,15 @@
+using SolneTor;
+
+namespace GlobalPlayer
+{
+    public partial class PlayList
+    {
+        /// <summary>
+        /// A display item is played as it is; a list item is played through its display item.
+        /// </summary>
+        protected virtual object convertToItemDisplayData(object item)
+        {
+            return item as ItemDisplayData ?? (item as PlayableItem)?.getDisplayItem();
+        }
+    }
+}
