@@ -35,43 +35,5 @@ namespace IxroVex.TormeraServerAPI
         Disable
     }
 
-    public static class JsonSerializerUtil
-    {
-        /// <summary>
-        /// Escapes a string for use inside a JSON string literal (quotes, backslashes, control characters).
-        /// </summary>
-        public static string EscapeString(string value)
-        {
-            var sb = new StringBuilder();
-            foreach (char c in value ?? string.Empty)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c); else sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
-        }
-    }
 }
 
-namespace IxroVex
-{
-    public static class ValidateJsonHelper
-    {
-        /// <summary>
-        /// A label can be navigated to only when the server gave it a target type.
-        /// </summary>
-        public static bool IsNavigationTargetTypeValid(string navigationTargetType)
-        {
-            return !string.IsNullOrEmpty(navigationTargetType);
-        }
-    }
-}

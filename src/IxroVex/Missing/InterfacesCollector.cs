@@ -1,9 +1,0 @@
-namespace IxroVex
-{
-    /// <summary>
-    /// Passed to every component while the kernel collects the interfaces the components offer.
-    /// </summary>
-    public class InterfacesCollector
-    {
-    }
-}
