@@ -172,7 +172,7 @@ namespace IxroVex
         protected override void onPlayingStateChanged()
         {
             base.onPlayingStateChanged();
-            if (!this.isPlaying)
+            if (!this.IsPlaying)
             {
                 UserDataEvents.TVPrograms_PlayStopped(this);
             }

@@ -297,8 +297,14 @@ namespace IxroVex
             UserDataEvents.TVPrograms_PlayStarted(livingItem, false);
         }
 
+		/// <summary>
+		/// The URL last handed to the browser player.
+		/// </summary>
+		public string PlayingUrl { get; private set; }
+
 		private void playUrl(string url)
 		{
+			PlayingUrl = url;
 			SkinHelper.DisableMainWindowBackgroundBrush();
 			browserPlayer.play(url);
 		}

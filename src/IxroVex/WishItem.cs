@@ -110,6 +110,11 @@ namespace IxroVex
             Command_ToggleExpander = new RelayCommand<WishItem>(onExpanderToggleButtonClick);
         }
 
+        protected WishItem(WishItemType itemType)
+            : this(itemType, null, DUMMY_LIST_ITEM_ID)
+        {
+        }
+
         /// <summary>
         /// Only track rows expose themselves as a playable or displayable item; artist and album
         /// rows return null.
@@ -633,7 +638,7 @@ namespace IxroVex
 
         public override string ToString()
         {
-            return string.Format("{0} wishUid={1,-4} #{2,-2}. {3} - {4} - {5}", this.GetType().Name, WishUID, trackNumber, title, artist, album);
+            return string.Format("{0} wishUid={1,-4} #{2,-2}. {3} - {4} - {5}", this.GetType().Name, WishUID, TrackNumber, Title, Artist, Album);
         }
 
         bool hasBestLocalTrackInfo = false;
@@ -652,6 +657,13 @@ namespace IxroVex
         }
 
         public string BestLocalTrackPath { get; private set; }
+
+        bool isReviewed = false;
+        public bool IsReviewed
+        {
+            get { return isReviewed; }
+            set { SetAndNotify(ref isReviewed, value, nameof(IsReviewed)); }
+        }
 
         public bool IsBestVersionCutable
         {

@@ -9,6 +9,7 @@ namespace IxroVex
         /// </summary>
         Artist,
         ArtistAlbum,
+        ArtistUndefined_Album,
         Compilation,
         WishedTrack,
         ResultTrack,

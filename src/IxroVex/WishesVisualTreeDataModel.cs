@@ -623,6 +623,33 @@ List<ListAPIEventBase> wishesEventsList = new List<ListAPIEventBase>();
             }
         }
 
+        /// <summary>
+        /// Applies one wish list event on the UI thread: replace updates rows, insert adds them after
+        /// the predecessor, delete removes them by list item id, refresh reloads the whole view.
+        /// </summary>
+        private void handleWishEvent(ListAPIEventBase wishEvent)
+        {
+            if (wishEvent is ReplaceItems)
+            {
+                this.onWishesReplacedEvent((wishEvent as ReplaceItems).data);
+            }
+            else if (wishEvent is InsertItems)
+            {
+                InsertItems insertEvent = wishEvent as InsertItems;
+                if (insertEvent.data != null)
+                    this.onWishesInsertedEvent(this.addWishItemsFromServer(insertEvent.data, insertEvent.predecessorItemID));
+            }
+            else if (wishEvent is DeleteItems)
+            {
+                if (wishEvent.itemIds != null)
+                    this.onWishesRemoved(this.removeWishItemsByListItemId(wishEvent.itemIds));
+            }
+            else if (wishEvent is RefreshList)
+            {
+                this.refreshWishesView(enableErrorMessageBox: false, differentMediaType: null);
+            }
+        }
+
         private void onWishesInsertedEvent(IEnumerable<WishItem> addedItemsList)
         {
             if (addedItemsList != null) {

@@ -9,15 +9,8 @@ namespace IxroVex
 {
     #region ENUMS
 
-    /// <summary>
-    /// Declaration order matters only for the default values; the configuration uses its own enum,
-    /// and loadFromOrSaveToRegistry maps between the two by name.
-    /// </summary>
-    public enum ArtistWishesSelectionType { TopHitsOnly, WellKnownTracks, CompleteOfficialDiscography, LoadEverything };
-
-    public enum WishlistCombineSourcesMethodType { PreferMusicWebsites, PreferRadioAndAllowOverwrite, Balanced };
-
-    public enum WishlistAutostopType { FilesCount, DataAmount, Duration, EndTime };
+    // ArtistWishesSelectionType, WishlistCombineSourcesMethodType and WishlistAutostopType are
+    // declared once, in ArtistWishesPopupWindow.xaml.cs and WishlistSettingsData.cs.
 
     #endregion ENUMS
 

@@ -154,7 +154,7 @@ namespace SearchMusic {
         /// <param name="specialItemType"></param>
         /// <param name="specialItemUid"></param>
         /// <param name="textParam"></param>
-        public CompilationGuiItemData(CompilationProposal.eItemType specialItemType, string specialItemUid, string textParam) {
+        public CompilationGuiItemData(CompilationProposal.eItemType specialItemType, string specialItemUid, string textParam = null) {
             // The base class uses this constructor's path without a cover, so CompilationImage
             // falls back to localCompilationImage.
             this.specialCompilationItemType = specialItemType;

@@ -641,7 +641,7 @@
                continue;
                }
 
-            Album mbAlbum = ArtistBrowserAPI.getAlbumOfTrack(resultData.Artist, resultData.Title);
+            Album mbAlbum = ArtistBrowserAPI.getAlbumOfTrack(resultData.Artist, resultData.Title, null);
             if (mbAlbum == null)
                {
                continue;
@@ -1325,8 +1325,7 @@
 
 			if (compilationsResult != null && compilationsResult.data != null)
 				{
-				searchResult.AddRange(compilationsResult.data.Select(item => new CompilationGuiItemData(item: item,
-				                                                                                        useServerImageOnly: DataModel.IsMainItem_TopCharts)));
+				searchResult.AddRange(compilationsResult.data.Select(item => new CompilationGuiItemData(item, DataModel.IsMainItem_TopCharts)));
 				}
 
 			// Compilations are matched against both wished artists and wished albums.

@@ -1,5 +1,4 @@
 using IxroVex.TormeraServerAPI;
-using RSControls.Controls;
 using BelsaTra.Utils;
 using jData.media;
 using RS.UI;

@@ -61,5 +61,6 @@ namespace SearchMusic
     public enum EnumPluginState
     {
         ACTIVE,
+        INACTIVE,
     }
 }

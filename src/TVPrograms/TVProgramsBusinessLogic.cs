@@ -66,8 +66,7 @@ namespace TVPrograms
         public void startNewWorkerAsync(DoWorkEventHandler eventHandler)
         {
             // A busy worker is only asked to cancel and is then replaced. It keeps its
-            // RunWorkerCompleted subscription, so its result can still reach updateData after the
-            // new worker's request has started.
+            // RunWorkerCompleted subscription; onNavigateDone drops its result.
             if (_worker.IsBusy) { _worker.CancelAsync(); }
             _worker = new BackgroundWorker();
             _worker.WorkerSupportsCancellation = true;
@@ -82,7 +81,9 @@ namespace TVPrograms
         private void onNavigateDone(object sender, RunWorkerCompletedEventArgs e)
         {
             // RunWorkerCompleted is not guaranteed to run on the UI thread. The update is posted
-            // through UIDispatcher because it touches bound data-model properties.
+            // through UIDispatcher because it touches bound data-model properties. A replaced
+            // worker's result is dropped so it cannot overwrite a newer view.
+            if ((sender as BackgroundWorker).CancellationPending) return;
             UIDispatcher.BeginInvoke(new Action(() => updateData(e.Result)));
         }
 
@@ -172,15 +173,15 @@ namespace TVPrograms
             // The resource type is taken from the first item only, so all items are expected to
             // share one resource. An empty sequence falls back to TV.
             var resourceType = items.FirstOrDefault()?.ResourceName == "dashboard"
-                ? BroadcastAPI.ResourceType.dashboard : BroadcastAPI.ResourceType.TV;
+                ? BroadcastAPI.ResourceType.Dashboard : BroadcastAPI.ResourceType.TV;
             // The view is refreshed only when the server call reports success.
-            if (BroadcastAPI.setFavoriteStatus(resourceType, items.Select(i => i.ItemId), setFav))
+            if (BroadcastAPI.setFavoriteStatus(resourceType, items.Select(i => i.ItemId), setFav, null))
                 this.refreshCurrentView();
         }
 
         public void setFavorStateForCurrentProgram(bool setFav)
         {
-            if (BroadcastAPI.setFavoriteStatus(BroadcastAPI.ResourceType.TV, new int[] { dataModel.ProgramDetailsView_ItemId }, setFav))
+            if (BroadcastAPI.setFavoriteStatus(BroadcastAPI.ResourceType.TV, new int[] { dataModel.ProgramDetailsView_ItemId }, setFav, null))
                 this.refreshCurrentView();
         }
 

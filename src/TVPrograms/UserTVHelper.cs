@@ -21,6 +21,8 @@ namespace TVPrograms
         {
             var result = TVProgramsPlayer.Instance;
             result.getPlayerDataModel().PropertyChanged += PlayerDataModel_PropertyChanged;
+            if (GetPlayerUrl == null)
+                GetPlayerUrl = () => result.PlayingUrl;
             return result;
         }
         #endregion

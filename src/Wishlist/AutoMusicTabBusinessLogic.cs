@@ -81,7 +81,7 @@ namespace Wishlist
 					var autoTabWishlist = new WishlistItem(task.Result, clientUID);
 					DataModel.WishesTree.setParentWishlist(autoTabWishlist);
 
-					DataModel.WishesTree.refreshWishesView(false);
+					DataModel.WishesTree.refreshWishesView(false, null);
 
 					// Passing false means nothing is regenerated while the wishlist is busy
 					// fulfilling.

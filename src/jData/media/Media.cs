@@ -8,6 +8,7 @@ namespace jData.media
         public string artist { get; set; }
         public string coverUrl { get; set; }
         public bool moreAvailable { get; set; }
+        public double weight { get; set; }
     }
 
     public class Album : jData.CommonDataListItem
@@ -49,6 +50,9 @@ namespace jData.media
     {
         public string genreUID { get; set; }
         public string genre { get; set; }
+        public string majorGenre { get; set; }
+        public string coverUrl { get; set; }
+        public bool isSuperGenre { get; set; }
     }
 
     public class ArtistResultSet
@@ -131,6 +135,10 @@ namespace jData.media
     public class TrackSearchResult : jData.CommonDataListItem
     {
         public string source { get; set; }
+        public string title { get; set; }
+        public string artist { get; set; }
+        public string album { get; set; }
+        public string coverUrl { get; set; }
     }
 
     /// <summary>
@@ -138,6 +146,10 @@ namespace jData.media
     /// </summary>
     public class LocalTrack : jData.CommonDataListItem
     {
+        public string title { get; set; }
+        public string artist { get; set; }
+        public string album { get; set; }
+        public string coverUrl { get; set; }
     }
 
     /// <summary>
