@@ -35,7 +35,8 @@ namespace IxroVex
         {
             Miniplayer,
             Tab,
-            ItemDisplayOnly
+            ItemDisplayOnly,
+            MainPage
         }
 
         #region Miniplayer/tabs/item display window area

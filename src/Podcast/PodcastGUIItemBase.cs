@@ -3,8 +3,9 @@ using System.Linq;
 using IxroVex;
 using SolneTor;
 using jData.broadcast.podcast;
+using Podcast;
 
-namespace Podcast
+namespace IxroVex
 {
     /// <summary>
     /// List row of a podcast or an episode. The download state is shared by all rows of the same
@@ -68,6 +69,10 @@ namespace Podcast
             this.playItem.setAttachedTabPlayingItem(this);
         }
     }
+}
+
+namespace Podcast
+{
 
     /// <summary>
     /// A podcast (with its latest episode) or a single episode in the podcast lists.
@@ -117,6 +122,10 @@ namespace Podcast
             return livingItemDisplayData;
         }
     }
+}
+
+namespace IxroVex
+{
 
     /// <summary>
     /// Download states of podcast rows by broadcast UID and location, so a state survives the

@@ -18,9 +18,114 @@ namespace EngineStandIn
         public override MoFileInfo getBestDuplicate(string artist, string title, bool isVideo) { return null; }
     }
 
-    public class StandInCaptureCore : ICaptureCoreManaged, IOpenedSourcesMonitor
+    public class StandInCaptureCore : ICaptureCoreManaged, IOpenedSourcesMonitor, Capture.IDomainRecognizer, Capture.IBrowserUrlMonitor, Capture.IVideoUrlListRecorder
     {
+        /// <summary>
+        /// The engine is unlicensed here, so a screen recording gets the demo length (seconds).
+        /// </summary>
+        public const int DemoMaxRecordingSeconds = 120;
+
+        private readonly Dictionary<Capture.CaptureFeature, bool> muted = new Dictionary<Capture.CaptureFeature, bool>();
+        private readonly Dictionary<Capture.CaptureFeature, int> volumes = new Dictionary<Capture.CaptureFeature, int>();
+        private Capture.ICaptureCoreListener listener;
+        private Capture.IVideoUrlListRecorderListener urlListListener;
+
+        public Capture.CaptureSessionMethod RunningSession { get; private set; } = Capture.CaptureSessionMethod.None;
+        public List<Capture.VideoUrlRecorderItem> UrlList { get; private set; } = new List<Capture.VideoUrlRecorderItem>();
+        public int VideoDetectionMinTop { get; private set; }
+        public int VideoDetectionMinLeft { get; private set; }
+
         public IOpenedSourcesMonitor GetConvertedOpenedSourcesMonitor() { return this; }
+
+        public void SetCaptureListener(Capture.ICaptureCoreListener listener) { this.listener = listener; }
+
+        public bool StartCaptureSession(Capture.CaptureSessionMethod method, Capture.CaptureSessionInfo sessionInfo)
+        {
+            RunningSession = method;
+            listener?.OnSessionStarted(method);
+            return true;
+        }
+
+        public void StopCaptureSession(Capture.CaptureSessionMethod method)
+        {
+            if (RunningSession == method)
+            {
+                RunningSession = Capture.CaptureSessionMethod.None;
+                listener?.OnSessionFinished();
+            }
+        }
+
+        public Capture.IDomainRecognizer DomainRecognizer { get { return this; } }
+        public Capture.IBrowserUrlMonitor BrowserUrlMonitor { get { return this; } }
+        public Capture.IVideoUrlListRecorder VideoUrlListRecorder { get { return this; } }
+
+        public string GetSiteHintSourceKey(string url)
+        {
+            System.Uri uri;
+            return System.Uri.TryCreate(url, System.UriKind.Absolute, out uri) ? uri.Host : null;
+        }
+
+        public bool IsQueueRecordable(string url) { return GetSiteHintSourceKey(url) != null; }
+
+        public bool IsCaptureFeatureMuted(Capture.CaptureFeature feature)
+        {
+            bool value;
+            return muted.TryGetValue(feature, out value) && value;
+        }
+
+        public void SetCaptureFeatureMuted(Capture.CaptureFeature feature, bool muted) { this.muted[feature] = muted; }
+
+        public int GetCaptureFeatureVolumeLevel(Capture.CaptureFeature feature)
+        {
+            int value;
+            return volumes.TryGetValue(feature, out value) ? value : 100;
+        }
+
+        public void SetCaptureFeatureVolumeLevel(Capture.CaptureFeature feature, int volumeLevel) { volumes[feature] = volumeLevel; }
+
+        public void DoCapturedItemAction(Capture.CapturedItem item, Capture.CapturedItemAction action)
+        {
+            if (action == Capture.CapturedItemAction.capturedItemActionCancel)
+            {
+                listener?.OnStreamRemoved(item);
+            }
+        }
+
+        public bool IsRunningOnBattery() { return false; }
+
+        // Nothing is recorded, so no time passes in a recording and no playback is found.
+        public int GetCaptureRecordedDuration() { return 0; }
+        public int GetMaxRecordingDurationByLicense() { return DemoMaxRecordingSeconds; }
+        public void SetVideoDetectionMinTop(int value) { VideoDetectionMinTop = value; }
+        public void SetVideoDetectionMinLeft(int value) { VideoDetectionMinLeft = value; }
+        public bool DetectVideo() { return RunningSession != Capture.CaptureSessionMethod.None; }
+        public bool HasDetectedPlayback() { return false; }
+        public bool HasRecordingStalled() { return false; }
+        public bool IsRecording() { return RunningSession != Capture.CaptureSessionMethod.None; }
+
+        public void SetListener(Capture.IVideoUrlListRecorderListener listener) { urlListListener = listener; }
+        public void SetUrlList(List<Capture.VideoUrlRecorderItem> urlList) { UrlList = urlList; }
+
+        /// <summary>
+        /// Schedules each URL in turn, as the engine does, and records none of them.
+        /// </summary>
+        public void Start(string browserId)
+        {
+            urlListListener.OnSchedulingStarted();
+            foreach (Capture.VideoUrlRecorderItem item in UrlList)
+            {
+                if (urlListListener.ShouldStopScheduling())
+                {
+                    break;
+                }
+                urlListListener.OnItemSchedulingStarted(item);
+                urlListListener.OnItemSchedulingEnded(item);
+            }
+            urlListListener.OnSchedulingEnded();
+        }
+
+        public void Stop() { }
+        public void Skip() { }
     }
 
     public class StandInPostProcessing : IPostProcessing

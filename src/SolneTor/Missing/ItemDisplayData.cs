@@ -29,7 +29,114 @@ namespace SolneTor
         public enum ePodcastType
         {
             PodcastTimeMachineFully,
-            PodcastTimeMachineRestricted
+            PodcastTimeMachineRestricted,
+            RecordedEpisode,
+            FreshEpisode,
+            Podcast
+        }
+
+        ePodcastType _podcastType;
+        public ePodcastType PodcastType
+        {
+            get { return _podcastType; }
+            set { SetAndNotify(ref _podcastType, value, "PodcastType"); }
+        }
+
+        string _podcastFirstEpisode;
+        public string PodcastFirstEpisode
+        {
+            get { return _podcastFirstEpisode; }
+            set { SetAndNotify(ref _podcastFirstEpisode, value, "PodcastFirstEpisode"); }
+        }
+
+        string _podcastEpisodePublishDate;
+        public string PodcastEpisodePublishDate
+        {
+            get { return _podcastEpisodePublishDate; }
+            set { SetAndNotify(ref _podcastEpisodePublishDate, value, "PodcastEpisodePublishDate"); }
+        }
+
+        string _lyrics;
+        public string Lyrics
+        {
+            get { return _lyrics; }
+            set { SetAndNotify(ref _lyrics, value, "Lyrics"); }
+        }
+
+        string _playTime;
+        public string PlayTime
+        {
+            get { return _playTime; }
+            set { SetAndNotify(ref _playTime, value, "PlayTime"); }
+        }
+
+        string _genreList;
+        public string GenreList
+        {
+            get { return _genreList; }
+            set { SetAndNotify(ref _genreList, value, "GenreList"); }
+        }
+
+        CachedImageBase _bitmapLogo;
+        public CachedImageBase BitmapLogo
+        {
+            get { return _bitmapLogo; }
+            set { SetAndNotify(ref _bitmapLogo, value, "BitmapLogo"); }
+        }
+
+        CachedImageBase _stationCountryFlag;
+        public CachedImageBase StationCountryFlag
+        {
+            get { return _stationCountryFlag; }
+            set { SetAndNotify(ref _stationCountryFlag, value, "StationCountryFlag"); }
+        }
+
+        /// <summary>
+        /// Whether the old-style row shows the station's country flag.
+        /// </summary>
+        public bool OLDSTYLE_StationCountryFlag { get; set; } = true;
+
+        bool _isRadioStationOrPodcast;
+        public bool IsRadioStationOrPodcast
+        {
+            get { return _isRadioStationOrPodcast; }
+            set { SetAndNotify(ref _isRadioStationOrPodcast, value, "IsRadioStationOrPodcast"); }
+        }
+
+        bool _showGenresIfArtistTileIsMissing;
+        public bool ShowGenresIfArtistTileIsMissing
+        {
+            get { return _showGenresIfArtistTileIsMissing; }
+            set { SetAndNotify(ref _showGenresIfArtistTileIsMissing, value, "ShowGenresIfArtistTileIsMissing", "ShowPlayTime"); }
+        }
+
+        bool _showViewportControls;
+        public bool ShowViewportControls
+        {
+            get { return _showViewportControls; }
+            set { SetAndNotify(ref _showViewportControls, value, "ShowViewportControls"); }
+        }
+
+        bool _isFavored;
+        public bool IsFavored
+        {
+            get { return _isFavored; }
+            set { SetAndNotify(ref _isFavored, value, "IsFavored"); }
+        }
+
+        int _iconIndexStationType;
+        public int IconIndexStationType
+        {
+            get { return _iconIndexStationType; }
+            set { SetAndNotify(ref _iconIndexStationType, value, "IconIndexStationType"); }
+        }
+
+        /// <summary>
+        /// Callback of the image cache: the downloaded picture becomes the primary picture.
+        /// </summary>
+        public void onPrimaryPictureDownloaded(System.Windows.Media.Imaging.BitmapImage picture)
+        {
+            PrimaryPicture = picture;
         }
 
         ImageSource primaryPicture;

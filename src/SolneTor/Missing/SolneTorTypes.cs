@@ -38,6 +38,21 @@ namespace SolneTor
         }
 
         public ProcessingStateType ProcessingState { get; set; }
+
+        /// <summary>
+        /// Set by the engine while it works on the item.
+        /// </summary>
+        public bool IsProcessing { get; set; }
+
+        /// <summary>
+        /// Raised for the engine when the user asks for an action on the item.
+        /// </summary>
+        public event System.Action<Action> ActionRequested;
+
+        public void RequestAction(Action action)
+        {
+            ActionRequested?.Invoke(action);
+        }
     }
 
     /// <summary>
