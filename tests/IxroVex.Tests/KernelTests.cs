@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using IxroVex.Start;
+using ManagedConfig;
+using ManagedInterfaces;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    /// <summary>
+    /// Points the program's app-data folder (settings, statistics, engine data) at a temp folder.
+    /// </summary>
+    internal static class StartTestData
+    {
+        internal static void Use()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ixrovex-start-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            Environment.SetEnvironmentVariable("APPDATA", dir);
+        }
+    }
+
+    [Collection("Start")]
+    public class KernelTests
+    {
+        static KernelTests()
+        {
+            StartTestData.Use();
+        }
+
+        [Fact]
+        public void StartingTabIsTheStoredOneOnlyWhenTheEditionHasIt()
+        {
+            StartKernel kernel = new StartKernel();
+            CommonConfig.Instance.RegisterConfigValues();
+            new StartView(TormeraViewType.TormeraViewType_TormeraOne);
+            TormeraView.Instance.initializeTabSelectionModel(kernel.Engine.getLicenseManager());
+
+            CommonConfig.Instance.AppGuiTabView = (int)TormeraTabViews.Music_Auto;
+            Assert.Equal(TormeraTabViews.Music_Auto, TormeraKernelBase.getStartingTab());
+
+            CommonConfig.Instance.AppGuiTabView = (int)TormeraTabViews.Video_Search;
+            Assert.Equal(MainWndStatus.Instance.DefaultStartingTab, TormeraKernelBase.getStartingTab());
+        }
+
+        private static bool allowExit = true;
+        private static int asked = 0;
+
+        [Fact]
+        public void ExitIsVetoedByTheFirstRefusingActionAndThenAllowedWithNothingRunning()
+        {
+            StartKernel kernel = new StartKernel();
+            TormeraKernelBase.addActionThatCanPreventTormeraExit(() => { asked++; return allowExit; });
+            TormeraKernelBase.addActionThatCanPreventTormeraExit(() => { asked += 100; return true; });
+            try
+            {
+                allowExit = false;
+                Assert.False(kernel.canExitTormera());
+                Assert.Equal(1, asked);
+
+                allowExit = true;
+                Assert.True(kernel.canExitTormera());
+                Assert.Equal(102, asked);
+            }
+            finally
+            {
+                allowExit = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Threading;
+using IxroVex.Start;
+using ManagedConfig;
+using ManagedInterfaces;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    [Collection("Start")]
+    public class StartTests
+    {
+        static StartTests()
+        {
+            StartTestData.Use();
+        }
+
+        private class ProbeComponent : ITormeraComponent
+        {
+            public ITormeraSettings Settings;
+            public ITormeraInterfaces Interfaces;
+            public List<ETormeraNotifications> Notifications = new List<ETormeraNotifications>();
+
+            public override void initializeComponent(ITormeraSettings tormeraSettings) { Settings = tormeraSettings; }
+            public override bool initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE) { Interfaces = tormeraInterfaces; return true; }
+            public override void onNotificationFromKernel(ETormeraNotifications notification) { Notifications.Add(notification); }
+        }
+
+        private class ProbeKernel : StartKernel
+        {
+            public readonly ProbeComponent Probe = new ProbeComponent();
+            public readonly ManualResetEventSlim FirstLoginDone = new ManualResetEventSlim(false);
+
+            public override void initializeComponentsAndInterfaces(IDialogLauncher dialogAPILauncher)
+            {
+                ixroVexList.AddComponent(Probe);
+                base.initializeComponentsAndInterfaces(dialogAPILauncher);
+            }
+
+            // Runs right after the first login in dofirstLogin.
+            protected override void initializeDialogAPI(IDialogLauncher launcher)
+            {
+                FirstLoginDone.Set();
+                base.initializeDialogAPI(launcher);
+            }
+        }
+
+        private class SyncUi : ITormeraSyncUiService
+        {
+            public void playlistSynchronizerRefresh() { }
+            public void playlistSynchronizerAccountChanged() { }
+        }
+
+        [Fact]
+        public void StartUpInitialisesComponentsLogsInAndChoosesTheStoredTab()
+        {
+            CommonConfig.Instance.RegisterConfigValues();
+            CommonConfig.Instance.TormeraDiscoveryServers = "127.0.0.1";
+            CommonConfig.Instance.AppGuiTabView = (int)TormeraTabViews.Music_Auto;
+            ProbeKernel kernel = new ProbeKernel();
+
+            Assert.True(kernel.StartUp(null, new SyncUi()));
+
+            Assert.Same(kernel.Settings, kernel.Probe.Settings);
+            Assert.Same(kernel.Engine, kernel.Probe.Interfaces);
+            Assert.Equal(new[] { ETormeraNotifications.STARTUP }, kernel.Probe.Notifications);
+            Assert.Equal(TormeraTabViews.Music_Auto, kernel.StartingTab);
+            Assert.Same(kernel.Login, kernel.Engine.getTormeraLogin());
+            Assert.NotNull(TormeraSync.TormeraSync.Instance().Playlists);
+            Assert.True(kernel.FirstLoginDone.Wait(60000));
+        }
+    }
+}
