@@ -10,26 +10,10 @@ namespace IxroVex.Tests
     /// <summary>
     /// Points the program's app-data folder (settings, statistics, engine data) at a temp folder.
     /// </summary>
-    internal static class StartTestData
-    {
-        internal static void Use()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "ixrovex-start-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-            Environment.SetEnvironmentVariable("APPDATA", dir);
-        }
-    }
-
     [Collection("Start")]
     public class KernelTests
     {
-        static KernelTests()
-        {
-            StartTestData.Use();
-        }
-
-        [Fact]
+        [WpfFact]
         public void StartingTabIsTheStoredOneOnlyWhenTheEditionHasIt()
         {
             StartKernel kernel = new StartKernel();
@@ -47,7 +31,7 @@ namespace IxroVex.Tests
         private static bool allowExit = true;
         private static int asked = 0;
 
-        [Fact]
+        [WpfFact]
         public void ExitIsVetoedByTheFirstRefusingActionAndThenAllowedWithNothingRunning()
         {
             StartKernel kernel = new StartKernel();

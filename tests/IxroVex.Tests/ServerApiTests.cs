@@ -24,7 +24,6 @@ namespace IxroVex.Tests
 
         public ServerFixture()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ixrovex-tests-" + Guid.NewGuid().ToString("N")));
             Server = StandInServer.Start();
             var response = SessionAPI.InitSessionResponseType.UnknownError;
             var session = SessionAPI.createSession(Server.BaseUrl, new SessionRequestData { user_uuid = "u-1", machine_uuid = "m-1" }, ref response);

@@ -10,11 +10,6 @@ namespace IxroVex.Tests
     [Collection("Start")]
     public class StartTests
     {
-        static StartTests()
-        {
-            StartTestData.Use();
-        }
-
         private class ProbeComponent : ITormeraComponent
         {
             public ITormeraSettings Settings;
@@ -51,7 +46,7 @@ namespace IxroVex.Tests
             public void playlistSynchronizerAccountChanged() { }
         }
 
-        [Fact]
+        [WpfFact]
         public void StartUpInitialisesComponentsLogsInAndChoosesTheStoredTab()
         {
             CommonConfig.Instance.RegisterConfigValues();
