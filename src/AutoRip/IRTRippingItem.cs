@@ -6,5 +6,6 @@ namespace AutoRip
     /// </summary>
     public interface IRTRippingItem
     {
+        string StreamUID { get; }
     }
 }

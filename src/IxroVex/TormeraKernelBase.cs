@@ -498,6 +498,7 @@ namespace IxroVex
         {
             TormeraServerBaseAPI.InitializeServerAPI(GetTormeraInterfaces().getTormeraLogin());
             GetTormeraInterfaces().getTormeraLogin().firstLogin();
+            Favorites.FavoritesBusinessLogic.Instance.Initialize();
             // check DlgAPI.initialize() to find which components need to be initialized before it
             using (new BelsaTra.BaseServices.DebugUtils.ScopedTraceNET("Init DialogAPI"))
             {
@@ -584,6 +585,7 @@ namespace IxroVex
             // Airplay should be started asynchro
             // if started after the kernel has been initialized, the startup won't hang
             AirplayBusinessLogic.Instance.StartAirplay();
+            GlobalPlayer.GlobalPlayerControlsDataModel.Instance.addVolumeControlListener(AirplayBusinessLogic.Instance);
             return (true);
         }
 

@@ -19,17 +19,28 @@ namespace IxroVex.Start
         private readonly List<object> businessLogics = new List<object>();
         private ThreadPingMonitor threadMonitor = null;
         private System.Windows.Forms.NotifyIcon trayIcon = null;
+        private readonly StartKernel kernel;
+        private TormeraTabs? shownTab = null;
 
         public MainWindow(StartKernel kernel) : base(kernel.Engine)
         {
             InitializeComponent();
             tormeraKernel = kernel;
+            this.kernel = kernel;
             kernel.SetMainWindow(this);
             Title = TormeraInfo.Instance.AppName4GUI;
             reinitTabButtons(TormeraView.Instance.getTabSelectionModel());
             initWindowState();
             ZoomHasChangeInOptions(CommonConfig.Instance.ZoomFactor);
             NavigateToItemFromOtherTab = (tab, item) => switchTab(tab, true, false, true);
+            UserConfirmationDialogsManager.set_LegalWarning_SearchMusicRecord_Delegate(confirmLegalWarning);
+            UserConfirmationDialogsManager.set_LegalWarning_MusicWishes_Delegate(confirmLegalWarning);
+            UserConfirmationDialogsManager.set_LegalWarning_SaveMusic_Delegate(confirmLegalWarning);
+        }
+
+        private bool confirmLegalWarning(ICommonConfig commonConfig)
+        {
+            return Dispatcher.Invoke(() => MessageBox.Show(this, "Record and save only what you have the right to copy. Continue?", Title, MessageBoxButton.YesNo, MessageBoxImage.Warning)) == MessageBoxResult.Yes;
         }
 
         /// <summary>
@@ -80,6 +91,11 @@ namespace IxroVex.Start
             Action select = () =>
             {
                 TormeraTabs tab = MainWndStatus.getTabTypeFromValidViewType(newTab);
+                if (tab == TormeraTabs.Radio && shownTab != TormeraTabs.Radio)
+                {
+                    kernel.RadioLogic.NewApiNavigateHome();
+                }
+                shownTab = tab;
                 tabs.SelectedItem = tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab) ?? tabs.SelectedItem;
                 MainWndStatus.Instance.CurrentTabSelection = newTab;
                 lastActiveViewsMap[tab] = newTab;

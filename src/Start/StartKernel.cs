@@ -1,9 +1,15 @@
 using System;
+using System.Linq;
+using System.Windows;
 using BelsaTra.Utils;
+using Dashboard;
 using Dialog_API;
 using EngineStandIn;
+using IxroVex.AutoRipContext;
+using IxroVex.Favorites;
 using IxroVex.TormeraEvents;
 using IxroVex.TormeraSync;
+using IxroVex.Utils;
 using ManagedConfig;
 using ManagedInterfaces;
 
@@ -27,6 +33,12 @@ namespace IxroVex.Start
         public TormeraLogin Login { get; private set; }
         public PlaylistsSynchronizer PlaylistsSynchronizer { get; } = new PlaylistsSynchronizer();
         public TormeraTabViews StartingTab { get; private set; }
+        public RTBusinessLogic RadioLogic { get; private set; }
+        public Capture.CaptureDataModel CaptureModel { get; private set; }
+        public DashboardTormeraComponent DashboardComponent { get; } = new DashboardTormeraComponent();
+        public Podcast.PodcastTormeraComponent PodcastComponent { get; } = new Podcast.PodcastTormeraComponent();
+        public TVPrograms.TVProgramsTormeraComponent TVComponent { get; } = new TVPrograms.TVProgramsTormeraComponent();
+        public GlobalPlayer.PlayList DashboardPlaylist { get; } = new GlobalPlayer.PlayList();
 
         /// <summary>
         /// Everything before the main window: config, edition, login, components, business logic.
@@ -35,14 +47,24 @@ namespace IxroVex.Start
         public bool StartUp(IDialogLauncher dialogLauncher, ITormeraSyncUiService syncUiService)
         {
             CommonConfig.Instance.RegisterConfigValues();
+            TormeraInfo.Instance.AppVersion = getOwnAppVersionString();
             ILicenseManager licenseManager = Engine.getLicenseManager();
             new StartView(licenseManager.getActiveTormeraView());
             TormeraView.Instance.initializeTabSelectionModel(licenseManager);
             checkCurrentSkinAndResetToDefaultIfNecessary(false);
 
+            // Server order: events, login, sync, playlists, usage events; the first login runs in initializeIxroVex.
+            TormeraEventsFacade.InitInstance(false);
             Login = new TormeraLogin(RSConfigWrapper.Instance.getCommonConfig());
             Engine.Login = Login;
-            TormeraEventsFacade.InitInstance(false);
+            Feedback.InitInstance(Engine);
+            TormeraSync.TormeraSync.Instance().Initialize(Login, RSConfigWrapper.Instance.getCommonConfig().getCommonAppDataPath(), TormeraInfo.Instance.GetUUID());
+            PlaylistsSynchronizer.Initialize(syncUiService);
+            int maxRegistrationType = licenseManager.getLicensedProducts().Select(p => (int)p.Item2).DefaultIfEmpty((int)TormeraRegistrationType.Demo).Max();
+            UserDataEvents.StartSession(Engine.Config.DataEventsServer, TormeraInfo.Instance.AppVersion, TormeraInfo.Instance.GetUUID(), maxRegistrationType,
+                                        (int)licenseManager.getActiveTormeraView(), CommonConfig.Instance.CountryCodeFromServer);
+            ImageCache.Instance.LoadAsync().ContinueWith(t => ImageCache.Instance.CleanupAsync());
+            GlobalPlayer.PlayList.LivePlayerInstance = Engine.LivePlayer;
 
             initializeComponentsAndInterfaces(dialogLauncher);
             if (!initAllBusinessLogics(syncUiService))
@@ -60,6 +82,8 @@ namespace IxroVex.Start
         public void SetMainWindow(MainWndBase window)
         {
             tormeraWpfWindow = window;
+            window.AddDataModel(RadioLogic.DataModel);
+            window.AddBusinessLogic(RadioLogic);
         }
 
         public override bool ICE_AllowsTormeraStart()
@@ -104,6 +128,7 @@ namespace IxroVex.Start
             uninitializeComponents();
             ixroVexList.UninitializeComponents();
             UserDataEvents.StopSession();
+            ImageCache.Instance.Save();
             onKernelDestroyed();
         }
 
@@ -119,6 +144,9 @@ namespace IxroVex.Start
         protected override void StopComponentsBeforeClosing()
         {
             StopAllComponents(false);
+            RadioLogic.OnExit();
+            CaptureModel.VideoDataModel.StopOperations();
+            CaptureModel.VideoDataModel.Cleanup();
         }
 
         protected override void StopAllComponents(bool isWeakStopAll)
@@ -136,7 +164,9 @@ namespace IxroVex.Start
         /// </summary>
         public override void initializeComponentsAndInterfaces(IDialogLauncher dialogAPILauncher)
         {
-            // ixroVexList.AddComponent(...) for each area's ITormeraComponent goes here.
+            ixroVexList.AddComponent(DashboardComponent);
+            ixroVexList.AddComponent(PodcastComponent);
+            ixroVexList.AddComponent(TVComponent);
             Settings = new TormeraSettings();
             Settings.languageSetterAction = moduleId => { };
             initializeIxroVex(dialogAPILauncher, Settings, new ManagedInterfaces.InterfacesCollector());
@@ -176,17 +206,48 @@ namespace IxroVex.Start
         }
 
         /// <summary>
-        /// Business logic that is not a component: sync, playlists, usage events, then the
-        /// components' own business logic. Area business logic (e.g. RTBusinessLogic) goes here.
+        /// Business logic that is not a component (capture, radio), then the components' own,
+        /// then the dashboard's links to the other areas.
         /// </summary>
         protected override bool InitBusinessLogicInDlls(ITormeraSyncUiService tormeraSyncUiService)
         {
-            TormeraSync.TormeraSync.Instance().Initialize(Login, RSConfigWrapper.Instance.getCommonConfig().getCommonAppDataPath(), TormeraInfo.Instance.GetUUID());
-            PlaylistsSynchronizer.Initialize(tormeraSyncUiService);
-            ILicenseManager licenseManager = Engine.getLicenseManager();
-            UserDataEvents.StartSession(null, getOwnAppVersionString(), TormeraInfo.Instance.GetUUID(), licenseManager.IsDemoLicense() ? 0 : 1,
-                                        (int)licenseManager.getActiveTormeraView(), CommonConfig.Instance.CountryCodeFromServer);
-            return ixroVexList.initializeBusinessLogic(Engine, isStartedHiddenByICE);
+            CaptureModel = new Capture.CaptureDataModel(Engine.getCaptureCoreManaged(), Engine.Config, Engine.getLicenseManager(), Engine.getFeaturesValidator());
+            CaptureModel.VideoDataModel.StartOperations();
+            TVProgramsPlayer.Instance.setCaptureVideoDataModel(CaptureModel.VideoDataModel);
+
+            RadioLogic = new RTBusinessLogic(Engine);
+            RadioLogic.SetRipManagerWrapper(Engine.RipManager);
+            RadioLogic.ManagedRadioBussinessLogic = Engine.Radio;
+            RadioLogic.JobLimitBusinessLogic.SetJobManagerWrapper(Engine.JobManager);
+            ((RTDataModel)RadioLogic.DataModel).JobLimitDataModel.LoadResources(Engine.Radio);
+            Engine.Radio.Connect(RadioLogic);
+            RadioLogic.showSoftStopFinnishMessageEvent += forceStop => showMessage(forceStop ? "All mass recordings were stopped." : "The mass recordings stop after their current tracks.");
+            RadioLogic.showRecordingJobFailedMessageEvent += showMessage;
+            RadioLogic.SetHandlerForShowingInfoThatTimersAreRunning(() => askYesNo("Scheduled recordings will not run while the program is closed. Exit anyway?"));
+            RadioLogic.LoadRecordingJobs(string.Empty);
+
+            if (!ixroVexList.initializeBusinessLogic(Engine, isStartedHiddenByICE))
+            {
+                return false;
+            }
+            DashboardBusinessLogic dashboard = DashboardComponent.getBusinessLogic();
+            dashboard.setRadioBusinessLogic(RadioLogic);
+            dashboard.setPodcastBusinessLogic(PodcastComponent.getBusinessLogic());
+            dashboard.setTVProgramsBusinessLogic(TVComponent.getBusinessLogic());
+            dashboard.setCaptureInterface(CaptureModel);
+            dashboard.setPlaylist(DashboardPlaylist);
+            dashboard.firstRefresh();
+            return true;
+        }
+
+        private void showMessage(string message)
+        {
+            UIDispatcher.BeginInvoke(() => MessageBox.Show(message, TormeraInfo.Instance.AppName4GUI));
+        }
+
+        private bool askYesNo(string question)
+        {
+            return MessageBox.Show(question, TormeraInfo.Instance.AppName4GUI, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
 
         protected override void reportStartupTime()
@@ -247,6 +308,7 @@ namespace IxroVex.Start
         public void OnLicenseWasChanged(EnumActionAfterLicenseOk action, TormeraViewType newView, string productName, string productKey)
         {
             TormeraView.Instance.updateLicenseDependentFlagsInTormeraView(Engine.getLicenseManager());
+            RadioLogic.OnLicenseChanged();
             tormeraWpfWindow?.updateGuiOnLicenseChanged();
         }
     }

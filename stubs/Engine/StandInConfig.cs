@@ -39,6 +39,10 @@ namespace EngineStandIn
         public void setShowPinCategoriesWarningMessage(bool show) { Set("PinCategoriesWarningOff", !show); }
         public bool getDebugShowUnfilteredWishlistState() { return false; }
         public string getCommonAppDataPath() { return DataDir("Common"); }
+        /// <summary>
+        /// The data-events (usage) server; empty keeps the program's default.
+        /// </summary>
+        public string DataEventsServer { get { return S("DataEventsServer"); } }
 
         // IAutoRipConfig
         public bool StopStationIfLongSong { get { return B("StopStationIfLongSong"); } set { Set("StopStationIfLongSong", value); } }

@@ -13,6 +13,7 @@ namespace EngineStandIn
             this.kernel = kernel;
             LicenseManager = new StandInLicenseManager(view);
             Config = new StandInConfig();
+            Radio = new StandInRadioLogic(RipManager);
         }
 
         /// <summary>
@@ -27,6 +28,9 @@ namespace EngineStandIn
         public StandInCaptureCore CaptureCore { get; } = new StandInCaptureCore();
         public StandInRipManager RipManager { get; } = new StandInRipManager();
         public StandInJobManager JobManager { get; } = new StandInJobManager();
+        public StandInRadioLogic Radio { get; private set; }
+        public StandInLivePlayer LivePlayer { get; } = new StandInLivePlayer();
+        public StandInSearchPlugins SearchPlugins { get; } = new StandInSearchPlugins();
 
         /// <summary>
         /// No notifier (tray helper) process runs beside the stand-in.

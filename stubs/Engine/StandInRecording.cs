@@ -16,11 +16,10 @@ namespace EngineStandIn
         public event Action<string, int> RipperStopped;
 
         public Dictionary<string, StandInRipping> Running { get; } = new Dictionary<string, StandInRipping>();
-        private int created = 0;
 
         public IRippingWrapper CreateRippingWrapper(IRTRippingItem item)
         {
-            return new StandInRipping(this, "stream" + (++created));
+            return new StandInRipping(this, item.StreamUID);
         }
 
         internal void started(StandInRipping r, bool isRecording)

@@ -61,6 +61,10 @@ namespace IxroVex.AutoRipContext
             get;
             set;
         }
+        public string StreamUID
+        {
+            get { return StreamItem.StreamUID; }
+        }
         public bool IsListening
         {
             get;
