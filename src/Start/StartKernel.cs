@@ -214,6 +214,7 @@ namespace IxroVex.Start
             CaptureModel = new Capture.CaptureDataModel(Engine.getCaptureCoreManaged(), Engine.Config, Engine.getLicenseManager(), Engine.getFeaturesValidator());
             CaptureModel.VideoDataModel.StartOperations();
             TVProgramsPlayer.Instance.setCaptureVideoDataModel(CaptureModel.VideoDataModel);
+            TVProgramsPlayer.Instance.browserPlayer = Engine.TVBrowserPlayer;
 
             RadioLogic = new RTBusinessLogic(Engine);
             RadioLogic.SetRipManagerWrapper(Engine.RipManager);

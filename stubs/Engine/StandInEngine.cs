@@ -31,6 +31,7 @@ namespace EngineStandIn
         public StandInRadioLogic Radio { get; private set; }
         public StandInLivePlayer LivePlayer { get; } = new StandInLivePlayer();
         public StandInSearchPlugins SearchPlugins { get; } = new StandInSearchPlugins();
+        public StandInTVBrowserPlayer TVBrowserPlayer { get; } = new StandInTVBrowserPlayer();
 
         /// <summary>
         /// No notifier (tray helper) process runs beside the stand-in.

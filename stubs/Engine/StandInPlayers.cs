@@ -104,3 +104,24 @@ namespace EngineStandIn
         public string GetBackgroundSearchPluginStatus(int searchHandle, string plugin) { return "finished"; }
     }
 }
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// The engine's browser player for TV programmes: it has no media, so a programme ends as soon as it is asked for its position.
+    /// </summary>
+    public class StandInTVBrowserPlayer : IxroVex.ITVBrowserPlayer
+    {
+        public string PlayingUrl { get; private set; }
+
+        public bool play(string url) { PlayingUrl = url; return true; }
+        public void stop() { PlayingUrl = null; }
+        public void setZoomInState(bool zoomIn) { }
+        public void setZoomInfo(IxroVex.TVProgramsZoomInfo zoomInfo) { }
+        public void updateTimeAndPosition(PlayerDataModel playerDataModel, out bool playEnded) { playEnded = PlayingUrl != null; }
+        public void pauseOrResumePlaying() { }
+        public bool seekTo(double percent) { return false; }
+        public void setMuted(bool muted) { }
+        public void setVolume(int volumePercent) { }
+    }
+}

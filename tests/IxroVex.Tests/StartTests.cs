@@ -47,7 +47,7 @@ namespace IxroVex.Tests
         }
 
         [WpfFact]
-        public void StartUpInitialisesComponentsLogsInAndChoosesTheStoredTab()
+        public void StartUpInitialisesEveryAreaLogsInAndChoosesTheStoredTab()
         {
             CommonConfig.Instance.RegisterConfigValues();
             CommonConfig.Instance.TormeraDiscoveryServers = "127.0.0.1";
@@ -62,6 +62,12 @@ namespace IxroVex.Tests
             Assert.Equal(TormeraTabViews.Music_Auto, kernel.StartingTab);
             Assert.Same(kernel.Login, kernel.Engine.getTormeraLogin());
             Assert.NotNull(TormeraSync.TormeraSync.Instance().Playlists);
+            Dashboard.DashboardBusinessLogic dashboard = kernel.DashboardComponent.getBusinessLogic();
+            Assert.Same(kernel.RadioLogic, dashboard.getRadioBusinessLogic());
+            Assert.Same(kernel.CaptureModel, dashboard.getCaptureInterface());
+            Assert.NotNull(kernel.PodcastComponent.getBusinessLogic());
+            Assert.NotNull(kernel.TVComponent.getBusinessLogic());
+            Assert.Same(kernel.Engine.LivePlayer, GlobalPlayer.PlayList.LivePlayerInstance);
             Assert.True(kernel.FirstLoginDone.Wait(60000));
         }
     }
