@@ -153,12 +153,9 @@ namespace CaptureCore
                 cpuUsagePercent_avg.Update(systemLoadParams.cpuUsagePercent);
                 foreach (var l in systemLoadParams.diskUsagePercent)
                 {
-                    if (diskUsagePercent_avg.ContainsKey(l.Key))
-                    {
-                        diskUsagePercent_avg[l.Key].Update(l.Value);
-                    }
-                    else
+                    if (!diskUsagePercent_avg.ContainsKey(l.Key))
                         diskUsagePercent_avg[l.Key] = new AverageDoubleValue(l.Value);
+                    diskUsagePercent_avg[l.Key].Update(l.Value);
                 }
                 systemLoad_avg.Update(systemLoad);
             }

@@ -131,7 +131,8 @@ namespace Dashboard
         private void ExtractSites(List<string> sourceKeys) {
 
             lock (openedLockObject) {
-                if (captureDataModel.AudioDataModel.getAllSites().Count == 0
+                List<SiteSessionInfo> audioSites = captureDataModel.AudioDataModel?.getAllSites() ?? new List<SiteSessionInfo>();
+                if (audioSites.Count == 0
                     && captureDataModel.VideoDataModel.getAllSites().Count == 0) {
                     //Sites are empty store the sourceKeys for latter reload
                     storedSourceKeys = sourceKeys;
@@ -143,7 +144,7 @@ namespace Dashboard
 
                 foreach (string key in sourceKeys) {
 
-                    foreach (SiteSessionInfo siteSession in captureDataModel.AudioDataModel.getAllSites()) {
+                    foreach (SiteSessionInfo siteSession in audioSites) {
                         if (key.Equals(siteSession.SiteSourceKey)) {
                             audioOpenedSources.Add(siteSession);
                             break;
@@ -841,7 +842,7 @@ namespace Dashboard
                 bool hasOtherItems = false;
 
                 GlobalItem lastItem = null;
-                if (captureDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
+                if (captureDataModel?.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
                     List<GlobalItem> audioItems = new List<GlobalItem>();
 
                     lastItem = getLastCaptureSessionItem(captureDataModel.AudioDataModel.LastCaptureSession, true);
@@ -899,7 +900,7 @@ namespace Dashboard
                 }
                 else if (captureDataModel != null && TormeraInfo.Instance.HasDashboardCapture) {
 
-                    if (TormeraInfo.Instance.HasDashboardCaptureAudio) {
+                    if (captureDataModel.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
                         List<Capture.SiteSessionInfo> sites = captureDataModel.AudioDataModel.getAllSites();
                         List<GlobalItem> audioItems = getCaptureItems(sites, true, GlobalCaptureItem.ItemType.NoMethod);
                         addItemsAndSeparator(audioItems, toList, maxCount: DataModel.TilesInfo.CaptureButtonTilesCount);
@@ -983,7 +984,7 @@ namespace Dashboard
         private List<GlobalItem> getGlobalSearchCaptureItems() {
             if (captureDataModel == null || !TormeraInfo.Instance.HasDashboardCapture) return null;
             List<GlobalItem> items = new List<GlobalItem>();
-            if (TormeraInfo.Instance.HasDashboardCaptureAudio) {
+            if (captureDataModel.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
                 List<SiteSessionInfo> sites = captureDataModel.AudioDataModel.getAllSites();
                 GlobalCaptureItem item = getCaptureItem(sites, true);
                 if (item != null) {

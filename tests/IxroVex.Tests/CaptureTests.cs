@@ -1,11 +1,85 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Capture;
 using CaptureCore;
+using EngineStandIn;
+using ManagedInterfaces;
+using SolneTor;
 using Xunit;
 
 namespace IxroVex.Tests
 {
+    /// <summary>
+    /// The capture sessions and the site hints hold CaptureSessionInfo (BitmapSource logos), which does not
+    /// load under Mono, so CaptureDataModel cannot be built here; its queued recording, health state and
+    /// statistics are reached directly.
+    /// </summary>
     public class CaptureTests
     {
+        private class Item : CapturedItem
+        {
+            public override ICaptureCoreItem CoreItem { get { return null; } }
+            public override CaptureCoreTormeraItemBase TormeraItem { get { return null; } }
+            public override bool IsStalled { get { return false; } }
+            public override long StalledTimeStamp { get { return 0; } }
+            public override void setVideoWasAlreadyRunningWhenRecordingStarted() { }
+        }
+
+        [Fact]
+        public void QueuedRecordingKeepsItsQueueFileAndBindsTheScheduledUrlToItsRecording()
+        {
+            var core = new StandInCaptureCore();
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var storage = new CaptureVideoQueuedRecordingStorage();
+            storage.SetFilePath(path);
+            var saved = new CaptureVideoQueuedRecording(null, core.BrowserUrlMonitor, core.VideoUrlListRecorder);
+            saved.QueuedItems.Add(new CaptureVideoQueuedRecording.QueuedItem("http://a.example/1") { PortalName = "A", MovieName = "One" });
+            saved.QueuedItems.Add(new CaptureVideoQueuedRecording.QueuedItem("http://b.example/2"));
+            storage.Save(saved.QueuedItems);
+
+            var queue = new CaptureVideoQueuedRecording(null, core.BrowserUrlMonitor, core.VideoUrlListRecorder);
+            queue.Init(new StandInLicenseManager(TormeraViewType.TormeraViewType_TormeraOne));
+            storage.Load(queue.QueuedItems);
+            File.Delete(path);
+            Assert.Equal(new[] { "http://a.example/1", "http://b.example/2" }, queue.QueuedItems.Select(i => i.Url));
+            Assert.Equal("One", queue.QueuedItems[0].MovieName);
+            Assert.True(queue.HasQueuedItems);
+
+            // A run in progress: the first URL is being scheduled, a URL added now goes to the recorder, the scheduled one does not.
+            queue.IsStarted = true;
+            var first = queue.QueuedItems[0];
+            queue.OnItemSchedulingStarted(new VideoUrlRecorderItem { Id = first.Id, Url = first.Url });
+            queue.QueuedItems.Add(new CaptureVideoQueuedRecording.QueuedItem("http://c.example/3"));
+            Assert.Equal(new[] { "http://b.example/2", "http://c.example/3" }, core.UrlList.Select(i => i.Url));
+
+            var recording = new Item();
+            queue.OnNewRecordingItem(recording);
+            queue.OnNewRecordingItem(new Item());
+            Assert.Same(recording, Assert.Single(queue.RecordingItems));
+            Assert.Same(recording, first.RecordingItem);
+            Assert.DoesNotContain(first, queue.QueuedItems);
+            Assert.Equal(1, queue.CurrentTrackNumber);
+        }
+
+        [Fact]
+        public void QueueFileWithoutVersionOrUrlsLoadsNothingFromIt()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(path, "<QueuedItems><Item><PortalName>A</PortalName></Item><Item><Url>http://a.example/</Url></Item></QueuedItems>");
+            var storage = new CaptureVideoQueuedRecordingStorage();
+            storage.SetFilePath(path);
+            var items = new CaptureVideoQueuedRecording.QueuedItemCollection(null);
+            storage.Load(items);
+            Assert.Equal("http://a.example/", Assert.Single(items).Url);
+
+            File.WriteAllText(path, "<QueuedItems kind=\"x\"><Item><Url>http://a.example/</Url></Item></QueuedItems>");
+            items.Clear();
+            storage.Load(items);
+            File.Delete(path);
+            Assert.Empty(items);
+        }
+
         [Fact]
         public void RecordingHealthWarnsOnLowBuffersAndLatchesAnError()
         {
@@ -35,6 +109,31 @@ namespace IxroVex.Tests
             feedback.UpdateState();
             Assert.Equal(VideoRecordingFeedbackState.Error, feedback.State);
             Assert.Equal(1, feedback.IntervalWithErrorsSec);
+        }
+
+        [Fact]
+        public void StatisticsSummaryAveragesEverySample()
+        {
+            var stats = new RegularStats();
+            stats.Update_Item("1280x720");
+            stats.Update_SystemLoad(10, new SystemLoadParameters { cpuUsagePercent = 20, diskUsagePercent = { ["C"] = 10 } }, 30);
+            stats.Update_SystemLoad(30, new SystemLoadParameters { cpuUsagePercent = 40, diskUsagePercent = { ["C"] = 30 } }, 50);
+            Assert.Contains("cpuUsage: 40%, diskUsage(C): 30%", stats.ToString());
+
+            stats.Summarize();
+            string summary = stats.ToString();
+            Assert.Contains("VideoSize: 1280x720", summary);
+            Assert.Contains("usedVideoBuffers: 20.000%, cpuUsage: 30.000%, diskUsage(C): 20.000%, ==> systemLoad: 40.000%", summary);
+        }
+
+        [Fact]
+        public void SessionItemsKeepTheNewestFiveOnce()
+        {
+            var items = new CaptureSessionItemCollection();
+            var all = Enumerable.Range(0, 6).Select(i => new Item()).ToList();
+            all.ForEach(items.AddItem);
+            items.AddItem(all[3]);
+            Assert.Equal(Enumerable.Range(1, 5).Reverse().Select(i => all[i]), items);
         }
     }
 }
