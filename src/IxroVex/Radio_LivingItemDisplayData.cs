@@ -20,7 +20,7 @@ namespace IxroVex
         public AutoRipContext.RTStreamItem RadioStreamItem { get; private set; }
         
         protected bool preciseAge = true;
-        private int currentPlayTimeInSeconds = 0;
+        private int currentPlayTimeInSeconds = -1;
         private System.Timers.Timer oneSecondTimer = null;
 
 

@@ -1,0 +1,105 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using EngineStandIn;
+using IxroVex.AutoRipContext;
+using IxroVex.TormeraServerAPI;
+using jData.broadcast.radio;
+using ManagedConfig;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    [Collection("Server")]
+    public class RadioBrowseTests
+    {
+        private readonly ServerFixture fixture;
+
+        public RadioBrowseTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void BrowseSortedByNameAndSearchCarryTheFiltersAndLeftPane()
+        {
+            var cfg = new StandInConfig();
+            cfg.setRestrictionType("subgenres");
+            var left = new LeftSideRestrictions(cfg);
+            left.ChangeRestrictionValues("3,7", "");
+            QueryBuilder.SortType = eStationsSortType.Alphabet;
+            var done = new BlockingCollection<BroadcastAPI>();
+            var nav = new RT_Navigation(new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), left, null), new ServerRequestResurceRevisionHelper(true), done.Add);
+
+            nav.navigateHome(true);
+            BroadcastAPI home;
+            Assert.True(done.TryTake(out home, 10000));
+            Assert.Equal(3, Assert.IsType<BrowseListView>(home.Response).data.Count);
+            string request = fixture.Server.Log.Last();
+            Assert.Contains("orderby=alpha&orderdirection=asc", request);
+            Assert.Contains("leftSideMode=subgenres&leftSideItems=3,7", request);
+
+            nav.navigateSearch("rock", false);
+            BroadcastAPI search;
+            Assert.True(done.TryTake(out search, 10000));
+            var station = Assert.IsType<StreamListItem>(Assert.Single(Assert.IsType<SearchListView>(search.Response).data));
+            Assert.Equal("Rock Arena", station.stream.name);
+        }
+    }
+
+    public class RadioServerPushTests
+    {
+        [Fact]
+        public void OnlyNewerRevisionsOfKnownResourcesAreTakenAndRefreshAlsoTakesTheSame()
+        {
+            var revisions = new ServerRequestResurceRevisionHelper(true);
+            Assert.False(revisions.IsRevisionValid("radio", null));
+            Assert.False(revisions.IsRevisionValid("podcast", 5));
+            Assert.False(revisions.PauseResource("songHistory"));
+
+            revisions.UpdateRevision("songHistory", 3, "broadcast/radio/");
+            Assert.False(revisions.IsRevisionValid("songHistory", 3));
+            Assert.True(revisions.IsRevisionValid("songHistory", 3, true));
+            Assert.True(revisions.IsRevisionValid("songHistory", 4));
+            Assert.True(revisions.PauseResource("songHistory"));
+            Assert.False(revisions.PauseResource("songHistory"));
+            Assert.True(revisions.ResumeResource("songHistory"));
+
+            revisions.ResetRevisions();
+            Assert.True(revisions.IsRevisionValid("songHistory", 1));
+        }
+    }
+
+    public class RadioPostProcessingFilterTests
+    {
+        [Fact]
+        public void FilterOptionsMapToTheStoredMillisecondsAndInvertedFlagsAndRejectBadLengths()
+        {
+            var cfg = new StandInConfig();
+            var options = new RadioAndWishesFilterDataModel(cfg, true);
+            options.MissingAmount = 5;
+            options.FilterDamagedTracks = false;
+            options.FilterLongTracks = true;
+            options.MinSongLengthInSeconds = "90";
+            options.MaxSongLengthInMinutes = "12";
+
+            Assert.Equal(RadioAndWishesFilterDataModel.ValidationResult.Ok, options.SaveToConfig());
+            Assert.True(PostProcessingConfig.Instance.KeepIncompleteTracks);
+            Assert.Equal(5000, PostProcessingConfig.Instance.IncompleteTracksMaxBeginMissingMillisec);
+            Assert.Equal(15000, PostProcessingConfig.Instance.IncompleteTracksMaxEndMissingMillisec);
+            Assert.True(PostProcessingConfig.Instance.SaveDamagedTracks);
+            Assert.Equal(12, cfg.MaxSongLengthMinutes);
+            var reloaded = new RadioAndWishesFilterDataModel(cfg, true);
+            Assert.Equal(5.0, reloaded.MissingAmount);
+            Assert.False(reloaded.FilterDamagedTracks);
+            Assert.True(reloaded.FilterLongTracks);
+            Assert.Equal("90", reloaded.MinSongLengthInSeconds);
+
+            options.MinSongLengthInSeconds = "0";
+            Assert.Equal(RadioAndWishesFilterDataModel.ValidationResult.TracksLengthLimitError, options.SaveToConfig());
+            options.MinSongLengthInSeconds = "900";
+            options.FilterShortTracks = true;
+            Assert.Equal(RadioAndWishesFilterDataModel.ValidationResult.TracksLengthMinGreaterThenMax, options.SaveToConfig());
+            Assert.Equal(90, PostProcessingConfig.Instance.MinSongLength);
+        }
+    }
+}
