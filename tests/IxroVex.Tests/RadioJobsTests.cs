@@ -103,3 +103,29 @@ namespace IxroVex.Tests
         }
     }
 }
+
+namespace IxroVex.Tests
+{
+    public class RadioScheduledRecordingTests
+    {
+        [Fact]
+        public void JobKeepsItsScheduleThroughTheTimerFile()
+        {
+            var job = new RecordingTimerJob("t-1");
+            job.UserStartDate = new System.DateTime(2030, 5, 6);
+            job.UserStartTime = new System.TimeSpan(20, 15, 0);
+            job.UserEndTime = new System.TimeSpan(21, 45, 0);
+            var doc = new System.Xml.XmlDocument();
+            var list = doc.CreateElement("jobs");
+            doc.AppendChild(list);
+            job.ToXml(ref doc, ref list);
+
+            var loaded = new RecordingTimerJob(null);
+            loaded.FromXml(list.FirstChild, "1");
+
+            Assert.Equal("t-1", loaded.TaskUID);
+            Assert.Equal(new System.DateTime(2030, 5, 6, 20, 15, 0), loaded.StartDateTime);
+            Assert.Equal(System.TimeSpan.FromMinutes(90), loaded.Duration);
+        }
+    }
+}
