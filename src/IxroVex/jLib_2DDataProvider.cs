@@ -527,7 +527,8 @@ namespace IxroVex
                 TextRotateAngle = Angle;
         }
 
-        public System.Windows.UIElement VisualElementForGenreName { get; set; }
+        private object visualElementForGenreName;
+        public System.Windows.UIElement VisualElementForGenreName { get { return (System.Windows.UIElement)visualElementForGenreName; } set { visualElementForGenreName = value; } }
 
         public override void UpdateCanvasSizeAndPosition()
         {

@@ -59,7 +59,8 @@ namespace IxroVex
             set { SetAndNotify(ref itemSize, value, "ItemSize"); }
         }
 
-        public UIElement VisualElement { get; set; }
+        private object visualElement;
+        public UIElement VisualElement { get { return (UIElement)visualElement; } set { visualElement = value; } }
         public Size VisualElementSize { get; set; }
         public double CanvasLeft { get; set; }
         public double CanvasTop { get; set; }
