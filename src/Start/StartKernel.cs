@@ -38,6 +38,7 @@ namespace IxroVex.Start
         public DashboardTormeraComponent DashboardComponent { get; } = new DashboardTormeraComponent();
         public Podcast.PodcastTormeraComponent PodcastComponent { get; } = new Podcast.PodcastTormeraComponent();
         public TVPrograms.TVProgramsTormeraComponent TVComponent { get; } = new TVPrograms.TVProgramsTormeraComponent();
+        public Wishlist.WishesAndSearchTormeraComponent WishesAndSearchComponent { get; private set; }
         public GlobalPlayer.PlayList DashboardPlaylist { get; } = new GlobalPlayer.PlayList();
 
         /// <summary>
@@ -65,6 +66,7 @@ namespace IxroVex.Start
                                         (int)licenseManager.getActiveTormeraView(), CommonConfig.Instance.CountryCodeFromServer);
             ImageCache.Instance.LoadAsync().ContinueWith(t => ImageCache.Instance.CleanupAsync());
             GlobalPlayer.PlayList.LivePlayerInstance = Engine.LivePlayer;
+            EqualizerDataModel.Instance.EqualizerBusinessLogic = Engine.Equalizer;
 
             initializeComponentsAndInterfaces(dialogLauncher);
             if (!initAllBusinessLogics(syncUiService))
@@ -167,6 +169,8 @@ namespace IxroVex.Start
             ixroVexList.AddComponent(DashboardComponent);
             ixroVexList.AddComponent(PodcastComponent);
             ixroVexList.AddComponent(TVComponent);
+            WishesAndSearchComponent = new Wishlist.WishesAndSearchTormeraComponent(Engine.SearchPlugins, Engine.SearchResults, Engine.WishlistComponent);
+            ixroVexList.AddComponent(WishesAndSearchComponent);
             Settings = new TormeraSettings();
             Settings.languageSetterAction = moduleId => { };
             initializeIxroVex(dialogAPILauncher, Settings, new ManagedInterfaces.InterfacesCollector());

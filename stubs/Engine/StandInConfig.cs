@@ -117,7 +117,7 @@ namespace EngineStandIn
         // IRadioLeftSideRestrictionConfig
         public int getColumnView() { return I("ColumnView"); }
         public void setColumnView(int value) { Set("ColumnView", value); }
-        public string getRestrictionType() { return S("RestrictionType"); }
+        public string getRestrictionType() { return S("RestrictionType", "none"); }
         public void setRestrictionType(string value) { Set("RestrictionType", value); }
 
         // IRippingThresholdConfig

@@ -31,6 +31,9 @@ namespace EngineStandIn
         public StandInRadioLogic Radio { get; private set; }
         public StandInLivePlayer LivePlayer { get; } = new StandInLivePlayer();
         public StandInSearchPlugins SearchPlugins { get; } = new StandInSearchPlugins();
+        public StandInSearchResults SearchResults { get; } = new StandInSearchResults();
+        public StandInEqualizer Equalizer { get; } = new StandInEqualizer();
+        public StandInWishlistComponent WishlistComponent { get; } = new StandInWishlistComponent();
         public StandInTVBrowserPlayer TVBrowserPlayer { get; } = new StandInTVBrowserPlayer();
 
         /// <summary>
