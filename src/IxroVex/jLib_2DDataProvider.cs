@@ -527,8 +527,7 @@ namespace IxroVex
                 TextRotateAngle = Angle;
         }
 
-        private object visualElementForGenreName;
-        public System.Windows.UIElement VisualElementForGenreName { get { return (System.Windows.UIElement)visualElementForGenreName; } set { visualElementForGenreName = value; } }
+        public System.Windows.UIElement VisualElementForGenreName { get; set; }
 
         public override void UpdateCanvasSizeAndPosition()
         {

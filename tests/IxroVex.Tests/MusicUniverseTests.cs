@@ -10,9 +10,10 @@ namespace IxroVex.Tests
     {
         /// <summary>
         /// At zoom 1 only the "points" band applies (floor 0.04): an item exactly at the floor is
-        /// shown, one below it is not, and every shown item is drawn as a point.
+        /// shown, one below it is not, and every shown item is drawn as a point. (The map's genre
+        /// items hold a WPF element, so this runs where WPF loads.)
         /// </summary>
-        [Fact]
+        [WpfFact]
         public void ItemsFromTheLowestThresholdUpAreShownAsPointsAtFullView()
         {
             var model = new MusicUniverseDataModel();
