@@ -4,7 +4,8 @@
 // STARTTLS, SASL, compression, roster or automatic reconnect).
 //
 // Wire exchange (UTF-8 text; "C:" is this client, "S:" the server; host = NetworkHost, or Server
-// when NetworkHost is empty; port = Port, 5222 by default). Attribute order and quote style are
+// when NetworkHost is empty; port = Port, 5222 by default; a "host:port" NetworkHost gives both, where
+// jabber-net would find the port by an SRV lookup of the server name). Attribute order and quote style are
 // not fixed (the client writes double quotes); a server must read the elements as XML:
 //  1. C: <?xml version='1.0'?><stream:stream xmlns='jabber:client'
 //        xmlns:stream='http://etherx.jabber.org/streams' to='SERVER' version='1.0'>
@@ -167,7 +168,8 @@ namespace jabber.client
             try
             {
                 string host = string.IsNullOrEmpty(NetworkHost) ? Server : NetworkHost;
-                tcp = new TcpClient(host, Port);
+                int colon = host.LastIndexOf(':');
+                tcp = colon > 0 ? new TcpClient(host.Substring(0, colon), int.Parse(host.Substring(colon + 1))) : new TcpClient(host, Port);
                 connected = true;
                 stream = tcp.GetStream();
                 if (SSL)

@@ -15,42 +15,13 @@ using Xunit;
 namespace IxroVex.Tests
 {
     /// <summary>
-    /// One server stand-in and one session for all server tests (the client keeps its session static).
-    /// The config store lives in a temp dir.
+    /// One server stand-in and one session for all server tests (the client keeps its session and
+    /// discovery static). Discovery goes to an unresolvable domain whose first numbered host is mapped
+    /// onto the stand-in; the events channel goes to the stand-in's XMPP port. The config store lives in a temp dir.
     /// </summary>
     public class ServerFixture : IDisposable
     {
         public readonly StandInServer Server;
-
-        public ServerFixture()
-        {
-            Server = StandInServer.Start();
-            var response = SessionAPI.InitSessionResponseType.UnknownError;
-            var session = SessionAPI.createSession(Server.BaseUrl, new SessionRequestData { user_uuid = "u-1", machine_uuid = "m-1" }, ref response);
-            TormeraServerBaseAPI.SetCurrentSession(new SessionData(Server.BaseUrl, session.session_id, session.server_version));
-            TormeraServerBaseAPI.SetInitialDiscoveryCompletedEvent();
-        }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-        }
-    }
-
-    [CollectionDefinition("Server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture>
-    {
-    }
-
-    [Collection("Server")]
-    public class ServerApiTests
-    {
-        private readonly ServerFixture fixture;
-
-        public ServerApiTests(ServerFixture fixture)
-        {
-            this.fixture = fixture;
-        }
 
         private class Account : ITormeraLoginAccountProvider
         {
@@ -69,17 +40,63 @@ namespace IxroVex.Tests
             }
         }
 
-        [Fact]
-        public void DiscoveryFallsBackToNumberedHostsWhenTheDnsLookupFails()
+        public ServerFixture()
         {
+            Server = StandInServer.Start();
             CommonConfig.Instance.CountryCodeFromServer = "xx";
             CommonConfig.Instance.TormeraDiscoveryServers = "standin.invalid";
             CommonConfig.Instance.ViewServerInsteadOfDiscovery = "";
             CommonConfig.Instance.TormeraServerEnableEncryption = false;
-            // The first numbered host is reached without DNS: it is mapped onto the stand-in.
-            WebRequest.RegisterPrefix("http://xx1.standin.invalid/", new Redirect { Target = fixture.Server.BaseUrl });
+            CommonConfig.Instance.TormeraEventsNetworkHost = "127.0.0.1:" + Server.XmppPort;
+            CommonConfig.Instance.XmppEncriptionEnabled = false;
+            WebRequest.RegisterPrefix("http://xx1.standin.invalid/", new Redirect { Target = Server.BaseUrl });
             DiscoveryAPI.Initialize(new Account());
+            TormeraEvents.TormeraEventsFacade.InitInstance(false);
+            CommonConfig.Instance.AnonymousLoginUsername = "0f8fad5b-d9cb-469f-a165-70867728950e";
+            var response = SessionAPI.InitSessionResponseType.UnknownError;
+            var session = SessionAPI.createSession(Server.BaseUrl, new SessionRequestData { user_uuid = "u-1", machine_uuid = "m-1" }, ref response);
+            TormeraServerBaseAPI.SetCurrentSession(new SessionData(Server.BaseUrl, session.session_id, session.server_version));
+            TormeraServerBaseAPI.SetInitialDiscoveryCompletedEvent();
+        }
 
+        /// <summary>Waits up to 10 s for a request whose log line contains all the parts.</summary>
+        public bool Received(params string[] parts)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                lock (Server.Log)
+                {
+                    if (Server.Log.Any(line => parts.All(line.Contains))) return true;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Server", DisableParallelization = true)]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    [Collection("Server")]
+    public class ServerApiTests
+    {
+        private readonly ServerFixture fixture;
+
+        public ServerApiTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void DiscoveryFallsBackToNumberedHostsWhenTheDnsLookupFails()
+        {
             var servers = DiscoveryAPI.DiscoverServers();
 
             Assert.Equal(new[] { new Uri(fixture.Server.BaseUrl).AbsoluteUri }, servers);

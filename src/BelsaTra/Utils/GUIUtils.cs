@@ -34,11 +34,18 @@ namespace BelsaTra.Utils
 
         public static object GetResource(string key, object defaultValue)
         {
-            if (Application.Current == null || string.IsNullOrEmpty(key))
+            // Without a WPF application (PresentationFramework not loaded) there are no resources.
+            if (string.IsNullOrEmpty(key) || !Array.Exists(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == "PresentationFramework"))
             {
                 return defaultValue;
             }
-            return Application.Current.TryFindResource(key) ?? defaultValue;
+            return FindApplicationResource(key) ?? defaultValue;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static object FindApplicationResource(string key)
+        {
+            return Application.Current == null ? null : Application.Current.TryFindResource(key);
         }
 
         public static bool ExistsResource(string key)
