@@ -12,6 +12,7 @@ namespace EngineStandIn
         {
             this.kernel = kernel;
             LicenseManager = new StandInLicenseManager(view);
+            new StandInLicenseValidator();
             Config = new StandInConfig();
             Radio = new StandInRadioLogic(RipManager);
         }

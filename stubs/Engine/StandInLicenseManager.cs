@@ -40,3 +40,23 @@ namespace EngineStandIn
         public bool isFeatureVisible(EnumTormeraFeatures feature) { return true; }
     }
 }
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// Stands in for the engine's licence key checking: it refuses every key, so no key gives
+    /// licence information and every check answers InvalidLicense.
+    /// </summary>
+    public class StandInLicenseValidator : IxroVex.LicenseValidator
+    {
+        public StandInLicenseValidator()
+        {
+            Instance = this;
+        }
+
+        public override IxroVex.LicenseInfo extractLicenseInfo(string licenseKey) { return null; }
+        public override string getProductNameForLicense(string licenseKey) { return string.Empty; }
+        public override string getProductVersionForLicense(string licenseKey) { return string.Empty; }
+        public override IxroVex.LicenseError checkLicense(string licenseKey, ushort productVersion) { return IxroVex.LicenseError.InvalidLicense; }
+    }
+}

@@ -133,7 +133,18 @@ namespace EngineStandIn
         public List<PPQJob> Jobs { get; } = new List<PPQJob>();
         public List<BroadcastItemState> Downloads { get; } = new List<BroadcastItemState>();
 
-        public void AddTormeraItem(TormeraItemData itemData, PPQJob job) { Jobs.Add(job); }
+        /// <summary>
+        /// Queues the job; as the engine does, it reports when the queue holds a wish-hunting
+        /// recording (the stand-in processes none, so it stays queued).
+        /// </summary>
+        public void AddTormeraItem(TormeraItemData itemData, PPQJob job)
+        {
+            Jobs.Add(job);
+            if (itemData.Source == SourceType.eSourceTypeRadioWishhunting)
+            {
+                IxroVex.AllActionsActivityStatesHandler.Instance.ppqHasWishFulfillingItems = true;
+            }
+        }
         public void startDownload(BroadcastItemState item, SourceType sourceType, EnumTormeraFeatures feature) { Downloads.Add(item); }
         public void startDownloads(IEnumerable<BroadcastItemState> items, SourceType sourceType, bool asAudio, EnumTormeraFeatures features) { Downloads.AddRange(items); }
         public void stopDownloads(IEnumerable<BroadcastItemState> items) { Downloads.RemoveAll(d => items.Contains(d)); }
