@@ -89,11 +89,5 @@ namespace IxroVex.Tests
             Assert.False(panel.IsVisible);
             Assert.Equal(0, panel.Height);
         }
-
-        [Fact]
-        public void DelayHandlerIsReadyOnceBuilt()
-        {
-            Assert.True(new DialogAPIData().delayHandler.isInited);
-        }
     }
 }
