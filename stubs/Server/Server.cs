@@ -46,6 +46,7 @@ namespace ServerStandIn
         private readonly Dictionary<string, JObject> wishlists = new Dictionary<string, JObject>();
         private readonly Dictionary<string, string> accounts = new Dictionary<string, string>(), captchas = new Dictionary<string, string>();
         private readonly Dictionary<string, JObject> favlists = new Dictionary<string, JObject>();
+        private int favRevision;
         private readonly Dictionary<string, HashSet<string>> marks = new Dictionary<string, HashSet<string>>();
         private readonly Dictionary<string, Dictionary<string, JObject>> storage = new Dictionary<string, Dictionary<string, JObject>>();
         private readonly Dictionary<string, StreamWriter> xmppClients = new Dictionary<string, StreamWriter>();
@@ -193,11 +194,11 @@ namespace ServerStandIn
             On("POST", "usermedia/device/([^/]+)/upload.index/partial", r => Mark("usermedia/" + r.M.Groups[1].Value, false,
                 new[] { "insTracks", "chgTracks", "delTracks" }.Where(k => r.Body[k] != null).Select(k => k + ":" + r.Body[k].Count()).ToArray()));
             // favourites lists: in memory
-            On("GET", "favorites/favlists", r => new JObject { ["$type"] = "jData.favorites.FavlistResultSet", ["resource"] = r["resource"], ["data"] = new JArray(favlists.Values.Select(Favlist)) });
-            On("GET", "favorites/([^/]+)/favorites", r => new JObject { ["$type"] = "jData.favorites.FavoritesResultSet", ["resource"] = r["resource"],
+            On("GET", "favorites/favlists", r => new JObject { ["$type"] = "jData.favorites.FavlistResultSet", ["resource"] = r["resource"], ["revision"] = favRevision, ["data"] = new JArray(favlists.Values.Select(Favlist)) });
+            On("GET", "favorites/([^/]+)/favorites", r => new JObject { ["$type"] = "jData.favorites.FavoritesResultSet", ["resource"] = r["resource"], ["revision"] = favRevision,
                 ["artists"] = new JArray(Items("artists", null).Where(a => Fl(r)["items"].Any(u => (string)u == (string)a["artistUID"]))),
                 ["streams"] = new JArray(Items("stations", null).Where(s => Fl(r)["items"].Any(u => (string)u == (string)s["stream"]["streamUID"])).Select(s => { s["$type"] = "jData.broadcast.radio.StreamListItemNonNav"; return s; })) });
-            On("POST", "favorites/new", r => { var uid = "f" + ++nextId; favlists[uid] = new JObject { ["favlistUID"] = uid, ["name"] = r["name"], ["colorIndex"] = r.Body["colorIndex"], ["isActive"] = favlists.Count == 0, ["items"] = new JArray() }; return Favlist(favlists[uid]); });
+            On("POST", "favorites/new", r => { var uid = "f" + ++nextId; favlists[uid] = new JObject { ["favlistUID"] = uid, ["name"] = r["name"], ["colorIndex"] = r.Body["colorIndex"], ["isActive"] = favlists.Count == 0, ["items"] = new JArray() }; FavChanged(r); return Favlist(favlists[uid]); });
             On("POST", "favorites/([^/]+)/(activate|delete|rename|color|add|remove)", r =>
             {
                 var f = Fl(r);
@@ -215,7 +216,7 @@ namespace ServerStandIn
                         items.Where(t => r["target"] == "specifiedAndAllOthers" || given.Contains((string)t) == (r["target"] != "allOthersButNotSpecified")).ToList().ForEach(t => t.Remove());
                         break;
                 }
-                Push(r.Session, "jData.events.List.RefreshList", new JObject { ["functionality"] = "favorites", ["resource"] = "FavListResource" });
+                FavChanged(r);
                 return Favlist(f);
             });
             // Facebook sign-in is not rebuilt: every access token is unknown here (401, not errorno 16 = expired)
@@ -300,6 +301,12 @@ namespace ServerStandIn
             JObject f;
             if (!favlists.TryGetValue(r.M.Groups[1].Value, out f)) throw new Fail(404, 2, "favourites list not found");
             return f;
+        }
+
+        /// <summary>A change event carries the revision it applies to; the lists then move on to the next one.</summary>
+        private void FavChanged(Req r)
+        {
+            Push(r.Session, "jData.events.List.RefreshList", new JObject { ["functionality"] = "favorites", ["resource"] = "FavListResource", ["revision"] = favRevision++ });
         }
 
         private static JObject Favlist(JObject f)
