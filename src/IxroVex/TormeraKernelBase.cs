@@ -498,7 +498,6 @@ namespace IxroVex
         {
             TormeraServerBaseAPI.InitializeServerAPI(GetTormeraInterfaces().getTormeraLogin());
             GetTormeraInterfaces().getTormeraLogin().firstLogin();
-            Favorites.FavoritesBusinessLogic.Instance.Initialize();
             // check DlgAPI.initialize() to find which components need to be initialized before it
             using (new BelsaTra.BaseServices.DebugUtils.ScopedTraceNET("Init DialogAPI"))
             {

@@ -56,6 +56,8 @@ namespace IxroVex.Start
 
             // Server order: events, login, sync, playlists, usage events; the first login runs in initializeIxroVex.
             TormeraEventsFacade.InitInstance(false);
+            // Listens for session changes, so it is ready before the first login announces one.
+            FavoritesBusinessLogic.Instance.Initialize();
             Login = new TormeraLogin(RSConfigWrapper.Instance.getCommonConfig());
             Engine.Login = Login;
             Feedback.InitInstance(Engine);
