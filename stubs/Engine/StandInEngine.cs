@@ -32,7 +32,16 @@ namespace EngineStandIn
         public StandInRadioLogic Radio { get; private set; }
         public StandInLivePlayer LivePlayer { get; } = new StandInLivePlayer();
         public StandInSearchPlugins SearchPlugins { get; } = new StandInSearchPlugins();
-        public StandInSearchResults SearchResults { get; } = new StandInSearchResults();
+        private ISearchResultsManaged searchResults;
+
+        /// <summary>
+        /// Made on first use: the search results are WPF display items, so the engine can be built
+        /// where WPF is missing.
+        /// </summary>
+        public ISearchResultsManaged SearchResults
+        {
+            get { return searchResults ?? (searchResults = new StandInSearchResults()); }
+        }
         public StandInEqualizer Equalizer { get; } = new StandInEqualizer();
         public StandInWishlistComponent WishlistComponent { get; } = new StandInWishlistComponent();
         public StandInTVBrowserPlayer TVBrowserPlayer { get; } = new StandInTVBrowserPlayer();
