@@ -27,13 +27,4 @@ namespace IxroVex.TormeraServerAPI
             REGISTER_CAPTCHA_SOL_INVALID
         }
     }
-
-    public enum MedialoadCapabilitiesStateChange
-    {
-        Update,
-        Enable,
-        Disable
-    }
-
 }
-
