@@ -4,6 +4,10 @@ using BelsaTra.Utils;
 using ManagedConfig;
 using Xunit;
 
+// The tests share one settings file and one server stand-in; running them one after another keeps
+// a test from reading the settings file while another test's change is rewriting it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IxroVex.Tests
 {
     public class SupportLibraryTests
