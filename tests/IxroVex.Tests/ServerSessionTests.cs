@@ -7,6 +7,7 @@ using IxroVex.TormeraSessions;
 using IxroVex.TormeraSync.Engine;
 using ManagedConfig;
 using ManagedInterfaces;
+using EngineStandIn;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -70,6 +71,37 @@ namespace IxroVex.Tests
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("ann", "pw", false), false));
             Assert.True(fixture.Received("/3.0/session/new", "\"username\":\"ann\"", "\"password\":\"pw\""));
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(Anonymous(), false));
+        }
+
+        [Fact]
+        public void LoginStartsAnonymousAndFallsBackToItWhenANamedLoginFails()
+        {
+            var captcha = UserAPI.getNewCaptchaChallenge();
+            UserAPI.registerNewUser("bob", "bob@example.org", "pw", captcha.captcha_challenge, captcha.captcha_challenge.Substring(1));
+            CommonConfig.Instance.LoginUsername = string.Empty;
+            var login = new TormeraLogin(new StandInConfig());
+            ITormeraLoginAccount changedTo = null;
+            login.TormeraAccountChanged += (account, keepData) => changedTo = account;
+            try
+            {
+                login.firstLogin();
+                Assert.True(login.getCurrentAccount().IsAnonymous);
+                Assert.NotNull(TormeraServerBaseAPI.GetCurrentSession());
+
+                Assert.False(login.logIn("bob", "bad", LoginErrorMessageType.NoError));
+                Assert.True(login.getCurrentAccount().IsAnonymous);
+                Assert.Null(changedTo);
+
+                Assert.True(login.logIn("bob", "pw", LoginErrorMessageType.NoError));
+                Assert.Equal("bob", login.getCurrentAccount().Username);
+                Assert.Same(login.getCurrentAccount(), changedTo);
+                Assert.Equal("bob", CommonConfig.Instance.LoginUsername);
+            }
+            finally
+            {
+                CommonConfig.Instance.LoginUsername = string.Empty;
+                TormeraSession.Instance.createSessionForNewAccount(Anonymous(), false);
+            }
         }
 
         [Fact]

@@ -47,7 +47,9 @@ namespace IxroVex.TormeraSessions
         public string Password { get; private set; }
         public bool IsAnonymous { get; private set; }
 
-        private static string SECRET_KEY = "REPLACE_WITH_HEX_SECRET_KEY";
+        // The product's own key is not in the source; this one is shared with the server stand-in
+        // (stubs/Server), which takes any anonymous password.
+        private static string SECRET_KEY = "0F1E2D3C4B5A69788796A5B4C3D2E1F00F1E2D3C";
 
         /// <summary>
         /// HMAC-SHA1 of the UUID bytes with its dashes removed, returned as hex.
