@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using BelsaTra.Utils;
@@ -33,6 +34,7 @@ namespace IxroVex.Start
         public TormeraLogin Login { get; private set; }
         public PlaylistsSynchronizer PlaylistsSynchronizer { get; } = new PlaylistsSynchronizer();
         public TormeraTabViews StartingTab { get; private set; }
+        public AnywhereHTTPServer ShareServer { get; private set; }
         public RTBusinessLogic RadioLogic { get; private set; }
         public Capture.CaptureDataModel CaptureModel { get; private set; }
         public DashboardTormeraComponent DashboardComponent { get; } = new DashboardTormeraComponent();
@@ -76,6 +78,13 @@ namespace IxroVex.Start
                 return false;
             }
             startAllOperations();
+            if (TormeraInfo.Instance.IsAnywhereAllowed)
+            {
+                // The port that the server's comment reserves for it.
+                ShareServer = new AnywhereHTTPServer(new List<string> { "44336" }, Engine.Shares);
+                ShareServer.GetLocalHTTPServer();
+                ShareServer.Start();
+            }
             StartingTab = getStartingTab();
             return true;
         }
@@ -131,6 +140,7 @@ namespace IxroVex.Start
         {
             uninitializeComponents();
             ixroVexList.UninitializeComponents();
+            ShareServer?.Stop();
             UserDataEvents.StopSession();
             ImageCache.Instance.Save();
             onKernelDestroyed();

@@ -45,6 +45,7 @@ namespace EngineStandIn
         public StandInEqualizer Equalizer { get; } = new StandInEqualizer();
         public StandInWishlistComponent WishlistComponent { get; } = new StandInWishlistComponent();
         public StandInTVBrowserPlayer TVBrowserPlayer { get; } = new StandInTVBrowserPlayer();
+        public StandInShares Shares { get; } = new StandInShares();
 
         /// <summary>
         /// No notifier (tray helper) process runs beside the stand-in.

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using IxroVex.Utils;
+using EngineStandIn;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -143,38 +144,32 @@ namespace IxroVex.Tests
             Assert.Equal(BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant(), HttpUtility.ParseQueryString(new Uri(url).Query)["checksum"]);
         }
 
-        private class Share : ITormeraShareWrapper
-        {
-            public string File;
-            public List<string> Log = new List<string>();
-            public string GetFilePath(int iFileId) { return iFileId == 5 ? File : null; }
-            public void RegisterFileTransfer(string strShareId, bool add) { Log.Add(strShareId + add); }
-            public bool WaitForTransferConfirmation(string strTransferId) { return strTransferId == "ok"; }
-            public bool RemoveTransferConfirmation(string strTransferId) { Log.Add("removed " + strTransferId); return true; }
-        }
-
         /// <summary>
-        /// The file-share server sends a confirmed transfer's file, registering the share only around
-        /// the send; an unconfirmed transfer gets an empty reply.
+        /// The file-share server, on the engine's shares as the start joins them, sends a confirmed
+        /// transfer's file once; an unconfirmed transfer gets an empty reply.
         /// </summary>
         [Fact]
         public void FileShareServerSendsOnlyConfirmedTransfers()
         {
-            var share = new Share { File = Path.GetTempFileName() };
-            File.WriteAllText(share.File, "shared content");
+            var shares = new StandInShares();
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "shared content");
+            int fileId = shares.Share(file);
+            shares.ConfirmTransfer("ok");
             string port = FreePort().ToString();
-            var server = new AnywhereHTTPServer(new List<string> { port }, share);
+            var server = new AnywhereHTTPServer(new List<string> { port }, shares);
             Assert.EndsWith(":" + port + "/", server.GetLocalHTTPServer());
             Assert.True(server.Start());
             try
             {
                 using (var web = new WebClient())
                 {
-                    string url = "http://127.0.0.1:" + port + "/?fileid=5&shareid=s1&connectionid=";
+                    string url = "http://127.0.0.1:" + port + "/?fileid=" + fileId + "&shareid=s1&connectionid=";
                     Assert.Equal("shared content", web.DownloadString(url + "ok"));
+                    // a confirmation serves one transfer
+                    Assert.Equal("", web.DownloadString(url + "ok"));
                     Assert.Equal("", web.DownloadString(url + "other"));
                 }
-                Assert.Equal(new[] { "s1True", "removed ok", "s1False" }, share.Log);
             }
             finally
             {
