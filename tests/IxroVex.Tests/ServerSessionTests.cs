@@ -105,6 +105,25 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void TelemetryEventsGoToTheDataEventsSessionThatStartSessionOpened()
+        {
+            UserDataEvents.RadioStationPlay("before", true);
+            // Started off the test's thread: the events worker never ends, and xunit would wait for it.
+            System.Threading.Tasks.Task.Run(() => UserDataEvents.StartSession(fixture.Server.BaseUrl, "1.0", "12-34", 1, 2, "xx")).Wait();
+            Assert.True(fixture.Received("/ude/1.0/new_session/session/start", "\"machine_id\":\"1234\""));
+            for (int i = 0; i < 100 && UserDataEvents.SessionId == null; i++)
+                System.Threading.Thread.Sleep(100);
+
+            UserDataEvents.RadioStationPlay("s-1", true);
+            Assert.True(fixture.Received("/ude/1.0/" + UserDataEvents.SessionId + "/radio/s-1/play/start"));
+            UserDataEvents.StopSession();
+
+            Assert.True(fixture.Received("/ude/1.0/" + UserDataEvents.SessionId + "/session/end"));
+            lock (fixture.Server.Log)
+                Assert.DoesNotContain(fixture.Server.Log, line => line.Contains("/radio/before/"));
+        }
+
+        [Fact]
         public void WishlistRoundTrip()
         {
             string uid = WishlistAPI.createWishlist("Road trip", false);
