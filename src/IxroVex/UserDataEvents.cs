@@ -286,7 +286,7 @@ namespace IxroVex
                     eventRequest.Parameters.Add("machine_id", tormeraUUID.Replace("-", ""));
                     eventRequest.Parameters.Add("uid", CommonConfig.Instance.AnonymousLoginUsername);
                     eventRequest.Parameters.Add("regtype", maxRegistrationType.ToString());
-                    eventRequest.Parameters.Add("product ", viewType.ToString());
+                    eventRequest.Parameters.Add("product", viewType.ToString());
                     eventRequest.Parameters.Add("country_code", countryCode);
 
                     eventRequest.AddVirtualMemoryParam();

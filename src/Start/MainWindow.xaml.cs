@@ -36,6 +36,35 @@ namespace IxroVex.Start
             UserConfirmationDialogsManager.set_LegalWarning_SearchMusicRecord_Delegate(confirmLegalWarning);
             UserConfirmationDialogsManager.set_LegalWarning_MusicWishes_Delegate(confirmLegalWarning);
             UserConfirmationDialogsManager.set_LegalWarning_SaveMusic_Delegate(confirmLegalWarning);
+            kernel.PodcastComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.Podcasts));
+            kernel.TVComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.TV));
+        }
+
+        /// <summary>
+        /// The podcast and TV tabs' view: shows the item the business logic selects in its tab.
+        /// </summary>
+        private class BroadcastTabView : IBroadcastTabView
+        {
+            private readonly MainWindow window;
+            private readonly TormeraTabs tab;
+
+            public BroadcastTabView(MainWindow window, TormeraTabs tab)
+            {
+                this.window = window;
+                this.tab = tab;
+            }
+
+            private TabItem TabItem => window.tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab);
+
+            public void setSelectedItem(object item)
+            {
+                window.Dispatcher.Invoke(() => { if (TabItem != null) TabItem.Content = item; });
+            }
+
+            public void focus()
+            {
+                window.Dispatcher.Invoke(() => TabItem?.Focus());
+            }
         }
 
         private bool confirmLegalWarning(ICommonConfig commonConfig)

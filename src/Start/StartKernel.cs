@@ -50,6 +50,7 @@ namespace IxroVex.Start
         public bool StartUp(IDialogLauncher dialogLauncher, ITormeraSyncUiService syncUiService)
         {
             CommonConfig.Instance.RegisterConfigValues();
+            ActionIDsConfig.Instance.RegisterConfigValues();
             TormeraInfo.Instance.AppVersion = getOwnAppVersionString();
             ILicenseManager licenseManager = Engine.getLicenseManager();
             new StartView(licenseManager.getActiveTormeraView());
@@ -78,6 +79,10 @@ namespace IxroVex.Start
                 return false;
             }
             startAllOperations();
+            ixroVexList.startUp();
+            // Podcasts: the recorded-episodes file and the subscribed episodes, refreshed when the internet is back.
+            PodcastComponent.getBusinessLogic().initializePodcasts();
+            InternetStatus.Instance.addInternetReconnectedAction(PodcastComponent.getBusinessLogic().onInternetReconnected);
             if (TormeraInfo.Instance.IsAnywhereAllowed)
             {
                 // The port that the server's comment reserves for it.

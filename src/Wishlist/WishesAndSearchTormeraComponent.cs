@@ -28,6 +28,10 @@ namespace Wishlist
             businessLogic.initWishesTabBusinessLogic(tormeraInterfaces, wishlistComponent);
             WishesAndSearchBusinessLogicBase.Instance = businessLogic;
             Search.GUISearchStarter.Instance = new Search.SearchMusicGUISearchStarter(businessLogic);
+            // The plain main window has no plugin animation, results list or plugins view to update;
+            // searches wait until the plugins are initialized.
+            businessLogic.setGUIActions(() => { }, null, () => { }, item => { }, () => { });
+            AutoMusicTabBusinessLogic.Instance.initAutoMusicTab(tormeraInterfaces);
             return true;
         }
 
@@ -41,6 +45,7 @@ namespace Wishlist
             // Nothing to stop if initialisation never ran.
             if (businessLogic != null)
             {
+                AutoMusicTabBusinessLogic.Instance.stopAutoMusicTab();
                 businessLogic.stopWishesTab();
                 businessLogic.CleanUpSearchMusicBusinessLogic();
             }

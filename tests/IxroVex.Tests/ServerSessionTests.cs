@@ -110,7 +110,7 @@ namespace IxroVex.Tests
             UserDataEvents.RadioStationPlay("before", true);
             // Started off the test's thread: the events worker never ends, and xunit would wait for it.
             System.Threading.Tasks.Task.Run(() => UserDataEvents.StartSession(fixture.Server.BaseUrl, "1.0", "12-34", 1, 2, "xx")).Wait();
-            Assert.True(fixture.Received("/ude/1.0/new_session/session/start", "\"machine_id\":\"1234\""));
+            Assert.True(fixture.Received("/ude/1.0/new_session/session/start", "\"machine_id\":\"1234\"", "\"product\":\"2\""));
             for (int i = 0; i < 100 && UserDataEvents.SessionId == null; i++)
                 System.Threading.Thread.Sleep(100);
 
