@@ -51,6 +51,7 @@ namespace IxroVex.Start
         {
             CommonConfig.Instance.RegisterConfigValues();
             ActionIDsConfig.Instance.RegisterConfigValues();
+            MOP.MoTabHolder.MusicOrganizerManaged = Engine.getMusicOrganizerManaged();
             TormeraInfo.Instance.AppVersion = getOwnAppVersionString();
             ILicenseManager licenseManager = Engine.getLicenseManager();
             new StartView(licenseManager.getActiveTormeraView());
@@ -71,6 +72,7 @@ namespace IxroVex.Start
                                         (int)licenseManager.getActiveTormeraView(), CommonConfig.Instance.CountryCodeFromServer);
             ImageCache.Instance.LoadAsync().ContinueWith(t => ImageCache.Instance.CleanupAsync());
             GlobalPlayer.PlayList.LivePlayerInstance = Engine.LivePlayer;
+            GlobalPlayer.GlobalPlayerControlsDataModel.Instance.startUpdateTimer();
             EqualizerDataModel.Instance.EqualizerBusinessLogic = Engine.Equalizer;
 
             initializeComponentsAndInterfaces(dialogLauncher);
@@ -331,6 +333,7 @@ namespace IxroVex.Start
         {
             TormeraView.Instance.updateLicenseDependentFlagsInTormeraView(Engine.getLicenseManager());
             RadioLogic.OnLicenseChanged();
+            CaptureModel.VideoDataModel.OnLicenseChanged();
             tormeraWpfWindow?.updateGuiOnLicenseChanged();
         }
     }

@@ -311,13 +311,13 @@ namespace TVPrograms
                 resource);
 
             // The display and play data are attached only when their broadcast UID equals this
-            // item's episode UID.
-            if (displayItem != null && retTVItem.EpisodeBroadcastUID == displayItem.LivingItemBroadcastUID)
+            // item's broadcast UID, the key getLinkedItems matches on.
+            if (displayItem != null && retTVItem.BroadcastUID == displayItem.LivingItemBroadcastUID)
             {
                 retTVItem.setLivingItemDisplayData(displayItem);
             }
 
-            if (playItem != null && retTVItem.EpisodeBroadcastUID == playItem.LivingItemBroadcastUID)
+            if (playItem != null && retTVItem.BroadcastUID == playItem.LivingItemBroadcastUID)
             {
                 retTVItem.setPlayItemDisplayData(playItem);
             }

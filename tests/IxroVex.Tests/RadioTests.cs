@@ -110,4 +110,25 @@ namespace IxroVex.Tests
             Assert.Equal(BandwidthThreshold.eAction.shouldStop, new BandwidthThreshold(cfg.Object).CheckAction(256, 0, 2));
         }
     }
+
+    public class RadioServerListParserTests
+    {
+        [WpfFact]
+        public void OnlyBooleanServerFiltersCarryTheirActiveState()
+        {
+            var view = new jData.broadcast.radio.BrowseListView
+            {
+                filters = new List<jData.broadcast.radio.filter.baseFilter>
+                {
+                    new jData.broadcast.radio.filter.booleanFilter { filterName = "genre", active = 1 },
+                    new jData.broadcast.radio.filter.baseFilter { filterName = "info" },
+                }
+            };
+
+            var response = (RadioViewServerResponse)new AutoRipServerListParser().ParseNewApiResponse(view);
+
+            Assert.Equal(new[] { "genre", "info" }, response.Filters.Select(f => f.Name));
+            Assert.Equal(new[] { true, false }, response.Filters.Select(f => f.IsActive));
+        }
+    }
 }

@@ -406,7 +406,7 @@ namespace IxroVex.AutoRipContext
 							ret.Filters.Clear();
 							if (blv.filters != null)
 							{
-								blv.filters.ForEach(f => ret.Filters.Add(new ServerSide_Filter(f)));
+								blv.filters.ForEach(f => ret.Filters.Add(f is jData.broadcast.radio.filter.booleanFilter ? new ServerSide_Filter((jData.broadcast.radio.filter.booleanFilter)f) : new ServerSide_Filter(f)));
 							}
 						}
 					}

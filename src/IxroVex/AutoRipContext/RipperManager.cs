@@ -893,7 +893,7 @@ namespace IxroVex.AutoRipContext
                         bool wmaMustStop;
                         wmaMustStop = MustStopWMA(item);
                         // Every running server is killed here, not just enough of them to free
-                        // room. Each pass has to remove an item, or the loop never ends.
+                        // room; the loop ends when no running item is left to remove.
                         while (RunningServers > 0 )
                         {
                             var itemUid = rPriorityManager.GetWorstRunningItem(_rippingItems, 
@@ -903,6 +903,7 @@ namespace IxroVex.AutoRipContext
                             {
                                 KillItem(replaced.StreamItem.StreamUID, eKillItemCode.start_new_server);
                             }
+                            else break;
                         }
                         
                     }
@@ -1444,6 +1445,7 @@ namespace IxroVex.AutoRipContext
                     {
                         KillItem(worstitem.StreamItem.StreamUID, eKillItemCode.new_limit);
                     }
+                    else break;
                 }
             }
 
@@ -1501,6 +1503,7 @@ namespace IxroVex.AutoRipContext
                     {
                         KillItem(worstitem.StreamItem.StreamUID, eKillItemCode.new_limit);
                     }
+                    else break;
                 }
             }
             // add items in case that running items are less than limits
