@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using System.Windows.Media;
 using IxroVex.Utils;
 using ManagedConfig;
@@ -38,6 +39,73 @@ namespace IxroVex.Start
             UserConfirmationDialogsManager.set_LegalWarning_SaveMusic_Delegate(confirmLegalWarning);
             kernel.PodcastComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.Podcasts));
             kernel.TVComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.TV));
+            TormeraGUICallbacks.Action_OpenLoginDialog = showLoginDialog;
+            minimizeToTrayItem.IsChecked = CommonConfig.Instance.MinimizeToTray;
+            AllActionsActivityStatesHandler.Instance.registerStopAllStateAction(
+                () => stopAllItem.IsEnabled = MainWndCommands.Instance.StopAllCommandAvailable = AllActionsActivityStatesHandler.Instance.IsStopAllEnabled);
+            StateChanged += (s, e) => { if (WindowState == WindowState.Minimized) MainWndCommands.Instance.Minimize(); };
+        }
+
+        private void StopAll_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.StopAll(); }
+        private void Exit_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.Close(); }
+
+        private void MinimizeToTray_Click(object sender, RoutedEventArgs e)
+        {
+            MainWndCommands.Instance.ChangeMinimizeBehavior(minimizeToTrayItem.IsChecked ? MainWndCommands.MinimizeBehavior.MinimizeBehavior_MinimizeInTray
+                                                                                        : MainWndCommands.MinimizeBehavior.MinimizeBehavior_MinimizeInTaskBar);
+        }
+
+        private void Account_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            logInItem.IsEnabled = TormeraLoginDataModel.Instance.IsAnonymousLogin;
+            signOutItem.IsEnabled = !TormeraLoginDataModel.Instance.IsAnonymousLogin;
+        }
+
+        private void LogIn_Click(object sender, RoutedEventArgs e) { kernel.Login.openLogInDialog(); }
+        private void SignOut_Click(object sender, RoutedEventArgs e) { kernel.Login.signOut(new WindowInteropHelper(this).Handle); }
+
+        /// <summary>
+        /// The AirPlay devices found so far; choosing one sends the player's sound to it, "Off" stops that.
+        /// </summary>
+        private void Airplay_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource != airplayMenu)
+            {
+                return;
+            }
+            airplayMenu.Items.Clear();
+            foreach (string name in new[] { string.Empty }.Concat(AirplayDataModel.Instance.getAllDevicesDisplayNames()))
+            {
+                MenuItem item = new MenuItem { Header = name.Length == 0 ? "Off" : name, IsCheckable = true,
+                                               IsChecked = name == (AirplayDataModel.Instance.CurrentAirplayDevice ?? string.Empty) };
+                item.Click += (s, a) => AirplayBusinessLogic.Instance.useAirplayDevice(name);
+                airplayMenu.Items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// The login dialog: logs in with the name and password given, and stays open when that fails.
+        /// </summary>
+        private void showLoginDialog(ITormeraLogin login)
+        {
+            TextBox user = new TextBox();
+            PasswordBox password = new PasswordBox();
+            Button ok = new Button { Content = "Log in", IsDefault = true, Margin = new Thickness(0, 8, 0, 0) };
+            Window dialog = new Window
+            {
+                Title = "Log in", Owner = this, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                Content = new StackPanel { Margin = new Thickness(12), MinWidth = 260,
+                                           Children = { new Label { Content = "User name" }, user, new Label { Content = "Password" }, password, ok } }
+            };
+            ok.Click += (s, e) =>
+            {
+                if (((TormeraLogin)login).logIn(user.Text, password.Password, LoginErrorMessageType.Password))
+                {
+                    dialog.DialogResult = true;
+                }
+            };
+            dialog.ShowDialog();
         }
 
         /// <summary>

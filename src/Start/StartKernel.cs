@@ -62,7 +62,7 @@ namespace IxroVex.Start
             TormeraEventsFacade.InitInstance(false);
             // Listens for session changes, so it is ready before the first login announces one.
             FavoritesBusinessLogic.Instance.Initialize();
-            Login = new TormeraLogin(RSConfigWrapper.Instance.getCommonConfig());
+            Login = new StartLogin(RSConfigWrapper.Instance.getCommonConfig());
             Engine.Login = Login;
             Feedback.InitInstance(Engine);
             TormeraSync.TormeraSync.Instance().Initialize(Login, RSConfigWrapper.Instance.getCommonConfig().getCommonAppDataPath(), TormeraInfo.Instance.GetUUID());
