@@ -74,7 +74,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void LoginStartsAnonymousAndFallsBackToItWhenANamedLoginFails()
+        public void LoginStartsAnonymousFallsBackToItWhenANamedLoginFailsAndSignOutReturnsToIt()
         {
             var captcha = UserAPI.getNewCaptchaChallenge();
             UserAPI.registerNewUser("bob", "bob@example.org", "pw", captcha.captcha_challenge, captcha.captcha_challenge.Substring(1));
@@ -96,6 +96,11 @@ namespace IxroVex.Tests
                 Assert.Equal("bob", login.getCurrentAccount().Username);
                 Assert.Same(login.getCurrentAccount(), changedTo);
                 Assert.Equal("bob", CommonConfig.Instance.LoginUsername);
+
+                login.signOut(System.IntPtr.Zero);
+                Assert.True(login.getCurrentAccount().IsAnonymous);
+                Assert.Same(login.getCurrentAccount(), changedTo);
+                Assert.Equal("", CommonConfig.Instance.LoginUsername);
             }
             finally
             {
