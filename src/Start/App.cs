@@ -41,6 +41,9 @@ namespace IxroVex.Start
                 kernel.initKernel_OnMainWndLoaded();
             };
             window.ContentRendered += (s, a) => kernel.AfterGuiIsDisplayed();
+            // The beta surveys: one when the program is shown, one when it is closed after a while.
+            window.ContentRendered += Feedback.Instance.TriggerPreSessionFeedback;
+            window.Closed += Feedback.Instance.TriggerPostSessionFeedback;
             window.Closing += (s, a) =>
             {
                 if (!kernel.IsExitTormeraInProgress)

@@ -61,6 +61,7 @@ namespace IxroVex.Start
             signOutItem.IsEnabled = !TormeraLoginDataModel.Instance.IsAnonymousLogin;
         }
 
+        private void Feedback_Click(object sender, RoutedEventArgs e) { Feedback.Instance.TriggerUserTriggeredFeedback(); }
         private void LogIn_Click(object sender, RoutedEventArgs e) { kernel.Login.openLogInDialog(); }
         private void SignOut_Click(object sender, RoutedEventArgs e) { kernel.Login.signOut(new WindowInteropHelper(this).Handle); }
 
