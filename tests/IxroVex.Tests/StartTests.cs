@@ -68,6 +68,8 @@ namespace IxroVex.Tests
             Assert.NotNull(kernel.PodcastComponent.getBusinessLogic());
             Assert.NotNull(kernel.TVComponent.getBusinessLogic());
             Assert.Same(kernel.Engine.LivePlayer, GlobalPlayer.PlayList.LivePlayerInstance);
+            Assert.Same(kernel.Engine.MusicOrganizer, MOP.MoTabHolder.MusicOrganizerManaged);
+            Assert.NotNull(kernel.ShareServer);
             Assert.True(kernel.FirstLoginDone.Wait(60000));
         }
     }
