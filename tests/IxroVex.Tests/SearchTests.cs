@@ -118,5 +118,25 @@ namespace IxroVex.Tests
             Assert.Equal(NewArtistBrowser.VisualArtistBrowserErrorType.SearchFilterUnknownArtist, error.ArtistError);
             Assert.Equal("Nobody Known", error.ArtistErrorAditionalInfo);
         }
+
+        [Fact]
+        public void ChartMonthComesFromTheTitleAndOnlyMovesForward()
+        {
+            Assert.Equal(new DateTime(2015, 3, 15), CompilationGuiItem.ExtractYearMonthFromTitle("Top 40 2015-03"));
+            Assert.Equal(new DateTime(2014, 12, 15), CompilationGuiItem.ExtractYearMonthFromTitle("Charts 2014_12"));
+            Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Charts 2014-13"));
+            Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Evergreens"));
+        }
+
+        [Fact]
+        public void NewsWidgetLinksAreFetchedForArtistsAndStreams()
+        {
+            var artist = StaticInfoAPI.GetArtistTwitterAndFacebook("ar7");
+            Assert.EndsWith("static/twitter/ar7", artist.Key);
+            Assert.EndsWith("static/facebook/ar7", artist.Value);
+            var stream = StaticInfoAPI.GetStreamTwitterAndFacebook("s9");
+            Assert.EndsWith("static/twitter/s9", stream.Key);
+            Assert.True(fixture.Received("staticinfo/getobject/s9"));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Threading.Tasks;
+using IxroVex.TormeraServerAPI;
 using ManagedInterfaces;
 using TVPrograms;
 using Xunit;
@@ -68,6 +69,24 @@ namespace IxroVex.Tests
             Assert.Equal(0, model.CurrentItemNumber);
             Assert.Equal(0, model.StationsAdded);
             Assert.Equal(UserTVImporterDataModel.ImportState.NotStarted, model.State);
+        }
+
+        [Fact]
+        public void TVBrowseSendsTheLeftFilterOrderCountryAndDurationAndAProgramGivesItsEpisodes()
+        {
+            var p = new TVProgramsAPI_ParametersData { useLeftFilterData = true, leftFilterType = LeftViewFilterType.Genres, itemsOrderType = ItemsOrderType.date, tvCountry = "DE", minDuration = 30 };
+            p.leftSelection.AddRange(new[] { "Talk", "News" });
+
+            var home = TVProgramsAPI.navigateHome(p);
+            home.Request(null, null);
+            Assert.Equal(2, Assert.IsType<jData.broadcast.tv.BrowseListView>(home.Response).data.Count);
+            Assert.True(fixture.Received("broadcast/tv/browse/HomeView/?resource=tvtab&leftSideMode=genreName&leftSideItems=Talk,News&orderBy=DATE&minDuration=30&tvCountry=DE"));
+
+            var episodes = TVProgramsAPI.programEpisodeList("t-evening", p);
+            episodes.Request(null, null);
+            var episode = Assert.IsType<jData.broadcast.tv.EpisodeListItem>(Assert.Single(Assert.IsType<jData.broadcast.tv.EpisodeListView>(episodes.Response).data));
+            Assert.Equal("e-tv-1", episode.episode.programEpisodeUID);
+            Assert.True(fixture.Received("resource=tvtabsublist&programUID=t-evening"));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using IxroVex.TormeraServerAPI;
+using Wishlist;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -7,8 +8,11 @@ namespace IxroVex.Tests
     [Collection("Server")]
     public class WishTests
     {
+        private readonly ServerFixture fixture;
+
         public WishTests(ServerFixture fixture)
         {
+            this.fixture = fixture;
         }
 
         // WishlistAPI's error texts come from the WPF resources: runs where WPF loads.
@@ -29,6 +33,34 @@ namespace IxroVex.Tests
             Assert.Equal("Alpha", WishesTabDataModel.getWishlistNameFromUID(alpha.WishlistUID));
             // the same wishlist is not listed twice
             Assert.False(model.addWishlistItem(new WishlistItem("Alpha", 0, alpha.WishlistUID, 999)));
+        }
+
+        [Fact]
+        public void AutoMusicWishlistIsOnePerClientAndIsRegeneratedFromTheActiveFavourites()
+        {
+            var auto = WishlistAPI.getAutoMusicWishlistAsync("client-auto").Result;
+            Assert.Equal(auto.wishlistUID, WishlistAPI.getAutoMusicWishlistAsync("client-auto").Result.wishlistUID);
+
+            var response = WishlistAPI.generate(auto.wishlistUID, "fav-1", 20, 0.5, 0.8);
+            Assert.True(fixture.Received("/wishlist/" + auto.wishlistUID + "/wishes/generate", "fav-1"));
+            Assert.Equal(ArtistWishesSelectionType.TopHitsOnly, response.strategy);
+            Assert.True(response.maxArtists > 0);
+            Assert.NotEmpty(WishlistAPI.getWishes(true, auto.wishlistUID, null, false, WishesSortMethod.Alphabetically, null).data);
+        }
+
+        [Fact]
+        public void WishesAreTheSameByKindAndNamesIgnoringCaseButNotByUid()
+        {
+            var album = new ArtistAlbumWish("u1", "ABBA", "Arrival");
+            Assert.True(album.isSameWish(new ArtistAlbumWish("u2", "abba", "ARRIVAL")));
+            Assert.False(album.isSameWish(new ArtistAlbumWish("u1", "ABBA", "Waterloo")));
+            Assert.False(album.isSameWish(new CompilationWish("u1", "Arrival")));
+            Assert.False(new ArtistWish("u1", "ABBA").isSameWish(album));
+            Assert.True(new ArtistWish("a1", "ABBA").isSameWish(new ArtistWish("a2", "abba")));
+            Assert.True(new CompilationWish("c1", "Top 40").isSameWish(new CompilationWish("c2", "top 40", null, "c2")));
+
+            Assert.Equal("Arrival", album.getNameForNewWishlistCreatedFromThisWish());
+            Assert.Equal("ABBA", new ArtistWish("a1", "ABBA").getNameForNewWishlistCreatedFromThisWish());
         }
     }
 }
