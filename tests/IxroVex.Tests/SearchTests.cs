@@ -120,7 +120,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void ChartMonthComesFromTheTitleAndOnlyMovesForward()
+        public void ChartMonthComesFromADatedTitleOnly()
         {
             Assert.Equal(new DateTime(2015, 3, 15), CompilationGuiItem.ExtractYearMonthFromTitle("Top 40 2015-03"));
             Assert.Equal(new DateTime(2014, 12, 15), CompilationGuiItem.ExtractYearMonthFromTitle("Charts 2014_12"));
