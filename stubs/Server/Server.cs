@@ -168,7 +168,9 @@ namespace ServerStandIn
             On("GET", "broadcast/common/(back|next|previous|spawnView)/?", r => ResourceView(r["resource"], null));
             On("GET", "broadcastepisode/(.+)/episode", r => Items("episodes", r.M.Groups[1].Value).FirstOrDefault() ?? NotFound(r));
             On("GET", "broadcastepisode/subscribedepisodes", r => new JObject { ["$type"] = "jData.broadcast.podcast.SubscribedEpisodes", ["episodes"] = new JArray() });
-            On("GET", "staticinfo/getobject/(.+)", r => new JObject { ["webContent"] = new JObject { ["twitterWidgetUrl"] = BaseUrl + "static/twitter/" + r.M.Groups[1].Value, ["facebookWidgetUrl"] = BaseUrl + "static/facebook/" + r.M.Groups[1].Value } });
+            // widget links of a known stream or artist
+            On("GET", "staticinfo/getobject/(.+)", r => !Items("stations", null).Concat(Items("artists", null)).Any(i => (string)(i["stream"]?["streamUID"] ?? i["artistUID"]) == r.M.Groups[1].Value) ? NotFound(r)
+                : new JObject { ["webContent"] = new JObject { ["twitterWidgetUrl"] = BaseUrl + "static/twitter/" + r.M.Groups[1].Value, ["facebookWidgetUrl"] = BaseUrl + "static/facebook/" + r.M.Groups[1].Value } });
             On("POST", "draganddrop/drop/", r => r.Body);
             // stream telemetry: kept per stream
             On("GET", "broadcaststream/(.+)/mirrors", r => new JObject { ["mirrors"] = new JArray(Items("stations", r.M.Groups[1].Value).Select(s => "http://127.0.0.1:" + Port + "/stream/" + s["stream"]["streamUID"])) });
@@ -222,7 +224,8 @@ namespace ServerStandIn
             // Facebook sign-in is not rebuilt: every access token is unknown here (401, not errorno 16 = expired)
             On("POST", "user/facebook/update", r => { throw new Fail(401, 7, "unknown access token"); });
             On("POST", "user/facebook/disconnect", r => { throw new Fail(400, 6, "no Facebook account is connected"); });
-            On("POST", "media/kind/music/(.*tracksearchresults)", r => new JObject { ["$type"] = "jData.media.TrackSearchResults", ["resource"] = r["resource"], ["data"] = Items("tracks", (string)r.Body.SelectToken("filter.text")) });
+            On("POST", "media/kind/music/(.*tracksearchresults)", r => new JObject { ["$type"] = "jData.media.TrackSearchResults", ["resource"] = r["resource"], ["revision"] = ++nextId,
+                ["searchresults"] = new JArray(Items("tracks", (string)r.Body.SelectToken("filter.text")).Select(t => { t["$type"] = "jData.media.TrackSearchResult"; return t; })) });
             // wishlists: in memory
             On("GET", "wishlist/wishlists", r => Set("jData.wishlist.WishlistResultSet", new JArray(wishlists.Values.Select(w => Wishlist(w)))));
             On("GET", "wishlist/clients", r => Set("jData.wishlist.ClientResultSet", new JArray()));

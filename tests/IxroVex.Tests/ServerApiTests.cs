@@ -141,5 +141,120 @@ namespace IxroVex.Tests
             Assert.False(double.IsNaN(upload.Modified));
             Assert.Equal("{\"Name\":\"Mix\"}", Assert.Single(items).payload);
         }
+    
+
+        [Fact]
+        public void TrackSearchPostsTheRequestUnderItsPathAndCancelNamesTheRun()
+        {
+            var request = new SearchRequestData { resource = "search-1" };
+            request.filter.text = "Greenish";
+            request.setTarget(MediaTypes.Video);
+            request.updateDataForListViewRequest();
+
+            var results = Assert.IsType<jData.media.TrackSearchResults>(SearchResultsAPI.searchByArtist("a-miles", null, request).Request());
+            Assert.Equal("Blue in Greenish", Assert.IsType<jData.media.TrackSearchResult>(Assert.Single(results.searchresults)).title);
+            Assert.True(fixture.Received("media/kind/music/a-miles/album_all/tracksearchresults", "\"target\":\"video\"", "\"limit\":1,", "\"text\":\"Greenish\""));
+
+            Assert.IsType<jData.media.TrackSearchResults>(SearchResultsAPI.searchByGenre(null, request, new TimePeriodOrRecentness(false, "0.5")).Request());
+            Assert.True(fixture.Received("media/kind/music/genre_all/tracksearchresults", "\"recentness\":0.5"));
+
+            SearchResultsAPI.cancelSearch("search-1", results.revision);
+            Assert.True(fixture.Received("media/kind/music/cancelsearch", "\"resource\":\"search-1\"", "\"revision\":" + results.revision));
+        }
+
+        [Fact]
+        public void TVSearchSendsFiltersAndOrderAndEpisodeListAndPlayInfoComeBackTyped()
+        {
+            var gui = new TVProgramsAPI_ParametersData { query = "Wild Nature", useLeftFilterData = true, leftFilterType = TVPrograms.LeftViewFilterType.Genres, itemsOrderType = TVPrograms.ItemsOrderType.date, tvCountry = "DE" };
+            gui.leftSelection.AddRange(new[] { "Documentary", "Talk" });
+
+            var found = Assert.IsType<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.search("Wild Nature", gui).Request());
+            Assert.Equal("Wild Nature", Assert.IsType<jData.broadcast.tv.ProgramListItem>(Assert.Single(found.data)).program.programName);
+            Assert.True(fixture.Received("broadcast/tv/browse/HomeView/SearchView/?", "resource=tvtab", "leftSideMode=genreName", "leftSideItems=Documentary,Talk", "orderBy=DATE", "tvCountry=DE"));
+
+            var episodes = Assert.IsType<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("t-evening", new TVProgramsAPI_ParametersData()).Request());
+            Assert.Equal("Guests", Assert.IsType<jData.broadcast.tv.EpisodeListItem>(Assert.Single(episodes.data)).episode.episodeName);
+            Assert.True(fixture.Received("broadcast/tv/ProgramEpisodeList/?", "resource=tvtabsublist", "programUID=t-evening"));
+
+            var play = BroadcastEpisodeAPI.getTVPlayInfo("e-tv-1");
+            Assert.Equal("/media/e-tv-1.mp4", play.playableUrl);
+            Assert.Equal(new System.Windows.Int32Rect(0, 0, 1280, 720), play.viewport);
+        }
+
+        [Fact]
+        public void EpisodeInfoGivesPlayAndDownloadDataForPodcastsAndTV()
+        {
+            var playing = BroadcastEpisodeAPI.getPodcastEpisodePlayingInfo("e-sci-1");
+            Assert.Equal(new[] { "/media/e-sci-1.mp3", "Comets", "p-science" }, new[] { playing.url, playing.episodeName, playing.podcastUID });
+            Assert.False(playing.isHtml);
+            Assert.Null(BroadcastEpisodeAPI.getPodcastEpisodePlayingInfo("e-unknown"));
+
+            var podcast = BroadcastEpisodeAPI.getBroadcastEpisodeDownloadInfo("e-sci-2", SolneTor.SourceType.enterPrisePodcastsUID);
+            Assert.Equal(new[] { "/media/e-sci-2.mp4", "Science Weekly", "http://science.example" }, new[] { podcast.url, podcast.parentName, podcast.parentUrl });
+            Assert.True(podcast.isVideo);
+
+            // TV: the download goes to downloadUrl, the playable url is the parent url
+            var tv = BroadcastEpisodeAPI.getBroadcastEpisodeDownloadInfo("e-tv-1", SolneTor.SourceType.tvProgrammsUID);
+            Assert.Equal(new[] { "/download/e-tv-1.mp4", "/media/e-tv-1.mp4", "Evening Show", "/static/thumb/e-tv-1.jpg" }, new[] { tv.url, tv.parentUrl, tv.parentName, tv.logo });
+            Assert.True(tv.isVideo);
+        }
+
+        [Fact]
+        public void StreamTelemetryReportsConnectionTagsInCp1252AndCutPositions()
+        {
+            var mirrors = BroadcastStreamAPI.GetMirrors("s-rock1").Request() as Dictionary<string, object>;
+            Assert.Equal(fixture.Server.BaseUrl + "stream/s-rock1", Assert.Single((System.Collections.IEnumerable)mirrors["mirrors"]).ToString());
+            var pos = new AutoRip.Broadcast_TrackPosition { bytecount = 4096, sequenceOffset = 12, characteristicSequence = "abc", time = 0 };
+
+            BroadcastStreamAPI.RippingConnectionSucceeded("s-rock1", "http://mirror/1", "Café", 0, "radio", 1).Request();
+            BroadcastStreamAPI.ShoutcastTagChanged("s-rock1", "Ärger", pos, 2).Request();
+            BroadcastStreamAPI.TrackCutBegin("s-rock1", pos, "song-1", "good", 3, 3).Request();
+            BroadcastStreamAPI.RippingConnectionFailed("s-rock1", "http://mirror/1", "503").Request();
+
+            Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/connectionsucceeded", "\"header\":\"Q2Fm6Q==\"", "\"timestamp\":\"1601-01-01 00:00:00.000Z\"", "\"requestNumber\":1"));
+            Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/tagschanged", "\"fullTagstring\":\"xHJnZXI=\"", "\"bytecount\":\"4096\"", "\"sequenceOffset\":\"12\""));
+            Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/trackcutbegin", "\"songID\":\"song-1\"", "\"characteristicSequence\":\"abc\"", "\"requestNumber\":3"));
+            Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/connectionfailed", "\"httpStatus\":\"503\"", "\"mirrorUrl\":\"http://mirror/1\""));
+        }
+
+        [Fact]
+        public void SocialWidgetLinksOfKnownStreamsAndArtistsAndNoneForUnknownOnes()
+        {
+            var stream = StaticInfoAPI.GetStreamTwitterAndFacebook("s-jazz1");
+            Assert.Equal(fixture.Server.BaseUrl + "static/twitter/s-jazz1", stream.Key);
+            Assert.Equal(fixture.Server.BaseUrl + "static/facebook/s-jazz1", stream.Value);
+            Assert.Equal(fixture.Server.BaseUrl + "static/facebook/a-miles", StaticInfoAPI.GetArtistTwitterAndFacebook("a-miles").Value);
+            Assert.True(fixture.Received("GET", "staticinfo/getobject/a-miles?extended=1"));
+
+            Assert.Equal(new KeyValuePair<string, string>(null, null), StaticInfoAPI.GetStreamTwitterAndFacebook("s-gone"));
+        }
+
+        [Fact]
+        public void DropOnAnItemAndOnAListAreSentUnderTheirOwnKeys()
+        {
+            var sources = new List<DragAndDropAPI.DragSourceItem> { new DragAndDropAPI.DragSourceItem("broadcast", TormeraServerBaseAPI.ResourceType.Radio, null, "101") };
+
+            var onItem = DragAndDropAPI.DropItems(sources, new DragAndDropAPI.DropTargetItem("broadcast", TormeraServerBaseAPI.ResourceType.Radio, "favlist", "102", "before"));
+            onItem.Request();
+            var onList = DragAndDropAPI.DropItems(sources, new DragAndDropAPI.DropTargetList("broadcast", TormeraServerBaseAPI.ResourceType.TV, "pinned"));
+            onList.Request();
+
+            Assert.Null(onItem.Error);
+            Assert.True(fixture.Received("POST", "draganddrop/drop/", "\"dragSourceItems\":[{", "\"itemId\":\"101\"", "\"dropTargetItem\":{", "\"itemId\":\"102\",\"position\":\"before\""));
+            Assert.True(fixture.Received("POST", "draganddrop/drop/", "\"dropTargetList\":{", "\"resource\":\"tvtab\",\"subresource\":\"pinned\""));
+            Assert.Null(onList.Error);
+        }
+
+        [Fact]
+        public void PartialIndexUploadSendsOnlyTheSectionsWithChanges()
+        {
+            var track = new jData.media.LocalTrackForUpload();
+
+            UserMediaAPI.partialIndexUpload(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), "usermedia", "index", "sync", "r-1", "dev-1",
+                new List<jData.media.LocalTrackForUpload> { track, track }, new List<jData.media.LocalTrackForUpload>(), new List<jData.media.LocalTrackForUpload> { track });
+
+            Assert.True(fixture.Received("POST", "usermedia/device/dev-1/upload.index/partial", "\"timeInfo\":\"2024-01-02 03:04:05.000Z\"", "\"requestId\":\"r-1\"", "\"insTracks\":[{},{}]", "\"delTracks\":[{}]"));
+            Assert.DoesNotContain(fixture.Server.Log.ToList(), l => l.Contains("upload.index/partial") && l.Contains("chgTracks"));
+        }
     }
 }
