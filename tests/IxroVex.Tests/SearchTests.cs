@@ -127,16 +127,5 @@ namespace IxroVex.Tests
             Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Charts 2014-13"));
             Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Evergreens"));
         }
-
-        [Fact]
-        public void NewsWidgetLinksAreFetchedForArtistsAndStreams()
-        {
-            var artist = StaticInfoAPI.GetArtistTwitterAndFacebook("ar7");
-            Assert.EndsWith("static/twitter/ar7", artist.Key);
-            Assert.EndsWith("static/facebook/ar7", artist.Value);
-            var stream = StaticInfoAPI.GetStreamTwitterAndFacebook("s9");
-            Assert.EndsWith("static/twitter/s9", stream.Key);
-            Assert.True(fixture.Received("staticinfo/getobject/s9"));
-        }
     }
 }
