@@ -90,4 +90,33 @@ namespace IxroVex.Tests
             Assert.Equal(0, panel.Height);
         }
     }
+
+    public class DialogActionTests
+    {
+        [Fact]
+        public void PendingNavigationActionIsRestoredOnceWithItsTabAndTarget()
+        {
+            Assert.True(ActionSerialization.toRegistry(new BroadcastNavigation { NavigationTargetArea = "Podcast", NavigationURL = "broadcast/podcast/browse/7" }));
+            var navigation = Assert.IsType<BroadcastNavigation>(ActionSerialization.fromRegistry());
+            Assert.Equal(TormeraTabViews.Podcasts, navigation.getTormeraTab());
+            Assert.Equal("broadcast/podcast/browse/7", navigation.NavigationURL);
+            Assert.Null(ActionSerialization.fromRegistry());
+
+            Assert.True(ActionSerialization.toRegistry(new MusicSearchArtistTrack { OpenTab = "MUSIC_WISHES_TOP_SONGS", ArtistUID = "a1", ArtistName = "Ann", ArtistTrackUID = "t1", TrackName = "Song" }));
+            var track = Assert.IsType<MusicSearchArtistTrack>(ActionSerialization.fromRegistry());
+            Assert.Equal("MusicWishesTopSongs", track.OpenTab);
+            Assert.Equal(TormeraTabViews.Wishlist, track.getAudialTab());
+            Assert.Equal(new[] { "a1", "Ann", "t1", "Song" }, new[] { track.ArtistUID, track.ArtistName, track.ArtistTrackUID, track.TrackName });
+
+            // an unknown item clears what was pending
+            Assert.True(ActionSerialization.toRegistry(new MusicSearchArtist { OpenTab = "MusicSearchSearch", ArtistUID = "a2" }));
+            Assert.False(ActionSerialization.toRegistry("x"));
+            Assert.Null(ActionSerialization.fromRegistry());
+
+            string actionID;
+            Assert.True(DialogAPI.parseActionUrl("Action:AB12", out actionID));
+            Assert.Equal("ab12", actionID);
+            Assert.False(DialogAPI.parseActionUrl("http://127.0.0.1/ab12", out actionID));
+        }
+    }
 }

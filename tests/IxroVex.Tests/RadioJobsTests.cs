@@ -44,6 +44,21 @@ namespace IxroVex.Tests
             var station = Assert.IsType<StreamListItem>(Assert.Single(Assert.IsType<SearchListView>(search.Response).data));
             Assert.Equal("Rock Arena", station.stream.name);
         }
+
+        [Fact]
+        public void PinnedCategoryMarksTheViewPinnedUntilUnpinned()
+        {
+            var cfg = new StandInConfig();
+            var query = new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), new LeftSideRestrictions(cfg), null);
+
+            BroadcastAPI.PinItem(12, query.GetResourceAndTilesParams("radio")).Request();
+            Assert.True(fixture.Received("GET ", "/broadcast/common/pin/12?", "resource=radio"));
+            Assert.Equal(1, Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetResourceAndTilesParams("radio")).Request()).isPinned);
+
+            BroadcastAPI.UnPinItem(12, query.GetResourceAndTilesParams("radio")).Request();
+            Assert.True(fixture.Received("GET ", "/broadcast/common/unpin/12?", "resource=radio"));
+            Assert.Equal(0, Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetResourceAndTilesParams("radio")).Request()).isPinned);
+        }
     }
 
     public class RadioServerPushTests
@@ -106,6 +121,36 @@ namespace IxroVex.Tests
 
 namespace IxroVex.Tests
 {
+    public class RadioJobLimitTests
+    {
+        [Fact]
+        public void JobChoicesComeFromTheStoredSettingsAndAreSavedBack()
+        {
+            JobLimitConfig.Instance.JobType = (int)JobLimit.eJobType.trackCount;
+            JobLimitConfig.Instance.JobTrackCount = 50;
+            JobLimitConfig.Instance.JobData = 7;
+            var model = new JobLimitDataModel(null);
+            model.LoadResources(new StandInRadioLogic(new StandInRipManager()));
+            Assert.Equal(JobLimit.eJobType.trackCount, model.CurrentJobTypeItem.JobType);
+            Assert.Equal(50, model.CurrentJobDataItem.ItemValue);
+            Assert.False(model.IsSecondItemValueVisible);
+
+            model.CurrentJobTypeItem = model.JobTypesDisplayList.Single(t => t.JobType == JobLimit.eJobType.endTime);
+            Assert.True(model.IsSecondItemValueVisible);
+            model.CurrentJobDataItem = model.JobDataDisplayList.Single(d => d.ItemValue == 22);
+            model.CurrentJobDataMinuteItem = model.JobDataMinutesList.Single(d => d.ItemValue == 45);
+            Assert.Single(model.JobDataDisplayList, d => d.IsCurrent);
+            model.SaveToCfg();
+
+            Assert.Equal((int)JobLimit.eJobType.endTime, JobLimitConfig.Instance.JobType);
+            Assert.Equal(22, JobLimitConfig.Instance.JobTimeHour);
+            Assert.Equal(45, JobLimitConfig.Instance.JobTimeMinutes);
+            Assert.Equal(50, JobLimitConfig.Instance.JobTrackCount);
+            // a stored amount that is not offered falls back to the first choice
+            Assert.Equal(1, JobLimitConfig.Instance.JobData);
+        }
+    }
+
     public class RadioScheduledRecordingTests
     {
         [Fact]
