@@ -56,6 +56,18 @@ namespace IxroVex.Start
             window.Show();
         }
 
+        /// <summary>
+        /// A restart (the kernel's restartTormera, e.g. after the edition changed) starts the program again.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            base.OnExit(e);
+            if (ManagedConfig.CommonConfig.Instance.IsRestartInProgress)
+            {
+                System.Diagnostics.Process.Start(System.Reflection.Assembly.GetEntryAssembly().Location);
+            }
+        }
+
         // The plain window shows no playlists, so there is nothing to refresh.
         public void playlistSynchronizerRefresh() { }
         public void playlistSynchronizerAccountChanged() { }

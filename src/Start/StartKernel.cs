@@ -51,6 +51,8 @@ namespace IxroVex.Start
         {
             CommonConfig.Instance.RegisterConfigValues();
             ActionIDsConfig.Instance.RegisterConfigValues();
+            // A restart has happened once this start runs.
+            CommonConfig.Instance.IsRestartInProgress = false;
             MOP.MoTabHolder.MusicOrganizerManaged = Engine.getMusicOrganizerManaged();
             TormeraInfo.Instance.AppVersion = getOwnAppVersionString();
             ILicenseManager licenseManager = Engine.getLicenseManager();
