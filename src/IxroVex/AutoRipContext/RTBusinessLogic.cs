@@ -1022,9 +1022,9 @@ namespace IxroVex.AutoRipContext
                         else if (parameter is RTListArtistItem_WithoutNavigation)
                             navigationAPI.stationsMatchingArtist((parameter as RTListArtistItem_WithoutNavigation).ArtistUID);
                         else if (parameter is RTListLabelItem)
-                            navigationAPI.navigateTo(string.Empty, (parameter as RTListLabelItem).NavigationUrl, false, "radio");
+                            navigationAPI.navigateTo((parameter as RTListLabelItem).NavigationUrl, string.Empty, false, "radio");
                         else if (parameter is BroadcastNavigation)
-                            navigationAPI.navigateTo(string.Empty, (parameter as BroadcastNavigation).NavigationURL, false, "radio");
+                            navigationAPI.navigateTo((parameter as BroadcastNavigation).NavigationURL, string.Empty, false, "radio");
                         else if (parameter is GlobalArtistItem)
                             navigationAPI.stationsMatchingArtist((parameter as GlobalArtistItem).ServerInfo.artistUID);
                         break;
