@@ -1049,7 +1049,7 @@ namespace IxroVex.AutoRipContext
                 Logger.Instance().WriteLog(LogLevels.INFO, String.Format("BEGIN LoadServerResponse resource={0}, reviosn={1}",resourceName,revision));
              
                     // Validate resouce and revision 
-                    if (!_serverRequestResurceRevisionHelper.IsRevisionValid(resourceName, revision))
+                    if (!_serverRequestResurceRevisionHelper.IsRevisionValid(resourceName, revision, isRefresh))
                     {
                         Logger.Instance().WriteLog(LogLevels.INFO, String.Format("IsRevisionValid returns FALSE resource ={0}, revision={1}", resourceName, revision));
                         return;
