@@ -123,7 +123,7 @@ namespace IxroVex.Start
                 this.tab = tab;
             }
 
-            private TabItem TabItem => window.tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab);
+            private TabItem TabItem => window.tabItemOf(tab);
 
             public void setSelectedItem(object item)
             {
@@ -194,7 +194,7 @@ namespace IxroVex.Start
                     kernel.RadioLogic.NewApiNavigateHome();
                 }
                 shownTab = tab;
-                tabs.SelectedItem = tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab) ?? tabs.SelectedItem;
+                tabs.SelectedItem = tabItemOf(tab) ?? tabs.SelectedItem;
                 MainWndStatus.Instance.CurrentTabSelection = newTab;
                 lastActiveViewsMap[tab] = newTab;
                 if (sendStatistics)
@@ -211,6 +211,11 @@ namespace IxroVex.Start
                 select();
             }
             return true;
+        }
+
+        private TabItem tabItemOf(TormeraTabs tab)
+        {
+            return tabs.Items.Cast<TabItem>().FirstOrDefault(t => (TormeraTabs)t.Tag == tab);
         }
 
         private void tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
