@@ -13,6 +13,15 @@ namespace Podcast
       IxroVex.ItemDisplayAndPlayerBusinessLogic.Instance.setPodcastBusinessLogic(this.businessLogic);
       return true;
     }
+    /// <summary>
+    /// The recorded-episodes file and the subscribed episodes, refreshed when the internet is back.
+    /// </summary>
+    public override System.Threading.Tasks.Task startUp()
+    {
+      this.businessLogic.initializePodcasts();
+      IxroVex.InternetStatus.Instance.addInternetReconnectedAction(this.businessLogic.onInternetReconnected);
+      return System.Threading.Tasks.Task.CompletedTask;
+    }
     public override void uninitializeComponent()
     {
       // Nothing to release if initialisation never ran.

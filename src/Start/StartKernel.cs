@@ -84,9 +84,6 @@ namespace IxroVex.Start
             }
             startAllOperations();
             ixroVexList.startUp();
-            // Podcasts: the recorded-episodes file and the subscribed episodes, refreshed when the internet is back.
-            PodcastComponent.getBusinessLogic().initializePodcasts();
-            InternetStatus.Instance.addInternetReconnectedAction(PodcastComponent.getBusinessLogic().onInternetReconnected);
             if (TormeraInfo.Instance.IsAnywhereAllowed)
             {
                 // The port that the server's comment reserves for it.
