@@ -7,7 +7,7 @@ namespace GlobalPlayer
         /// <summary>
         /// A display item is played as it is; a list item is played through its display item.
         /// </summary>
-        protected virtual object convertToItemDisplayData(object item)
+        public static ItemDisplayData convertToItemDisplayData(object item)
         {
             return item as ItemDisplayData ?? (item as PlayableItem)?.getDisplayItem();
         }

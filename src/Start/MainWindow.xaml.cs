@@ -5,6 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
+using System.Windows.Threading;
+using BelsaTra.ArtistBrowser;
+using Dialog_API;
+using GlobalPlayer;
 using IxroVex.Utils;
 using ManagedConfig;
 using ManagedInterfaces;
@@ -22,6 +26,30 @@ namespace IxroVex.Start
         private System.Windows.Forms.NotifyIcon trayIcon = null;
         private readonly StartKernel kernel;
         private TormeraTabs? shownTab = null;
+        private readonly Dictionary<TormeraTabs, UIElement> tabViews = new Dictionary<TormeraTabs, UIElement>();
+        private readonly DispatcherTimer seekTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+
+        /// <summary>
+        /// The views that open each tab; a tab's first view here is the one it shows on entering it.
+        /// Views that the first commit's own mapping knows (MainWndStatus.getTabTypeFromValidViewType)
+        /// are taken from there.
+        /// </summary>
+        private static readonly KeyValuePair<TormeraTabViews, TormeraTabs>[] viewsOfTabs =
+        {
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TormeraDashboard, TormeraTabs.Dashboard),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Music_Search, TormeraTabs.Music),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Music, TormeraTabs.Music),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Wishlist, TormeraTabs.Music),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Radio, TormeraTabs.Radio),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TormeraCaptureAudio, TormeraTabs.CaptureAudio),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TormeraPlaylistView, TormeraTabs.Playlist),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TormeraMovieView, TormeraTabs.Movies),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Capture, TormeraTabs.CaptureVideo),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Podcasts, TormeraTabs.Podcasts),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TV, TormeraTabs.TV),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.TormeraPhotoView, TormeraTabs.MyMedia),
+            new KeyValuePair<TormeraTabViews, TormeraTabs>(TormeraTabViews.Convert, TormeraTabs.Convert),
+        };
 
         public MainWindow(StartKernel kernel) : base(kernel.Engine)
         {
@@ -33,7 +61,11 @@ namespace IxroVex.Start
             reinitTabButtons(TormeraView.Instance.getTabSelectionModel());
             initWindowState();
             ZoomHasChangeInOptions(CommonConfig.Instance.ZoomFactor);
-            NavigateToItemFromOtherTab = (tab, item) => switchTab(tab, true, false, true);
+            NavigateToItemFromOtherTab = (view, item) =>
+            {
+                switchTab(view, true, false, true);
+                Dispatcher.BeginInvoke(new Action(() => navigateTo(item)));
+            };
             UserConfirmationDialogsManager.set_LegalWarning_SearchMusicRecord_Delegate(confirmLegalWarning);
             UserConfirmationDialogsManager.set_LegalWarning_MusicWishes_Delegate(confirmLegalWarning);
             UserConfirmationDialogsManager.set_LegalWarning_SaveMusic_Delegate(confirmLegalWarning);
@@ -44,10 +76,96 @@ namespace IxroVex.Start
             AllActionsActivityStatesHandler.Instance.registerStopAllStateAction(
                 () => stopAllItem.IsEnabled = MainWndCommands.Instance.StopAllCommandAvailable = AllActionsActivityStatesHandler.Instance.IsStopAllEnabled);
             StateChanged += (s, e) => { if (WindowState == WindowState.Minimized) MainWndCommands.Instance.Minimize(); };
+            DialogAPI.Instance.actionRefreshButtons = () => Dispatcher.BeginInvoke(new Action(refreshBuyNowButton));
+            refreshBuyNowButton();
+            footer.DataContext = DialogAPI.Instance.mainWndFooterWebCtrlDataModel;
+            DialogAPI.Instance.mainWndFooterWebCtrlDataModel.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(new Action(navigateFooter));
+            navigateFooter();
+            seekTimer.Tick += (s, e) => updateSeekSlider();
+            seekTimer.Start();
         }
 
         private void StopAll_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.StopAll(); }
-        private void Exit_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.Close(); }
+        // As the window's close button: MainWndCommands.Close stands for a Windows shutdown.
+        private void Exit_Click(object sender, RoutedEventArgs e) { Close(); }
+        private void BuyNow_Click(object sender, RoutedEventArgs e) { DialogAPI.Instance.openBuyNowDialog(); }
+        private void Play_Click(object sender, RoutedEventArgs e) { PlayerControlCommands.Play(); }
+        private void Pause_Click(object sender, RoutedEventArgs e) { PlayerControlCommands.Pause(); }
+        private void Stop_Click(object sender, RoutedEventArgs e) { PlayerControlCommands.Stop(); }
+        private void Next_Click(object sender, RoutedEventArgs e) { PlayerControlCommands.Next(); }
+        private void Previous_Click(object sender, RoutedEventArgs e) { PlayerControlCommands.Previous(); }
+
+        /// <summary>
+        /// The buy-now menu item shows the dialog API's button data: the server's caption and state,
+        /// or the state the licence gives.
+        /// </summary>
+        private void refreshBuyNowButton()
+        {
+            BuyNowButtonData data = DialogAPI.Instance.GetBuyNowButtonData();
+            MainWndStatus status = MainWndStatus.Instance;
+            status.ButtonUpgradeState = data.state;
+            status.IsUpgradeButtonVisible = data.state == EnumBuyNowButtonStateType.waitForUserBuy || data.state == EnumBuyNowButtonStateType.waitForUserUpgrade;
+            status.IsUpgradeButtonEnabled = data.isEnabled;
+            status.ButtonUpgradeCaption = string.IsNullOrEmpty(data.caption) ? "Buy now!" : data.caption;
+            status.ButtonUpgradeTooltip = data.tooltip ?? string.Empty;
+        }
+
+        private void navigateFooter()
+        {
+            string address = DialogAPI.Instance.mainWndFooterWebCtrlDataModel.AddressUrl;
+            if (!string.IsNullOrEmpty(address) && footer.Source?.ToString() != address)
+            {
+                footer.Navigate(address);
+            }
+        }
+
+        /// <summary>
+        /// The seek slider follows the playing item's position, except while it is dragged.
+        /// </summary>
+        private void updateSeekSlider()
+        {
+            double? position = GlobalPlayerControlsDataModel.Instance.CurrentPlayerDataModel.tryGetNewSliderPosition();
+            if (position.HasValue && !seekSlider.IsMouseCaptureWithin)
+            {
+                seekSlider.Value = position.Value;
+            }
+        }
+
+        private void SeekSlider_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
+        {
+            GlobalPlayerControlsDataModel.Instance.CurrentPlayerDataModel.lastSeekSliderPosition = seekSlider.Value;
+            GlobalPlayerControlsDataModel.Instance.getCurrentItemPlayer().trySeekTo(seekSlider.Value);
+        }
+
+        /// <summary>
+        /// An item from another tab, the dialog API or the notifier: a broadcast navigation goes to
+        /// the business logic of its area, a music item to the search.
+        /// </summary>
+        private void navigateTo(object item)
+        {
+            if (item is BroadcastNavigation navigation)
+            {
+                switch (tabOf(navigation.getTormeraTab()))
+                {
+                    case TormeraTabs.Radio:
+                        kernel.RadioLogic.doServerRequest(ServerRequestType.navigate, navigation);
+                        break;
+                    case TormeraTabs.Podcasts:
+                        kernel.PodcastComponent.getBusinessLogic()?.doServerRequest(ServerRequestType.navigate, navigation);
+                        break;
+                    case TormeraTabs.TV:
+                        kernel.TVComponent.getBusinessLogic()?.doServerRequest(ServerRequestType.navigate, navigation);
+                        break;
+                }
+            }
+            else if (item is MusicSearchItem music && Wishlist.WishesAndSearchBusinessLogicBase.Instance is SearchMusic.SearchMusicBusinessLogic search)
+            {
+                SearchProposalItem proposal = music is MusicSearchArtist artist ? new ArtistProposal(artist)
+                                            : music is MusicSearchArtistTrack track ? (SearchProposalItem)new ArtistTrackProposal(track)
+                                            : new CompilationProposal((MusicSearchCompilation)music);
+                search.searchNewProposal(proposal, music.getSubTab());
+            }
+        }
 
         private void MinimizeToTray_Click(object sender, RoutedEventArgs e)
         {
@@ -110,7 +228,8 @@ namespace IxroVex.Start
         }
 
         /// <summary>
-        /// The podcast and TV tabs' view: shows the item the business logic selects in its tab.
+        /// The podcast and TV business logic's handle on its tab: hands the selected item and the focus
+        /// to the tab's view.
         /// </summary>
         private class BroadcastTabView : IBroadcastTabView
         {
@@ -123,16 +242,16 @@ namespace IxroVex.Start
                 this.tab = tab;
             }
 
-            private TabItem TabItem => window.tabItemOf(tab);
+            private IBroadcastTabView View => window.tabItemOf(tab)?.Content as IBroadcastTabView;
 
             public void setSelectedItem(object item)
             {
-                window.Dispatcher.Invoke(() => { if (TabItem != null) TabItem.Content = item; });
+                window.Dispatcher.Invoke(() => View?.setSelectedItem(item));
             }
 
             public void focus()
             {
-                window.Dispatcher.Invoke(() => TabItem?.Focus());
+                window.Dispatcher.Invoke(() => View?.focus());
             }
         }
 
@@ -182,19 +301,19 @@ namespace IxroVex.Start
 
         public override bool switchTab(TormeraTabViews newTab, bool sendStatistics, bool forceAllowTabSwitch, bool useDispatcher)
         {
-            if (!forceAllowTabSwitch && !MainWndStatus.Instance.isValidTabViewSelection(newTab))
+            TormeraTabs tab = tabOf(newTab);
+            if ((!forceAllowTabSwitch && !MainWndStatus.Instance.isTabAllowed(tab)) || tabItemOf(tab) == null)
             {
                 return false;
             }
             Action select = () =>
             {
-                TormeraTabs tab = MainWndStatus.getTabTypeFromValidViewType(newTab);
                 if (tab == TormeraTabs.Radio && shownTab != TormeraTabs.Radio)
                 {
                     kernel.RadioLogic.NewApiNavigateHome();
                 }
                 shownTab = tab;
-                tabs.SelectedItem = tabItemOf(tab) ?? tabs.SelectedItem;
+                tabs.SelectedItem = tabItemOf(tab);
                 MainWndStatus.Instance.CurrentTabSelection = newTab;
                 lastActiveViewsMap[tab] = newTab;
                 if (sendStatistics)
@@ -211,6 +330,18 @@ namespace IxroVex.Start
                 select();
             }
             return true;
+        }
+
+        private static TormeraTabs tabOf(TormeraTabViews view)
+        {
+            foreach (KeyValuePair<TormeraTabViews, TormeraTabs> entry in viewsOfTabs)
+            {
+                if (entry.Key == view)
+                {
+                    return entry.Value;
+                }
+            }
+            return MainWndStatus.getTabTypeFromValidViewType(view);
         }
 
         private TabItem tabItemOf(TormeraTabs tab)
@@ -277,13 +408,43 @@ namespace IxroVex.Start
             tabs.LayoutTransform = new ScaleTransform(scale, scale);
         }
 
+        /// <summary>
+        /// One TabItem per tab of the edition, holding the tab's view; each tab opens on its default
+        /// view until another of its views is shown.
+        /// </summary>
         public override void reinitTabButtons(IEnumerable<TabButtonSelectionData> tabSelectionModel)
         {
+            foreach (TabItem old in tabs.Items)
+            {
+                old.Content = null;
+            }
             tabs.Items.Clear();
             foreach (TabButtonSelectionData data in tabSelectionModel)
             {
-                tabs.Items.Add(new TabItem { Header = data.TabResourceType.ToString(), Tag = data.TabButtonsSelection,
+                TormeraTabs tab = data.TabButtonsSelection;
+                KeyValuePair<TormeraTabViews, TormeraTabs> defaultView = viewsOfTabs.FirstOrDefault(p => p.Value == tab);
+                if (!lastActiveViewsMap.ContainsKey(tab) && defaultView.Value == tab)
+                {
+                    lastActiveViewsMap[tab] = defaultView.Key;
+                }
+                if (!tabViews.ContainsKey(tab))
+                {
+                    tabViews[tab] = createTabView(tab);
+                }
+                tabs.Items.Add(new TabItem { Header = data.TabResourceType.ToString(), Tag = tab, Content = tabViews[tab],
                                              Visibility = data.IsButtonVisible ? Visibility.Visible : Visibility.Collapsed });
+            }
+        }
+
+        /// <summary>
+        /// The view of each tab. Movies and Convert have none: the program holds no code for them.
+        /// </summary>
+        private UIElement createTabView(TormeraTabs tab)
+        {
+            switch (tab)
+            {
+                default:
+                    return null;
             }
         }
 
