@@ -300,7 +300,7 @@ namespace Capture
 
             int failedTrackCount = _processedTrackCount - succeededTrackCount - stillRunningTrackCount;
 
-            CaptureUICallbacks.ShowQueuedRecordingResultsDialog?.Invoke(succeededTrackCount, failedTrackCount);
+            CaptureUICallbacks.ShowQueuedRecordingResultsDialog.Invoke(succeededTrackCount, failedTrackCount);
         }
 
         /// <summary>

@@ -40,6 +40,15 @@ namespace IxroVex.Start
             kernel.PodcastComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.Podcasts));
             kernel.TVComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.TV));
             TormeraGUICallbacks.Action_OpenLoginDialog = showLoginDialog;
+            TormeraGUICallbacks.Action_ShowLoginDialogWithAboKey = showLoginDialogWithAboKey;
+            TormeraGUICallbacks.Action_AskPassword = askPassword;
+            TormeraGUICallbacks.Action_GetFacebookAccessToken = askFacebookAccessToken;
+            TormeraGUICallbacks.Action_CreateNewUserAndLogIn = showRegistrationDialog;
+            TormeraGUICallbacks.Action_AskNewWishlistName = askWishlistName;
+            Capture.CaptureUICallbacks.ShowNotEnoughRamToStartVideoRecordingDialog = confirmRecordingWithTooLittleRam;
+            Capture.CaptureUICallbacks.ShowAverageRamForVideoRecordingDialog = confirmRecordingWithAverageRam;
+            Capture.CaptureUICallbacks.ShowComputerRunningOnBatteryDialog = confirmRecordingOnBattery;
+            Capture.CaptureUICallbacks.ShowQueuedRecordingResultsDialog = showQueuedRecordingResults;
             minimizeToTrayItem.IsChecked = CommonConfig.Instance.MinimizeToTray;
             AllActionsActivityStatesHandler.Instance.registerStopAllStateAction(
                 () => stopAllItem.IsEnabled = MainWndCommands.Instance.StopAllCommandAvailable = AllActionsActivityStatesHandler.Instance.IsStopAllEnabled);
@@ -82,31 +91,6 @@ namespace IxroVex.Start
                 item.Click += (s, a) => AirplayBusinessLogic.Instance.useAirplayDevice(name);
                 airplayMenu.Items.Add(item);
             }
-        }
-
-        /// <summary>
-        /// The login dialog: logs in with the name and password given, and stays open when that fails.
-        /// </summary>
-        private void showLoginDialog(ITormeraLogin login)
-        {
-            TextBox user = new TextBox();
-            PasswordBox password = new PasswordBox();
-            Button ok = new Button { Content = "Log in", IsDefault = true, Margin = new Thickness(0, 8, 0, 0) };
-            Window dialog = new Window
-            {
-                Title = "Log in", Owner = this, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                Content = new StackPanel { Margin = new Thickness(12), MinWidth = 260,
-                                           Children = { new Label { Content = "User name" }, user, new Label { Content = "Password" }, password, ok } }
-            };
-            ok.Click += (s, e) =>
-            {
-                if (((TormeraLogin)login).logIn(user.Text, password.Password, LoginErrorMessageType.Password))
-                {
-                    dialog.DialogResult = true;
-                }
-            };
-            dialog.ShowDialog();
         }
 
         /// <summary>

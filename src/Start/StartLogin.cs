@@ -11,6 +11,7 @@ namespace IxroVex.Start
     {
         public StartLogin(ICommonConfig icc) : base(icc)
         {
+            Title_TormeraAccount = "Account";
         }
 
         protected override bool askUserHowToLogout(IntPtr parentHwnd, ref bool keepData)

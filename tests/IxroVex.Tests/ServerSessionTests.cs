@@ -109,6 +109,20 @@ namespace IxroVex.Tests
             }
         }
 
+        // The login dialog logs in only with a name that the login takes as a user name.
+        [Fact]
+        public void TheLoginTakesNoEmptyUserNameNorOneWithAColonOrSlash()
+        {
+            CommonConfig.Instance.LoginUsername = string.Empty;
+            var login = new TormeraLogin(new StandInConfig());
+
+            Assert.False(login.isValidUsername(string.Empty));
+            Assert.False(login.isValidUsername("a:b"));
+            Assert.False(login.isValidUsername("a/b"));
+            Assert.False(login.isValidUsername("a\\b"));
+            Assert.True(login.isValidUsername("bob"));
+        }
+
         [Fact]
         public void TelemetryEventsGoToTheDataEventsSessionThatStartSessionOpened()
         {
