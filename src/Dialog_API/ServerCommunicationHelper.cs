@@ -37,6 +37,9 @@ namespace Dialog_API
         private static string BuildAPICallURL(String callType)
         {
             String serverBaseURL = "https://messaging.example";
+            // A configured messaging server replaces the built-in base URL.
+            if (!String.IsNullOrEmpty(CommonConfig.Instance.MessagingServerInsteadOfBuiltIn))
+                serverBaseURL = CommonConfig.Instance.MessagingServerInsteadOfBuiltIn;
             // In test tool mode the configured server replaces the built-in base URL.
             if (CommonConfig.Instance.IsInMessagingTestToolMode)
                 serverBaseURL = CommonConfig.Instance.MessagingTestTool_Server;

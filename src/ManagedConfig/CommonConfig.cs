@@ -83,6 +83,7 @@ namespace ManagedConfig
         public const string key_TormeraConcept_Value = "USER.Common.TormeraConcept_Value";
         public const string key_LastUsedExportItem = "USER.Common.LastUsedExportItem";
         public const string key_ViewServerInsteadOfDiscovery = "MACHINE.Common.ViewServerInsteadOfDiscovery";
+        public const string key_MessagingServerInsteadOfBuiltIn = "MACHINE.Common.MessagingServerInsteadOfBuiltIn";
         public const string key_TormeraView = "MACHINE.Common.TormeraView";
         public const string key_ProductExpiredTime = "MACHINE.Common.ProductExpiredTime";
         public const string key_ShowLoginDialogOnAppStart = "MACHINE.Common.ShowLoginDialogOnAppStart";
@@ -160,6 +161,7 @@ namespace ManagedConfig
         private string value_TormeraConcept_Value; // owner: CommonConfig
         private int value_LastUsedExportItem; // owner: CommonConfig
         private string value_ViewServerInsteadOfDiscovery; // owner: CommonConfig
+        private string value_MessagingServerInsteadOfBuiltIn; // owner: CommonConfig
         private int value_TormeraView; // owner: CommonConfig
         private string value_ProductExpiredTime; // owner: CommonConfig
         private bool value_ShowLoginDialogOnAppStart; // owner: CommonConfig
@@ -326,6 +328,8 @@ namespace ManagedConfig
             // second entry to mySections.
             Config.Instance.Register(key_ViewServerInsteadOfDiscovery, "");
             AddMyKey(key_ViewServerInsteadOfDiscovery);
+            Config.Instance.Register(key_MessagingServerInsteadOfBuiltIn, "");
+            AddMyKey(key_MessagingServerInsteadOfBuiltIn);
             Config.Instance.Register(key_TormeraView, -1);
             AddMyKey(key_TormeraView);
             Config.Instance.Register(key_ProductExpiredTime, "");
@@ -1248,6 +1252,29 @@ namespace ManagedConfig
             }
         }
 
+        /// <summary>
+        /// A MACHINE-scope string that defaults to empty. When set, it replaces the built-in base
+        /// address of the messaging (dialog API) server; the messaging test-tool mode still wins.
+        /// </summary>
+        public string MessagingServerInsteadOfBuiltIn
+        {
+            get {
+                if ( onlineMode )
+                {
+                    value_MessagingServerInsteadOfBuiltIn = config.GetString(key_MessagingServerInsteadOfBuiltIn);
+                }
+                return value_MessagingServerInsteadOfBuiltIn;
+            }
+            set 
+            {
+                value_MessagingServerInsteadOfBuiltIn = value;
+                if ( onlineMode )
+                {
+                    config.Set(key_MessagingServerInsteadOfBuiltIn, value_MessagingServerInsteadOfBuiltIn);
+                }
+            }
+        }
+
         public int TormeraView
         {
             get {
@@ -1605,6 +1632,7 @@ namespace ManagedConfig
             value_TormeraConcept_Value = config.GetString(key_TormeraConcept_Value);
             value_LastUsedExportItem = config.GetInt(key_LastUsedExportItem);
             value_ViewServerInsteadOfDiscovery = config.GetString(key_ViewServerInsteadOfDiscovery);
+            value_MessagingServerInsteadOfBuiltIn = config.GetString(key_MessagingServerInsteadOfBuiltIn);
             value_TormeraView = config.GetInt(key_TormeraView);
             value_ProductExpiredTime = config.GetString(key_ProductExpiredTime);
             value_ShowLoginDialogOnAppStart = config.Is(key_ShowLoginDialogOnAppStart);
@@ -1678,6 +1706,7 @@ namespace ManagedConfig
             config.Set(key_TormeraConcept_Value, value_TormeraConcept_Value);
             config.Set(key_LastUsedExportItem, value_LastUsedExportItem);
             config.Set(key_ViewServerInsteadOfDiscovery, value_ViewServerInsteadOfDiscovery);
+            config.Set(key_MessagingServerInsteadOfBuiltIn, value_MessagingServerInsteadOfBuiltIn);
             config.Set(key_TormeraView, value_TormeraView);
             config.Set(key_ProductExpiredTime, value_ProductExpiredTime);
             config.Set(key_ShowLoginDialogOnAppStart, value_ShowLoginDialogOnAppStart);
@@ -1749,6 +1778,7 @@ namespace ManagedConfig
             TormeraConcept_Value = "";
             LastUsedExportItem = -1;
             ViewServerInsteadOfDiscovery = "";
+            MessagingServerInsteadOfBuiltIn = "";
             TormeraView = -1;
             ProductExpiredTime = "";
             ShowLoginDialogOnAppStart = false;

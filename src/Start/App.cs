@@ -21,6 +21,8 @@ namespace IxroVex.Start
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // The texts the code looks up (GUIUtils.GetStringResource) before any of it runs.
+            Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/IxroVex;component/Start/StringResources.xaml", UriKind.Relative)));
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             kernel = new StartKernel();
             if (!kernel.ICE_AllowsTormeraStart())
@@ -53,6 +55,12 @@ namespace IxroVex.Start
                 }
             };
             window.Closed += (s, a) => kernel.afterGuiWasClosed();
+            // Only a Windows logoff or shutdown marks the exit as one, which skips the exit dialogs.
+            SessionEnding += (s, a) =>
+            {
+                Dialog_API.DialogAPI.Instance.WindowsShuttingDown();
+                MainWndCommands.Instance.Close();
+            };
             window.Show();
         }
 

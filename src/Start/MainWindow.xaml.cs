@@ -47,7 +47,7 @@ namespace IxroVex.Start
         }
 
         private void StopAll_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.StopAll(); }
-        private void Exit_Click(object sender, RoutedEventArgs e) { MainWndCommands.Instance.Close(); }
+        private void Exit_Click(object sender, RoutedEventArgs e) { Close(); }
 
         private void MinimizeToTray_Click(object sender, RoutedEventArgs e)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -21,7 +22,7 @@ namespace IxroVex.Start
 
         public IGenericDialogAPIWnd LaunchGenericDialogAPIWnd(DialogSize size, DialogPos pos, bool frameless)
         {
-            return new StartDialogWindow(size, frameless);
+            return new StartDialogWindow(size, pos, frameless);
         }
 
         public void LaunchBubble(string caption, string content, int durationMS, string nextActionID, string nextActionSource)
@@ -52,6 +53,8 @@ namespace IxroVex.Start
 
     /// <summary>
     /// A dialog-API window: the server's page in a browser, with a caption and a close button.
+    /// Once loaded it takes the server's size and position; the page reaches its host through
+    /// window.external (StartDialogScripting).
     /// </summary>
     public class StartDialogWindow : Window, IGenericDialogAPIWnd
     {
@@ -59,7 +62,7 @@ namespace IxroVex.Start
         private readonly Button closeButton = new Button { Margin = new Thickness(6), HorizontalAlignment = HorizontalAlignment.Right };
         private readonly DockPanel panel = new DockPanel();
 
-        public StartDialogWindow(DialogSize size, bool frameless)
+        public StartDialogWindow(DialogSize size, DialogPos pos, bool frameless)
         {
             if (size != null && size.dimension_x > 0 && size.dimension_y > 0)
             {
@@ -75,6 +78,8 @@ namespace IxroVex.Start
             panel.Children.Add(closeButton);
             panel.Children.Add(browser);
             Content = panel;
+            browser.ObjectForScripting = new StartDialogScripting(this);
+            Loaded += (s, e) => DialogAPI.Instance.DoProprietaryWindowPositioning(this, size, pos, frameless);
         }
 
         public void SetLicenseManager(ILicenseManager licenseManager) { }
@@ -92,6 +97,39 @@ namespace IxroVex.Start
                 timer.Tick += (s, e) => { timer.Stop(); Close(); };
                 timer.Start();
             }
+        }
+    }
+
+    /// <summary>
+    /// The dialog page's window.external: a server action or the program's update, run by the
+    /// dialog API once the window has closed.
+    /// </summary>
+    [ComVisible(true)]
+    public class StartDialogScripting
+    {
+        private readonly Window window;
+
+        public StartDialogScripting(Window window)
+        {
+            this.window = window;
+        }
+
+        public void SetAfterCloseActionID(string actionID)
+        {
+            DialogAPI.Instance.SetAfterCloseActionID(actionID);
+            closeWindow();
+        }
+
+        public void UpdateTormera()
+        {
+            DialogAPI.Instance.SetAfterCloseAction_UpdateTormera();
+            closeWindow();
+        }
+
+        // Closed after the page's call has returned, not from inside the browser's call.
+        private void closeWindow()
+        {
+            window.Dispatcher.BeginInvoke(new Action(window.Close));
         }
     }
 }

@@ -64,6 +64,11 @@ namespace IxroVex.Start
             TormeraEventsFacade.InitInstance(false);
             // Listens for session changes, so it is ready before the first login announces one.
             FavoritesBusinessLogic.Instance.Initialize();
+            // The anonymous account is named after the program's uuid.
+            if (string.IsNullOrEmpty(CommonConfig.Instance.AnonymousLoginUsername))
+            {
+                CommonConfig.Instance.AnonymousLoginUsername = TormeraInfo.Instance.GetUUID();
+            }
             Login = new StartLogin(RSConfigWrapper.Instance.getCommonConfig());
             Engine.Login = Login;
             Feedback.InitInstance(Engine);
@@ -124,9 +129,13 @@ namespace IxroVex.Start
                 || (tormeraWpfWindow is MainWindow window && window.confirmExitWhileActionsRun());
         }
 
+        /// <summary>
+        /// The log is what a crash report carries: a failure after this line happened during the exit.
+        /// ShutDownInProgress stays for a Windows session end, which skips the exit dialogs.
+        /// </summary>
         protected override void setTormeraStateForCrashHandlerOnShutdown()
         {
-            TormeraStatus.Instance.ShutDownInProgress = true;
+            Logger.Instance().WriteLog(LogLevels.IMPORTANT_INFO, "Exit Tormera - 0. Shutdown begins");   //don't localize
         }
 
         public override bool checkExportAndTempFolders()

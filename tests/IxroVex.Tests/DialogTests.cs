@@ -53,6 +53,29 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void MessagingServerSettingReplacesTheBuiltInAddressAndTheTestToolServerStillWins()
+        {
+            string session = IxroVex.TormeraServerAPI.TormeraServerBaseAPI.GetCurrentSession().TormeraSessionID;
+            CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = fixture.Server.BaseUrl;
+            try
+            {
+                ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction, "");
+                Assert.StartsWith("POST /1.1/" + session + "/dialog/getaction ", fixture.Server.Log.Last(line => line.Contains("/dialog/")));
+
+                CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = "http://standin.invalid";
+                CommonConfig.Instance.IsInMessagingTestToolMode = true;
+                CommonConfig.Instance.MessagingTestTool_Server = fixture.Server.BaseUrl;
+                ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_RestrictedFeature, "");
+                Assert.StartsWith("POST /1.1/" + session + "/dialog/restrictedfeature ", fixture.Server.Log.Last(line => line.Contains("/dialog/")));
+            }
+            finally
+            {
+                CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = "";
+                CommonConfig.Instance.IsInMessagingTestToolMode = false;
+            }
+        }
+
+        [Fact]
         public void ReasonFlagsKeepTheMainReasonAndTrialEndSendsNoPartner()
         {
             var data = new DialogAPIData { _LicenseManager = new StandInLicenseManager(TormeraViewType.Music) };

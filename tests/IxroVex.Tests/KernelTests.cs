@@ -28,6 +28,18 @@ namespace IxroVex.Tests
             Assert.Equal(MainWndStatus.Instance.DefaultStartingTab, TormeraKernelBase.getStartingTab());
         }
 
+        [WpfFact]
+        public void AnExitThatIsNoWindowsSessionEndIsNotMarkedAsOne()
+        {
+            TormeraStatus.Instance.ShutDownInProgress = false;
+            StartKernel kernel = new StartKernel();
+
+            kernel.exitTormera(false);
+
+            Assert.True(kernel.IsExitTormeraInProgress);
+            Assert.False(TormeraStatus.Instance.ShutDownInProgress);
+        }
+
         private static bool allowExit = true;
         private static int asked = 0;
 

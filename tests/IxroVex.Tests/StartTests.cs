@@ -52,9 +52,12 @@ namespace IxroVex.Tests
             CommonConfig.Instance.RegisterConfigValues();
             CommonConfig.Instance.TormeraDiscoveryServers = "127.0.0.1";
             CommonConfig.Instance.AppGuiTabView = (int)TormeraTabViews.Music_Auto;
+            CommonConfig.Instance.AnonymousLoginUsername = "";
             ProbeKernel kernel = new ProbeKernel();
 
             Assert.True(kernel.StartUp(null, new SyncUi()));
+
+            Assert.Equal(TormeraInfo.Instance.GetUUID(), CommonConfig.Instance.AnonymousLoginUsername);
 
             Assert.Same(kernel.Settings, kernel.Probe.Settings);
             Assert.Same(kernel.Engine, kernel.Probe.Interfaces);
