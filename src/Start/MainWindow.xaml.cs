@@ -443,6 +443,8 @@ namespace IxroVex.Start
         {
             switch (tab)
             {
+                case TormeraTabs.Podcasts: return new PodcastTabView(kernel);
+                case TormeraTabs.TV: return new TVTabView(kernel);
                 default:
                     return null;
             }
