@@ -443,6 +443,7 @@ namespace IxroVex.Start
         {
             switch (tab)
             {
+                case TormeraTabs.Radio: return new RadioTabView(kernel);
                 default:
                     return null;
             }
@@ -453,9 +454,9 @@ namespace IxroVex.Start
             return new[] { 100, 125, 150, 200 }.Select(p => new ZoomFactorStrings(p, p + " %")).ToList();
         }
 
-        // The radio settings dialogs belong to the radio area; the plain window has none.
-        public override void showStationsRestrictionsDialog() { }
-        public override void showFilterSettingsAdvancedDialog() { }
+        // The radio's quality filters, simple and advanced (src/Start/RadioDialogs.cs).
+        public override void showStationsRestrictionsDialog() { RadioDialogs.ShowQualityFilters(this, kernel.RadioLogic, false); }
+        public override void showFilterSettingsAdvancedDialog() { RadioDialogs.ShowQualityFilters(this, kernel.RadioLogic, true); }
 
         void ITormeraTrayIcon.Show()
         {

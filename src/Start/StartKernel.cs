@@ -172,6 +172,9 @@ namespace IxroVex.Start
         protected override void StopAllComponents(bool isWeakStopAll)
         {
             ixroVexList.NotifyComponents(isWeakStopAll ? ETormeraNotifications.WEAK_STOP_ALL : ETormeraNotifications.STOP_ALL);
+            // The radio and capture are no components; their stop has no weak form.
+            RadioLogic.StopAll();
+            CaptureModel.VideoDataModel.StopAll();
         }
 
         public override void initKernel_OnMainWndLoaded()

@@ -171,6 +171,22 @@ namespace IxroVex.Tests
             Assert.Equal("t-1", loaded.TaskUID);
             Assert.Equal(new System.DateTime(2030, 5, 6, 20, 15, 0), loaded.StartDateTime);
             Assert.Equal(System.TimeSpan.FromMinutes(90), loaded.Duration);
+            // what the job list and its editor show
+            Assert.Equal(new System.TimeSpan(20, 15, 0), loaded.UserStartTime_DateTime.TimeOfDay);
+            Assert.Equal(new System.TimeSpan(21, 45, 0), loaded.UserEndTime_DateTime.TimeOfDay);
+            Assert.Equal(new System.TimeSpan(1, 30, 0), loaded.Duration_DateTime.TimeOfDay);
+        }
+
+        [Fact]
+        public void StartSecondsRoundUpIntoTheNextHour()
+        {
+            var job = new RecordingTimerJob("t-2");
+            job.UserStartDate = new System.DateTime(2030, 5, 6);
+            job.UserStartTime_DateTime = new System.DateTime(2030, 5, 6, 10, 59, 30);
+            job.UserEndTime = new System.TimeSpan(12, 0, 0);
+
+            Assert.Equal(new System.DateTime(2030, 5, 6, 11, 0, 0), job.StartDateTime);
+            Assert.Equal(System.TimeSpan.FromHours(1), job.Duration);
         }
     }
 }

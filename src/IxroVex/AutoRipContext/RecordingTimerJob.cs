@@ -459,6 +459,10 @@ namespace IxroVex.AutoRipContext
                 System.Threading.Thread.Sleep(1);
                 TaskUID = CreateNewTaskUID();
             }
+            // The times shown and edited follow the loaded ones.
+            userStartTime_DateTime = DateTime.Today.Add(userStartTime);
+            userEndTime_DateTime = DateTime.Today.Add(userEndTime);
+            duration_DateTime = new DateTime(year1, month1, day1).Add(duration);
             // in case the day of week is not set we must reset this
             if (!IsRunOnce)
             {
@@ -933,7 +937,7 @@ namespace IxroVex.AutoRipContext
             get
             {
                 if (IsRunOnce)
-                    return new DateTime(userStartDate.Year, userStartDate.Month, userStartDate.Day, userStartTime.Hours, RTRecordingTimerDataModel.GetMinutesComponent(userStartTime), 0);
+                    return new DateTime(userStartDate.Year, userStartDate.Month, userStartDate.Day).AddMinutes(RTRecordingTimerDataModel.RoundMinutes(userStartTime));
                 else
                     return _dtStartForRecurring;
             }
@@ -952,8 +956,8 @@ namespace IxroVex.AutoRipContext
         /// </summary>
         private void AdaptDurationByTimes()
         {
-            DateTime recStart = new DateTime(year1, month1, day1, userStartTime.Hours, RTRecordingTimerDataModel.GetMinutesComponent(userStartTime), 0);
-            DateTime recEnd = new DateTime(year1, month1, day1, userEndTime.Hours, RTRecordingTimerDataModel.GetMinutesComponent(userEndTime), 0);
+            DateTime recStart = new DateTime(year1, month1, day1).AddMinutes(RTRecordingTimerDataModel.RoundMinutes(userStartTime));
+            DateTime recEnd = new DateTime(year1, month1, day1).AddMinutes(RTRecordingTimerDataModel.RoundMinutes(userEndTime));
             if (recEnd < recStart)
                 recEnd += new TimeSpan(1, 0, 0, 0);
             TimeSpan tsDuration = new TimeSpan(0, RTRecordingTimerDataModel.RoundMinutes(recEnd - recStart), 0);
@@ -972,7 +976,7 @@ namespace IxroVex.AutoRipContext
 
             // alter start date so that it is somewhere in the future
             DateTime nowTime = DateTime.Now;
-            DateTime dtStartForRecurring = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day, userStartTime.Hours, RTRecordingTimerDataModel.GetMinutesComponent(userStartTime), 0);
+            DateTime dtStartForRecurring = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day).AddMinutes(RTRecordingTimerDataModel.RoundMinutes(userStartTime));
             while (true)
             {
                 // The start may lie up to s_defaultGapStartTime in the past and still count as
