@@ -429,6 +429,7 @@ namespace IxroVex.Start
             {
                 case TormeraTabs.Podcasts: return new PodcastTabView(kernel);
                 case TormeraTabs.TV: return new TVTabView(kernel);
+                case TormeraTabs.Radio: return new RadioTabView(kernel);
                 default:
                     return null;
             }
@@ -439,9 +440,9 @@ namespace IxroVex.Start
             return new[] { 100, 125, 150, 200 }.Select(p => new ZoomFactorStrings(p, p + " %")).ToList();
         }
 
-        // The radio settings dialogs belong to the radio area; the plain window has none.
-        public override void showStationsRestrictionsDialog() { }
-        public override void showFilterSettingsAdvancedDialog() { }
+        // The radio's quality filters, simple and advanced (src/Start/RadioDialogs.cs).
+        public override void showStationsRestrictionsDialog() { RadioDialogs.ShowQualityFilters(this, kernel.RadioLogic, false); }
+        public override void showFilterSettingsAdvancedDialog() { RadioDialogs.ShowQualityFilters(this, kernel.RadioLogic, true); }
 
         void ITormeraTrayIcon.Show()
         {
