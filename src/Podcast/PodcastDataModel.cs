@@ -60,7 +60,23 @@ namespace Podcast
 
         public static AllSubscribedPodcasts Instance { get; } = new AllSubscribedPodcasts();
 
-        public IPostProcessing postProcessing { get; set; }
+        private IPostProcessing queue = null;
+
+        /// <summary>
+        /// The engine's queue; a subscribed episode whose download finishes there is recorded.
+        /// </summary>
+        public IPostProcessing postProcessing
+        {
+            get { return queue; }
+            set
+            {
+                if (queue != null)
+                    queue.DownloadFinished -= onDownloadFinished;
+                queue = value;
+                if (queue != null)
+                    queue.DownloadFinished += onDownloadFinished;
+            }
+        }
 
         private readonly Dictionary<string, List<BroadcastItemState>> episodesByPodcast = new Dictionary<string, List<BroadcastItemState>>();
         private readonly List<BroadcastItemState> stoppedEpisodes = new List<BroadcastItemState>();
@@ -86,6 +102,15 @@ namespace Podcast
             }
             if (startDownloads && newEpisodes.Count > 0)
                 postProcessing?.startDownloads(newEpisodes, SourceType.Podcast, false, unchecked((EnumTormeraFeatures)~0));
+        }
+
+        private void onDownloadFinished(BroadcastItemState state)
+        {
+            string podcastUID;
+            lock (episodesByPodcast)
+                podcastUID = episodesByPodcast.FirstOrDefault(p => p.Value.Contains(state)).Key;
+            if (podcastUID != null)
+                PodcastRecordedEpisodes.Instance.addDownloaded(podcastUID, state.Uid);
         }
 
         public void unsubscribePodcasts(List<string> podcastUIDs)
@@ -174,6 +199,23 @@ namespace Podcast
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
                 File.WriteAllLines(filePath, recorded.SelectMany(p => p.Value.Select(e => p.Key + "\t" + e)));
             }
+        }
+
+        /// <summary>
+        /// A finished download: the episode is recorded, its podcast's new count reported and the
+        /// file saved.
+        /// </summary>
+        public void addDownloaded(string podcastUID, string episodeUID)
+        {
+            int count;
+            lock (recorded)
+            {
+                if (!addRecorded(podcastUID, episodeUID))
+                    return;
+                count = recorded[podcastUID].Count;
+            }
+            onCountChanged?.Invoke(podcastUID, count);
+            Save();
         }
 
         public bool IsRecorded(string podcastUID, string episodeUID)

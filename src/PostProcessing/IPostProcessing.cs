@@ -14,5 +14,10 @@ namespace PostProcessing
         void startDownload(BroadcastItemState item, SourceType sourceType, EnumTormeraFeatures feature);
         void startDownloads(IEnumerable<BroadcastItemState> items, SourceType sourceType, bool asAudio, EnumTormeraFeatures features);
         void stopDownloads(IEnumerable<BroadcastItemState> items);
+
+        /// <summary>
+        /// Raised when a download has finished (not when it is stopped); its item is no longer processing.
+        /// </summary>
+        event System.Action<BroadcastItemState> DownloadFinished;
     }
 }

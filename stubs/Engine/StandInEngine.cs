@@ -14,6 +14,7 @@ namespace EngineStandIn
             LicenseManager = new StandInLicenseManager(view);
             new StandInLicenseValidator();
             Config = new StandInConfig();
+            PostProcessing = new StandInPostProcessing(LicenseManager);
             Radio = new StandInRadioLogic(RipManager);
         }
 
@@ -24,7 +25,7 @@ namespace EngineStandIn
 
         public StandInLicenseManager LicenseManager { get; private set; }
         public StandInConfig Config { get; private set; }
-        public StandInPostProcessing PostProcessing { get; } = new StandInPostProcessing();
+        public StandInPostProcessing PostProcessing { get; private set; }
         public StandInMusicOrganizer MusicOrganizer { get; } = new StandInMusicOrganizer();
         public StandInCaptureCore CaptureCore { get; } = new StandInCaptureCore();
         public StandInRipManager RipManager { get; } = new StandInRipManager();

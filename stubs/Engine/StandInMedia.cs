@@ -1,4 +1,5 @@
-// Stands in for the engine's music organizer, capture core and post-processing queue: keeps the items it is given, processes none.
+// Stands in for the engine's music organizer, capture core and post-processing queue: keeps the items it is given;
+// reports the downloads as the engine does, and downloads nothing.
 using System.Collections.Generic;
 using System.Linq;
 using ManagedInterfaces;
@@ -128,10 +129,29 @@ namespace EngineStandIn
         public void Skip() { }
     }
 
+    /// <summary>
+    /// The engine's post-processing queue. A download runs only when the licence manager allows
+    /// the features it is started with; it is processing until it is stopped or, after
+    /// DownloadSeconds of a simulated download (nothing is fetched), finished, which is reported.
+    /// </summary>
     public class StandInPostProcessing : IPostProcessing
     {
+        private readonly IFeaturesValidator featuresValidator;
+
+        public StandInPostProcessing(IFeaturesValidator featuresValidator)
+        {
+            this.featuresValidator = featuresValidator;
+        }
+
         public List<PPQJob> Jobs { get; } = new List<PPQJob>();
-        public List<BroadcastItemState> Downloads { get; } = new List<BroadcastItemState>();
+        public int DownloadSeconds { get; set; } = 10;
+
+        /// <summary>
+        /// The running downloads, each with the timer that finishes it.
+        /// </summary>
+        private readonly Dictionary<BroadcastItemState, System.Threading.Timer> downloads = new Dictionary<BroadcastItemState, System.Threading.Timer>();
+
+        public event System.Action<BroadcastItemState> DownloadFinished;
 
         /// <summary>
         /// Queues the job; as the engine does, it reports when the queue holds a wish-hunting
@@ -145,8 +165,74 @@ namespace EngineStandIn
                 IxroVex.AllActionsActivityStatesHandler.Instance.ppqHasWishFulfillingItems = true;
             }
         }
-        public void startDownload(BroadcastItemState item, SourceType sourceType, EnumTormeraFeatures feature) { Downloads.Add(item); }
-        public void startDownloads(IEnumerable<BroadcastItemState> items, SourceType sourceType, bool asAudio, EnumTormeraFeatures features) { Downloads.AddRange(items); }
-        public void stopDownloads(IEnumerable<BroadcastItemState> items) { Downloads.RemoveAll(d => items.Contains(d)); }
+
+        public void startDownload(BroadcastItemState item, SourceType sourceType, EnumTormeraFeatures feature)
+        {
+            startDownloads(new[] { item }, sourceType, false, feature);
+        }
+
+        public void startDownloads(IEnumerable<BroadcastItemState> items, SourceType sourceType, bool asAudio, EnumTormeraFeatures features)
+        {
+            if (!featuresValidator.isFeatureAllowed(features, false))
+            {
+                return;
+            }
+            foreach (BroadcastItemState item in items.ToList())
+            {
+                lock (downloads)
+                {
+                    if (downloads.ContainsKey(item))
+                    {
+                        continue;
+                    }
+                    item.IsProcessing = true;
+                    item.IsDownloading = true;
+                    downloads[item] = new System.Threading.Timer(state => FinishDownload(item), null, DownloadSeconds * 1000, System.Threading.Timeout.Infinite);
+                }
+            }
+        }
+
+        public void stopDownloads(IEnumerable<BroadcastItemState> items)
+        {
+            foreach (BroadcastItemState item in items.ToList())
+            {
+                if (end(item))
+                {
+                    item.IsDownloading = false;
+                    item.IsProcessing = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The engine's report that a running download has finished.
+        /// </summary>
+        public void FinishDownload(BroadcastItemState item)
+        {
+            if (end(item))
+            {
+                BelsaTra.Utils.UIDispatcher.BeginInvoke(() =>
+                {
+                    item.IsDownloading = false;
+                    item.IsProcessing = false;
+                    DownloadFinished?.Invoke(item);
+                });
+            }
+        }
+
+        private bool end(BroadcastItemState item)
+        {
+            lock (downloads)
+            {
+                System.Threading.Timer timer;
+                if (!downloads.TryGetValue(item, out timer))
+                {
+                    return false;
+                }
+                timer.Dispose();
+                downloads.Remove(item);
+                return true;
+            }
+        }
     }
 }

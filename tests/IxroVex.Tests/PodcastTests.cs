@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using EngineStandIn;
+using jData.broadcast.podcast;
 using ManagedInterfaces;
 using Podcast;
 using Xunit;
@@ -41,6 +43,68 @@ namespace IxroVex.Tests
             PodcastRecordedEpisodes.Instance.Save();
             Assert.Equal(3, File.ReadAllLines(file).Length);
             Directory.Delete(dir, true);
+        }
+
+        private static EpisodeListItem Episode(string podcastUID, string episodeUID)
+        {
+            return new EpisodeListItem { podcast = new jData.broadcast.podcast.Podcast { podcastUID = podcastUID }, episode = new PodcastEpisode { episodeUID = episodeUID } };
+        }
+
+        [Fact]
+        public void SubscribedEpisodeIsNotDownloadedUnderTheUnlicensedEngine()
+        {
+            AllSubscribedPodcasts.Instance.postProcessing = new StandInPostProcessing(new StandInLicenseManager(TormeraViewType.TormeraViewType_TormeraOne));
+            try
+            {
+                AllSubscribedPodcasts.Instance.onNewSubscribedEpisodes(new List<EpisodeListItem> { Episode("p-demo", "e-demo") }, true);
+
+                Assert.False(IxroVex.PodcastItemsStates.Instance.getState("e-demo", IxroVex.PodcastItemLocation.PodcastTab).IsProcessing);
+            }
+            finally
+            {
+                AllSubscribedPodcasts.Instance.unsubscribePodcasts(new List<string> { "p-demo" });
+                AllSubscribedPodcasts.Instance.postProcessing = null;
+            }
+        }
+
+        [Fact]
+        public void FinishedDownloadOfASubscribedEpisodeIsRecordedCountedAndSaved()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(dir, "RecordedEpisodes_A12.txt");
+            var counts = new Dictionary<string, int>();
+            PodcastRecordedEpisodes.Instance.Load(file, (podcast, count) => counts[podcast] = count);
+            var licensed = new RadioFake<IFeaturesValidator>();
+            licensed.Values["isFeatureAllowed"] = true;
+            var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
+            AllSubscribedPodcasts.Instance.postProcessing = queue;
+            var first = IxroVex.PodcastItemsStates.Instance.getState("e-done-1", IxroVex.PodcastItemLocation.PodcastTab);
+            var second = IxroVex.PodcastItemsStates.Instance.getState("e-done-2", IxroVex.PodcastItemLocation.PodcastTab);
+            try
+            {
+                AllSubscribedPodcasts.Instance.onNewSubscribedEpisodes(new List<EpisodeListItem> { Episode("p-done", "e-done-1"), Episode("p-done", "e-done-2") }, true);
+                Assert.True(first.IsProcessing && second.IsProcessing);
+
+                // stopping the automatic downloads is no finish; continuing starts them again
+                AllSubscribedPodcasts.Instance.doActionOnRecordingEpisodes(AllSubscribedPodcasts.ActionType.Stop);
+                Assert.False(first.IsProcessing || second.IsProcessing);
+                AllSubscribedPodcasts.Instance.doActionOnRecordingEpisodes(AllSubscribedPodcasts.ActionType.Resume);
+                queue.FinishDownload(first);
+
+                Assert.False(first.IsProcessing);
+                Assert.True(second.IsProcessing);
+                Assert.True(PodcastRecordedEpisodes.Instance.IsRecorded("p-done", "e-done-1"));
+                Assert.False(PodcastRecordedEpisodes.Instance.IsRecorded("p-done", "e-done-2"));
+                Assert.Equal(new Dictionary<string, int> { { "p-done", 1 } }, counts);
+                Assert.Equal(new[] { "p-done\te-done-1" }, File.ReadAllLines(file));
+            }
+            finally
+            {
+                AllSubscribedPodcasts.Instance.unsubscribePodcasts(new List<string> { "p-done" });
+                AllSubscribedPodcasts.Instance.postProcessing = null;
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            }
         }
     }
 }
