@@ -7,5 +7,10 @@ namespace AutoRip
     public interface IRTRippingItem
     {
         string StreamUID { get; }
+
+        /// <summary>
+        /// The stream, with the bitrate the kernel records it at.
+        /// </summary>
+        IRTStreamItem StreamItem { get; }
     }
 }

@@ -48,12 +48,16 @@ namespace EngineStandIn
         public bool StopStationIfLongSong { get { return B("StopStationIfLongSong"); } set { Set("StopStationIfLongSong", value); } }
         public int MaxSongLengthMinutes { get { return I("MaxSongLengthMinutes", 15); } set { Set("MaxSongLengthMinutes", value); } }
         public int CurrentSingleStationTab { get { return I("CurrentSingleStationTab"); } set { Set("CurrentSingleStationTab", value); } }
-        public string getBandwidthLimits() { return S("BandwidthLimits"); }
+        /// <summary>
+        /// The choices of the limits dialog, as lists of numbers the radio's limit logic parses:
+        /// total bandwidth in kbit/s and the number of stations recorded at once.
+        /// </summary>
+        public string getBandwidthLimits() { return S("BandwidthLimits", "384, 512, 768, 1024, 1536, 2048, 3072, 4096"); }
         public int getUserBandwidth() { return I("UserBandwidth"); }
         public void setUserBandwidth(int value) { Set("UserBandwidth", value); }
         public bool getLimitBandwidth() { return B("LimitBandwidth"); }
         public void setLimitBandwidth(bool value) { Set("LimitBandwidth", value); }
-        public string getListServersCount() { return S("ListServersCount"); }
+        public string getListServersCount() { return S("ListServersCount", "1, 2, 3, 4, 5, 6, 7, 10, 15, 20, 30, 50"); }
         public int getMaxNrOfServers() { return I("MaxNrOfServers", 10); }
         public void setMaxNrOfServers(int value) { Set("MaxNrOfServers", value); }
         public bool getLimitServers() { return B("LimitServers"); }

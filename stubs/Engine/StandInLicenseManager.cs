@@ -1,4 +1,5 @@
-// Stands in for the engine's licence manager and feature validator: always unlicensed (demo).
+// Stands in for the engine's licence manager and feature validator: always unlicensed (demo); a refused feature shows the
+// buy-now dialog when the caller asks for a warning.
 using System;
 using System.Collections.Generic;
 using ManagedInterfaces;
@@ -36,7 +37,24 @@ namespace EngineStandIn
             dialogParams.actionAfterDialogClosing?.Invoke();
         }
 
-        public bool isFeatureAllowed(EnumTormeraFeatures feature, bool warnUserIfNotAllowed) { return false; }
+        /// <summary>
+        /// No feature is licensed; asked to warn, it shows the buy-now dialog for the feature, as
+        /// the engine does.
+        /// </summary>
+        public bool isFeatureAllowed(EnumTormeraFeatures feature, bool warnUserIfNotAllowed)
+        {
+            if (warnUserIfNotAllowed)
+            {
+                showBuyNow(feature);
+            }
+            return false;
+        }
+
+        private static void showBuyNow(EnumTormeraFeatures feature)
+        {
+            Dialog_API.DialogAPI.Instance.ShowBuyNowDialog(feature);
+        }
+
         public bool isFeatureVisible(EnumTormeraFeatures feature) { return true; }
     }
 }

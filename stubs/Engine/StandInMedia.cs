@@ -1,5 +1,5 @@
-// Stands in for the engine's music organizer, capture core and post-processing queue: keeps the items it is given;
-// reports the downloads as the engine does, and downloads nothing.
+// Stands in for the engine's music organizer, capture core and post-processing queue: keeps the items it is given and
+// reports their streams, sites and downloads as the engine does; records and downloads nothing.
 using System.Collections.Generic;
 using System.Linq;
 using ManagedInterfaces;
@@ -26,10 +26,23 @@ namespace EngineStandIn
         /// </summary>
         public const int DemoMaxRecordingSeconds = 120;
 
+        /// <summary>
+        /// The capture sites the engine reports, kept with their data: name, address and capture
+        /// method (the engine has them from the product's server). A site's source key is its host,
+        /// as the domain recognizer gives it.
+        /// </summary>
+        private static readonly System.Tuple<string, string, Capture.CaptureSessionMethod>[] sites =
+        {
+            System.Tuple.Create("Video library", "https://video.example.com/", Capture.CaptureSessionMethod.SaveAll),
+            System.Tuple.Create("Lecture hall", "https://lectures.example.org/", Capture.CaptureSessionMethod.RecordScreenAuto),
+        };
+
         private readonly Dictionary<Capture.CaptureFeature, bool> muted = new Dictionary<Capture.CaptureFeature, bool>();
         private readonly Dictionary<Capture.CaptureFeature, int> volumes = new Dictionary<Capture.CaptureFeature, int>();
         private Capture.ICaptureCoreListener listener;
         private Capture.IVideoUrlListRecorderListener urlListListener;
+        private System.DateTime sessionStart;
+        private readonly List<StandInCapturedItem> streams = new List<StandInCapturedItem>();
 
         public Capture.CaptureSessionMethod RunningSession { get; private set; } = Capture.CaptureSessionMethod.None;
         public List<Capture.VideoUrlRecorderItem> UrlList { get; private set; } = new List<Capture.VideoUrlRecorderItem>();
@@ -38,12 +51,44 @@ namespace EngineStandIn
 
         public IOpenedSourcesMonitor GetConvertedOpenedSourcesMonitor() { return this; }
 
-        public void SetCaptureListener(Capture.ICaptureCoreListener listener) { this.listener = listener; }
+        /// <summary>
+        /// Reports the capture sites to the new listener.
+        /// </summary>
+        public void SetCaptureListener(Capture.ICaptureCoreListener listener)
+        {
+            this.listener = listener;
+            listener?.OnSessionInformations(sessionsData());
+        }
 
+        private Capture.Server_CaptureSessionsData sessionsData()
+        {
+            var data = new Capture.Server_CaptureSessionsData();
+            foreach (var site in sites)
+            {
+                var siteData = new Capture.Server_CaptureSiteData(site.Item1, site.Item2, site.Item3, GetSiteHintSourceKey(site.Item2));
+                siteData.Browsers.Add(new StandInBrowser());
+                data.Server_Sites.Add(siteData);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// Starts the session (a further start of the running one records the next item) and
+        /// reports a stream of the session's site created and started.
+        /// </summary>
         public bool StartCaptureSession(Capture.CaptureSessionMethod method, Capture.CaptureSessionInfo sessionInfo)
         {
-            RunningSession = method;
-            listener?.OnSessionStarted(method);
+            if (RunningSession != method)
+            {
+                RunningSession = method;
+                sessionStart = System.DateTime.Now;
+                listener?.OnSessionStarted(method);
+            }
+            bool isScreen = method == Capture.CaptureSessionMethod.RecordScreenAuto || method == Capture.CaptureSessionMethod.RecordScreenManual;
+            var item = new StandInCapturedItem(sessionInfo?.SiteUrl, isScreen);
+            streams.Add(item);
+            listener?.OnStreamCreated(item);
+            listener?.OnStreamStarted(item);
             return true;
         }
 
@@ -52,6 +97,8 @@ namespace EngineStandIn
             if (RunningSession == method)
             {
                 RunningSession = Capture.CaptureSessionMethod.None;
+                streams.ForEach(item => item.IsRunning = false);
+                streams.Clear();
                 listener?.OnSessionFinished();
             }
         }
@@ -88,14 +135,26 @@ namespace EngineStandIn
         {
             if (action == Capture.CapturedItemAction.capturedItemActionCancel)
             {
+                var stream = item as StandInCapturedItem;
+                if (stream != null)
+                {
+                    stream.IsRunning = false;
+                    streams.Remove(stream);
+                }
                 listener?.OnStreamRemoved(item);
             }
         }
 
         public bool IsRunningOnBattery() { return false; }
 
-        // Nothing is recorded, so no time passes in a recording and no playback is found.
-        public int GetCaptureRecordedDuration() { return 0; }
+        /// <summary>
+        /// Seconds since the running session started (nothing is recorded; no playback is found).
+        /// </summary>
+        public int GetCaptureRecordedDuration()
+        {
+            return RunningSession == Capture.CaptureSessionMethod.None ? 0 : (int)(System.DateTime.Now - sessionStart).TotalSeconds;
+        }
+
         public int GetMaxRecordingDurationByLicense() { return DemoMaxRecordingSeconds; }
         public void SetVideoDetectionMinTop(int value) { VideoDetectionMinTop = value; }
         public void SetVideoDetectionMinLeft(int value) { VideoDetectionMinLeft = value; }
@@ -127,6 +186,74 @@ namespace EngineStandIn
 
         public void Stop() { }
         public void Skip() { }
+    }
+
+    /// <summary>
+    /// A stream the capture core reports, made from its session's site. Nothing is recorded, so it
+    /// runs until its session stops or it is cancelled, and never reaches the music organizer.
+    /// </summary>
+    public class StandInCapturedItem : Capture.CapturedItem, CaptureCore.ICaptureCoreItem
+    {
+        private class State : CaptureCore.CaptureCoreTormeraItemBase
+        {
+            public bool Running = true;
+
+            // The only activity state the program tells apart: with nothing recorded, an item
+            // never completes without errors.
+            public override ActivityStateType ActivityState { get { return ActivityStateType.COMPLETED_WITH_ERRORS; } }
+            public override bool IsInMO { get { return false; } }
+            public override bool IsFailed { get { return false; } }
+            public override bool isRunning() { return Running; }
+        }
+
+        private readonly State state = new State();
+
+        public StandInCapturedItem(string siteUrl, bool isScreenCaptured)
+        {
+            MetaWebId = siteUrl ?? string.Empty;
+            IsScreenCaptured = isScreenCaptured;
+        }
+
+        public bool IsRunning { get { return state.Running; } set { state.Running = value; } }
+        public bool VideoWasAlreadyRunning { get; private set; }
+
+        public override CaptureCore.ICaptureCoreItem CoreItem { get { return this; } }
+        public override CaptureCore.CaptureCoreTormeraItemBase TormeraItem { get { return state; } }
+        public override bool IsStalled { get { return false; } }
+        public override long StalledTimeStamp { get { return 0; } }
+        public override void setVideoWasAlreadyRunningWhenRecordingStarted() { VideoWasAlreadyRunning = true; }
+
+        public bool IsVideoWindowValid { get { return true; } }
+        public bool IsScreenCaptured { get; private set; }
+        public MovieNameQuality MovieNameQuality { get; set; }
+        public int StreamingProcessId { get { return 0; } }
+        public string MetaWebId { get; private set; }
+        public CaptureCore.VideoCaptureStatus VideoCaptureStatus { get; } = new CaptureCore.VideoCaptureStatus();
+        public CaptureCore.IVideoRecordingFeedback VideoRecordingFeedback { get; } = new CaptureCore.VideoRecordingFeedback();
+        public int VariancePercentage { get { return 0; } }
+        public Dictionary<string, string> DebugInfo { get; set; } = new Dictionary<string, string>();
+    }
+
+    /// <summary>
+    /// The user's default browser, as the engine lists it for the capture sites: it opens a page;
+    /// the stand-in does not watch the browser, so it never reports it running.
+    /// </summary>
+    public class StandInBrowser : Capture.SiteHintBrowser
+    {
+        public StandInBrowser()
+        {
+            Id = "default";
+            Name = "Default browser";
+            IsInstalled = true;
+            IsDefault = true;
+        }
+
+        public override bool Launch(string url) { BelsaTra.Utils.BrowserHelper.OpenUrl(url); return true; }
+        public override bool Launch(LaunchParams param) { return Launch(param.Url); }
+        public override bool IsRunning() { return false; }
+        public override bool IsRunning(out RunningParams param) { param = new RunningParams(); return false; }
+        public override bool Kill() { return false; }
+        public override bool Close() { return false; }
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stands in for the engine's radio kernel logic, live player and search plugins: no dialogs, no media, no searches.
+// Stands in for the engine's radio kernel logic, live player and search plugins: no dialogs, no media, no searches on the web.
 using System;
 using System.Collections.Generic;
 using AutoRip;
@@ -20,13 +20,20 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The recorders report their starts, track names and stops to the radio logic.
+        /// The recorders report their starts, track names and stops to the radio logic, and their
+        /// progress to its job limit; a job that reaches its limit stops the recordings.
         /// </summary>
         public void Connect(RTBusinessLogic rt)
         {
             ripManager.RipperStarted += rt.OnRipperStarted;
             ripManager.TrackNameChanged += rt.UpdateTrackName;
             ripManager.RipperStopped += rt.OnRipperStopped;
+            ripManager.JobLimit = rt.JobLimitBusinessLogic;
+            ripManager.JobFinished += () =>
+            {
+                rt.StopAutomatic();
+                rt.StopManual();
+            };
         }
 
         public string FormatFileSizeLowPrecision(long size)
@@ -89,19 +96,98 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Keeps the search plugins it is told about; runs no search (every search is finished at once, without results).
+    /// The engine's search plugins: it offers one plugin and searches nothing on the web. A
+    /// background search finds one result for each plugin asked, made from the search string
+    /// ("artist - title" gives both), hands it out on the next fetch and then reports that plugin
+    /// finished; a cancelled search reports its plugins canceled.
     /// </summary>
     public class StandInSearchPlugins : ISearchPluginsManaged
     {
-        public List<SearchPluginDescription> Plugins { get; } = new List<SearchPluginDescription>();
+        private class Search
+        {
+            public string Text;
+            public List<string> Pending;
+            public List<string> Canceled = new List<string>();
+        }
+
+        private readonly Dictionary<int, Search> searches = new Dictionary<int, Search>();
+        private int lastHandle = 0;
+
+        public List<SearchPluginDescription> Plugins { get; } = new List<SearchPluginDescription>
+        {
+            new SearchPluginDescription { InfoString = "Web/1", IsSelectedForSearch = true, IsShowingResults = true }
+        };
 
         public bool IsInitialized { get { return true; } }
         public List<SearchPluginDescription> GetSearchPlugins() { return new List<SearchPluginDescription>(Plugins); }
-        public int StartBackgroundSearch(string searchString, List<string> plugins, int maximumSearchDuration, int maximumNumberOfResultPagesToVisit) { return 0; }
-        public void CancelBackgroundSearch(int searchHandle) { }
-        public void ReleaseBackgroundSearch(int searchHandle) { }
-        public void FetchBackgroundSearchResults(int searchHandle, List<IxroVex.TormeraServerAPI.SearchResultToSend> results, Dictionary<string, List<string>> expectedResolvingInformation) { }
-        public string GetBackgroundSearchPluginStatus(int searchHandle, string plugin) { return "finished"; }
+
+        public int StartBackgroundSearch(string searchString, List<string> plugins, int maximumSearchDuration, int maximumNumberOfResultPagesToVisit)
+        {
+            lock (searches)
+            {
+                searches[++lastHandle] = new Search { Text = searchString ?? string.Empty, Pending = new List<string>(plugins) };
+                return lastHandle;
+            }
+        }
+
+        public void CancelBackgroundSearch(int searchHandle)
+        {
+            lock (searches)
+            {
+                Search search;
+                if (searches.TryGetValue(searchHandle, out search))
+                {
+                    search.Canceled.AddRange(search.Pending);
+                    search.Pending.Clear();
+                }
+            }
+        }
+
+        public void ReleaseBackgroundSearch(int searchHandle)
+        {
+            lock (searches)
+            {
+                searches.Remove(searchHandle);
+            }
+        }
+
+        public void FetchBackgroundSearchResults(int searchHandle, List<IxroVex.TormeraServerAPI.SearchResultToSend> results, Dictionary<string, List<string>> expectedResolvingInformation)
+        {
+            lock (searches)
+            {
+                Search search;
+                if (!searches.TryGetValue(searchHandle, out search))
+                {
+                    return;
+                }
+                foreach (string plugin in search.Pending)
+                {
+                    var result = new IxroVex.TormeraServerAPI.SearchResultToSend { plugin = plugin, fullName = search.Text, titleName = search.Text, position = 1 };
+                    int dash = search.Text.IndexOf(" - ", StringComparison.Ordinal);
+                    if (dash > 0)
+                    {
+                        result.artistName = search.Text.Substring(0, dash).Trim();
+                        result.titleName = search.Text.Substring(dash + 3).Trim();
+                        result.hasSeparateArtistsAndTitles = true;
+                    }
+                    results.Add(result);
+                }
+                search.Pending.Clear();
+            }
+        }
+
+        public string GetBackgroundSearchPluginStatus(int searchHandle, string plugin)
+        {
+            lock (searches)
+            {
+                Search search;
+                if (!searches.TryGetValue(searchHandle, out search))
+                {
+                    return "finished";
+                }
+                return search.Pending.Contains(plugin) ? "running" : search.Canceled.Contains(plugin) ? "canceled" : "finished";
+            }
+        }
     }
 }
 

@@ -126,6 +126,27 @@ namespace IxroVex.Tests
             Assert.Contains("usedVideoBuffers: 20.000%, cpuUsage: 30.000%, diskUsage(C): 20.000%, ==> systemLoad: 40.000%", summary);
         }
 
+        // The capture data model holds WPF types (session logos, dispatcher timers): runs where WPF loads.
+        [WpfFact]
+        public void EnginesSitesAreListedAndASaveAllSessionListsTheStreamItCaptures()
+        {
+            var engine = new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne);
+            var capture = new CaptureDataModel(engine.getCaptureCoreManaged(), engine.Config, engine.getLicenseManager(), engine.getFeaturesValidator());
+            ICaptureVideoDataModel video = capture.VideoDataModel;
+            SiteSessionInfo site = video.getAllSites().First(s => s.Method == CaptureSessionMethod.SaveAll);
+            Assert.Same(site, video.FindSite(capture.DomainRecognizer.GetSiteHintSourceKey(site.SiteUrl)));
+            Assert.NotEmpty(video.SaveAllVideoSession.GetAllBrowsers());
+
+            Assert.True(video.StartCaptureSession(site));
+            CapturedItem item = Assert.Single(video.SaveAllVideoSession.CapturedItems);
+            Assert.Same(video.SaveAllVideoSession, video.ActiveSession);
+            Assert.True(item.TormeraItem.isRunning());
+
+            video.StopCaptureSession();
+            Assert.Null(video.ActiveSession);
+            Assert.False(item.TormeraItem.isRunning());
+        }
+
         [Fact]
         public void SessionItemsKeepTheNewestFiveOnce()
         {

@@ -151,6 +151,40 @@ namespace IxroVex.Tests
         }
     }
 
+    public class RadioJobLimitProgressTests
+    {
+        private static RTStreamItem Stream(string uid)
+        {
+            return new RTStreamItem { StreamUID = uid, StationUID = uid, Bitrate = 128, StreamType = AutoRip.eStreamType.ST_ICY_MP3 };
+        }
+
+        // The radio business logic holds WPF timers and models: runs where WPF loads.
+        [WpfFact]
+        public void TrackLimitEndsTheJobAndItsRecordingsAtTheLastTrack()
+        {
+            IxroVex.TormeraEvents.TormeraEventsFacade.InitInstance(false);
+            var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
+            var radio = new RTBusinessLogic(engine);
+            radio.SetRipManagerWrapper(engine.RipManager);
+            radio.ManagedRadioBussinessLogic = engine.Radio;
+            radio.JobLimitBusinessLogic.SetJobManagerWrapper(engine.JobManager);
+            var jobs = ((RTDataModel)radio.DataModel).JobLimitDataModel;
+            jobs.LoadResources(engine.Radio);
+            engine.Radio.Connect(radio);
+            var trackCount = jobs.JobTypesDisplayList.Single(t => t.JobType == JobLimit.eJobType.trackCount);
+            ((JobLimitBusinessLogicCSS)radio.JobLimitBusinessLogic).StartJobLimit(trackCount, new JobItemData("2", 2), null);
+
+            radio.RipManager.StartItemManual(Stream("job-1"), false);
+            Assert.True(jobs.IsJobRunning);
+            radio.RipManager.StartItemManual(Stream("job-2"), false);
+
+            for (int i = 0; i < 100 && engine.RipManager.Running.Count > 0; i++) System.Threading.Thread.Sleep(50);
+            Assert.Equal(JobLimit.eJobType.TrackLimit, engine.JobManager.JobType);
+            Assert.False(jobs.IsJobRunning);
+            Assert.Empty(engine.RipManager.Running);
+        }
+    }
+
     public class RadioScheduledRecordingTests
     {
         [Fact]

@@ -66,6 +66,29 @@ namespace IxroVex.Tests
             Assert.Equal(7, ripper.Calls.Last(c => c.Key == "Set_AutoRip_Limits").Value[0]);
             Assert.Equal(20, cfg.Values["MaxNrOfServers"]);
         }
+
+        [Fact]
+        public void StoredStationLimitReachesTheRipperThroughTheEnginesChoices()
+        {
+            var cfg = new EngineStandIn.StandInConfig();
+            var ripper = new RadioFake<IRipperManagerLimits>();
+            cfg.setNoLimitAutoRipRipping(false);
+            cfg.setLimitServers(true);
+            cfg.setMaxNrOfServers(3);
+            try
+            {
+                var limits = new RippingLimitBusinessLogic(new EngineStandIn.StandInLicenseManager(TormeraViewType.TormeraViewType_TormeraOne), cfg, ripper.Object);
+
+                Assert.Equal(new object[] { 3, int.MaxValue }, ripper.Calls.Single(c => c.Key == "Set_AutoRip_Limits").Value);
+                Assert.Contains(3, limits.LimitationDataModel_AutoRip.StationLimitation.LimitValues);
+                Assert.NotEmpty(limits.LimitationDataModel_AutoRip.BandwidthLimitation.LimitValues);
+            }
+            finally
+            {
+                cfg.setLimitServers(false);
+                cfg.setMaxNrOfServers(10);
+            }
+        }
     }
 
     public class RadioStationFilterTests

@@ -12,28 +12,18 @@ using Xunit;
 namespace IxroVex.Tests
 {
     /// <summary>
-    /// The engine's search plugins face: two plugins, each finishes its background search after one result.
+    /// The engine's search plugins face with the plugins a test lists; it runs no search.
     /// </summary>
     class SearchPluginsDouble : ISearchPluginsManaged
     {
         public List<SearchPluginDescription> Plugins = new List<SearchPluginDescription>();
         public bool IsInitialized { get { return true; } }
         public List<SearchPluginDescription> GetSearchPlugins() { return Plugins; }
-        public int StartBackgroundSearch(string searchString, List<string> plugins, int maximumSearchDuration, int maximumNumberOfResultPagesToVisit) { pending = plugins.ToList(); return 7; }
+        public int StartBackgroundSearch(string searchString, List<string> plugins, int maximumSearchDuration, int maximumNumberOfResultPagesToVisit) { return 0; }
         public void CancelBackgroundSearch(int searchHandle) { }
         public void ReleaseBackgroundSearch(int searchHandle) { }
-        public void FetchBackgroundSearchResults(int searchHandle, List<SearchResultToSend> results, Dictionary<string, List<string>> expectedResolvingInformation)
-        {
-            lock (this)
-            {
-                results.AddRange(pending.Select(p => new SearchResultToSend { plugin = p, artistName = "Hit of " + p }));
-                finished.AddRange(pending);
-                pending.Clear();
-            }
-        }
-        public string GetBackgroundSearchPluginStatus(int searchHandle, string plugin) { lock (this) return finished.Contains(plugin) ? "finished" : "running"; }
-        private List<string> pending = new List<string>();
-        private readonly List<string> finished = new List<string>();
+        public void FetchBackgroundSearchResults(int searchHandle, List<SearchResultToSend> results, Dictionary<string, List<string>> expectedResolvingInformation) { }
+        public string GetBackgroundSearchPluginStatus(int searchHandle, string plugin) { return "finished"; }
     }
 
     [Collection("Server")]
@@ -78,24 +68,26 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void ServerDoSearchEventRunsThePluginsAndReportsResultsThenStatus()
+        public void ServerDoSearchEventRunsTheEnginesPluginAndReportsItsResultsThenStatus()
         {
             TormeraEventsFacade.InitInstance(false);
             var handler = (MessageNotificationsHandler)typeof(TormeraEventsFacade).GetField("messageNotificationsHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TormeraEventsFacade.Instance);
             handler.TormeraSessionId = "search-session";
-            var engine = new SearchPluginsDouble();
+            var engine = new EngineStandIn.StandInSearchPlugins();
+            string plugin = engine.GetSearchPlugins().Single().InfoString;
             ServerControlledSearchManager.Instance.Initialize(() => new EngineBackgroundSearcher(engine));
             try
             {
                 handler.MessagesListener("server", "{\"session\":\"search-session\",\"events\":[{\"$type\":\"jData.events.Search.DoSearch\",\"functionality\":\"tracksearch\","
-                    + "\"searchId\":\"q1\",\"searchString\":\"jazz\",\"plugins\":[\"Tube/2\"],\"maximumSearchDuration\":5,\"maximumNumberOfResultPagesToVisit\":1}]}");
+                    + "\"searchId\":\"q1\",\"searchString\":\"Miles - So What\",\"plugins\":[\"" + plugin + "\"],\"maximumSearchDuration\":5,\"maximumNumberOfResultPagesToVisit\":1}]}");
 
                 Func<string, bool> sent = text => { lock (fixture.Server) return fixture.Server.Log.ToList().Any(l => l.Contains(text)); };
                 for (int i = 0; i < 100 && !sent("\"finished\""); i++) Thread.Sleep(50);
 
                 var log = fixture.Server.Log.ToList();
                 int started = log.FindIndex(l => l.Contains("tracksearch/searchstatus") && l.Contains("started"));
-                int results = log.FindIndex(l => l.Contains("tracksearch/foundresults") && l.Contains("Hit of Tube/2") && l.Contains("q1"));
+                int results = log.FindIndex(l => l.Contains("tracksearch/foundresults") && l.Contains("q1") && l.Contains(plugin)
+                    && l.Contains("\"artistName\":\"Miles\"") && l.Contains("\"titleName\":\"So What\""));
                 int finished = log.FindIndex(l => l.Contains("tracksearch/searchstatus") && l.Contains("finished"));
                 Assert.True(started >= 0 && started < results && results < finished, string.Join("\n", log));
             }
