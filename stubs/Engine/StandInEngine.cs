@@ -46,6 +46,8 @@ namespace EngineStandIn
         public StandInWishlistComponent WishlistComponent { get; } = new StandInWishlistComponent();
         public StandInTVBrowserPlayer TVBrowserPlayer { get; } = new StandInTVBrowserPlayer();
         public StandInShares Shares { get; } = new StandInShares();
+        private DVDRip.IDVDRipBusinessLogic dvdRipper; // made on first use: its data model holds WPF types
+        public DVDRip.IDVDRipBusinessLogic DVDRipper { get { return dvdRipper ?? (dvdRipper = new StandInDVDRipper()); } }
 
         /// <summary>
         /// No notifier (tray helper) process runs beside the stand-in.

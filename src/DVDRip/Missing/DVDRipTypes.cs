@@ -1,10 +1,13 @@
 namespace DVDRip
 {
     /// <summary>
-    /// Receives the user's choices on the DVD ripping pages.
+    /// Receives the user's choices on the DVD ripping pages; the engine's DVD ripper, which feeds
+    /// the wizard's data model.
     /// </summary>
     public interface IDVDRipBusinessLogic
     {
+        DVDRipDataModel DataModel { get; }
+
         void OnSelectedDvdTitleChanged(string title);
 
         void OnSelectedAudioStreamChanged();

@@ -1,0 +1,111 @@
+// Stands in for the engine's DVD ripper: creates the DVD wizard's data model and reports to it the disc it is told of (its titles with their audio and subtitle streams) and a rip's progress as it is told it; it reads no disc and records nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DVDRip;
+
+namespace EngineStandIn
+{
+    public class StandInDVDRipper : IDVDRipBusinessLogic
+    {
+        /// <summary>
+        /// One title of a disc: its name and length, and its audio and subtitle languages.
+        /// </summary>
+        public class DiscTitle
+        {
+            public DiscTitle(string name, TimeSpan duration, string[] audioStreams, string[] subtitleStreams)
+            {
+                Name = name;
+                Duration = duration;
+                AudioStreams = audioStreams;
+                SubtitleStreams = subtitleStreams;
+            }
+
+            public string Name { get; private set; }
+            public TimeSpan Duration { get; private set; }
+            public string[] AudioStreams { get; private set; }
+            public string[] SubtitleStreams { get; private set; }
+        }
+
+        private List<DiscTitle> titles = new List<DiscTitle>();
+
+        public StandInDVDRipper()
+        {
+            DataModel = new DVDRipDataModel(this);
+        }
+
+        public DVDRipDataModel DataModel { get; private set; }
+
+        /// <summary>
+        /// The engine's report of an inserted disc: its titles are listed and the first is selected;
+        /// the start page is the protected or the unprotected one.
+        /// </summary>
+        public void InsertDisc(bool isProtected, params DiscTitle[] discTitles)
+        {
+            titles = discTitles.ToList();
+            DataModel.Initialize();
+            DataModel.PageDoneVisible = false;
+            DataModel.updateMediaType(true, isProtected);
+            for (int i = 0; i < titles.Count; i++)
+            {
+                DataModel.DvdTitles.Add(new DVDTitle(titles[i].Name, i));
+            }
+            DataModel.DvdRipStatus = string.Format("{0} titles", titles.Count);
+            DataModel.SelectedDvdTitle = DataModel.DvdTitles.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Lists the selected title's audio and subtitle streams and its length, and selects its
+        /// first audio stream.
+        /// </summary>
+        public void OnSelectedDvdTitleChanged(string title)
+        {
+            DiscTitle selected = titles.FirstOrDefault(t => t.Name == title);
+            DataModel.InitializeAudioStreams();
+            DataModel.InitializeSubtitleStreams();
+            DataModel.DvdDuration = selected == null ? string.Empty : selected.Duration.ToString(@"h\:mm\:ss");
+            if (selected == null)
+            {
+                return;
+            }
+            foreach (string language in selected.AudioStreams)
+            {
+                DataModel.AddAudioStream(language);
+            }
+            foreach (string language in selected.SubtitleStreams)
+            {
+                DataModel.AddSubtitleStream(language);
+            }
+            DataModel.SelectedAudioStream = selected.AudioStreams.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// An unprotected disc can be previewed once an audio stream is chosen.
+        /// </summary>
+        public void OnSelectedAudioStreamChanged()
+        {
+            DataModel.PlayPreviewButtonEnabled = DataModel.IsDvdPresent && !DataModel.IsProtectedDisc && !string.IsNullOrEmpty(DataModel.SelectedAudioStream);
+        }
+
+        /// <summary>
+        /// The engine's report of a rip's progress in percent: the ripping page shows it in place of
+        /// the start page, and 100 shows the done page.
+        /// </summary>
+        public void ReportRipProgress(int percent)
+        {
+            bool done = percent >= 100;
+            string title = DataModel.SelectedDvdTitle == null ? string.Empty : DataModel.SelectedDvdTitle.Title;
+            DataModel.PageProtectedStartVisible = false;
+            DataModel.PageUnprotectedStartVisible = false;
+            DataModel.PageProtectedRippingVisible = DataModel.IsProtectedDisc && !done;
+            DataModel.PageUnprotectedRippingVisible = !DataModel.IsProtectedDisc && !done;
+            DataModel.UnprotectedRippingPageText = string.Format("Copying {0} ({1})", title, DataModel.SelectedAudioStream);
+            DataModel.UnprotectedStopCopyButtonEnabled = !done;
+            DataModel.DvdRippingProgress = Math.Min(percent, 100);
+            DataModel.DvdRecordingProgress = DataModel.IsProtectedDisc ? DataModel.DvdRippingProgress : 0;
+            DataModel.DvdRipStatus = done ? "Done" : "Ripping " + DataModel.DvdRippingProgressText;
+            DataModel.PageDoneText = done ? string.Format("{0} was copied with the {1} audio stream.", title, DataModel.SelectedAudioStream) : string.Empty;
+            DataModel.PageDoneVisible = done;
+        }
+    }
+}
