@@ -19,16 +19,19 @@ namespace Capture
         void OnStreamStarted(CapturedItem item);
         void OnStreamRemoved(CapturedItem item);
         void OnSessionInformations(Server_CaptureSessionsData serverData);
+        void OnStreamingProcessCreated(CaptureCore.StreamingProcessInfo processInfo);
+        void OnStreamingProcessDestroyed(CaptureCore.StreamingProcessInfo processInfo);
     }
 
     /// <summary>
     /// The program's capture data model: the video view with its four sessions and the queued
-    /// recording, joined to the capture engine.
+    /// recording, and the sound-recording view with its three, joined to the capture engine.
     /// </summary>
     public class CaptureDataModel : ICaptureDataModel, ICaptureCoreListener
     {
         readonly ICaptureCoreManaged core;
         readonly CaptureVideoDataModel video;
+        readonly CaptureAudioDataModel audio;
 
         public CaptureDataModel(ICaptureCoreManaged core, ICaptureVideoConfig config, ILicenseManager licenseManager, IFeaturesValidator featuresValidator)
         {
@@ -36,12 +39,13 @@ namespace Capture
             video = new CaptureVideoDataModel(this, core, config, featuresValidator);
             video.QueuedMode = new CaptureVideoQueuedRecording(this, core.BrowserUrlMonitor, core.VideoUrlListRecorder);
             video.QueuedMode.Init(licenseManager);
+            audio = new CaptureAudioDataModel(this, core);
             core.SetCaptureListener(this);
         }
 
         public IDomainRecognizer DomainRecognizer => core.DomainRecognizer;
         public ICaptureVideoDataModel VideoDataModel => video;
-        public CommonAudioVideoDataModel AudioDataModel => null;
+        public CommonAudioVideoDataModel AudioDataModel => audio;
 
         public bool IsCaptureFeatureMuted(CaptureFeature feature) => core.IsCaptureFeatureMuted(feature);
         public void SetCaptureFeatureMuted(CaptureFeature feature, bool muted) => core.SetCaptureFeatureMuted(feature, muted);
@@ -49,19 +53,69 @@ namespace Capture
         public void SetCaptureFeatureVolumelevel(CaptureFeature feature, int volumeLevel) => core.SetCaptureFeatureVolumeLevel(feature, volumeLevel);
         public void doAction(CapturedItem item, CapturedItemAction action) => core.DoCapturedItemAction(item, action);
 
-        public void OnSessionStarted(CaptureSessionMethod method) => video.OnSessionStarted(method);
-        public void OnSessionFinished() => video.OnSessionFinished();
+        /// <summary>
+        /// A sound method's session is the audio view's, any other the video view's.
+        /// </summary>
+        public void OnSessionStarted(CaptureSessionMethod method)
+        {
+            if (audio.GetCaptureSession(method) != null)
+                audio.OnSessionStarted(method);
+            else
+                video.OnSessionStarted(method);
+        }
+
+        public void OnSessionFinished()
+        {
+            if (audio.ActiveSession != null)
+                audio.OnSessionFinished();
+            else
+                video.OnSessionFinished();
+        }
 
         public void OnStreamCreated(CapturedItem item)
         {
             video.ActiveSession?.OnStreamCreated(item);
+            audio.OnStreamCreated(item);
             if (video.QueuedMode.IsStarted)
                 video.QueuedMode.OnNewRecordingItem(item);
         }
 
-        public void OnStreamStarted(CapturedItem item) => video.ActiveSession?.OnStreamStarted(item);
-        public void OnStreamRemoved(CapturedItem item) => video.ActiveSession?.OnStreamRemoved(item);
-        public void OnSessionInformations(Server_CaptureSessionsData serverData) => video.SetSessionInformations(serverData);
+        public void OnStreamStarted(CapturedItem item)
+        {
+            video.ActiveSession?.OnStreamStarted(item);
+            audio.OnStreamStarted(item);
+        }
+
+        public void OnStreamRemoved(CapturedItem item)
+        {
+            video.ActiveSession?.OnStreamRemoved(item);
+            audio.OnStreamRemoved(item);
+        }
+
+        public void OnStreamingProcessCreated(CaptureCore.StreamingProcessInfo processInfo) => audio.OnStreamingProcessCreated(processInfo);
+        public void OnStreamingProcessDestroyed(CaptureCore.StreamingProcessInfo processInfo) => audio.OnStreamingProcessDestroyed(processInfo);
+
+        /// <summary>
+        /// Both views get the method texts; the sites of the sound methods go to the audio view, the
+        /// others to the video view.
+        /// </summary>
+        public void OnSessionInformations(Server_CaptureSessionsData serverData)
+        {
+            video.SetSessionInformations(sitesOf(serverData, false));
+            audio.SetSessionInformations(sitesOf(serverData, true));
+        }
+
+        Server_CaptureSessionsData sitesOf(Server_CaptureSessionsData serverData, bool sound)
+        {
+            var data = new Server_CaptureSessionsData { Server_Disclaimer = serverData.Server_Disclaimer };
+            data.Server_Methods.AddRange(serverData.Server_Methods);
+            foreach (Server_CaptureSiteData site in serverData.Server_Sites)
+            {
+                if ((audio.GetCaptureSession(site.Method) != null) == sound)
+                    data.Server_Sites.Add(site);
+            }
+            return data;
+        }
     }
 
     public class CaptureVideoDataModel : ICaptureVideoDataModel
@@ -78,8 +132,11 @@ namespace Capture
             PickVideoSession = new PickVideoSession(captureDataModel, core);
             RecordScreenAutoVideoSession = new RecordScreenVideoSession(captureDataModel, core, true);
             RecordScreenManualVideoSession = new RecordScreenVideoSession(captureDataModel, core, false);
+            SaveAllVideoSession.CapturedItems.CollectionChanged += (s, e) => ApplyCurrentFilters();
             OnLicenseChanged();
         }
+
+        string filterText = string.Empty;
 
         public void SetSessionInformations(Server_CaptureSessionsData serverData) => setSessionInformations(serverData);
 
@@ -98,17 +155,40 @@ namespace Capture
 
         public override bool IsTVRecordingStarted => AutoDownloadVideo && SaveAllVideoSession.CurrentSessionInfo?.IsFernsehen == true;
 
+        /// <summary>
+        /// Lists the save-all session's items whose title holds the filter text and whose state the
+        /// filter type shows.
+        /// </summary>
         public override void ApplyCurrentFilters()
         {
             var items = new ObservableCollection<CapturedItem>();
             foreach (CapturedItem item in SaveAllVideoSession.CapturedItems)
-                items.Add(item);
+            {
+                if (item.ContainsText(filterText) && isShownByFilter(item))
+                    items.Add(item);
+            }
             FilteredItems = items;
             CheckForItemsExisting();
         }
 
+        bool isShownByFilter(CapturedItem item)
+        {
+            switch (CurrentVideoFilter)
+            {
+                case EVideoFilterType.ShowRecording:
+                    return item.TormeraItem.isRunning();
+                case EVideoFilterType.ShowSaved:
+                    return item.TormeraItem.IsInMO;
+                case EVideoFilterType.ShowFailed:
+                    return item.TormeraItem.IsFailed;
+                default:
+                    return true;
+            }
+        }
+
         public override void SetFilterText(string filterText)
         {
+            this.filterText = filterText;
             ApplyCurrentFilters();
         }
 

@@ -131,8 +131,7 @@ namespace Dashboard
         private void ExtractSites(List<string> sourceKeys) {
 
             lock (openedLockObject) {
-                List<SiteSessionInfo> audioSites = captureDataModel.AudioDataModel?.getAllSites() ?? new List<SiteSessionInfo>();
-                if (audioSites.Count == 0
+                if (captureDataModel.AudioDataModel.getAllSites().Count == 0
                     && captureDataModel.VideoDataModel.getAllSites().Count == 0) {
                     //Sites are empty store the sourceKeys for latter reload
                     storedSourceKeys = sourceKeys;
@@ -144,7 +143,7 @@ namespace Dashboard
 
                 foreach (string key in sourceKeys) {
 
-                    foreach (SiteSessionInfo siteSession in audioSites) {
+                    foreach (SiteSessionInfo siteSession in captureDataModel.AudioDataModel.getAllSites()) {
                         if (key.Equals(siteSession.SiteSourceKey)) {
                             audioOpenedSources.Add(siteSession);
                             break;
@@ -842,7 +841,7 @@ namespace Dashboard
                 bool hasOtherItems = false;
 
                 GlobalItem lastItem = null;
-                if (captureDataModel?.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
+                if (captureDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
                     List<GlobalItem> audioItems = new List<GlobalItem>();
 
                     lastItem = getLastCaptureSessionItem(captureDataModel.AudioDataModel.LastCaptureSession, true);
@@ -900,7 +899,7 @@ namespace Dashboard
                 }
                 else if (captureDataModel != null && TormeraInfo.Instance.HasDashboardCapture) {
 
-                    if (captureDataModel.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
+                    if (TormeraInfo.Instance.HasDashboardCaptureAudio) {
                         List<Capture.SiteSessionInfo> sites = captureDataModel.AudioDataModel.getAllSites();
                         List<GlobalItem> audioItems = getCaptureItems(sites, true, GlobalCaptureItem.ItemType.NoMethod);
                         addItemsAndSeparator(audioItems, toList, maxCount: DataModel.TilesInfo.CaptureButtonTilesCount);
@@ -984,7 +983,7 @@ namespace Dashboard
         private List<GlobalItem> getGlobalSearchCaptureItems() {
             if (captureDataModel == null || !TormeraInfo.Instance.HasDashboardCapture) return null;
             List<GlobalItem> items = new List<GlobalItem>();
-            if (captureDataModel.AudioDataModel != null && TormeraInfo.Instance.HasDashboardCaptureAudio) {
+            if (TormeraInfo.Instance.HasDashboardCaptureAudio) {
                 List<SiteSessionInfo> sites = captureDataModel.AudioDataModel.getAllSites();
                 GlobalCaptureItem item = getCaptureItem(sites, true);
                 if (item != null) {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,11 +20,105 @@ namespace IxroVex.Tests
     {
         private class Item : CapturedItem
         {
+            private readonly string title;
+            private readonly Record record;
+
+            public Item(string title = "", bool running = false, bool saved = false)
+            {
+                this.title = title;
+                record = new Record { Running = running, Saved = saved };
+            }
+
+            public override string Title { get { return title; } }
             public override ICaptureCoreItem CoreItem { get { return null; } }
-            public override CaptureCoreTormeraItemBase TormeraItem { get { return null; } }
+            public override CaptureCoreTormeraItemBase TormeraItem { get { return record; } }
             public override bool IsStalled { get { return false; } }
             public override long StalledTimeStamp { get { return 0; } }
             public override void setVideoWasAlreadyRunningWhenRecordingStarted() { }
+        }
+
+        private class Record : CaptureCoreTormeraItemBase
+        {
+            public bool Running;
+            public bool Saved;
+            public override ActivityStateType ActivityState { get { return default(ActivityStateType); } }
+            public override bool IsInMO { get { return Saved; } }
+            public override bool IsFailed { get { return false; } }
+            public override bool isRunning() { return Running; }
+        }
+
+        private static CaptureDataModel newCaptureModel(StandInEngine engine)
+        {
+            return new CaptureDataModel(engine.getCaptureCoreManaged(), engine.Config, engine.getLicenseManager(), engine.getFeaturesValidator());
+        }
+
+        // The capture data model holds CaptureSessionInfo (WPF logos): runs where WPF loads.
+        [WpfFact]
+        public void VideoFilterListsTheSaveAllItemsWhoseTitleHoldsTheTextAndWhoseStateItShows()
+        {
+            var capture = newCaptureModel(new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne));
+            var video = capture.VideoDataModel;
+            Assert.True(video.StartCaptureSession(CaptureSessionInfo.getMethodSessionInfo(CaptureSessionMethod.SaveAll)));
+            var running = new Item("Zebra live", running: true);
+            var saved = new Item("The zebra film", saved: true);
+            var other = new Item("News", saved: true);
+            foreach (Item item in new[] { running, saved, other })
+            {
+                capture.OnStreamCreated(item);
+            }
+
+            video.SetFilterText("ZEBRA");
+            Assert.Equal(new[] { saved, running }, video.FilteredItems);
+            video.setCurrentVideoFilter(EVideoFilterType.ShowSaved);
+            Assert.Same(saved, Assert.Single(video.FilteredItems));
+            video.SetFilterText("");
+            Assert.Contains(other, video.FilteredItems);
+            Assert.DoesNotContain(running, video.FilteredItems);
+        }
+
+        [WpfFact]
+        public void SoundSiteOfTheEnginesSiteListRecordsIntoAStreamShowingTheCapturedItem()
+        {
+            var capture = newCaptureModel(new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne));
+            var data = new Server_CaptureSessionsData();
+            data.Server_Sites.Add(new Server_CaptureSiteData("Video site", "http://v.example/", CaptureSessionMethod.SaveAll, "v"));
+            data.Server_Sites.Add(new Server_CaptureSiteData("Music site", "http://m.example/", CaptureSessionMethod.SoundRecordingContinuosly, "m"));
+            capture.OnSessionInformations(data);
+            var audio = capture.AudioDataModel;
+            Assert.Equal("v", Assert.Single(capture.VideoDataModel.getAllSites()).SiteSourceKey);
+
+            Assert.True(audio.StartCaptureSession(Assert.Single(audio.getAllSites())));
+            var session = (SoundRecordingAudioSession)audio.ActiveSession;
+            var track = new Item("Track");
+            capture.OnStreamCreated(track);
+            capture.OnStreamStarted(track);
+            Assert.Same(track, Assert.Single(session.SoundRecording.Streams).CurrentItem);
+            Assert.Contains(track, audio.FilteredItems);
+
+            audio.StopCaptureSession();
+            Assert.Null(audio.ActiveSession);
+            Assert.Empty(session.SoundRecording.Streams);
+        }
+
+        // The DVD wizard's data model holds a display item (WPF picture): runs where WPF loads.
+        [WpfFact]
+        public void ChosenDvdTitleListsItsStreamsAndTheRipShowsItsProgress()
+        {
+            var ripper = (StandInDVDRipper)new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne).DVDRipper;
+            ripper.InsertDisc(false,
+                new StandInDVDRipper.DiscTitle("Film", TimeSpan.FromMinutes(100), new[] { "English", "German" }, new[] { "German" }),
+                new StandInDVDRipper.DiscTitle("Extras", TimeSpan.FromMinutes(20), new[] { "French" }, new string[0]));
+            var model = ripper.DataModel;
+            Assert.True(model.PageUnprotectedStartVisible);
+
+            model.SelectedDvdTitle = model.DvdTitles[1];
+            Assert.Equal(new[] { "French" }, model.AudioStreams);
+            Assert.Empty(model.SubtitleStreams);
+            Assert.Equal("French", model.SelectedAudioStream);
+
+            ripper.ReportRipProgress(42);
+            Assert.Equal("42%", model.DvdRippingProgressText);
+            Assert.True(model.PageUnprotectedRippingVisible);
         }
 
         [Fact]

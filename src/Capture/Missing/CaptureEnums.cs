@@ -82,9 +82,16 @@ namespace Capture
         STARTED
     }
 
+    /// <summary>
+    /// Which captured items the video view lists: all, those still recording, those saved to the
+    /// music organizer, or the failed ones.
+    /// </summary>
     public enum EVideoFilterType
     {
-        ShowAll
+        ShowAll,
+        ShowRecording,
+        ShowSaved,
+        ShowFailed
     }
 
     public enum RamLevelForRecording

@@ -1,3 +1,4 @@
+using System;
 using CaptureCore;
 
 namespace Capture
@@ -20,5 +21,22 @@ namespace Capture
         public abstract long StalledTimeStamp { get; }
 
         public abstract void setVideoWasAlreadyRunningWhenRecordingStarted();
+
+        /// <summary>
+        /// The name the engine gives the captured stream (the video's or track's title); empty while
+        /// it knows none.
+        /// </summary>
+        public virtual string Title
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>
+        /// Whether the title holds the filter text, in any case; an empty filter text takes every item.
+        /// </summary>
+        public bool ContainsText(string filterText)
+        {
+            return string.IsNullOrEmpty(filterText) || (Title ?? string.Empty).IndexOf(filterText, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
     }
 }
