@@ -427,6 +427,8 @@ namespace IxroVex.Start
         {
             switch (tab)
             {
+                case TormeraTabs.CaptureVideo: return new CaptureVideoTabView(kernel);
+                case TormeraTabs.CaptureAudio: return new CaptureAudioTabView(kernel);
                 default:
                     return null;
             }
