@@ -430,6 +430,8 @@ namespace IxroVex.Start
                 case TormeraTabs.Podcasts: return new PodcastTabView(kernel);
                 case TormeraTabs.TV: return new TVTabView(kernel);
                 case TormeraTabs.Radio: return new RadioTabView(kernel);
+                case TormeraTabs.CaptureVideo: return new CaptureVideoTabView(kernel);
+                case TormeraTabs.CaptureAudio: return new CaptureAudioTabView(kernel);
                 default:
                     return null;
             }
