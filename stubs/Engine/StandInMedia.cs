@@ -35,6 +35,7 @@ namespace EngineStandIn
         {
             System.Tuple.Create("Video library", "https://video.example.com/", Capture.CaptureSessionMethod.SaveAll),
             System.Tuple.Create("Lecture hall", "https://lectures.example.org/", Capture.CaptureSessionMethod.RecordScreenAuto),
+            System.Tuple.Create("Web radio", "https://radio.example.net/", Capture.CaptureSessionMethod.InternetRecordingAudio),
         };
 
         private readonly Dictionary<Capture.CaptureFeature, bool> muted = new Dictionary<Capture.CaptureFeature, bool>();
@@ -219,6 +220,8 @@ namespace EngineStandIn
 
         public override CaptureCore.ICaptureCoreItem CoreItem { get { return this; } }
         public override CaptureCore.CaptureCoreTormeraItemBase TormeraItem { get { return state; } }
+        // Named after its site, the only name the stand-in knows for it.
+        public override string Title { get { return MetaWebId; } }
         public override bool IsStalled { get { return false; } }
         public override long StalledTimeStamp { get { return 0; } }
         public override void setVideoWasAlreadyRunningWhenRecordingStarted() { VideoWasAlreadyRunning = true; }
