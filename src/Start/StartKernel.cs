@@ -54,6 +54,7 @@ namespace IxroVex.Start
             // A restart has happened once this start runs.
             CommonConfig.Instance.IsRestartInProgress = false;
             MOP.MoTabHolder.MusicOrganizerManaged = Engine.getMusicOrganizerManaged();
+            MOP.MoTabHolder.MoTabBusinessLogic = new MOP.MoTabBusinessLogic(Engine.getMusicOrganizerManaged());
             TormeraInfo.Instance.AppVersion = getOwnAppVersionString();
             ILicenseManager licenseManager = Engine.getLicenseManager();
             new StartView(licenseManager.getActiveTormeraView());

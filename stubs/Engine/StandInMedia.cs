@@ -7,15 +7,44 @@ using SolneTor;
 
 namespace EngineStandIn
 {
+    /// <summary>
+    /// The own collection is the files the organizer is told about (Files); it scans no folders and
+    /// reads no tags. A search text matches the artist or title, ignoring case; an empty one matches all.
+    /// </summary>
     public class StandInMusicOrganizer : MusicOrganizerManagedBase
     {
-        public override bool isOwnCollectionEmpty() { return true; }
+        public List<MoFileInfo> Files { get; } = new List<MoFileInfo>();
+
+        private static bool matches(string text, string searchText) { return (text ?? "").IndexOf(searchText ?? "", System.StringComparison.OrdinalIgnoreCase) >= 0; }
+        private static bool same(string a, string b) { return string.Equals(a, b, System.StringComparison.OrdinalIgnoreCase); }
+
+        public override bool isOwnCollectionEmpty() { return Files.Count == 0; }
         public override void LoadSkin() { }
-        public override List<string> getMusicArtists() { return new List<string>(); }
-        public override List<MoArtistInfo> getMusicArtistsInfo(string searchText) { return new List<MoArtistInfo>(); }
-        public override List<MoFileInfo> getTracks(string searchText, bool onlyMusic) { return new List<MoFileInfo>(); }
+        public override List<string> getMusicArtists() { return getMusicArtistsInfo("").Select(a => a.Artist).ToList(); }
+
+        public override List<MoArtistInfo> getMusicArtistsInfo(string searchText)
+        {
+            return getTracks("", true).Where(f => !string.IsNullOrEmpty(f.Artist) && matches(f.Artist, searchText)).GroupBy(f => f.Artist)
+                                      .Select(g => new MoArtistInfo { Artist = g.Key, TrackCount = g.Count() }).ToList();
+        }
+
+        /// <summary>
+        /// The music files (onlyMusic) or the other media files, as the dashboard lists them apart.
+        /// </summary>
+        public override List<MoFileInfo> getTracks(string searchText, bool onlyMusic)
+        {
+            return Files.Where(f => f.IsMusic == onlyMusic && (matches(f.Artist, searchText) || matches(f.Title, searchText))).ToList();
+        }
+
         public override List<MaeCategoryInfo> getMaeCategoriesInfo(string searchText) { return new List<MaeCategoryInfo>(); }
-        public override MoFileInfo getBestDuplicate(string artist, string title, bool isVideo) { return null; }
+
+        /// <summary>
+        /// The copy of the track with the highest bitrate, a video for isVideo.
+        /// </summary>
+        public override MoFileInfo getBestDuplicate(string artist, string title, bool isVideo)
+        {
+            return Files.Where(f => f.IsMusic != isVideo && same(f.Artist, artist) && same(f.Title, title)).OrderByDescending(f => f.Bitrate).FirstOrDefault();
+        }
     }
 
     public class StandInCaptureCore : ICaptureCoreManaged, IOpenedSourcesMonitor, Capture.IDomainRecognizer, Capture.IBrowserUrlMonitor, Capture.IVideoUrlListRecorder

@@ -51,6 +51,30 @@ namespace IxroVex.Tests
         }
     }
 
+    [Collection("Start")]
+    public class MopPlayTests
+    {
+        [WpfFact]
+        public void AWishWithACopyInTheCollectionIsPlayedFromItsFileThroughTheEnginesPlayer()
+        {
+            var engine = new Start.StartKernel().Engine;
+            MoTabHolder.MusicOrganizerManaged = engine.MusicOrganizer;
+            MoTabHolder.MoTabBusinessLogic = new MoTabBusinessLogic(engine.MusicOrganizer);
+            GlobalPlayer.PlayList.LivePlayerInstance = engine.LivePlayer;
+            engine.MusicOrganizer.Files.Add(new ManagedInterfaces.MoFileInfo { Path = "band-song-128.mp3", Artist = "Band", Title = "Song", Bitrate = 128, IsMusic = true });
+            engine.MusicOrganizer.Files.Add(new ManagedInterfaces.MoFileInfo { Path = "band-song-320.mp3", Artist = "band", Title = "SONG", Bitrate = 320, IsMusic = true });
+            GlobalPlayer.ICustomLivePlayer search = new Wishlist.WishesAndSearchBusinessLogic(new RadioFake<ManagedInterfaces.ISearchPluginsManaged>().Object,
+                                                                                               new RadioFake<ManagedInterfaces.ISearchResultsManaged>().Object);
+            var wish = new ResultingTrackItem(new jData.wishlist.ResultingTrack { artist = "Band", title = "Song", clientState = new jData.wishlist.ClientState { numLocallyAvailable = 2 } }, true, false);
+            var notThere = new ResultingTrackItem(new jData.wishlist.ResultingTrack { artist = "Band", title = "Other", clientState = new jData.wishlist.ClientState { numLocallyAvailable = 1 } }, true, false);
+
+            Assert.True(search.PlayItem(wish));
+            Assert.Equal("band-song-320.mp3", wish.BestLocalTrackPath);
+            Assert.Equal(GlobalPlayer.PlayingStateType.Playing, engine.LivePlayer.getPlayerDataModel().PlayingState);
+            Assert.False(search.PlayItem(notThere));
+        }
+    }
+
     [Collection("Server")]
     public class MopArtistTests
     {
