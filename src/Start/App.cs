@@ -68,8 +68,13 @@ namespace IxroVex.Start
             }
         }
 
-        // The plain window shows no playlists, so there is nothing to refresh.
-        public void playlistSynchronizerRefresh() { }
-        public void playlistSynchronizerAccountChanged() { }
+        /// <summary>
+        /// The synchronised playlists changed, or were merged after an account change: the Playlist
+        /// tab's view re-reads them.
+        /// </summary>
+        public event Action PlaylistsChanged;
+
+        public void playlistSynchronizerRefresh() { PlaylistsChanged?.Invoke(); }
+        public void playlistSynchronizerAccountChanged() { PlaylistsChanged?.Invoke(); }
     }
 }

@@ -443,6 +443,9 @@ namespace IxroVex.Start
         {
             switch (tab)
             {
+                case TormeraTabs.Dashboard: return new DashboardTabView(kernel);
+                case TormeraTabs.Playlist: return new PlaylistTabView(kernel);
+                case TormeraTabs.MyMedia: return new MyMediaTabView();
                 default:
                     return null;
             }
