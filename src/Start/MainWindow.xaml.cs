@@ -432,6 +432,9 @@ namespace IxroVex.Start
                 case TormeraTabs.Radio: return new RadioTabView(kernel);
                 case TormeraTabs.CaptureVideo: return new CaptureVideoTabView(kernel);
                 case TormeraTabs.CaptureAudio: return new CaptureAudioTabView(kernel);
+                case TormeraTabs.Dashboard: return new DashboardTabView(kernel);
+                case TormeraTabs.Playlist: return new PlaylistTabView(kernel);
+                case TormeraTabs.MyMedia: return new MyMediaTabView();
                 default:
                     return null;
             }
