@@ -1,5 +1,6 @@
 using BelsaTra.ArtistBrowser;
 using IxroVex.AutoRipContext;
+using IxroVex.TormeraServerAPI;
 using SearchMusic;
 
 namespace Search
@@ -24,13 +25,25 @@ namespace Search
                 searchBusinessLogic.searchNewProposal(new RadioStationProposal(station), SearchTabType.Search);
         }
 
+        /// <summary>
+        /// The search and the proposal's identity go by UIDs, so the names are looked up first: the
+        /// artist by name, the track by artist and title. A name the server does not know starts
+        /// no search.
+        /// </summary>
         public void startSearchForArtistOrTrack(string artist, string title)
         {
+            ArtistProposal artistProposal = SearchProposalItem.getArtistProposalFromCacheOrServer(artist);
             // Without a title the artist is searched, otherwise the artist's track.
             if (string.IsNullOrEmpty(title))
-                searchBusinessLogic.searchNewProposal(new ArtistProposal(null, artist, null), SearchTabType.Search);
+            {
+                searchBusinessLogic.searchNewProposal(artistProposal, SearchTabType.Search);
+            }
             else
-                searchBusinessLogic.searchNewProposal(new ArtistTrackProposal(null, artist, null, title), SearchTabType.Search);
+            {
+                jData.media.Track track = ArtistBrowserAPI.getArtistTrack(artist, title, false);
+                if (track != null)
+                    searchBusinessLogic.searchNewProposal(new ArtistTrackProposal(artistProposal?.ArtistUid, artist, track.trackUID, track.title), SearchTabType.Search);
+            }
         }
     }
 }

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using BelsaTra.ArtistBrowser;
 using IxroVex.TormeraEvents;
 using IxroVex.TormeraServerAPI;
 using ManagedInterfaces;
 using SearchMusic;
+using Wishlist;
 using Xunit;
 
 namespace IxroVex.Tests
@@ -117,6 +119,24 @@ namespace IxroVex.Tests
             Assert.Empty(MOP.MoArtistDataProvider.Instance.getArtistDataByFilterName("Nobody Known", 5, error).data);
             Assert.Equal(NewArtistBrowser.VisualArtistBrowserErrorType.SearchFilterUnknownArtist, error.ArtistError);
             Assert.Equal("Nobody Known", error.ArtistErrorAditionalInfo);
+        }
+
+        // The search business logic holds WPF types: runs where WPF loads.
+        [WpfFact]
+        public void StarterSearchesTheArtistOrTrackFoundByItsName()
+        {
+            var bl = new WishesAndSearchBusinessLogic(new SearchPluginsDouble(), new RadioFake<ISearchResultsManaged>().Object);
+            var starter = new Search.SearchMusicGUISearchStarter(bl);
+
+            starter.startSearchForArtistOrTrack("Miles Quartet", null);
+            Assert.Equal("a-miles", ((ArtistProposal)bl.DataModel.CurrentSearchProposal).ArtistUid);
+            // another artist is another proposal, not taken for the one already searched
+            starter.startSearchForArtistOrTrack("Rolling Pebbles", null);
+            Assert.Equal("a-stones", ((ArtistProposal)bl.DataModel.CurrentSearchProposal).ArtistUid);
+
+            starter.startSearchForArtistOrTrack("Rolling Pebbles", "Road Song");
+            var track = (ArtistTrackProposal)bl.DataModel.CurrentSearchProposal;
+            Assert.Equal(new[] { "a-stones", "t-road" }, new[] { track.ArtistUid, track.TrackUid });
         }
 
         [Fact]
