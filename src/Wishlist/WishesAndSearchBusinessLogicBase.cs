@@ -799,7 +799,7 @@ namespace Wishlist
                 {
                     if (wish is ArtistWish)
                     {
-                        wishUID = ArtistsDataProvider.InstanceUsedByAllOthersExceptMO.getArtistDataByName_Synch(wish.Artist, null).ArtistUID;
+                        wishUID = ArtistsDataProvider.InstanceUsedByAllOthersExceptMO.getArtistDataByName_Synch(wish.Artist, null)?.ArtistUID;
                     }
                     else if (wish is TrackWish)
                     {

@@ -48,6 +48,21 @@ namespace IxroVex.Tests
             Assert.NotEmpty(WishlistAPI.getWishes(true, auto.wishlistUID, null, false, WishesSortMethod.Alphabetically, null).data);
         }
 
+        // The wishes business logic holds WPF types: runs where WPF loads.
+        [WpfFact]
+        public void WishesAddedByNameAreLookedUpOnceAndUnknownNamesAreSkipped()
+        {
+            var uids = WishesAndSearchBusinessLogicBase.obtainValidWishUIDs(new BaseWish[]
+            {
+                new ArtistWish(null, "Nobody Known"),
+                new ArtistWish(null, "Miles Quartet"),
+                new TrackWish(null, "Rolling Pebbles", "Road Song"),
+                new ArtistWish("a-miles", "Miles Quartet"),
+            });
+
+            Assert.Equal(new[] { "a-miles", "t-road" }, uids);
+        }
+
         [Fact]
         public void WishesAreTheSameByKindAndNamesIgnoringCaseButNotByUid()
         {
