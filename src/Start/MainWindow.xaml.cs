@@ -72,6 +72,7 @@ namespace IxroVex.Start
             kernel.PodcastComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.Podcasts));
             kernel.TVComponent.getBusinessLogic()?.setTabView(new BroadcastTabView(this, TormeraTabs.TV));
             TormeraGUICallbacks.Action_OpenLoginDialog = showLoginDialog;
+            TormeraGUICallbacks.Action_ShowWishlistSettingsDialogFromOptions = interfaces => WishlistJobSettingsDialog.ShowFor(this, true);
             minimizeToTrayItem.IsChecked = CommonConfig.Instance.MinimizeToTray;
             AllActionsActivityStatesHandler.Instance.registerStopAllStateAction(
                 () => stopAllItem.IsEnabled = MainWndCommands.Instance.StopAllCommandAvailable = AllActionsActivityStatesHandler.Instance.IsStopAllEnabled);
@@ -443,6 +444,7 @@ namespace IxroVex.Start
         {
             switch (tab)
             {
+                case TormeraTabs.Music: return new MusicTabView(kernel);
                 default:
                     return null;
             }

@@ -27,5 +27,22 @@ namespace IxroVex.Tests
             Assert.Equal(new[] { 0.9, 0.5, 0.04 }, shown.Select(i => i.Visability));
             Assert.All(shown, i => Assert.Equal(MusicUniverseItemSize.points, i.ItemSize));
         }
+
+        /// <summary>
+        /// The map that ships with the program (found in the program's folder) loads into the
+        /// map's sections: the whole map shows its top genres and its artists, and an artist is
+        /// proposed by name from it.
+        /// </summary>
+        [WpfFact]
+        public void TheShippedMapLoadsItsGenresAndArtists()
+        {
+            var model = new MusicUniverseDataModel();
+            model.LoadDataFile("default", true);
+
+            Assert.Equal(2, model.DebugDataModel.ArtistCnt);
+            Assert.Contains(model.GenresSectionDataModel.GenreList, g => g.Text == "Jazz" && ((MusicUniverseGenreItemData)g).Opacity == 1.0);
+            Assert.Equal(2, model.ArtistsSectionDataModel.GetItemsToDisplay().Count);
+            Assert.Equal("a-miles", model.SearchDataModel.SearchProposalDelegate("miles", 5).artists.Single().artistUID);
+        }
     }
 }
