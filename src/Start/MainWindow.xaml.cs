@@ -81,6 +81,7 @@ namespace IxroVex.Start
             Capture.CaptureUICallbacks.ShowAverageRamForVideoRecordingDialog = confirmRecordingWithAverageRam;
             Capture.CaptureUICallbacks.ShowComputerRunningOnBatteryDialog = confirmRecordingOnBattery;
             Capture.CaptureUICallbacks.ShowQueuedRecordingResultsDialog = showQueuedRecordingResults;
+            TormeraGUICallbacks.Action_ShowWishlistSettingsDialogFromOptions = interfaces => WishlistJobSettingsDialog.ShowFor(this, true);
             minimizeToTrayItem.IsChecked = CommonConfig.Instance.MinimizeToTray;
             AllActionsActivityStatesHandler.Instance.registerStopAllStateAction(
                 () => stopAllItem.IsEnabled = MainWndCommands.Instance.StopAllCommandAvailable = AllActionsActivityStatesHandler.Instance.IsStopAllEnabled);
@@ -435,6 +436,7 @@ namespace IxroVex.Start
                 case TormeraTabs.Dashboard: return new DashboardTabView(kernel);
                 case TormeraTabs.Playlist: return new PlaylistTabView(kernel);
                 case TormeraTabs.MyMedia: return new MyMediaTabView();
+                case TormeraTabs.Music: return new MusicTabView(kernel);
                 default:
                     return null;
             }
