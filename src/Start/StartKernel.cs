@@ -53,6 +53,7 @@ namespace IxroVex.Start
             ActionIDsConfig.Instance.RegisterConfigValues();
             // A restart has happened once this start runs.
             CommonConfig.Instance.IsRestartInProgress = false;
+            Engine.MusicOrganizer.Scan(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic));
             MOP.MoTabHolder.MusicOrganizerManaged = Engine.getMusicOrganizerManaged();
             MOP.MoTabHolder.MoTabBusinessLogic = new MOP.MoTabBusinessLogic(Engine.getMusicOrganizerManaged());
             TormeraInfo.Instance.AppVersion = getOwnAppVersionString();

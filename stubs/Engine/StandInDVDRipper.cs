@@ -1,4 +1,4 @@
-// Stands in for the engine's DVD ripper: creates the DVD wizard's data model and reports to it the disc it is told of (its titles with their audio and subtitle streams) and a rip's progress as it is told it; it reads no disc and records nothing.
+// Stands in for the engine's DVD ripper: creates the DVD wizard's data model and reports to it its own disc, or the disc it is told of, (its titles with their audio and subtitle streams) and a rip's progress as it is told it; it reads no disc and records nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,9 +29,14 @@ namespace EngineStandIn
 
         private List<DiscTitle> titles = new List<DiscTitle>();
 
+        /// <summary>
+        /// It reads no drive: the disc in it is one of its own, unprotected, with two titles.
+        /// </summary>
         public StandInDVDRipper()
         {
             DataModel = new DVDRipDataModel(this);
+            InsertDisc(false, new DiscTitle("Title 1", new TimeSpan(1, 32, 10), new[] { "English", "German" }, new[] { "English" }),
+                              new DiscTitle("Title 2", new TimeSpan(0, 4, 45), new[] { "English" }, new string[0]));
         }
 
         public DVDRipDataModel DataModel { get; private set; }

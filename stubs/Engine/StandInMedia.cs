@@ -9,12 +9,37 @@ using SolneTor;
 namespace EngineStandIn
 {
     /// <summary>
-    /// The own collection is the files the organizer is told about (Files); it scans no folders and
-    /// reads no tags. A search text matches the artist or title, ignoring case; an empty one matches all.
+    /// The own collection is the media files of the user's music folder, named "Artist - Title", and
+    /// those the organizer is told about (Files); it reads no tags. A search text matches the artist or
+    /// title, ignoring case; an empty one matches all.
     /// </summary>
     public class StandInMusicOrganizer : MusicOrganizerManagedBase
     {
+        private static readonly string[] musicExtensions = { ".mp3", ".m4a", ".aac", ".wma", ".ogg", ".flac", ".wav" };
+        private static readonly string[] videoExtensions = { ".mp4", ".m4v", ".wmv", ".avi", ".mkv", ".flv" };
+
         public List<MoFileInfo> Files { get; } = new List<MoFileInfo>();
+
+        /// <summary>
+        /// Adds the media files under the folder (none when it does not exist).
+        /// </summary>
+        public void Scan(string folder)
+        {
+            if (string.IsNullOrEmpty(folder) || !System.IO.Directory.Exists(folder))
+            {
+                return;
+            }
+            foreach (string path in System.IO.Directory.EnumerateFiles(folder, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
+                if (musicExtensions.Contains(extension) || videoExtensions.Contains(extension))
+                {
+                    string[] name = System.IO.Path.GetFileNameWithoutExtension(path).Split(new[] { " - " }, 2, System.StringSplitOptions.None);
+                    Files.Add(new MoFileInfo { Path = path, Artist = name.Length == 2 ? name[0].Trim() : string.Empty,
+                                               Title = name[name.Length - 1].Trim(), IsMusic = musicExtensions.Contains(extension) });
+                }
+            }
+        }
 
         private static bool matches(string text, string searchText) { return (text ?? "").IndexOf(searchText ?? "", System.StringComparison.OrdinalIgnoreCase) >= 0; }
         private static bool same(string a, string b) { return string.Equals(a, b, System.StringComparison.OrdinalIgnoreCase); }
