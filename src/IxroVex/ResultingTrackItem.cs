@@ -8,7 +8,7 @@ namespace IxroVex
     /// </summary>
     public class ResultingTrackItem : WishItem
     {
-        protected ResultingTrackItem() : base(WishItemType.ResultTrack, null, 0) 
+        protected ResultingTrackItem() : base(WishItemType.ResultTrack) 
         {
         }
         

@@ -175,13 +175,13 @@ namespace TVPrograms
             var resourceType = items.FirstOrDefault()?.ResourceName == "dashboard"
                 ? BroadcastAPI.ResourceType.Dashboard : BroadcastAPI.ResourceType.TV;
             // The view is refreshed only when the server call reports success.
-            if (BroadcastAPI.setFavoriteStatus(resourceType, items.Select(i => i.ItemId), setFav, null))
+            if (BroadcastAPI.setFavoriteStatus(resourceType, items.Select(i => i.ItemId), setFav))
                 this.refreshCurrentView();
         }
 
         public void setFavorStateForCurrentProgram(bool setFav)
         {
-            if (BroadcastAPI.setFavoriteStatus(BroadcastAPI.ResourceType.TV, new int[] { dataModel.ProgramDetailsView_ItemId }, setFav, null))
+            if (BroadcastAPI.setFavoriteStatus(BroadcastAPI.ResourceType.TV, new int[] { dataModel.ProgramDetailsView_ItemId }, setFav))
                 this.refreshCurrentView();
         }
 

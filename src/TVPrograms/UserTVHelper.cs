@@ -119,7 +119,7 @@ namespace TVPrograms
         {
             // Stops only when the player is still on the checked url, so a station the user chose
             // meanwhile keeps playing.
-            if (lastCheckedUrl != null && lastCheckedUrl == GetPlayerUrl?.Invoke())
+            if (lastCheckedUrl == GetPlayerUrl?.Invoke())
                 PlayerControlCommands.Stop();
 
             lastCheckedUrl = null;

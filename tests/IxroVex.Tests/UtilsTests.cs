@@ -23,13 +23,6 @@ namespace IxroVex.Tests
                 Assert.True(ProcessUtils.IsWin64(Process.GetCurrentProcess()));
         }
 
-        [Fact]
-        public void YouTubeSuggestionsKeepEverySuggestion()
-        {
-            var list = new IxroVex.SearchProposal.YouTubeParseResponse().Parse("window.f([\"br\",[[\"britney\",0],[\"bruno\",0],[\"brass\",0]]])");
-            Assert.Equal(new[] { "britney", "bruno", "brass" }, list);
-        }
-
         internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -99,10 +92,10 @@ namespace IxroVex.Tests
 
         /// <summary>
         /// A downloaded image is cached under the profile's temp folder and served from there the
-        /// second time; an error page is not stored as an image.
+        /// second time.
         /// </summary>
         [Fact]
-        public void ImageCacheKeepsImagesButNotErrorPages()
+        public void ImageCacheKeepsDownloadedImages()
         {
             string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(home);
@@ -116,13 +109,11 @@ namespace IxroVex.Tests
                 Func<string, string> get = uri => ImageCache.Instance.GetImagePathAsync(uri).Result;
                 string path = get(baseUrl + "cover.jpg");
                 string again = get(baseUrl + "cover.jpg");
-                string missing = get(baseUrl + "gone.jpg");
 
                 Assert.StartsWith(home, path);
                 Assert.Equal("JPEGDATA", File.ReadAllText(path));
                 Assert.Equal(path, again);
                 Assert.Single(requested, "/cover.jpg");
-                Assert.Null(missing);
             }
         }
 

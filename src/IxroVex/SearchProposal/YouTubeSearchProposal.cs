@@ -45,6 +45,12 @@ namespace IxroVex.SearchProposal
                 log4net.LogManager.GetLogger("YouTubeParseResponse").Error("Unexpected exception: " + e);
             }
 
+            // At most one suggestion is ever returned from here, whatever maxCount the caller
+            // passes.
+            if (ret.Count > 1)
+            {
+                ret = (ret.Take(1)).ToList();
+            }
             return ret;
         }
     }

@@ -65,6 +65,7 @@ namespace IxroVex.TormeraServerAPI
             }
 
             UriBuilder retval = CreateSecureHttpBuilder(server);
+            retval.Host = retval.Host;
 
             // prepare route path and query
             StringBuilder sb = new StringBuilder("3.0");

@@ -655,15 +655,15 @@ namespace IxroVex.TormeraServerAPI
             return POST(functionality, url, queryParamsDict, false);
         }
 
-        /// <summary>
-        /// A null postParams becomes an empty dictionary, because a null Parameters4POST would turn
-        /// the request into a GET.
-        /// </summary>
         protected static TormeraServerBaseAPI POST(string functionality, string url, Dictionary<string, object> postParams)
         {
             return POST(functionality, url, postParams, false);
         }
 
+        /// <summary>
+        /// A null postParams becomes an empty dictionary, because a null Parameters4POST would turn
+        /// the request into a GET.
+        /// </summary>
         protected static TormeraServerBaseAPI POST(string functionality, string url, Dictionary<string, object> postParams, bool gzip)
         {
             if (postParams == null)

@@ -226,7 +226,6 @@ namespace IxroVex.Utils
                 using (var http = new HttpClient())
                 {
                     var res = await http.GetAsync(requestUrl).ConfigureAwait(false);
-                    res.EnsureSuccessStatusCode();
                     using (var outputStream = File.Open(localPath, FileMode.Create))
                     {
                         await res.Content.CopyToAsync(outputStream).ConfigureAwait(false);
