@@ -23,7 +23,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void ClientReportPostsTheClientStateToTheMessagingServerOfTheSession()
+        public void TheMessagingServerOfTheSessionAnswersTheClientReportTheRestrictedFeatureAndTheAction()
         {
             var data = new DialogAPIData { _LicenseManager = new StandInLicenseManager(TormeraViewType.Music), screenResolution = "1920x1080", tormeraHash = "h-1" };
             TormeraInfo.Instance.IsTormeraMusicRecorderView = true;
@@ -37,13 +37,25 @@ namespace IxroVex.Tests
 
                 string reply = ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_ClientInfo, fastJSON.JSON.Instance.ToJSON(info, false));
 
-                // The stand-in has no messaging service: the call fails and gives an empty reply.
-                Assert.Equal("", reply);
-                string sent = fixture.Server.Log.Last(line => line.Contains("/dialog/"));
+                // the update block: web panels, the buy-now offer and, as the program ends, the closing dialog
+                var block = fastJSON.JSON.Instance.ToObject<UpdateBlock>(reply);
+                Assert.Equal(fixture.Server.BaseUrl + "messaging/footer.html", block.FooterInfo.DialogDescription.General.content);
+                Assert.Equal("a-jazz", block.FooterInfo.DialogDescription.InAppPage.Actions[0].Next_ActionID.uid);
+                Assert.NotNull(block.AdditionalDlg.DialogDescription.General);
+                Assert.Contains("<BuyUrl>" + fixture.Server.BaseUrl + "messaging/buy.html</BuyUrl>", ServerCommunicationHelper.GetBuyNowXML(block.Buynow.DialogDescription.General.content));
+                string sent = fixture.Server.Log.Last(line => line.Contains("/dialog/clientinfo"));
                 Assert.StartsWith("POST /1.1/" + IxroVex.TormeraServerAPI.TormeraServerBaseAPI.GetCurrentSession().TormeraSessionID + "/dialog/clientinfo ", sent);
                 Assert.Contains("\"partnerid\":11178", sent);
                 Assert.Contains("\"view\":" + (int)TormeraViewType.Music, sent);
                 Assert.Contains("\"displayres\":\"1920x1080\"", sent);
+
+                var restricted = fastJSON.JSON.Instance.ToObject<UpdateBlock>(ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_RestrictedFeature,
+                    fastJSON.JSON.Instance.ToJSON(new RestrictedFeatureData { feature = 7, featurename = "BatchRecording", ClientInfo = info }, false)));
+                Assert.Equal("BatchRecording needs the full version", restricted.Buynow.DialogDescription.General.caption);
+                var action = fastJSON.JSON.Instance.ToObject<ActionDescriptionObject>(ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction,
+                    fastJSON.JSON.Instance.ToJSON(new GetActionData { ActionID = block.FooterInfo.DialogDescription.InAppPage.Actions[0].Next_ActionID, ClientInfo = info }, false)));
+                Assert.Equal(((int)eActionDescription_Type.BroadcastNavigation, "radio"), (action.type, action.BroadcastNavigation.NavigationTargetArea));
+                Assert.Equal("", ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction, fastJSON.JSON.Instance.ToJSON(new GetActionData { ActionID = new ActionIDObject { uid = "a-gone" } }, false)));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using EngineStandIn;
 using IxroVex.AutoRipContext;
@@ -19,30 +20,120 @@ namespace IxroVex.Tests
             this.fixture = fixture;
         }
 
+        /// <summary>The browse settings of balanced quality (MP3 from 128, WMA from 96 kbit/s, no AAC), sorted by name.</summary>
+        private static QueryBuilder Balanced(StandInConfig cfg, LeftSideRestrictions left)
+        {
+            cfg.setRadioSettingsSimpleMode((int)RadioStationsRestrictionsDataModel.eRadioSettingsSimpleModes.eBalanced);
+            QueryBuilder.SortType = eStationsSortType.Alphabet;
+            return new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), left, null);
+        }
+
+        private static T Next<T>(BlockingCollection<BroadcastAPI> done)
+        {
+            BroadcastAPI api;
+            Assert.True(done.TryTake(out api, 10000));
+            return Assert.IsType<T>(api.Response);
+        }
+
         [Fact]
-        public void BrowseSortedByNameAndSearchCarryTheFiltersAndLeftPane()
+        public void BrowseIsFilteredSortedAndShapedByTheLeftPaneAndItsListIsTheMassRecordingList()
         {
             var cfg = new StandInConfig();
             cfg.setRestrictionType("subgenres");
             var left = new LeftSideRestrictions(cfg);
-            left.ChangeRestrictionValues("3,7", "");
-            QueryBuilder.SortType = eStationsSortType.Alphabet;
+            left.ChangeRestrictionValues("801", "");
+            var query = Balanced(cfg, left);
             var done = new BlockingCollection<BroadcastAPI>();
-            var nav = new RT_Navigation(new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), left, null), new ServerRequestResurceRevisionHelper(true), done.Add);
+            var nav = new RT_Navigation(query, new ServerRequestResurceRevisionHelper(true), done.Add);
 
             nav.navigateHome(true);
-            BroadcastAPI home;
-            Assert.True(done.TryTake(out home, 10000));
-            Assert.Equal(3, Assert.IsType<BrowseListView>(home.Response).data.Count);
-            string request = fixture.Server.Log.Last();
+            var home = Next<BrowseListView>(done);
+            // the jazz stations (left pane: genre 801) of allowed formats and bitrates, by name
+            Assert.Equal(new[] { "Jazz Lounge", "Night Owl" }, home.data.Cast<StreamListItem>().Select(s => s.stream.name));
+            var count = Assert.IsType<StreamCount>(RadioAPI.Count(query.GetFilterParams(false, false, false, "radio")).Request());
+            Assert.Equal(("subgenres", 801, count.total_count, 2, 2), (home.leftSideMode, Assert.Single(home.leftSideSelectedItems), home.allStationsCount, home.filteredStationsCount, count.filtered_count));
+            Assert.Equal(new[] { 801, 802, 803 }, home.leftSideItems.Select(i => Assert.IsType<jData.broadcast.Genre>(i).itemID));
+            string request = fixture.Server.Log.Last(l => l.Contains("/browse/HomeView/"));
             Assert.Contains("orderby=alpha&orderdirection=asc", request);
-            Assert.Contains("leftSideMode=subgenres&leftSideItems=3,7", request);
+            Assert.Contains("leftSideMode=subgenres&leftSideItems=801", request);
 
-            nav.navigateSearch("rock", false);
-            BroadcastAPI search;
-            Assert.True(done.TryTake(out search, 10000));
-            var station = Assert.IsType<StreamListItem>(Assert.Single(Assert.IsType<SearchListView>(search.Response).data));
-            Assert.Equal("Rock Arena", station.stream.name);
+            // the mass recording asks for the same list with its own quality settings
+            var massRecording = Assert.IsType<BrowseListView>(RadioAPI.MassRipping(home.massrippingNavigationURL, query.GetFilterParams(true, true, false, "radio")).Request());
+            Assert.Equal(new[] { "Jazz Lounge", "Night Owl" }, massRecording.data.Cast<StreamListItem>().Select(s => s.stream.name));
+
+            nav.navigateSearch("owl", false);
+            var search = Next<SearchListView>(done);
+            Assert.Equal("Night Owl", Assert.IsType<StreamListItem>(Assert.Single(search.data)).stream.name);
+            Assert.Equal("./SearchView/?query=owl", search.massrippingNavigationURL);
+        }
+
+        [Fact]
+        public void BlacklistedStationsAreLeftOutUnlessAskedForAndThenMarked()
+        {
+            var cfg = new StandInConfig();
+            var query = Balanced(cfg, new LeftSideRestrictions(cfg));
+            BroadcastAPI.AddStreamIDsBlacklist(new List<int> { 104 }, query.GetResourceAndTilesParams("radio")).Request();
+            try
+            {
+                var browse = Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetFilterParams(false, false)).Request());
+                Assert.DoesNotContain(browse.data, s => ((StreamListItem)s).stream.name == "Night Owl");
+
+                cfg.setShowBlackListedStations(true);
+                browse = Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(Balanced(cfg, new LeftSideRestrictions(cfg)).GetFilterParams(false, false)).Request());
+                Assert.Equal(1, browse.data.Cast<StreamListItem>().Single(s => s.stream.name == "Night Owl").stream.isBlacklisted);
+            }
+            finally
+            {
+                BroadcastAPI.RemoveStreamIDsBlacklist(new List<int> { 104 }, query.GetResourceAndTilesParams("radio")).Request();
+            }
+        }
+
+        [Fact]
+        public void AStationOpensUnderTheBaseOfItsViewWithItsOwnSideListsAtIncreasingRevisions()
+        {
+            var cfg = new StandInConfig();
+            var query = Balanced(cfg, new LeftSideRestrictions(cfg));
+            var revisions = new ServerRequestResurceRevisionHelper(true);
+            var done = new BlockingCollection<BroadcastAPI>();
+            var nav = new RT_Navigation(query, revisions, done.Add);
+
+            nav.navigateHome(false);
+            var home = Next<BrowseListView>(done);
+            Assert.True(revisions.IsRevisionValid("radio", home.revision));
+            revisions.UpdateRevision("radio", home.revision, home.basePath);
+            var station = Assert.IsType<SingleStationEntity>(RadioAPI.SingleStation(revisions.GetBasePath("radio"), "s-jazz1", query.GetResourceAndTilesParams("radio")).Request());
+            Assert.Equal("Jazz Lounge", Assert.IsType<StreamListItem>(station.data).stream.name);
+            Assert.True(revisions.IsRevisionValid("radio", station.revision));
+            var unknown = RadioAPI.SingleStation(home.basePath, "s-gone", null);
+            unknown.Request();
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, unknown.Error.HttpStatusCode);
+
+            nav.TrackHistory("s-jazz1");
+            var history = Next<SimpleListView>(done);
+            Assert.Equal(("songHistory", "So Whatever"), (history.resource, Assert.IsType<TrackHistoryListItem>(history.data[0]).track.title));
+            nav.SuggestionStations("s-jazz1");
+            Assert.Equal("Night Owl", Assert.IsType<StreamListItem>(Assert.Single(Next<SimpleListView>(done).data)).stream.name);
+            nav.ShowsAndPodcasts("s-jazz1");
+            Assert.Equal("p-science", Assert.IsType<jData.broadcast.podcast.PodcastListItem>(Assert.Single(Next<SimpleListView>(done).data)).podcast.podcastUID);
+            nav.FrequentlyPlayingArtists("s-jazz1");
+            var artists = Next<SimpleListView>(done);
+            Assert.Equal(new[] { "a-miles", "a-trane" }, artists.data.Select(a => Assert.IsType<jData.broadcast.Artist>(a).artistUID));
+            // an artist opens as the stations that play it, under the list's base
+            var playing = Assert.IsType<BrowseListView>(BroadcastAPI.Navigate(artists.basePath, artists.data[1].navigationURL, query.GetFilterParams(false, false)).Request());
+            Assert.Equal("Jazz Lounge", Assert.IsType<StreamListItem>(Assert.Single(playing.data)).stream.name);
+        }
+
+        [Fact]
+        public void AManuallyAddedStationIsANewStreamOfThePostedFieldsThatLaterBrowsesFind()
+        {
+            var added = RadioAPI.ManualAddFavStation(new Dictionary<string, object> { { "country", "de" }, { "name", "Harbour Radio" }, { "url", "http://127.0.0.1:9/harbour" }, { "bitrate", 160 }, { "streamType", 1 } });
+            string uid = Assert.IsType<string>(Assert.IsType<Dictionary<string, object>>(added.Request())["streamUID"]);
+
+            var station = Assert.IsType<StreamListItem>(Assert.IsType<SingleStationEntity>(RadioAPI.SingleStation(null, uid, null).Request()).data);
+            Assert.Equal(("Harbour Radio", 160, uid), (station.stream.name, station.stream.bitrate, station.stream.streamUID));
+            var query = System.Web.HttpUtility.ParseQueryString("query=harbour");
+            Assert.Equal(uid, Assert.IsType<StreamListItem>(Assert.Single(Assert.IsType<SearchListView>(RadioAPI.SearchRadio(query).Request()).data)).stream.streamUID);
+            Assert.Equal("http://127.0.0.1:9/harbour", Assert.Single((System.Collections.IEnumerable)((Dictionary<string, object>)BroadcastStreamAPI.GetMirrors(uid).Request())["mirrors"]));
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using IxroVex.TormeraEvents;
 using IxroVex.TormeraServerAPI;
 using ManagedInterfaces;
@@ -78,29 +76,37 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void ServerDoSearchEventRunsThePluginsAndReportsResultsThenStatus()
+        public void ATrackSearchIsRelayedToTheUsersPluginClientWhichReportsResultsThenStatusAndTheResultsReachTheSearch()
         {
-            TormeraEventsFacade.InitInstance(false);
-            var handler = (MessageNotificationsHandler)typeof(TormeraEventsFacade).GetField("messageNotificationsHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TormeraEventsFacade.Instance);
-            handler.TormeraSessionId = "search-session";
-            var engine = new SearchPluginsDouble();
-            ServerControlledSearchManager.Instance.Initialize(() => new EngineBackgroundSearcher(engine));
+            Assert.True(IxroVex.TormeraSessions.TormeraSession.Instance.createSessionForNewAccount(new IxroVex.TormeraSessions.TormeraLoginAccount(ManagedConfig.CommonConfig.Instance.AnonymousLoginUsername, "x", true), false));
+            ServerControlledSearchManager.Instance.Initialize(() => new EngineBackgroundSearcher(new SearchPluginsDouble()));
+            var events = new System.Collections.Concurrent.BlockingCollection<jData.events.TormeraAPIEventBase>();
+            MessageEventDelegate listener = events.Add;
+            TormeraEventsFacade.Instance.AddMessageListener("media", "search-relay", listener);
+            SessionAPI.setTrackSearchCapabilities(true, new List<string> { "Tube/2" });
             try
             {
-                handler.MessagesListener("server", "{\"session\":\"search-session\",\"events\":[{\"$type\":\"jData.events.Search.DoSearch\",\"functionality\":\"tracksearch\","
-                    + "\"searchId\":\"q1\",\"searchString\":\"jazz\",\"plugins\":[\"Tube/2\"],\"maximumSearchDuration\":5,\"maximumNumberOfResultPagesToVisit\":1}]}");
+                var found = Assert.IsType<jData.media.TrackSearchResults>(SearchResultsAPI.searchByArtist("a-trane", null, new SearchRequestData { resource = "search-relay" }).Request());
+                Assert.Equal(("Giant Stride", "ongoing"), (Assert.IsType<jData.media.TrackSearchResult>(Assert.Single(found.searchresults)).title, found.accumulationInformation.searchState));
 
-                Func<string, bool> sent = text => { lock (fixture.Server) return fixture.Server.Log.ToList().Any(l => l.Contains(text)); };
-                for (int i = 0; i < 100 && !sent("\"finished\""); i++) Thread.Sleep(50);
+                jData.events.TormeraAPIEventBase ev;
+                Assert.True(events.TryTake(out ev, 10000));
+                var inserted = Assert.IsType<jData.events.List.InsertItems>(ev);
+                Assert.Equal(found.revision, inserted.revision);
+                Assert.Equal(("Tube/2", "Hit of Tube/2"), inserted.data.OfType<jData.media.TrackSearchResult>().Select(r => (r.source, r.artist)).Single());
+                Assert.True(events.TryTake(out ev, 10000));
+                Assert.Equal("finished", ((jData.media.TrackSearchResultsAccumulationInformationEntityItem)Assert.IsType<jData.events.Entity.EntityAPIEventBase>(ev).data).searchState);
 
                 var log = fixture.Server.Log.ToList();
                 int started = log.FindIndex(l => l.Contains("tracksearch/searchstatus") && l.Contains("started"));
-                int results = log.FindIndex(l => l.Contains("tracksearch/foundresults") && l.Contains("Hit of Tube/2") && l.Contains("q1"));
+                int results = log.FindIndex(l => l.Contains("tracksearch/foundresults") && l.Contains("Hit of Tube/2"));
                 int finished = log.FindIndex(l => l.Contains("tracksearch/searchstatus") && l.Contains("finished"));
                 Assert.True(started >= 0 && started < results && results < finished, string.Join("\n", log));
             }
             finally
             {
+                SessionAPI.setTrackSearchCapabilities(false, new List<string>());
+                TormeraEventsFacade.Instance.RemoveMessageListener("media", "search-relay", listener);
                 ServerControlledSearchManager.Instance.Shutdown();
             }
         }

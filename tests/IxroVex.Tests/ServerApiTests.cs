@@ -54,7 +54,7 @@ namespace IxroVex.Tests
             TormeraEvents.TormeraEventsFacade.InitInstance(false);
             CommonConfig.Instance.AnonymousLoginUsername = "0f8fad5b-d9cb-469f-a165-70867728950e";
             var response = SessionAPI.InitSessionResponseType.UnknownError;
-            var session = SessionAPI.createSession(Server.BaseUrl, new SessionRequestData { user_uuid = "u-1", machine_uuid = "m-1" }, ref response);
+            var session = SessionAPI.createSession(Server.BaseUrl, new SessionRequestData { username = "u-1", user_uuid = "u-1", machine_uuid = "m-1" }, ref response);
             TormeraServerBaseAPI.SetCurrentSession(new SessionData(Server.BaseUrl, session.session_id, session.server_version));
             TormeraServerBaseAPI.SetInitialDiscoveryCompletedEvent();
         }
@@ -243,6 +243,90 @@ namespace IxroVex.Tests
             Assert.True(fixture.Received("POST", "draganddrop/drop/", "\"dragSourceItems\":[{", "\"itemId\":\"101\"", "\"dropTargetItem\":{", "\"itemId\":\"102\",\"position\":\"before\""));
             Assert.True(fixture.Received("POST", "draganddrop/drop/", "\"dropTargetList\":{", "\"resource\":\"tvtab\",\"subresource\":\"pinned\""));
             Assert.Null(onList.Error);
+        }
+
+        [Fact]
+        public void ItemsOfTheViewsOpenUnderTheBaseTheViewGaveAndUnknownOnesAreNotFound()
+        {
+            var podcasts = Assert.IsType<jData.broadcast.podcast.BrowseListView>(PodcastAPI.navigateHome(new PodcastAPI_ParametersData()).Request());
+            var podcast = PodcastAPI.navigate(podcasts.data[0].navigationURL, new PodcastAPI_ParametersData { basePath = podcasts.basePath });
+            Assert.Equal("Science Weekly", Assert.IsType<jData.broadcast.podcast.SinglePodcastView>(podcast.Request()).data.podcast.podcastName);
+            var gone = PodcastAPI.navigate("./p-gone", new PodcastAPI_ParametersData { basePath = podcasts.basePath });
+            gone.Request();
+            Assert.Equal(HttpStatusCode.NotFound, gone.Error.HttpStatusCode);
+
+            var programmes = Assert.IsType<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.navigateHome(new TVProgramsAPI_ParametersData()).Request());
+            var programme = TVProgramsAPI.navigate("./t-evening", new TVProgramsAPI_ParametersData { basePath = programmes.basePath });
+            Assert.Equal("Evening Show", Assert.IsType<jData.broadcast.tv.SingleProgramView>(programme.Request()).data.program.programName);
+
+            // the dashboard mixes the tabs' items: a station opens under its base too
+            var dashboard = Assert.IsType<jData.dashboard.StartView>(DashboardAPI.getDashboard(new DashboardAPIParams()).Request());
+            var station = Assert.IsType<jData.broadcast.radio.SingleStationEntity>(RadioAPI.SingleStation(dashboard.basePath, "s-rock1", null).Request());
+            Assert.Equal("Rock Arena", Assert.IsType<jData.broadcast.radio.StreamListItem>(station.data).stream.name);
+        }
+
+        [Fact]
+        public void SubscribedPodcastsGiveTheirEpisodesUntilUnsubscribed()
+        {
+            Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.Podcast, new[] { 201 }, true, true));
+            var subscribed = Assert.IsType<jData.broadcast.podcast.SubscribedEpisodes>(BroadcastEpisodeAPI.getSubscribedEpisodes().Request());
+            Assert.Equal(new[] { "e-sci-1", "e-sci-2" }, subscribed.episodes.Select(e => e.episode.episodeUID));
+            Assert.All(subscribed.episodes, e => Assert.Equal("p-science", e.podcast.podcastUID));
+
+            Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.Podcast, new[] { 201 }, false, false));
+            Assert.Empty(Assert.IsType<jData.broadcast.podcast.SubscribedEpisodes>(BroadcastEpisodeAPI.getSubscribedEpisodes().Request()).episodes);
+        }
+
+        [Fact]
+        public void FavouringATVProgrammePushesARefreshToTheTVTabAndTheDashboard()
+        {
+            Assert.True(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount(CommonConfig.Instance.AnonymousLoginUsername, "x", true), false));
+            var refreshed = new System.Collections.Concurrent.BlockingCollection<jData.events.TormeraAPIEventBase>();
+            TormeraEvents.MessageEventDelegate listener = refreshed.Add;
+            TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener("broadcast", "tvtab", listener);
+            TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener("broadcast", "dashboard", listener);
+            try
+            {
+                Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.TV, new[] { 302 }, true));
+
+                var events = new List<jData.events.TormeraAPIEventBase>();
+                jData.events.TormeraAPIEventBase ev;
+                while (events.Count < 2 && refreshed.TryTake(out ev, 10000)) events.Add(ev);
+                Assert.Equal(new[] { "dashboard", "tvtab" }, events.Select(e => Assert.IsType<jData.events.List.RefreshList>(e).resource).OrderBy(r => r));
+            }
+            finally
+            {
+                TormeraEvents.TormeraEventsFacade.Instance.RemoveMessageListener("broadcast", "tvtab", listener);
+                TormeraEvents.TormeraEventsFacade.Instance.RemoveMessageListener("broadcast", "dashboard", listener);
+                BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.TV, new[] { 302 }, false);
+            }
+        }
+
+        [Fact]
+        public void CatalogueAnswersForTheUidItsPathNamesWithinTheLimit()
+        {
+            Assert.Equal(new[] { "Pebble Road" }, ArtistBrowserAPI.getAlbumsOfArtist("a-stones", null).data.Select(a => a.name));
+            Assert.Null(ArtistBrowserAPI.getAlbumsOfArtist("a-nobody", null));
+            Assert.Equal(new[] { "a-miles" }, ArtistBrowserAPI.getArtistsOfGenreOrFavlist("g-jazz", null, 1).data.Select(a => a.artistUID));
+            Assert.Equal(new[] { "a-miles", "a-trane" }, ArtistBrowserAPI.getSimilarArtists("a-miles", null, "middle", 10, true).data.Select(a => a.artistUID));
+            Assert.Equal(new[] { "a-trane" }, ArtistBrowserAPI.getSimilarArtists("a-miles", null, "middle", 10, false).data.Select(a => a.artistUID));
+            Assert.Equal("c-jazz", Assert.Single(ArtistBrowserAPI.getSimilarCompilations("t-giant", new TimePeriodOrRecentness(false, "0.5")).data).compilationUID);
+
+            var rock = Assert.IsType<jData.media.TrackSearchResults>(SearchResultsAPI.searchByCompilation("c-rock", new SearchRequestData { resource = "search-c" }).Request());
+            Assert.Equal("Road Song", Assert.IsType<jData.media.TrackSearchResult>(Assert.Single(rock.searchresults)).title);
+        }
+
+        [Fact]
+        public void StationLogosReachTheImageCacheAndUnnamedImagesDoNot()
+        {
+            string home = UtilsTests.ProfileHome;
+            var station = Assert.IsType<jData.broadcast.radio.StreamListItem>(Assert.IsType<jData.broadcast.radio.SingleStationEntity>(RadioAPI.SingleStation(null, "s-news1", null).Request()).data);
+
+            string logo = new AutoRipContext.RTStreamItem(station.stream).LogoLocalFilePath;
+
+            Assert.StartsWith(home, logo);
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(logo).Take(4));
+            Assert.Null(new AutoRipContext.RTStreamItem { Logo = "/static/logo/unknown.png" }.LogoLocalFilePath);
         }
 
         [Fact]

@@ -1,10 +1,13 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Web;
 using IxroVex.TormeraServerAPI;
 using IxroVex.TormeraSessions;
+using IxroVex.TormeraEvents;
 using IxroVex.TormeraSync.Engine;
+using jData.events.List;
 using ManagedConfig;
 using ManagedInterfaces;
 using EngineStandIn;
@@ -68,6 +71,7 @@ namespace IxroVex.Tests
 
             Assert.False(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("ann", "bad", false), false));
             Assert.Null(TormeraServerBaseAPI.GetCurrentSession());
+            Assert.False(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("", "", false), false));
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("ann", "pw", false), false));
             Assert.True(fixture.Received("/3.0/session/new", "\"username\":\"ann\"", "\"password\":\"pw\""));
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(Anonymous(), false));
@@ -128,23 +132,82 @@ namespace IxroVex.Tests
                 Assert.DoesNotContain(fixture.Server.Log, line => line.Contains("/radio/before/"));
         }
 
-        [Fact]
-        public void WishlistRoundTrip()
+        /// <summary>Waits up to 10 s for the next event.</summary>
+        private static T Next<T>(BlockingCollection<jData.events.TormeraAPIEventBase> events) where T : jData.events.List.ListAPIEventBase
         {
-            string uid = WishlistAPI.createWishlist("Road trip", false);
-            Assert.True(WishlistAPI.addWishes(uid, new List<string> { "t-road", "a-miles" }));
-            WishlistAPI.renameWishlist(uid, "Long road");
+            jData.events.TormeraAPIEventBase ev;
+            Assert.True(events.TryTake(out ev, 10000));
+            return Assert.IsType<T>(ev);
+        }
 
-            var wishes = WishlistAPI.getWishes(false, uid, null, false, WishesSortMethod.Alphabetically, null);
-            var lists = WishlistAPI.getWishlistsAsync().Result;
+        [Fact]
+        public void WishlistRoundTripWithTheEventsOfEachChangeAtTheListsRevision()
+        {
+            Assert.True(TormeraSession.Instance.createSessionForNewAccount(Anonymous(), false));
+            var listEvents = new BlockingCollection<jData.events.TormeraAPIEventBase>();
+            var wishEvents = new BlockingCollection<jData.events.TormeraAPIEventBase>();
+            MessageEventDelegate onList = listEvents.Add, onWish = wishEvents.Add;
+            TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener("wishlist", "wishlists", onList);
+            TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener("wishlist", "wishes", onWish);
+            try
+            {
+                int revision = WishlistAPI.getWishlistsAsync().Result.revision;
+                string uid = WishlistAPI.createWishlist("Road trip", false);
+                var inserted = Next<InsertItems>(listEvents);
+                Assert.Equal((revision, uid), (inserted.revision, Assert.IsType<jData.wishlist.Wishlist>(Assert.Single(inserted.data)).wishlistUID));
+                int shown = WishlistAPI.getWishes(false, uid, null, false, WishesSortMethod.ByOrder, null).revision;
+                Assert.True(WishlistAPI.addWishes(uid, new List<string> { "t-road", "a-miles" }));
+                var added = Next<InsertItems>(wishEvents);
+                Assert.Equal((shown, 2), (added.revision, added.data.Count));
+                Assert.Equal(2, Assert.IsType<jData.wishlist.Wishlist>(Assert.Single(Next<ReplaceItems>(listEvents).data)).numWishes);
+                WishlistAPI.renameWishlist(uid, "Long road");
+                Assert.Equal("Long road", Assert.IsType<jData.wishlist.Wishlist>(Assert.Single(Next<ReplaceItems>(listEvents).data)).name);
 
-            Assert.Equal("Miles Quartet", Assert.IsType<jData.wishlist.Artist>(wishes.data[0]).artist);
-            Assert.Equal("Road Song", Assert.IsType<jData.wishlist.Track>(wishes.data[1]).title);
-            Assert.Contains(lists.data, w => w.wishlistUID == uid && w.name == "Long road" && w.numWishes == 2);
-            WishlistAPI.removeWishes(uid, new List<string> { "t-road" });
-            Assert.Equal("a-miles", WishlistAPI.exportWishlist(uid, null).XmlContent);
-            WishlistAPI.deleteWishlist(uid);
-            Assert.DoesNotContain(WishlistAPI.getWishlistsAsync().Result.data, w => w.wishlistUID == uid);
+                var wishes = WishlistAPI.getWishes(false, uid, null, false, WishesSortMethod.Alphabetically, null);
+                var lists = WishlistAPI.getWishlistsAsync().Result;
+
+                Assert.Equal("Miles Quartet", Assert.IsType<jData.wishlist.Artist>(wishes.data[0]).artist);
+                Assert.Equal("Road Song", Assert.IsType<jData.wishlist.Track>(wishes.data[1]).title);
+                Assert.Contains(lists.data, w => w.wishlistUID == uid && w.name == "Long road" && w.numWishes == 2);
+                WishlistAPI.removeWishes(uid, new List<string> { "t-road" });
+                Assert.Equal(603, Assert.Single(Next<DeleteItems>(wishEvents).itemIds));
+                Assert.Equal("a-miles", WishlistAPI.exportWishlist(uid, null).XmlContent);
+                WishlistAPI.deleteWishlist(uid);
+                Assert.DoesNotContain(WishlistAPI.getWishlistsAsync().Result.data, w => w.wishlistUID == uid);
+                Next<ReplaceItems>(listEvents);
+                Assert.Equal(inserted.data[0].itemID, Assert.Single(Next<DeleteItems>(listEvents).itemIds));
+
+                // a wish is its item's uid exactly: "zz" names no item (though "Jazz Classics" holds it)
+                string imported = WishlistAPI.importWishlist("Imported", "zz\nc-jazz", true, WishlistAPI.WishlistType.a1Wishes);
+                Assert.Equal("c-jazz", Assert.IsType<jData.wishlist.Compilation>(Assert.Single(WishlistAPI.getWishes(false, imported, null, false, WishesSortMethod.ByOrder, null).data)).compilationUID);
+                WishlistAPI.deleteWishlist(imported);
+            }
+            finally
+            {
+                TormeraEvents.TormeraEventsFacade.Instance.RemoveMessageListener("wishlist", "wishlists", onList);
+                TormeraEvents.TormeraEventsFacade.Instance.RemoveMessageListener("wishlist", "wishes", onWish);
+            }
+        }
+
+        [Fact]
+        public void WishlistClientsAreTheMachinesOfTheUsersSessionsAndTheCallerIsSelf()
+        {
+            var previous = TormeraServerBaseAPI.GetCurrentSession();
+            var response = SessionAPI.InitSessionResponseType.UnknownError;
+            var mine = SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-7", user_uuid = "u-7", machine_uuid = "m-7a" }, ref response);
+            SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-7", user_uuid = "u-7", machine_uuid = "m-7b" }, ref response);
+            SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-8", user_uuid = "u-8", machine_uuid = "m-8" }, ref response);
+            TormeraServerBaseAPI.SetCurrentSession(new SessionData(fixture.Server.BaseUrl, mine.session_id, mine.server_version));
+            try
+            {
+                var clients = WishlistAPI.getClientsAsync().Result.data;
+
+                Assert.Equal(new[] { ("m-7a", true), ("m-7b", false) }, clients.Select(c => (c.clientUID, c.self)).OrderBy(c => c.Item1));
+            }
+            finally
+            {
+                TormeraServerBaseAPI.SetCurrentSession(previous);
+            }
         }
 
         [Fact]

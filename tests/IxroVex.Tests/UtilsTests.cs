@@ -30,6 +30,17 @@ namespace IxroVex.Tests
             Assert.Equal(new[] { "britney", "bruno", "brass" }, list);
         }
 
+        /// <summary>The user profile folder of the test run, set before the image cache is first used (it keeps its folder).</summary>
+        internal static readonly string ProfileHome = CreateProfileHome();
+
+        private static string CreateProfileHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(home, "u"));
+            return home;
+        }
+
         internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -104,9 +115,7 @@ namespace IxroVex.Tests
         [Fact]
         public void ImageCacheKeepsImagesButNotErrorPages()
         {
-            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(home, "u"));
+            string home = ProfileHome;
             var requested = new List<string>();
             string baseUrl;
             var routes = new Dictionary<string, Tuple<int, string>> { { "/cover.jpg", Tuple.Create(200, "JPEGDATA") } };
