@@ -23,6 +23,17 @@ namespace IxroVex.Tests
                 Assert.True(ProcessUtils.IsWin64(Process.GetCurrentProcess()));
         }
 
+        /// <summary>The user profile folder of the test run, set before the image cache is first used (it keeps its folder).</summary>
+        internal static readonly string ProfileHome = CreateProfileHome();
+
+        private static string CreateProfileHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(home, "u"));
+            return home;
+        }
+
         internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -97,9 +108,7 @@ namespace IxroVex.Tests
         [Fact]
         public void ImageCacheKeepsDownloadedImages()
         {
-            string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(home, "u"));
+            string home = ProfileHome;
             var requested = new List<string>();
             string baseUrl;
             var routes = new Dictionary<string, Tuple<int, string>> { { "/cover.jpg", Tuple.Create(200, "JPEGDATA") } };
