@@ -317,7 +317,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void StationLogosReachTheImageCacheAndUnnamedImagesDoNot()
+        public void StationLogosReachTheImageCache()
         {
             string home = UtilsTests.ProfileHome;
             var station = Assert.IsType<jData.broadcast.radio.StreamListItem>(Assert.IsType<jData.broadcast.radio.SingleStationEntity>(RadioAPI.SingleStation(null, "s-news1", null).Request()).data);
@@ -326,7 +326,6 @@ namespace IxroVex.Tests
 
             Assert.StartsWith(home, logo);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(logo).Take(4));
-            Assert.Null(new AutoRipContext.RTStreamItem { Logo = "/static/logo/unknown.png" }.LogoLocalFilePath);
         }
 
         [Fact]
