@@ -146,8 +146,8 @@ namespace Capture
             ApplyCurrentFilters();
         }
 
-        public TagsViewModel SessionTags { get; private set; }
-        public override void SetVideoSessionTags(TagsViewModel sessionTags) => SessionTags = sessionTags;
+        // The engine tags what it records; the stand-in records nothing.
+        public override void SetVideoSessionTags(TagsViewModel sessionTags) { }
 
         public override void setAutoDownloadVideo(bool value) => AutoDownloadVideo = value;
 

@@ -21,7 +21,6 @@ namespace SearchMusic
             : base(searchResult, canBeDisplayedOnTwoLines)
         {
             Plugin = plugin;
-            IsLocalTrack = false;
             initFromServerData(searchResult.title, searchResult.artist, searchResult.album, searchResult.coverUrl, parentGroup);
         }
 
@@ -29,7 +28,6 @@ namespace SearchMusic
             : base(localTrack, canBeDisplayedOnTwoLines)
         {
             Plugin = null;
-            IsLocalTrack = true;
             initFromServerData(localTrack.title, localTrack.artist, localTrack.album, localTrack.coverUrl, parentGroup);
         }
 
@@ -48,8 +46,6 @@ namespace SearchMusic
         /// Plugin that found the result; null for own tracks or an unknown plugin.
         /// </summary>
         public SearchPluginInfo Plugin { get; private set; }
-
-        public bool IsLocalTrack { get; private set; }
 
         public SearchMusicGroupBase ParentGroup { get; private set; }
 

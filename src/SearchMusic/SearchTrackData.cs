@@ -19,13 +19,7 @@ namespace SearchMusic
             Title = string.IsNullOrEmpty(track.title) ? string.Empty : track.title.Trim();
             Artist = string.IsNullOrEmpty(track.artist) ? (artistName ?? string.Empty) : track.artist.Trim();
             Album = track.album;
-            IsArtistVisible = showArtists;
-            IsTrackNumberVisible = showTrackNumbers;
         }
-
-        public bool IsArtistVisible { get; private set; }
-
-        public bool IsTrackNumberVisible { get; private set; }
 
         public override string ToString()
         {

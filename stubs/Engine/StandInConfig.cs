@@ -14,8 +14,6 @@ namespace EngineStandIn
             Instance = this;
         }
 
-        public bool NotificationsThreadStopped { get; private set; }
-
         private static string S(string key, string def = "") { string v = Config.Instance.GetString("ENGINE." + key); return v == "" ? def : v; }
         private static int I(string key, int def = 0) { return S(key) == "" ? def : Config.Instance.GetInt("ENGINE." + key); }
         private static bool B(string key) { return Config.Instance.Is("ENGINE." + key); }
@@ -27,7 +25,7 @@ namespace EngineStandIn
         public override IAutoRipConfig getAutoRipConfig() { return this; }
         public override ICommonConfig getCommonConfig() { return this; }
         public override IPodcastConfig getPodcastConfig() { return this; }
-        public override void stopRSConfigNotificationsThread() { NotificationsThreadStopped = true; }
+        public override void stopRSConfigNotificationsThread() { }
         public IRadioStationsRestrictionsCfg getRadioStationsRestrictionsCfg() { return this; }
         public IRadioLeftSideRestrictionConfig getRadioLeftSideRestrictionCfg() { return this; }
         public IRippingThresholdConfig getRippingThresholdConfig() { return this; }

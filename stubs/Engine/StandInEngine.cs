@@ -62,11 +62,5 @@ namespace EngineStandIn
         public PostProcessing.IPostProcessing getPostProcessing() { return PostProcessing; }
         public MusicOrganizerManagedBase getMusicOrganizerManaged() { return MusicOrganizer; }
         public ICaptureCoreManaged getCaptureCoreManaged() { return CaptureCore; }
-
-        /// <summary>
-        /// The engine's report that a recording device went away or came back.
-        /// </summary>
-        public void DeviceLost(string deviceName) { kernel.onDeviceBecameUnavailable(deviceName); }
-        public void DeviceBack() { kernel.onDeviceBecameAvailable(); }
     }
 }

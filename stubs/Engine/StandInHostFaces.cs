@@ -9,8 +9,6 @@ namespace EngineStandIn
     public class StandInSearchResults : ISearchResultsManaged
     {
         public List<SearchResultData> Recording { get; } = new List<SearchResultData>();
-        public List<SearchResultData> Linked { get; } = new List<SearchResultData>();
-        public List<DownloadingSearchLinkData> LinkDownloads { get; } = new List<DownloadingSearchLinkData>();
 
         /// <summary>
         /// The engine's item for the result: processing until the user cancels it.
@@ -27,11 +25,11 @@ namespace EngineStandIn
             return item;
         }
 
-        public void LinkToPlayer(IList<SearchResultData> searchResults) { Linked.AddRange(searchResults); }
+        public void LinkToPlayer(IList<SearchResultData> searchResults) { }
         public void LoadExtraInfoAndPreview(ExtraInfoBuilder extraInfoBuilder) { }
         public bool Play(SearchResultData searchResult) { return false; }
         public void StartDrag(IList<SearchResultData> searchResults) { }
-        public void StartLinkDownload(IEnumerable<DownloadingSearchLinkData> downloadersData) { LinkDownloads.AddRange(downloadersData); }
+        public void StartLinkDownload(IEnumerable<DownloadingSearchLinkData> downloadersData) { }
         public List<string> GetQualityChoosingData(SearchResultData searchResult) { return new List<string>(); }
         public List<ILocalPlayerPluginManaged> GetLocalPlayerPlugins() { return new List<ILocalPlayerPluginManaged>(); }
         public void SavePluginConfig(uint pluginId) { }

@@ -101,8 +101,6 @@ namespace EngineStandIn
 
         public Capture.CaptureSessionMethod RunningSession { get; private set; } = Capture.CaptureSessionMethod.None;
         public List<Capture.VideoUrlRecorderItem> UrlList { get; private set; } = new List<Capture.VideoUrlRecorderItem>();
-        public int VideoDetectionMinTop { get; private set; }
-        public int VideoDetectionMinLeft { get; private set; }
 
         public IOpenedSourcesMonitor GetConvertedOpenedSourcesMonitor() { return this; }
 
@@ -211,8 +209,9 @@ namespace EngineStandIn
         }
 
         public int GetMaxRecordingDurationByLicense() { return DemoMaxRecordingSeconds; }
-        public void SetVideoDetectionMinTop(int value) { VideoDetectionMinTop = value; }
-        public void SetVideoDetectionMinLeft(int value) { VideoDetectionMinLeft = value; }
+        // No video is detected on screen, so the detection area is not kept.
+        public void SetVideoDetectionMinTop(int value) { }
+        public void SetVideoDetectionMinLeft(int value) { }
         public bool DetectVideo() { return RunningSession != Capture.CaptureSessionMethod.None; }
         public bool HasDetectedPlayback() { return false; }
         public bool HasRecordingStalled() { return false; }
@@ -270,7 +269,6 @@ namespace EngineStandIn
         }
 
         public bool IsRunning { get { return state.Running; } set { state.Running = value; } }
-        public bool VideoWasAlreadyRunning { get; private set; }
 
         public override CaptureCore.ICaptureCoreItem CoreItem { get { return this; } }
         public override CaptureCore.CaptureCoreTormeraItemBase TormeraItem { get { return state; } }
@@ -278,7 +276,7 @@ namespace EngineStandIn
         public override string Title { get { return MetaWebId; } }
         public override bool IsStalled { get { return false; } }
         public override long StalledTimeStamp { get { return 0; } }
-        public override void setVideoWasAlreadyRunningWhenRecordingStarted() { VideoWasAlreadyRunning = true; }
+        public override void setVideoWasAlreadyRunningWhenRecordingStarted() { }
 
         public bool IsVideoWindowValid { get { return true; } }
         public bool IsScreenCaptured { get; private set; }

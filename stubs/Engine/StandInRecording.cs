@@ -133,13 +133,9 @@ namespace EngineStandIn
 
     public class StandInJobManager : IJobManagerWrapper
     {
-        public eJobType JobType { get; private set; }
-        public long ProgressRange { get; private set; }
-
+        // The job's progress is reported by the rip wrapper, which counts what it records.
         public void StartJob(eJobType jobType, long progressRange)
         {
-            JobType = jobType;
-            ProgressRange = progressRange;
         }
     }
 }

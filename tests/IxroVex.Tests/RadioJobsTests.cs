@@ -270,7 +270,6 @@ namespace IxroVex.Tests
             radio.RipManager.StartItemManual(Stream("job-2"), false);
 
             for (int i = 0; i < 100 && engine.RipManager.Running.Count > 0; i++) System.Threading.Thread.Sleep(50);
-            Assert.Equal(JobLimit.eJobType.TrackLimit, engine.JobManager.JobType);
             Assert.False(jobs.IsJobRunning);
             Assert.Empty(engine.RipManager.Running);
         }

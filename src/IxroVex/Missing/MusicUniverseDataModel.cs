@@ -37,7 +37,6 @@ namespace IxroVex
             Visability = visability;
             UId = uid;
             ColorCenter = color_center;
-            ColorEdge = color_edge;
             ImageUrl = imageUrl;
             DataModelParent = parent;
         }
@@ -49,7 +48,6 @@ namespace IxroVex
         public double Importance { get; set; }
         public double Visability { get; set; }
         public int ColorCenter { get; private set; }
-        public int ColorEdge { get; private set; }
         public string ImageUrl { get; private set; }
         public MusicUniverseDataModel DataModelParent { get; private set; }
 

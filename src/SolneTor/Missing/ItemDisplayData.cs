@@ -174,13 +174,10 @@ namespace SolneTor
         }
 
         /// <summary>
-        /// The list row of the tab that plays this item.
+        /// The list row of the tab that plays this item; the plain views mark no playing row.
         /// </summary>
-        public PlayableItem AttachedTabPlayingItem { get; private set; }
-
         public void setAttachedTabPlayingItem(PlayableItem item)
         {
-            AttachedTabPlayingItem = item;
         }
 
         string _title;

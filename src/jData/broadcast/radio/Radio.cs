@@ -111,8 +111,6 @@ namespace jData.broadcast.radio
         public bool suitableForMassripping { get; set; }
         public List<jData.ListItem> leftSideItems { get; set; }
         public List<jData.ListItem> leftSideOwnItems { get; set; }
-        public List<string> leftSideItems_dropTargetForTypes { get; set; }
-        public List<string> leftSideOwnItems_dropTargetForTypes { get; set; }
         public List<filter.baseFilter> filters { get; set; }
     }
 
