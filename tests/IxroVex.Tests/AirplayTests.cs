@@ -1,22 +1,38 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using IxroVex;
+using Zeroconf;
 using Xunit;
 
 namespace IxroVex.Tests
 {
     public class AirplayTests
     {
+        private class Host : IZeroconfHost
+        {
+            public string DisplayName { get; set; }
+            public string IPAddress { get; set; }
+            public IReadOnlyDictionary<string, IService> Services { get; set; }
+        }
+
+        private class Service : IService
+        {
+            public string Name { get; set; }
+            public int Port { get; set; }
+        }
+
         /// <summary>
-        /// A stand-in receiver on 127.0.0.1 answers the RTSP handshake; the queued PCM must then
-        /// arrive as RTP packets on the announced server port, the first one with the marker bit.
+        /// A stand-in receiver on 127.0.0.1 answers the RTSP handshake; once it is chosen as the output
+        /// device, the player's PCM must arrive as RTP packets on the announced server port, the first
+        /// one with the marker bit.
         /// </summary>
         [Fact]
-        public void RaopClientHandshakesAndStreamsPcmAsRtp()
+        public void TheChosenDeviceIsHandshakedAndGetsThePlayersPcmAsRtp()
         {
             var rtspListener = new TcpListener(IPAddress.Loopback, 0);
             rtspListener.Start();
@@ -50,16 +66,17 @@ namespace IxroVex.Tests
                     }
                 });
 
-                var client = new RAOPClient("127.0.0.1", ((IPEndPoint)rtspListener.LocalEndpoint).Port);
-                Assert.True(client.Connect());
-                Assert.True(client.IsConnected());
+                // The receiver as discovery reports it, chosen by its name.
+                AirplayDataModel.Instance.addService(new Host { DisplayName = "001122334455@Kitchen", IPAddress = "127.0.0.1",
+                    Services = new Dictionary<string, IService> { { "_raop._tcp.local.", new Service { Name = "_raop._tcp.local.", Port = ((IPEndPoint)rtspListener.LocalEndpoint).Port } } } });
+                Assert.True(AirplayBusinessLogic.Instance.useAirplayDevice("Kitchen"));
                 for (int i = 0; i < RTPStream.BUFFER_LENGTH / 3 + 1; i++)
-                    client.processBuffer(new byte[4096]);
+                    Assert.True(AirplayBusinessLogic.Instance.processBuffer(new byte[4096]));
 
                 audio.Client.ReceiveTimeout = 5000;
                 IPEndPoint from = null;
                 byte[] packet = audio.Receive(ref from);
-                client.Disconnect();
+                AirplayBusinessLogic.Instance.useAirplayDevice(string.Empty);
                 rtspListener.Stop();
                 receiver.Wait(5000);
 

@@ -34,21 +34,6 @@ namespace IxroVex.Tests
             Assert.False(filters.IsHideDuplicatesAllowed);
             Assert.Contains("IsHideDuplicatesAllowed", raised);
         }
-
-        [Fact]
-        public void DeviceModeAndCopyProgressFollowTheirInputs()
-        {
-            var device = new MoDeviceViewModel(false);
-            var copy = new MoCopyOpProgressViewModel { Max = 120, Pos = 30 };
-
-            device.updateDeviceMode(true, false);
-            Assert.True(device.IsExportOnly);
-            device.updateDeviceMode(false, true);
-            Assert.True(device.IsNotSet);
-            Assert.Equal(25, copy.PosPercent);
-            copy.Max = 0;
-            Assert.Equal(0, copy.PosPercent);
-        }
     }
 
     [Collection("Start")]

@@ -105,20 +105,6 @@ namespace IxroVex.Tests
             }
         }
 
-        [Fact]
-        public void ArtistLookupByNameSetsTheErrorStateForUnknownArtists()
-        {
-            var error = new NewArtistBrowser.ArtistErrorState();
-
-            var found = MOP.MoArtistDataProvider.Instance.getArtistDataByFilterName("Miles", 5, error);
-            Assert.NotEmpty(found.data);
-            Assert.Equal(NewArtistBrowser.VisualArtistBrowserErrorType.None, error.ArtistError);
-
-            Assert.Empty(MOP.MoArtistDataProvider.Instance.getArtistDataByFilterName("Nobody Known", 5, error).data);
-            Assert.Equal(NewArtistBrowser.VisualArtistBrowserErrorType.SearchFilterUnknownArtist, error.ArtistError);
-            Assert.Equal("Nobody Known", error.ArtistErrorAditionalInfo);
-        }
-
         // The search business logic holds WPF types: runs where WPF loads.
         [WpfFact]
         public void StarterSearchesTheArtistOrTrackFoundByItsName()

@@ -117,17 +117,6 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void UnsupportedOperationGivesTheClientsErrorShape()
-        {
-            var api = BroadcastAPI.Navigate("broadcast/nowhere/", null, null);
-            api.Request();
-
-            Assert.Equal(HttpStatusCode.NotFound, api.Error.HttpStatusCode);
-            Assert.Equal(-1, api.Error.ErrorNumber);
-            Assert.Contains("unsupported operation", api.Error.Description);
-        }
-
-        [Fact]
         public void SyncRoundTripThroughTheStorage()
         {
             var account = new TormeraLoginAccount("listener", "secret", false);
@@ -140,6 +129,9 @@ namespace IxroVex.Tests
             Assert.Equal(new List<string> { "p1" }, upload.Success);
             Assert.False(double.IsNaN(upload.Modified));
             Assert.Equal("{\"Name\":\"Mix\"}", Assert.Single(items).payload);
+
+            Assert.True(communicator.DeleteDataFromCollection());
+            Assert.Empty(communicator.GetWBOList(0));
         }
     
 

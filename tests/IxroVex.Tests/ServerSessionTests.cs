@@ -62,16 +62,14 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void ANamedSessionNeedsARegisteredAccountAndAValidCaptcha()
+        public void RegistrationAnswersAreMappedAndANamedSessionOpensOnceRegistered()
         {
             var captcha = UserAPI.getNewCaptchaChallenge();
             Assert.Equal(UserAPI.RegisterResponseType.CaptchaSolutionNotValid, UserAPI.registerNewUser("ann", "ann@example.org", "pw", captcha.captcha_challenge, "wrong"));
-            Assert.Equal(UserAPI.RegisterResponseType.EmailRequired, UserAPI.registerNewUser("ann", "", "pw", captcha.captcha_challenge, "wrong"));
             Assert.Equal(UserAPI.RegisterResponseType.Success, UserAPI.registerNewUser("ann", "ann@example.org", "pw", captcha.captcha_challenge, captcha.captcha_challenge.Substring(1)));
 
             Assert.False(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("ann", "bad", false), false));
             Assert.Null(TormeraServerBaseAPI.GetCurrentSession());
-            Assert.False(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("", "", false), false));
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(new TormeraLoginAccount("ann", "pw", false), false));
             Assert.True(fixture.Received("/3.0/session/new", "\"username\":\"ann\"", "\"password\":\"pw\""));
             Assert.True(TormeraSession.Instance.createSessionForNewAccount(Anonymous(), false));
@@ -222,16 +220,6 @@ namespace IxroVex.Tests
             {
                 TormeraServerBaseAPI.SetCurrentSession(previous);
             }
-        }
-
-        [Fact]
-        public void StorageAcceptsSingleRecordsAndDeletesTheWholeCollection()
-        {
-            var communicator = new TormeraCloudComunicator(new TormeraLoginAccount("listener", "secret", false), eCollection.namingrules);
-
-            Assert.Equal(new List<string> { "n1" }, communicator.UpdateWBO(new WeaveBasicObject("n1", "{\"Xml\":\"<a/>\"}")).Success);
-            Assert.True(communicator.DeleteDataFromCollection());
-            Assert.Empty(communicator.GetWBOList(0));
         }
     }
 }

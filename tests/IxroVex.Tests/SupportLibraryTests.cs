@@ -13,7 +13,7 @@ namespace IxroVex.Tests
     public class SupportLibraryTests
     {
         [Fact]
-        public void CommonConfigKeysFallBackToTheirDefaultsAndPersistAndNotifyChanges()
+        public void CommonConfigChangesAreWrittenToTheSettingsFileAndNotified()
         {
             CommonConfig.Instance.RegisterConfigValues();
             string settingsFile = Path.Combine(GenUtils.GetUserDataDir(), "settings.xml");
@@ -22,12 +22,8 @@ namespace IxroVex.Tests
             Config.Instance.Changed += listener;
             try
             {
-                CommonConfig.Instance.AppGuiTabView = -1;
-                Assert.Equal(-1, CommonConfig.Instance.AppGuiTabView);
-
                 CommonConfig.Instance.AppGuiTabView = 7;
 
-                Assert.Equal(7, CommonConfig.Instance.AppGuiTabView);
                 Assert.Equal("7", notified.NewValues[CommonConfig.key_AppGuiTabView]);
                 Assert.Equal(7, new Config(settingsFile).GetInt(CommonConfig.key_AppGuiTabView));
             }

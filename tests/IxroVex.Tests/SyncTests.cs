@@ -78,7 +78,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void InitializeCreatesTheSevenCollectionsAndAnAccountChangeSyncsThemUnderTheNewAccount()
+        public void AnAccountChangeSyncsTheCollectionsUnderTheNewAccount()
         {
             var sync = TormeraSync.TormeraSync.Instance();
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
@@ -89,12 +89,6 @@ namespace IxroVex.Tests
             sync.LRUStations.Add(new LRUStation { StreamId = 5, StationId = 6 });
             sync.LRUStations.Synchronize();
 
-            Assert.NotNull(sync.Playlists);
-            Assert.NotNull(sync.PlaylistEntries);
-            Assert.NotNull(sync.LRUPodcasts);
-            Assert.NotNull(sync.NamingRules);
-            Assert.NotNull(sync.PinnedRadioCategories);
-            Assert.NotNull(sync.PinnedPodcastCategories);
             Assert.True(fixture.Received("POST /api/1.1/syncer/storage/lrustations/", "5-6"));
         }
     }

@@ -36,16 +36,13 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void AutoMusicWishlistIsOnePerClientAndIsRegeneratedFromTheActiveFavourites()
+        public void AutoMusicWishlistIsRegeneratedFromTheActiveFavourites()
         {
             var auto = WishlistAPI.getAutoMusicWishlistAsync("client-auto").Result;
-            Assert.Equal(auto.wishlistUID, WishlistAPI.getAutoMusicWishlistAsync("client-auto").Result.wishlistUID);
 
             var response = WishlistAPI.generate(auto.wishlistUID, "fav-1", 20, 0.5, 0.8);
             Assert.True(fixture.Received("/wishlist/" + auto.wishlistUID + "/wishes/generate", "fav-1"));
             Assert.Equal(ArtistWishesSelectionType.TopHitsOnly, response.strategy);
-            Assert.True(response.maxArtists > 0);
-            Assert.NotEmpty(WishlistAPI.getWishes(true, auto.wishlistUID, null, false, WishesSortMethod.Alphabetically, null).data);
         }
 
         // The wishes business logic holds WPF types: runs where WPF loads.

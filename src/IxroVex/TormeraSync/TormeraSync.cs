@@ -33,10 +33,6 @@ namespace IxroVex.TormeraSync
         public SyncCollection<PlaylistDescription> Playlists { get; private set; }
         public SyncCollection<PlaylistEntry> PlaylistEntries { get; private set; }
         public SyncCollection<LRUStation> LRUStations { get; private set; }
-        public SyncCollection<LRUPodcast> LRUPodcasts { get; private set; }
-        public SyncCollection<NamingRule> NamingRules { get; private set; }
-        public SyncCollection<PinnedCategory> PinnedRadioCategories { get; private set; }
-        public SyncCollection<PinnedCategory> PinnedPodcastCategories { get; private set; }
 
         private readonly List<Action<ITormeraLoginAccount, bool>> loginStateChanges = new List<Action<ITormeraLoginAccount, bool>>();
         private readonly List<Action> loginDones = new List<Action>();
@@ -51,19 +47,15 @@ namespace IxroVex.TormeraSync
             Playlists = new PlaylistsCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
             PlaylistEntries = new PlaylistEntryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
             LRUStations = new LRUStationCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
-            LRUPodcasts = new LRUPodcastCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
-            NamingRules = new NamingRulesCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
-            PinnedRadioCategories = new PinnedRadioCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
-            PinnedPodcastCategories = new PinnedPodcastCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed);
             loginStateChanges.Clear();
             loginDones.Clear();
             track(Playlists);
             track(PlaylistEntries);
             track(LRUStations);
-            track(LRUPodcasts);
-            track(NamingRules);
-            track(PinnedRadioCategories);
-            track(PinnedPodcastCategories);
+            track(new LRUPodcastCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed));
+            track(new NamingRulesCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed));
+            track(new PinnedRadioCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed));
+            track(new PinnedPodcastCategoryCollection(tormeraLogin, localDataPath, uuid, onAuthenticationFailed, onCertificationValidationFailed));
         }
 
         private void track<T>(SyncCollection<T> collection) where T : new()
