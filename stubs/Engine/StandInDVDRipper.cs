@@ -1,4 +1,4 @@
-// Stands in for the engine's DVD ripper: creates the DVD wizard's data model and reports to it its own disc, or the disc it is told of, (its titles with their audio and subtitle streams) and a rip's progress as it is told it; it reads no disc and records nothing.
+// Stands in for the engine's DVD ripper: creates the DVD wizard's data model and reports to it its own disc (its titles with their audio and subtitle streams); it reads no disc and records nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ namespace EngineStandIn
         /// <summary>
         /// One title of a disc: its name and length, and its audio and subtitle languages.
         /// </summary>
-        public class DiscTitle
+        private class DiscTitle
         {
             public DiscTitle(string name, TimeSpan duration, string[] audioStreams, string[] subtitleStreams)
             {
@@ -45,7 +45,7 @@ namespace EngineStandIn
         /// The engine's report of an inserted disc: its titles are listed and the first is selected;
         /// the start page is the protected or the unprotected one.
         /// </summary>
-        public void InsertDisc(bool isProtected, params DiscTitle[] discTitles)
+        private void InsertDisc(bool isProtected, params DiscTitle[] discTitles)
         {
             titles = discTitles.ToList();
             DataModel.Initialize();
@@ -90,27 +90,6 @@ namespace EngineStandIn
         public void OnSelectedAudioStreamChanged()
         {
             DataModel.PlayPreviewButtonEnabled = DataModel.IsDvdPresent && !DataModel.IsProtectedDisc && !string.IsNullOrEmpty(DataModel.SelectedAudioStream);
-        }
-
-        /// <summary>
-        /// The engine's report of a rip's progress in percent: the ripping page shows it in place of
-        /// the start page, and 100 shows the done page.
-        /// </summary>
-        public void ReportRipProgress(int percent)
-        {
-            bool done = percent >= 100;
-            string title = DataModel.SelectedDvdTitle == null ? string.Empty : DataModel.SelectedDvdTitle.Title;
-            DataModel.PageProtectedStartVisible = false;
-            DataModel.PageUnprotectedStartVisible = false;
-            DataModel.PageProtectedRippingVisible = DataModel.IsProtectedDisc && !done;
-            DataModel.PageUnprotectedRippingVisible = !DataModel.IsProtectedDisc && !done;
-            DataModel.UnprotectedRippingPageText = string.Format("Copying {0} ({1})", title, DataModel.SelectedAudioStream);
-            DataModel.UnprotectedStopCopyButtonEnabled = !done;
-            DataModel.DvdRippingProgress = Math.Min(percent, 100);
-            DataModel.DvdRecordingProgress = DataModel.IsProtectedDisc ? DataModel.DvdRippingProgress : 0;
-            DataModel.DvdRipStatus = done ? "Done" : "Ripping " + DataModel.DvdRippingProgressText;
-            DataModel.PageDoneText = done ? string.Format("{0} was copied with the {1} audio stream.", title, DataModel.SelectedAudioStream) : string.Empty;
-            DataModel.PageDoneVisible = done;
         }
     }
 }

@@ -102,23 +102,15 @@ namespace IxroVex.Tests
 
         // The DVD wizard's data model holds a display item (WPF picture): runs where WPF loads.
         [WpfFact]
-        public void ChosenDvdTitleListsItsStreamsAndTheRipShowsItsProgress()
+        public void ChosenDvdTitleListsItsStreams()
         {
-            var ripper = (StandInDVDRipper)new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne).DVDRipper;
-            ripper.InsertDisc(false,
-                new StandInDVDRipper.DiscTitle("Film", TimeSpan.FromMinutes(100), new[] { "English", "German" }, new[] { "German" }),
-                new StandInDVDRipper.DiscTitle("Extras", TimeSpan.FromMinutes(20), new[] { "French" }, new string[0]));
-            var model = ripper.DataModel;
+            var model = new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne).DVDRipper.DataModel;
             Assert.True(model.PageUnprotectedStartVisible);
 
             model.SelectedDvdTitle = model.DvdTitles[1];
-            Assert.Equal(new[] { "French" }, model.AudioStreams);
+            Assert.Equal(new[] { "English" }, model.AudioStreams);
             Assert.Empty(model.SubtitleStreams);
-            Assert.Equal("French", model.SelectedAudioStream);
-
-            ripper.ReportRipProgress(42);
-            Assert.Equal("42%", model.DvdRippingProgressText);
-            Assert.True(model.PageUnprotectedRippingVisible);
+            Assert.Equal("English", model.SelectedAudioStream);
         }
 
         [Fact]
