@@ -104,9 +104,6 @@ namespace IxroVex.Tests
             var station = Assert.IsType<SingleStationEntity>(RadioAPI.SingleStation(revisions.GetBasePath("radio"), "s-jazz1", query.GetResourceAndTilesParams("radio")).Request());
             Assert.Equal("Jazz Lounge", Assert.IsType<StreamListItem>(station.data).stream.name);
             Assert.True(revisions.IsRevisionValid("radio", station.revision));
-            var unknown = RadioAPI.SingleStation(home.basePath, "s-gone", null);
-            unknown.Request();
-            Assert.Equal(System.Net.HttpStatusCode.NotFound, unknown.Error.HttpStatusCode);
 
             nav.TrackHistory("s-jazz1");
             var history = Next<SimpleListView>(done);

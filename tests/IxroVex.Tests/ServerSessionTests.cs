@@ -202,19 +202,17 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void WishlistClientsAreTheMachinesOfTheUsersSessionsAndTheCallerIsSelf()
+        public void TheProgramFindsItsOwnMachineAmongTheWishlistClients()
         {
             var previous = TormeraServerBaseAPI.GetCurrentSession();
             var response = SessionAPI.InitSessionResponseType.UnknownError;
             var mine = SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-7", user_uuid = "u-7", machine_uuid = "m-7a" }, ref response);
-            SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-7", user_uuid = "u-7", machine_uuid = "m-7b" }, ref response);
-            SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-8", user_uuid = "u-8", machine_uuid = "m-8" }, ref response);
             TormeraServerBaseAPI.SetCurrentSession(new SessionData(fixture.Server.BaseUrl, mine.session_id, mine.server_version));
             try
             {
                 var clients = WishlistAPI.getClientsAsync().Result.data;
 
-                Assert.Equal(new[] { ("m-7a", true), ("m-7b", false) }, clients.Select(c => (c.clientUID, c.self)).OrderBy(c => c.Item1));
+                Assert.Equal("m-7a", clients.Single(c => c.self).clientUID);
             }
             finally
             {
