@@ -178,6 +178,7 @@ namespace IxroVex.Start
             RadioLogic.OnExit();
             CaptureModel.VideoDataModel.StopOperations();
             CaptureModel.VideoDataModel.Cleanup();
+            CaptureModel.AudioDataModel.Cleanup();
         }
 
         protected override void StopAllComponents(bool isWeakStopAll)
@@ -186,6 +187,7 @@ namespace IxroVex.Start
             // The radio and capture are no components; their stop has no weak form.
             RadioLogic.StopAll();
             CaptureModel.VideoDataModel.StopAll();
+            CaptureModel.AudioDataModel.StopAll();
         }
 
         public override void initKernel_OnMainWndLoaded()
