@@ -14,9 +14,21 @@ namespace IxroVex.Start
     public partial class MainWindow
     {
         /// <summary>
+        /// A dialog window of the content, sized to it and centred on its owner.
+        /// </summary>
+        internal static Window dialogWindow(Window owner, string title, UIElement content)
+        {
+            return new Window
+            {
+                Title = title, Owner = owner, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner, Content = content
+            };
+        }
+
+        /// <summary>
         /// A dialog window with its controls one below the other; null controls are left out.
         /// </summary>
-        private Window newDialog(Window owner, string title, params UIElement[] controls)
+        private static Window newDialog(Window owner, string title, params UIElement[] controls)
         {
             StackPanel panel = new StackPanel { Margin = new Thickness(12), MinWidth = 260 };
             foreach (UIElement control in controls)
@@ -26,11 +38,7 @@ namespace IxroVex.Start
                     panel.Children.Add(control);
                 }
             }
-            return new Window
-            {
-                Title = title, Owner = owner ?? this, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = WindowStartupLocation.CenterOwner, Content = panel
-            };
+            return dialogWindow(owner, title, panel);
         }
 
         private static Button newDialogButton(string text)
@@ -44,19 +52,22 @@ namespace IxroVex.Start
         }
 
         /// <summary>
-        /// Asks for one line of text (hidden when secret); null when the dialog is closed without OK.
+        /// Asks for one line of text, starting from the given one (hidden when secret); null when the
+        /// dialog is closed without OK.
         /// </summary>
+        internal static string askLine(Window owner, string title, string note, string label, string initialText, bool secret)
+        {
+            TextBox text = new TextBox { Text = initialText ?? string.Empty };
+            PasswordBox password = new PasswordBox();
+            Button ok = newDialogButton("OK");
+            Window dialog = newDialog(owner, title, newNote(note), new Label { Content = label }, secret ? (UIElement)password : text, ok);
+            ok.Click += (s, e) => dialog.DialogResult = true;
+            return dialog.ShowDialog() == true ? (secret ? password.Password : text.Text) : null;
+        }
+
         private string askText(Window owner, string title, string note, string label, bool secret)
         {
-            return Dispatcher.Invoke(() =>
-            {
-                TextBox text = new TextBox();
-                PasswordBox password = new PasswordBox();
-                Button ok = newDialogButton("OK");
-                Window dialog = newDialog(owner, title, newNote(note), new Label { Content = label }, secret ? (UIElement)password : text, ok);
-                ok.Click += (s, e) => dialog.DialogResult = true;
-                return dialog.ShowDialog() == true ? (secret ? password.Password : text.Text) : null;
-            });
+            return Dispatcher.Invoke(() => askLine(owner ?? this, title, note, label, null, secret));
         }
 
         private bool askYesNo(string message)
@@ -79,7 +90,7 @@ namespace IxroVex.Start
             TextBox user = new TextBox();
             PasswordBox password = new PasswordBox();
             Button ok = newDialogButton("Log in");
-            Window dialog = newDialog(null, "Log in", newNote(note), new Label { Content = "User name" }, user, new Label { Content = "Password" }, password, ok);
+            Window dialog = newDialog(this, "Log in", newNote(note), new Label { Content = "User name" }, user, new Label { Content = "Password" }, password, ok);
             ok.Click += (s, e) =>
             {
                 if (!tormeraLogin.isValidUsername(user.Text))
@@ -147,7 +158,7 @@ namespace IxroVex.Start
             };
             showCaptcha();
             Button ok = newDialogButton("Register");
-            Window dialog = newDialog(owner, "Register", new Label { Content = "User name" }, user, new Label { Content = "E-mail" }, email,
+            Window dialog = newDialog(owner ?? this, "Register", new Label { Content = "User name" }, user, new Label { Content = "E-mail" }, email,
                                       new Label { Content = "Password" }, password, image, new Label { Content = "Text in the image" }, solution, ok);
             bool loggedIn = false;
             ok.Click += (s, e) =>
@@ -207,7 +218,7 @@ namespace IxroVex.Start
                     sliders[i].Value = model.VolumeValues[i];
                 }
             };
-            newDialog(null, "Equalizer", active, bands, reset).ShowDialog();
+            newDialog(this, "Equalizer", active, bands, reset).ShowDialog();
         }
 
         private bool confirmRecordingWithTooLittleRam()

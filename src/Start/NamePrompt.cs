@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Controls;
 
 namespace IxroVex.Start
 {
@@ -13,16 +12,8 @@ namespace IxroVex.Start
         /// </summary>
         public static string Ask(DependencyObject owner, string title, string name)
         {
-            TextBox text = new TextBox { Text = name ?? string.Empty };
-            Button ok = new Button { Content = "OK", IsDefault = true, Margin = new Thickness(0, 8, 0, 0) };
-            Window dialog = new Window
-            {
-                Title = title, Owner = Window.GetWindow(owner), SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                Content = new StackPanel { Margin = new Thickness(12), MinWidth = 260, Children = { new Label { Content = "Name" }, text, ok } }
-            };
-            ok.Click += (s, e) => dialog.DialogResult = true;
-            return dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(text.Text) ? text.Text.Trim() : null;
+            string text = MainWindow.askLine(Window.GetWindow(owner), title, null, "Name", name, false);
+            return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
         }
     }
 }

@@ -244,7 +244,7 @@ namespace IxroVex.Start
                 }
             };
             StackPanel panel = new StackPanel { Margin = new Thickness(12), Children = { list, new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 4, 0, 0), Children = { add, edit, delete } } } };
-            window(owner, "Scheduled recordings", panel).ShowDialog();
+            MainWindow.dialogWindow(owner, "Scheduled recordings", panel).ShowDialog();
         }
 
         /// <summary>
@@ -404,15 +404,6 @@ namespace IxroVex.Start
             return new StackPanel { Orientation = Orientation.Horizontal, Children = { new Label { Content = label, MinWidth = 140 }, box } };
         }
 
-        private static Window window(Window owner, string title, UIElement content)
-        {
-            return new Window
-            {
-                Title = title, Owner = owner, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = WindowStartupLocation.CenterOwner, Content = content
-            };
-        }
-
         /// <summary>
         /// A dialog of the content with OK and Cancel; OK closes it when ok returns true. Shown at once
         /// unless show is false.
@@ -424,7 +415,7 @@ namespace IxroVex.Start
             content.Margin = new Thickness(12);
             content.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right,
                                                   Margin = new Thickness(0, 12, 0, 0), Children = { okButton, cancel } });
-            Window dialog = window(owner, title, content);
+            Window dialog = MainWindow.dialogWindow(owner, title, content);
             okButton.Click += (s, e) =>
             {
                 if (ok())
