@@ -130,7 +130,7 @@ namespace IxroVex.Start
 
         private string askWishlistName(string dialogTitle)
         {
-            return askText(null, dialogTitle, null, "Name", false);
+            return Dispatcher.Invoke(() => NamePrompt.Ask(this, dialogTitle, null));
         }
 
         /// <summary>

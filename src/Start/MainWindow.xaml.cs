@@ -63,7 +63,11 @@ namespace IxroVex.Start
             ZoomHasChangeInOptions(CommonConfig.Instance.ZoomFactor);
             NavigateToItemFromOtherTab = (view, item) =>
             {
-                switchTab(view, true, false, true);
+                // The tab counts as shown at once: a switch made for a navigation sends no home request.
+                if (switchTab(view, true, false, true))
+                {
+                    shownTab = tabOf(view);
+                }
                 Dispatcher.BeginInvoke(new Action(() => navigateTo(item)));
             };
             UserConfirmationDialogsManager.set_LegalWarning_SearchMusicRecord_Delegate(confirmLegalWarning);
@@ -377,7 +381,11 @@ namespace IxroVex.Start
             WindowState = wantFullScreen ? WindowState.Maximized : WindowState.Normal;
         }
 
-        public override void updateGuiOnLicenseChanged() { reinitTabButtons(TormeraView.Instance.getTabSelectionModel()); }
+        public override void updateGuiOnLicenseChanged()
+        {
+            reinitTabButtons(TormeraView.Instance.getTabSelectionModel());
+            refreshBuyNowButton();
+        }
 
         public override void stopBeforeClosing()
         {
