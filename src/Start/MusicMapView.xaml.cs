@@ -95,7 +95,8 @@ namespace IxroVex.Start
             foreach (MusicUniverseBaseItem item in map.ArtistsSectionDataModel.GetItemsToDisplay().Concat(map.TracksSectionDataModel.GetItemsToDisplay()))
             {
                 MusicUniverseTrackItemData track = item as MusicUniverseTrackItemData;
-                SearchProposalItem proposal = track != null ? new ArtistTrackProposal(null, track.ArtistName, track.TrackUId, track.Text)
+                SearchProposalItem proposal = track != null ? new ArtistTrackProposal(map.ArtistsSectionDataModel.SearchSource.FirstOrDefault(a => a.Text == track.ArtistName)?.UId,
+                                                                                    track.ArtistName, track.TrackUId, track.Text)
                                                             : (SearchProposalItem)new ArtistProposal(item.UId, item.Text, item.ImageUrl);
                 UIElement element;
                 if (item.ItemSize == MusicUniverseItemSize.points)

@@ -23,6 +23,7 @@ namespace IxroVex.Start
         private const int ProposalsLimit = 10;
 
         private readonly WishesAndSearchBusinessLogicBase businessLogic = WishesAndSearchBusinessLogicBase.Instance;
+        private RSControls.ContextMenu_StaysOpen browseMenu = null;
 
         public MusicTabView(StartKernel kernel)
         {
@@ -129,6 +130,22 @@ namespace IxroVex.Start
             sections.SelectedIndex = (int)DataModel.SelectedTab;
         }
 
+        /// <summary>
+        /// The menu of the entries beside the proposals (favourites, top charts, my music, genres):
+        /// the button opens it and closes it again; choosing an entry closes it.
+        /// </summary>
+        private void Browse_Click(object sender, RoutedEventArgs e)
+        {
+            if (browseMenu?.IsOpen == true)
+            {
+                browseMenu.closeContextMenu();
+                return;
+            }
+            browseMenu = businessLogic.createProposalsBrowsingUserControl();
+            browseMenu.PlacementTarget = (UIElement)sender;
+            browseMenu.IsOpen = true;
+        }
+
         private List<SearchResultData> selectedResults()
         {
             return DataModel.BuildListForTracksAndSearchResults(resultsList.SelectedItems).OfType<SearchResultData>().ToList();
@@ -136,7 +153,7 @@ namespace IxroVex.Start
 
         private void Record_Click(object sender, RoutedEventArgs e) { businessLogic.Record(selectedResults()); }
         private void RecordAsAudio_Click(object sender, RoutedEventArgs e) { businessLogic.RecordAsAudio(selectedResults()); }
-        private void StopRecord_Click(object sender, RoutedEventArgs e) { businessLogic.StopRecord(selectedResults()); }
+        private void StopRecord_Click(object sender, RoutedEventArgs e) { businessLogic.StopRecord(selectedResults().Where(r => r.TormeraItem?.IsProcessing == true).ToList()); }
 
         /// <summary>
         /// Toggles the wish of each item selected in the list the button names (its Tag).

@@ -133,7 +133,7 @@ namespace IxroVex.Start
             if (artist.Length > 0)
             {
                 BaseWish wish = title.Length == 0 ? (BaseWish)new ArtistWish(null, artist) : new TrackWish(null, artist, title);
-                dataModel.WishesTree.addWishes(new List<BaseWish> { wish });
+                businessLogic.addWishesToTheCurrentWishlist(new List<BaseWish> { wish });
             }
         }
 

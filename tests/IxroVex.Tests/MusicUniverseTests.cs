@@ -30,8 +30,8 @@ namespace IxroVex.Tests
 
         /// <summary>
         /// The map that ships with the program (found in the program's folder) loads into the
-        /// map's sections: the whole map shows its top genres and its artists, and an artist is
-        /// proposed by name from it.
+        /// map's sections: the whole map shows its top genres (under the catalogue's genre UIDs)
+        /// and its artists, and an artist is proposed by name from it.
         /// </summary>
         [WpfFact]
         public void TheShippedMapLoadsItsGenresAndArtists()
@@ -40,7 +40,7 @@ namespace IxroVex.Tests
             model.LoadDataFile("default", true);
 
             Assert.Equal(2, model.DebugDataModel.ArtistCnt);
-            Assert.Contains(model.GenresSectionDataModel.GenreList, g => g.Text == "Jazz" && ((MusicUniverseGenreItemData)g).Opacity == 1.0);
+            Assert.Contains(model.GenresSectionDataModel.GenreList, g => g.Text == "Jazz" && g.UId == "g-jazz" && ((MusicUniverseGenreItemData)g).Opacity == 1.0);
             Assert.Equal(2, model.ArtistsSectionDataModel.GetItemsToDisplay().Count);
             Assert.Equal("a-miles", model.SearchDataModel.SearchProposalDelegate("miles", 5).artists.Single().artistUID);
         }

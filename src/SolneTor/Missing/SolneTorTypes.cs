@@ -30,7 +30,7 @@ namespace SolneTor
     /// <summary>
     /// The engine's processing state of one item.
     /// </summary>
-    public class ManagedSolneTortate
+    public class ManagedSolneTortate : ManagedInterfaces.BindableObject
     {
         public enum Action
         {
@@ -39,10 +39,15 @@ namespace SolneTor
 
         public ProcessingStateType ProcessingState { get; set; }
 
+        bool isProcessing = false;
         /// <summary>
         /// Set by the engine while it works on the item.
         /// </summary>
-        public bool IsProcessing { get; set; }
+        public bool IsProcessing
+        {
+            get { return isProcessing; }
+            set { SetAndNotify(ref isProcessing, value, "IsProcessing"); }
+        }
 
         /// <summary>
         /// Raised for the engine when the user asks for an action on the item.
