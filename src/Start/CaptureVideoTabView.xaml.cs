@@ -43,18 +43,17 @@ namespace IxroVex.Start
             {
                 return;
             }
+            if (info.Method == CaptureSessionMethod.RecordScreenAuto || info.Method == CaptureSessionMethod.RecordScreenManual)
+            {
+                screenRecording.DataContext = model.GetCaptureSession(info.Method);
+            }
             model.setLastSelectedSession(info);
             model.StartCaptureSession(info);
         }
 
         private void Method_Click(object sender, RoutedEventArgs e)
         {
-            CaptureSessionMethod method = (CaptureSessionMethod)((Button)sender).Tag;
-            if (method == CaptureSessionMethod.RecordScreenAuto || method == CaptureSessionMethod.RecordScreenManual)
-            {
-                screenRecording.DataContext = model.GetCaptureSession(method);
-            }
-            start(CaptureSessionInfo.getMethodSessionInfo(method));
+            start(CaptureSessionInfo.getMethodSessionInfo((CaptureSessionMethod)((Button)sender).Tag));
         }
 
         private void Site_Click(object sender, RoutedEventArgs e) { start(sites.SelectedItem as SiteSessionInfo); }
