@@ -505,6 +505,7 @@ namespace Podcast
 					retVal = new PodcastItem(listItem, false,podcast.podcastUID, PodcastItemLocation.PodcastTab);
 				}
 				retVal.updateFromServer(podcast, episode, listItem);
+				retVal.RecordedEpisodesCount = PodcastRecordedEpisodes.Instance.RecordedCount(podcast.podcastUID);
 			}
 			if(retVal!=null)
 			{
@@ -702,6 +703,7 @@ namespace Podcast
         {
             // All bits are set, so every feature flag is requested for the download.
             const EnumTormeraFeatures allFeatures = unchecked((EnumTormeraFeatures)~0);
+            AllSubscribedPodcasts.Instance.onRecordItems(items);
             postProcessing.startDownloads(items.Select(item=>item.SolneTortate),SourceType.Podcast,recordAsAudio,allFeatures);
         }
 

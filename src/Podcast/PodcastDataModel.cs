@@ -63,7 +63,7 @@ namespace Podcast
         private IPostProcessing queue = null;
 
         /// <summary>
-        /// The engine's queue; a subscribed episode whose download finishes there is recorded.
+        /// The engine's queue; a subscribed or hand-recorded episode whose download finishes there is recorded.
         /// </summary>
         public IPostProcessing postProcessing
         {
@@ -79,6 +79,7 @@ namespace Podcast
         }
 
         private readonly Dictionary<string, List<BroadcastItemState>> episodesByPodcast = new Dictionary<string, List<BroadcastItemState>>();
+        private readonly Dictionary<BroadcastItemState, KeyValuePair<string, string>> recordedByHand = new Dictionary<BroadcastItemState, KeyValuePair<string, string>>();
         private readonly List<BroadcastItemState> stoppedEpisodes = new List<BroadcastItemState>();
 
         public void onNewSubscribedEpisodes(List<EpisodeListItem> episodes, bool startDownloads)
@@ -104,13 +105,31 @@ namespace Podcast
                 postProcessing?.startDownloads(newEpisodes, SourceType.Podcast, false, unchecked((EnumTormeraFeatures)~0));
         }
 
+        /// <summary>
+        /// Rows recorded by hand (Record): their episode is recorded when the download finishes,
+        /// as a subscribed one is.
+        /// </summary>
+        public void onRecordItems(IEnumerable<PodcastGUIItemBase> items)
+        {
+            lock (episodesByPodcast)
+                foreach (PodcastGUIItemBase item in items)
+                    recordedByHand[item.SolneTortate] = new KeyValuePair<string, string>(item.PodcastUID, item.EpisodeUID);
+        }
+
         private void onDownloadFinished(BroadcastItemState state)
         {
             string podcastUID;
+            KeyValuePair<string, string> byHand;
             lock (episodesByPodcast)
+            {
                 podcastUID = episodesByPodcast.FirstOrDefault(p => p.Value.Contains(state)).Key;
+                if (recordedByHand.TryGetValue(state, out byHand))
+                    recordedByHand.Remove(state);
+            }
             if (podcastUID != null)
                 PodcastRecordedEpisodes.Instance.addDownloaded(podcastUID, state.Uid);
+            if (byHand.Key != null)
+                PodcastRecordedEpisodes.Instance.addDownloaded(byHand.Key, byHand.Value);
         }
 
         public void unsubscribePodcasts(List<string> podcastUIDs)
@@ -216,6 +235,15 @@ namespace Podcast
             }
             onCountChanged?.Invoke(podcastUID, count);
             Save();
+        }
+
+        public int RecordedCount(string podcastUID)
+        {
+            lock (recorded)
+            {
+                HashSet<string> episodes;
+                return podcastUID != null && recorded.TryGetValue(podcastUID, out episodes) ? episodes.Count : 0;
+            }
         }
 
         public bool IsRecorded(string podcastUID, string episodeUID)

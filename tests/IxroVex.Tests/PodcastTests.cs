@@ -106,5 +106,33 @@ namespace IxroVex.Tests
                     Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void EpisodeRecordedByHandIsRecordedWhenItsDownloadFinishes()
+        {
+            var counts = new Dictionary<string, int>();
+            PodcastRecordedEpisodes.Instance.Load(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "RecordedEpisodes_A12.txt"), (podcast, count) => counts[podcast] = count);
+            var licensed = new RadioFake<IFeaturesValidator>();
+            licensed.Values["isFeatureAllowed"] = true;
+            var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
+            AllSubscribedPodcasts.Instance.postProcessing = queue;
+            EpisodeListItem listItem = Episode("p-hand", "e-hand");
+            var row = new PodcastItem(listItem, true, "e-hand", IxroVex.PodcastItemLocation.PodcastTab);
+            row.updateFromServer(listItem.podcast, listItem.episode, listItem);
+            try
+            {
+                // as PodcastBusinessLogic.recordItems starts a download
+                AllSubscribedPodcasts.Instance.onRecordItems(new[] { row });
+                queue.startDownloads(new[] { row.SolneTortate }, SolneTor.SourceType.Podcast, false, unchecked((EnumTormeraFeatures)~0));
+                queue.FinishDownload(row.SolneTortate);
+
+                Assert.True(row.WasRecordedOnce);
+                Assert.Equal(new Dictionary<string, int> { { "p-hand", 1 } }, counts);
+            }
+            finally
+            {
+                AllSubscribedPodcasts.Instance.postProcessing = null;
+            }
+        }
     }
 }
