@@ -12,6 +12,7 @@ namespace EngineStandIn
     public class StandInRadioLogic : IManagedRadioBussinessLogic
     {
         private readonly StandInRipManager ripManager;
+        private RTBusinessLogic radio;
         private string playingStreamUID = null;
 
         public StandInRadioLogic(StandInRipManager ripManager)
@@ -25,6 +26,7 @@ namespace EngineStandIn
         /// </summary>
         public void Connect(RTBusinessLogic rt)
         {
+            radio = rt;
             ripManager.RipperStarted += rt.OnRipperStarted;
             ripManager.TrackNameChanged += rt.UpdateTrackName;
             ripManager.RipperStopped += rt.OnRipperStopped;
@@ -50,7 +52,50 @@ namespace EngineStandIn
 
         public int GetNumberOfActiveAutoRipsFromPPQ() { return 0; }
         public void UploadCutStatistics() { }
-        public void OpenAddManuallyStationMFCDialog(string filePath) { }
+
+        /// <summary>
+        /// Adds the station of a .pls file (File1, Title1) or an .m3u file (its first stream line,
+        /// titled by the #EXTINF line before it) to the radio, as the by-hand dialog does: named by
+        /// its title or else the file's name, in the server's country. Its bitrate and stream type
+        /// would come from the stream, which the stand-in does not open, so they stay unknown. A
+        /// file with no stream adds nothing.
+        /// </summary>
+        public void OpenAddManuallyStationMFCDialog(string filePath)
+        {
+            bool pls = System.IO.Path.GetExtension(filePath).Equals(".pls", StringComparison.OrdinalIgnoreCase);
+            string url = null, title = null, extinf = null;
+            foreach (string text in System.IO.File.ReadAllLines(filePath))
+            {
+                string line = text.Trim();
+                if (pls && line.StartsWith("File1=", StringComparison.OrdinalIgnoreCase))
+                {
+                    url = line.Substring(6).Trim();
+                }
+                else if (pls && line.StartsWith("Title1=", StringComparison.OrdinalIgnoreCase))
+                {
+                    title = line.Substring(7).Trim();
+                }
+                else if (!pls && url == null && line.StartsWith("#EXTINF:", StringComparison.OrdinalIgnoreCase))
+                {
+                    extinf = line.Contains(",") ? line.Substring(line.IndexOf(',') + 1).Trim() : null;
+                }
+                else if (!pls && url == null && line.Length > 0 && !line.StartsWith("#"))
+                {
+                    url = line;
+                    title = extinf;
+                }
+            }
+            if (string.IsNullOrEmpty(url))
+            {
+                return;
+            }
+            radio.AddManualFavoriteStation(new ManualAddedStation
+            {
+                Name = string.IsNullOrEmpty(title) ? System.IO.Path.GetFileNameWithoutExtension(filePath) : title,
+                MirrorUrl = url,
+                CountryCode = ManagedConfig.CommonConfig.Instance.CountryCodeFromServer
+            });
+        }
 
         // The engine's own dialogs: the stand-in shows none and takes the first answer.
         public eCutWarningReturnType ShowCutWarningDlg() { return eCutWarningReturnType.eContinue; }

@@ -133,6 +133,23 @@ namespace IxroVex.Tests
             Assert.Equal("http://127.0.0.1:9/harbour", Assert.Single((System.Collections.IEnumerable)((Dictionary<string, object>)BroadcastStreamAPI.GetMirrors(uid).Request())["mirrors"]));
         }
 
+        // The radio business logic holds WPF timers and models: runs where WPF loads.
+        [WpfFact]
+        public void AStationFromAPlaylistFileIsAddedAsItsTitledStream()
+        {
+            var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
+            var radio = new RTBusinessLogic(engine);
+            radio.ManagedRadioBussinessLogic = engine.Radio;
+            engine.Radio.Connect(radio);
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".m3u");
+            System.IO.File.WriteAllLines(file, new[] { "#EXTM3U", "#EXTINF:-1,Lighthouse FM", "http://127.0.0.1:9/lighthouse" });
+
+            radio.OpenPlsOrM3UFile(file);
+            System.IO.File.Delete(file);
+
+            Assert.True(fixture.Received("POST", "broadcast/radio/add", "Lighthouse FM", "lighthouse"));
+        }
+
         [Fact]
         public void PinnedCategoryMarksTheViewPinnedUntilUnpinned()
         {
