@@ -239,13 +239,36 @@ namespace EngineStandIn
 namespace EngineStandIn
 {
     /// <summary>
-    /// The engine's browser player for TV programmes: it has no media, so a programme ends as soon as it is asked for its position.
+    /// The engine's browser player for TV programmes: it has no media. A URL it is given is
+    /// buffering until it answers an HTTP request, then playing (on the TV player's model); one
+    /// that does not answer never plays. Asked for its position, it answers that the programme
+    /// has ended.
     /// </summary>
     public class StandInTVBrowserPlayer : IxroVex.ITVBrowserPlayer
     {
         public string PlayingUrl { get; private set; }
 
-        public bool play(string url) { PlayingUrl = url; return true; }
+        public bool play(string url)
+        {
+            PlayingUrl = url;
+            PlayerDataModel model = IxroVex.TVProgramsPlayer.Instance.getPlayerDataModel();
+            model.setPlayingState(PlayingStateType.Buffering);
+            System.Threading.Tasks.Task.Run(() => System.Net.WebRequest.Create(url).GetResponse().Dispose()).ContinueWith(answer =>
+            {
+                if (answer.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)
+                {
+                    BelsaTra.Utils.UIDispatcher.BeginInvoke(() =>
+                    {
+                        if (PlayingUrl == url)
+                        {
+                            model.setPlayingState(PlayingStateType.Playing);
+                        }
+                    });
+                }
+            });
+            return true;
+        }
+
         public void stop() { PlayingUrl = null; }
         public void setZoomInState(bool zoomIn) { }
         public void setZoomInfo(IxroVex.TVProgramsZoomInfo zoomInfo) { }

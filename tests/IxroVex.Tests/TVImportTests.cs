@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using IxroVex.TormeraServerAPI;
@@ -31,6 +33,28 @@ namespace IxroVex.Tests
             Assert.Equal(2, logic.UserTVImporterDataModel.StationsAdded);
             Assert.True(fixture.Received("POST", "broadcast/tv/add", "Beta TV"));
             File.Delete(file);
+        }
+
+        // The TV player holds WPF brushes: runs where WPF loads.
+        [WpfFact]
+        public async Task CheckedImportAddsTheStationThatAnswersAndFailsTheDeadOne()
+        {
+            string live;
+            using (UtilsTests.Serve(new Dictionary<string, Tuple<int, string>> { { "/live", Tuple.Create(200, "stream") } }, new List<string>(), out live))
+            {
+                string file = Path.GetTempFileName();
+                File.WriteAllText(file, "<UserTVCollection><Items Name=\"Live TV\" Url=\"" + live + "live\" /><Items Name=\"Dead TV\" Url=\"http://127.0.0.1:"
+                                        + UtilsTests.FreePort() + "/dead\" /></UserTVCollection>");
+                var engine = new EngineStandIn.StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne);
+                TVProgramsPlayer.Instance.browserPlayer = engine.TVBrowserPlayer;
+                var logic = new TVProgramsBusinessLogic(engine);
+
+                await logic.ImportAsync(file, true);
+                File.Delete(file);
+
+                Assert.Equal((1, 1), (logic.UserTVImporterDataModel.StationsAdded, logic.UserTVImporterDataModel.StationsFailed));
+                Assert.True(fixture.Received("POST", "broadcast/tv/add", "Live TV"));
+            }
         }
 
         // The player reports to the global player model, which holds WPF brushes: runs where WPF loads.
