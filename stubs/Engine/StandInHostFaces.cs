@@ -1,4 +1,4 @@
-// Stands in for the engine's search-result handling, its equalizer and the community wishlist host: keeps what it is told, records and plays nothing.
+// Stands in for the engine's search-result handling, its equalizer and the community wishlist host: keeps what it is told and looks a result's album up on the server; records and plays nothing.
 using System.Collections.Generic;
 using ManagedInterfaces;
 using SearchMusic;
@@ -9,6 +9,11 @@ namespace EngineStandIn
     public class StandInSearchResults : ISearchResultsManaged
     {
         public List<SearchResultData> Recording { get; } = new List<SearchResultData>();
+
+        /// <summary>
+        /// The result last played: taken as playing, though the stand-in plays no media.
+        /// </summary>
+        public SearchResultData Playing { get; private set; }
 
         /// <summary>
         /// The engine's item for the result: processing until the user cancels it.
@@ -26,8 +31,30 @@ namespace EngineStandIn
         }
 
         public void LinkToPlayer(IList<SearchResultData> searchResults) { }
-        public void LoadExtraInfoAndPreview(ExtraInfoBuilder extraInfoBuilder) { }
-        public bool Play(SearchResultData searchResult) { return false; }
+
+        /// <summary>
+        /// The result's extra info: the album of its track on the server (name, year, cover), the
+        /// result's own cover where the server has none, and its bitrate; no lyrics or preview.
+        /// </summary>
+        public void LoadExtraInfoAndPreview(ExtraInfoBuilder extraInfoBuilder)
+        {
+            SearchResultData result = extraInfoBuilder.SearchResult;
+            jData.media.Album album = IxroVex.TormeraServerAPI.ArtistBrowserAPI.getAlbumOfTrack(result.Artist, result.Title, null);
+            int year;
+            extraInfoBuilder.Album = album?.name ?? string.Empty;
+            extraInfoBuilder.Year = int.TryParse(album?.year, out year) ? year : 0;
+            extraInfoBuilder.Bitrate = result.Bitrate;
+            string resultCover = (result.ListItemData as jData.media.TrackSearchResult)?.coverUrl ?? (result.ListItemData as jData.media.LocalTrack)?.coverUrl;
+            extraInfoBuilder.SetPictureFromURL(string.IsNullOrEmpty(album?.coverUrl) ? resultCover : album.coverUrl);
+            extraInfoBuilder.Success = true;
+        }
+
+        public bool Play(SearchResultData searchResult)
+        {
+            Playing = searchResult;
+            return true;
+        }
+
         public void StartDrag(IList<SearchResultData> searchResults) { }
         public void StartLinkDownload(IEnumerable<DownloadingSearchLinkData> downloadersData) { }
         public List<string> GetQualityChoosingData(SearchResultData searchResult) { return new List<string>(); }
