@@ -98,6 +98,9 @@ namespace EngineStandIn
         private Capture.IVideoUrlListRecorderListener urlListListener;
         private System.DateTime sessionStart;
         private readonly List<StandInCapturedItem> streams = new List<StandInCapturedItem>();
+        private readonly HashSet<int> scheduledIds = new HashSet<int>();
+        private Capture.VideoUrlRecorderItem schedulingItem;
+        private StandInCapturedItem schedulingStream;
 
         public Capture.CaptureSessionMethod RunningSession { get; private set; } = Capture.CaptureSessionMethod.None;
         public List<Capture.VideoUrlRecorderItem> UrlList { get; private set; } = new List<Capture.VideoUrlRecorderItem>();
@@ -126,13 +129,18 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Starts the session (a further start of the running one records the next item) and
-        /// reports a stream of the session's site created and started.
+        /// Starts the session (a further start of the running one records the next item; another
+        /// method first finishes the running session) and reports a stream of the session's site
+        /// created and started.
         /// </summary>
         public bool StartCaptureSession(Capture.CaptureSessionMethod method, Capture.CaptureSessionInfo sessionInfo)
         {
             if (RunningSession != method)
             {
+                if (RunningSession != Capture.CaptureSessionMethod.None)
+                {
+                    StopCaptureSession(RunningSession);
+                }
                 RunningSession = method;
                 sessionStart = System.DateTime.Now;
                 listener?.OnSessionStarted(method);
@@ -140,6 +148,10 @@ namespace EngineStandIn
             bool isScreen = method == Capture.CaptureSessionMethod.RecordScreenAuto || method == Capture.CaptureSessionMethod.RecordScreenManual;
             var item = new StandInCapturedItem(sessionInfo?.SiteUrl, isScreen);
             streams.Add(item);
+            if (schedulingItem != null && schedulingStream == null)
+            {
+                schedulingStream = item;
+            }
             listener?.OnStreamCreated(item);
             listener?.OnStreamStarted(item);
             return true;
@@ -195,6 +207,10 @@ namespace EngineStandIn
                     streams.Remove(stream);
                 }
                 listener?.OnStreamRemoved(item);
+                if (item == schedulingStream)
+                {
+                    endItemScheduling(true);
+                }
             }
         }
 
@@ -221,25 +237,51 @@ namespace EngineStandIn
         public void SetUrlList(List<Capture.VideoUrlRecorderItem> urlList) { UrlList = urlList; }
 
         /// <summary>
-        /// Schedules each URL in turn, as the engine does, and records none of them.
+        /// Schedules the first URL of the list. An item's scheduling ends when it is stopped,
+        /// skipped or its stream (the first created while it is scheduled) is removed; then, unless
+        /// the listener stops the scheduling, the next URL not yet scheduled follows, and when
+        /// none is left the scheduling ends. Nothing is played or recorded.
         /// </summary>
         public void Start(string browserId)
         {
+            scheduledIds.Clear();
             urlListListener.OnSchedulingStarted();
-            foreach (Capture.VideoUrlRecorderItem item in UrlList)
-            {
-                if (urlListListener.ShouldStopScheduling())
-                {
-                    break;
-                }
-                urlListListener.OnItemSchedulingStarted(item);
-                urlListListener.OnItemSchedulingEnded(item);
-            }
-            urlListListener.OnSchedulingEnded();
+            scheduleNext();
         }
 
-        public void Stop() { }
-        public void Skip() { }
+        public void Stop() { endItemScheduling(false); }
+        public void Skip() { endItemScheduling(true); }
+
+        private void scheduleNext()
+        {
+            schedulingStream = null;
+            schedulingItem = UrlList.FirstOrDefault(item => !scheduledIds.Contains(item.Id));
+            if (schedulingItem == null)
+            {
+                urlListListener.OnSchedulingEnded();
+                return;
+            }
+            scheduledIds.Add(schedulingItem.Id);
+            urlListListener.OnItemSchedulingStarted(schedulingItem);
+        }
+
+        private void endItemScheduling(bool next)
+        {
+            Capture.VideoUrlRecorderItem item = System.Threading.Interlocked.Exchange(ref schedulingItem, null);
+            if (item == null)
+            {
+                return;
+            }
+            urlListListener.OnItemSchedulingEnded(item);
+            if (next && !urlListListener.ShouldStopScheduling())
+            {
+                scheduleNext();
+            }
+            else
+            {
+                urlListListener.OnSchedulingEnded();
+            }
+        }
     }
 
     /// <summary>

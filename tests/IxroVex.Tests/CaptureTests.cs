@@ -133,10 +133,13 @@ namespace IxroVex.Tests
             Assert.Equal("One", queue.QueuedItems[0].MovieName);
             Assert.True(queue.HasQueuedItems);
 
-            // A run in progress: the first URL is being scheduled, a URL added now goes to the recorder, the scheduled one does not.
+            // A run in progress, joined to the engine's recorder as the run joins it: the first URL is being scheduled,
+            // a URL added now goes to the recorder, the scheduled one does not.
             queue.IsStarted = true;
             var first = queue.QueuedItems[0];
-            queue.OnItemSchedulingStarted(new VideoUrlRecorderItem { Id = first.Id, Url = first.Url });
+            core.SetListener(queue);
+            core.SetUrlList(queue.QueuedItems.Select(i => new VideoUrlRecorderItem { Id = i.Id, Url = i.Url }).ToList());
+            core.Start(null);
             queue.QueuedItems.Add(new CaptureVideoQueuedRecording.QueuedItem("http://c.example/3"));
             Assert.Equal(new[] { "http://b.example/2", "http://c.example/3" }, core.UrlList.Select(i => i.Url));
 
