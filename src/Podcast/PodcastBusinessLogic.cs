@@ -98,7 +98,7 @@ namespace Podcast
 			}
 			// The running worker is only asked to cancel, and a new worker is created so this
 			// request can start at once without waiting for it. The old worker's completion still
-			// reaches onNavigateDone, which drops the results of a worker asked to cancel.
+			// reaches onNavigateDone, and only results flagged as cancelled are dropped there.
 			asyncNavigationWorkerThread = new BackgroundWorker();
 			asyncNavigationWorkerThread.WorkerSupportsCancellation = true;
 			asyncNavigationWorkerThread.DoWork += eventHandler;
@@ -314,9 +314,9 @@ namespace Podcast
 		/// </summary>
 		private void onNavigateDone(object sender, RunWorkerCompletedEventArgs e)
 		{
-			// Results of a cancelled or replaced worker are discarded. All others go to updateData
-			// on the UI dispatcher, because the list and data model are bound to WPF controls.
-			if (e.Cancelled || (sender as BackgroundWorker).CancellationPending)
+			// Cancelled results are discarded. All others go to updateData on the UI dispatcher,
+			// because the list and data model are bound to WPF controls.
+			if (e.Cancelled)
 			{
 				return;
 			}

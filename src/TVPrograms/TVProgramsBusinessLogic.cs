@@ -66,7 +66,8 @@ namespace TVPrograms
         public void startNewWorkerAsync(DoWorkEventHandler eventHandler)
         {
             // A busy worker is only asked to cancel and is then replaced. It keeps its
-            // RunWorkerCompleted subscription; onNavigateDone drops its result.
+            // RunWorkerCompleted subscription, so its result can still reach updateData after the
+            // new worker's request has started.
             if (_worker.IsBusy) { _worker.CancelAsync(); }
             _worker = new BackgroundWorker();
             _worker.WorkerSupportsCancellation = true;
@@ -81,9 +82,7 @@ namespace TVPrograms
         private void onNavigateDone(object sender, RunWorkerCompletedEventArgs e)
         {
             // RunWorkerCompleted is not guaranteed to run on the UI thread. The update is posted
-            // through UIDispatcher because it touches bound data-model properties. A replaced
-            // worker's result is dropped so it cannot overwrite a newer view.
-            if ((sender as BackgroundWorker).CancellationPending) return;
+            // through UIDispatcher because it touches bound data-model properties.
             UIDispatcher.BeginInvoke(new Action(() => updateData(e.Result)));
         }
 
