@@ -20,8 +20,8 @@ namespace Capture
 
     /// <summary>
     /// Returns one shared instance per method, cached for the process, so every caller sees the
-    /// same object and the flags set here overwrite those of earlier callers. None returns null and
-    /// is never cached.
+    /// same object and the flags set here overwrite those of earlier callers. Methods outside the
+    /// four listed cases return null and are never cached.
     /// </summary>
     public static CaptureSessionInfo getMethodSessionInfo(
       CaptureSessionMethod method,
@@ -35,9 +35,6 @@ namespace Capture
         case CaptureSessionMethod.PickVideo:
         case CaptureSessionMethod.RecordScreenAuto:
         case CaptureSessionMethod.RecordScreenManual:
-        case CaptureSessionMethod.InternetRecordingAudio:
-        case CaptureSessionMethod.SoundRecordingContinuosly:
-        case CaptureSessionMethod.SoundRecordingWithTagging:
           if (CaptureSessionInfo.methodSessions.ContainsKey(method))
           {
             captureSessionInfo = CaptureSessionInfo.methodSessions[method];

@@ -44,7 +44,7 @@ namespace IxroVex.Start
             model.StartCaptureSession(info);
         }
 
-        private void Method_Click(object sender, RoutedEventArgs e) { start(CaptureSessionInfo.getMethodSessionInfo((CaptureSessionMethod)((Button)sender).Tag)); }
+        private void Method_Click(object sender, RoutedEventArgs e) { start(((CaptureAudioDataModel)model).getMethodSessionInfo((CaptureSessionMethod)((Button)sender).Tag)); }
         private void Site_Click(object sender, RoutedEventArgs e) { start(sites.SelectedItem as SiteSessionInfo); }
         private void Stop_Click(object sender, RoutedEventArgs e) { model.StopCaptureSession(); }
         private void Feedback_Click(object sender, RoutedEventArgs e) { model.giveFeedback(); }
