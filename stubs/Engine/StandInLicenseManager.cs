@@ -45,14 +45,9 @@ namespace EngineStandIn
         {
             if (warnUserIfNotAllowed)
             {
-                showBuyNow(feature);
+                Dialog_API.DialogAPI.Instance.ShowBuyNowDialog(feature);
             }
             return false;
-        }
-
-        private static void showBuyNow(EnumTormeraFeatures feature)
-        {
-            Dialog_API.DialogAPI.Instance.ShowBuyNowDialog(feature);
         }
 
         public bool isFeatureVisible(EnumTormeraFeatures feature) { return true; }
