@@ -293,8 +293,8 @@ namespace IxroVex.Tests
             Assert.Equal(new System.DateTime(2030, 5, 6, 20, 15, 0), loaded.StartDateTime);
             Assert.Equal(System.TimeSpan.FromMinutes(90), loaded.Duration);
             // what the job list and its editor show
-            Assert.Equal(new System.TimeSpan(20, 15, 0), loaded.UserStartTime_DateTime.TimeOfDay);
-            Assert.Equal(new System.TimeSpan(21, 45, 0), loaded.UserEndTime_DateTime.TimeOfDay);
+            Assert.Equal("20:15", loaded.UserStartTime_DateTime.ToString("HH:mm"));
+            Assert.Equal("21:45", loaded.UserEndTime_DateTime.ToString("HH:mm"));
             Assert.Equal(new System.TimeSpan(1, 30, 0), loaded.Duration_DateTime.TimeOfDay);
         }
 

@@ -460,8 +460,8 @@ namespace IxroVex.AutoRipContext
                 TaskUID = CreateNewTaskUID();
             }
             // The times shown and edited follow the loaded ones.
-            userStartTime_DateTime = DateTime.Today.Add(userStartTime);
-            userEndTime_DateTime = DateTime.Today.Add(userEndTime);
+            userStartTime_DateTime = RTRecordingTimerDataModel.GetCurrentDateTimeNoHours().Add(userStartTime);
+            userEndTime_DateTime = RTRecordingTimerDataModel.GetCurrentDateTimeNoHours().Add(userEndTime);
             duration_DateTime = new DateTime(year1, month1, day1).Add(duration);
             // in case the day of week is not set we must reset this
             if (!IsRunOnce)
