@@ -1,18 +1,15 @@
-// Stand-in for the Zeroconf (mDNS / DNS-SD) library: only the members this program calls.
-// A minimal mDNS browser: it sends a PTR question for the service type to 224.0.0.251:5353 from
-// an ephemeral UDP port (so responders answer by unicast, RFC 6762 section 6.7) and reads the
-// PTR, SRV and A records of the replies. Limits: IPv4 only, the default multicast interface
-// only, TXT records are not read, and an instance whose reply lacks its SRV or A record is
-// skipped until a later round brings them.
+// Stand-in for the Zeroconf (mDNS / DNS-SD) library: only the members this program calls. The
+// browsing is handed to the Makaretu.Dns.Multicast package, whose MulticastService sends a PTR
+// question for the service type and reads the replies; this file picks the PTR, SRV and A records
+// out of them. Limits: IPv4 addresses only, TXT records are not read, and an instance whose reply
+// lacks its SRV or A record is skipped until a later round brings them.
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Makaretu.Dns;
 
 namespace Zeroconf
 {
@@ -40,14 +37,11 @@ namespace Zeroconf
         /// <summary>
         /// The service types announced on the local network (DNS-SD service enumeration).
         /// </summary>
-        public static Task<IReadOnlyList<string>> BrowseDomainsAsync()
+        public static async Task<IReadOnlyList<string>> BrowseDomainsAsync()
         {
-            return Task.Run(() =>
-            {
-                var records = Query("_services._dns-sd._udp.local.", CancellationToken.None);
-                IReadOnlyList<string> types = records.Where(r => r.Type == 12).Select(r => r.Data).Distinct().ToList();
-                return types;
-            });
+            var records = await Task.Run(() => Query(ServiceDiscovery.ServiceName, CancellationToken.None));
+            IReadOnlyList<string> types = records.OfType<PTRRecord>().Where(r => r.Name == ServiceDiscovery.ServiceName).Select(r => r.DomainName + ".").Distinct().ToList();
+            return types;
         }
 
         /// <summary>
@@ -70,14 +64,6 @@ namespace Zeroconf
         {
             public string Name { get; set; }
             public int Port { get; set; }
-        }
-
-        private class Record
-        {
-            public string Name;
-            public int Type;
-            public string Data;
-            public int Port;
         }
 
         private class ContinuousBrowse : IObservable<IZeroconfHost>
@@ -119,146 +105,47 @@ namespace Zeroconf
             }
         }
 
-        private static List<Host> ToHosts(string protocol, List<Record> records)
+        private static List<Host> ToHosts(string protocol, List<ResourceRecord> records)
         {
             var hosts = new List<Host>();
-            foreach (var instance in records.Where(r => r.Type == 12 && SameName(r.Name, protocol)).Select(r => r.Data).Distinct())
+            foreach (var instance in records.OfType<PTRRecord>().Where(r => r.Name == protocol).Select(r => r.DomainName).Distinct())
             {
-                var srv = records.FirstOrDefault(r => r.Type == 33 && SameName(r.Name, instance));
-                var a = srv == null ? null : records.FirstOrDefault(r => r.Type == 1 && SameName(r.Name, srv.Data));
+                var srv = records.OfType<SRVRecord>().FirstOrDefault(r => r.Name == instance);
+                var a = srv == null ? null : records.OfType<ARecord>().FirstOrDefault(r => r.Name == srv.Target);
                 if (a == null)
                 {
                     continue;
                 }
                 var services = new Dictionary<string, IService>();
                 services[protocol] = new Service { Name = protocol, Port = srv.Port };
-                var displayName = instance.EndsWith("." + protocol, StringComparison.OrdinalIgnoreCase)
-                    ? instance.Substring(0, instance.Length - protocol.Length - 1)
-                    : instance.Split('.')[0];
-                hosts.Add(new Host { DisplayName = displayName, IPAddress = a.Data, Services = services });
+                hosts.Add(new Host { DisplayName = instance.Labels[0], IPAddress = a.Address.ToString(), Services = services });
             }
             return hosts;
-        }
-
-        private static bool SameName(string a, string b)
-        {
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
         /// Sends one PTR question and collects the records of every reply for a few seconds.
         /// </summary>
-        private static List<Record> Query(string name, CancellationToken token)
+        private static List<ResourceRecord> Query(DomainName name, CancellationToken token)
         {
-            var records = new List<Record>();
-            using (var udp = new UdpClient(0))
+            var records = new List<ResourceRecord>();
+            using (var mdns = new MulticastService())
             {
-                var query = new List<byte> { 0, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0 };
-                foreach (var label in name.TrimEnd('.').Split('.'))
+                mdns.AnswerReceived += (sender, e) =>
                 {
-                    var bytes = Encoding.UTF8.GetBytes(label);
-                    query.Add((byte)bytes.Length);
-                    query.AddRange(bytes);
-                }
-                query.AddRange(new byte[] { 0, 0, 12, 0, 1 });
-                udp.Send(query.ToArray(), query.Count, new IPEndPoint(IPAddress.Parse("224.0.0.251"), 5353));
-
-                var end = DateTime.UtcNow.AddMilliseconds(RoundMilliseconds);
-                while (!token.IsCancellationRequested && DateTime.UtcNow < end)
-                {
-                    var receive = udp.ReceiveAsync();
-                    if (!receive.Wait((int)Math.Max(1, (end - DateTime.UtcNow).TotalMilliseconds)))
+                    lock (records)
                     {
-                        break;
+                        records.AddRange(e.Message.Answers.Concat(e.Message.AdditionalRecords));
                     }
-                    try
-                    {
-                        records.AddRange(ParseReply(receive.Result.Buffer));
-                    }
-                    catch (IndexOutOfRangeException)
-                    {
-                        // A truncated or malformed packet is ignored.
-                    }
-                }
+                };
+                mdns.Start();
+                mdns.SendQuery(name, type: DnsType.PTR);
+                token.WaitHandle.WaitOne(RoundMilliseconds);
             }
-            return records;
-        }
-
-        private static List<Record> ParseReply(byte[] packet)
-        {
-            var records = new List<Record>();
-            int questions = packet[4] << 8 | packet[5];
-            int answers = (packet[6] << 8 | packet[7]) + (packet[8] << 8 | packet[9]) + (packet[10] << 8 | packet[11]);
-            int offset = 12;
-            for (int i = 0; i < questions; i++)
+            lock (records)
             {
-                ReadName(packet, ref offset);
-                offset += 4;
+                return records.ToList();
             }
-            for (int i = 0; i < answers; i++)
-            {
-                var record = new Record { Name = ReadName(packet, ref offset) };
-                record.Type = packet[offset] << 8 | packet[offset + 1];
-                int length = packet[offset + 8] << 8 | packet[offset + 9];
-                int data = offset + 10;
-                offset = data + length;
-                if (record.Type == 12)
-                {
-                    record.Data = ReadName(packet, ref data);
-                }
-                else if (record.Type == 33)
-                {
-                    record.Port = packet[data + 4] << 8 | packet[data + 5];
-                    data += 6;
-                    record.Data = ReadName(packet, ref data);
-                }
-                else if (record.Type == 1 && length == 4)
-                {
-                    record.Data = new IPAddress(packet.Skip(data).Take(4).ToArray()).ToString();
-                }
-                else
-                {
-                    continue;
-                }
-                records.Add(record);
-            }
-            return records;
-        }
-
-        /// <summary>
-        /// Reads a DNS name (following compression pointers) as "label.label.local.".
-        /// </summary>
-        private static string ReadName(byte[] packet, ref int offset)
-        {
-            var name = new StringBuilder();
-            int position = offset;
-            bool jumped = false;
-            for (int jumps = 0; jumps < 32; )
-            {
-                int length = packet[position];
-                if ((length & 0xC0) == 0xC0)
-                {
-                    if (!jumped)
-                    {
-                        offset = position + 2;
-                    }
-                    jumped = true;
-                    jumps++;
-                    position = (length & 0x3F) << 8 | packet[position + 1];
-                    continue;
-                }
-                if (length == 0)
-                {
-                    if (!jumped)
-                    {
-                        offset = position + 1;
-                    }
-                    return name.ToString();
-                }
-                name.Append(Encoding.UTF8.GetString(packet, position + 1, length)).Append('.');
-                position += length + 1;
-            }
-            throw new IndexOutOfRangeException("DNS name has too many compression pointers");
         }
     }
 }
