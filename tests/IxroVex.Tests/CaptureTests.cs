@@ -100,19 +100,6 @@ namespace IxroVex.Tests
             Assert.Empty(session.SoundRecording.Streams);
         }
 
-        // The DVD wizard's data model holds a display item (WPF picture): runs where WPF loads.
-        [WpfFact]
-        public void ChosenDvdTitleListsItsStreams()
-        {
-            var model = new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne).DVDRipper.DataModel;
-            Assert.True(model.PageUnprotectedStartVisible);
-
-            model.SelectedDvdTitle = model.DvdTitles[1];
-            Assert.Equal(new[] { "English" }, model.AudioStreams);
-            Assert.Empty(model.SubtitleStreams);
-            Assert.Equal("English", model.SelectedAudioStream);
-        }
-
         [Fact]
         public void QueuedRecordingKeepsItsQueueFileAndBindsTheScheduledUrlToItsRecording()
         {

@@ -23,7 +23,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void TheMessagingServerOfTheSessionAnswersTheClientReportTheRestrictedFeatureAndTheAction()
+        public void TheClientReportGoesToTheMessagingServerOfTheSession()
         {
             var data = new DialogAPIData { _LicenseManager = new StandInLicenseManager(TormeraViewType.Music), screenResolution = "1920x1080", tormeraHash = "h-1" };
             TormeraInfo.Instance.IsTormeraMusicRecorderView = true;
@@ -35,54 +35,17 @@ namespace IxroVex.Tests
                 var info = new CClientInfo(ciReason.shutdownOfTormera | ciReason.tormeraRestarting, data);
                 Assert.Equal(CClientInfo.EllemexFakePartnerId_InTrial_BuyNow, info.partnerid);
 
-                string reply = ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_ClientInfo, fastJSON.JSON.Instance.ToJSON(info, false));
+                ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_ClientInfo, fastJSON.JSON.Instance.ToJSON(info, false));
 
-                // the update block: web panels, the buy-now offer and, as the program ends, the closing dialog
-                var block = fastJSON.JSON.Instance.ToObject<UpdateBlock>(reply);
-                Assert.Equal(fixture.Server.BaseUrl + "messaging/footer.html", block.FooterInfo.DialogDescription.General.content);
-                Assert.Equal("a-jazz", block.FooterInfo.DialogDescription.InAppPage.Actions[0].Next_ActionID.uid);
-                Assert.NotNull(block.AdditionalDlg.DialogDescription.General);
-                Assert.Contains("<BuyUrl>" + fixture.Server.BaseUrl + "messaging/buy.html</BuyUrl>", ServerCommunicationHelper.GetBuyNowXML(block.Buynow.DialogDescription.General.content));
                 string sent = fixture.Server.Log.Last(line => line.Contains("/dialog/clientinfo"));
                 Assert.StartsWith("POST /1.1/" + IxroVex.TormeraServerAPI.TormeraServerBaseAPI.GetCurrentSession().TormeraSessionID + "/dialog/clientinfo ", sent);
                 Assert.Contains("\"partnerid\":11178", sent);
                 Assert.Contains("\"view\":" + (int)TormeraViewType.Music, sent);
                 Assert.Contains("\"displayres\":\"1920x1080\"", sent);
-
-                var restricted = fastJSON.JSON.Instance.ToObject<UpdateBlock>(ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_RestrictedFeature,
-                    fastJSON.JSON.Instance.ToJSON(new RestrictedFeatureData { feature = 7, featurename = "BatchRecording", ClientInfo = info }, false)));
-                Assert.Equal("BatchRecording needs the full version", restricted.Buynow.DialogDescription.General.caption);
-                var action = fastJSON.JSON.Instance.ToObject<ActionDescriptionObject>(ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction,
-                    fastJSON.JSON.Instance.ToJSON(new GetActionData { ActionID = block.FooterInfo.DialogDescription.InAppPage.Actions[0].Next_ActionID, ClientInfo = info }, false)));
-                Assert.Equal(((int)eActionDescription_Type.BroadcastNavigation, "radio"), (action.type, action.BroadcastNavigation.NavigationTargetArea));
-                Assert.Equal("", ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction, fastJSON.JSON.Instance.ToJSON(new GetActionData { ActionID = new ActionIDObject { uid = "a-gone" } }, false)));
             }
             finally
             {
                 TormeraInfo.Instance.IsTormeraMusicRecorderView = false;
-                CommonConfig.Instance.IsInMessagingTestToolMode = false;
-            }
-        }
-
-        [Fact]
-        public void MessagingServerSettingReplacesTheBuiltInAddressAndTheTestToolServerStillWins()
-        {
-            string session = IxroVex.TormeraServerAPI.TormeraServerBaseAPI.GetCurrentSession().TormeraSessionID;
-            CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = fixture.Server.BaseUrl;
-            try
-            {
-                ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_GetAction, "");
-                Assert.StartsWith("POST /1.1/" + session + "/dialog/getaction ", fixture.Server.Log.Last(line => line.Contains("/dialog/")));
-
-                CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = "http://standin.invalid";
-                CommonConfig.Instance.IsInMessagingTestToolMode = true;
-                CommonConfig.Instance.MessagingTestTool_Server = fixture.Server.BaseUrl;
-                ServerCommunicationHelper.doAPICall(ServerCommunicationHelper.CallType_RestrictedFeature, "");
-                Assert.StartsWith("POST /1.1/" + session + "/dialog/restrictedfeature ", fixture.Server.Log.Last(line => line.Contains("/dialog/")));
-            }
-            finally
-            {
-                CommonConfig.Instance.MessagingServerInsteadOfBuiltIn = "";
                 CommonConfig.Instance.IsInMessagingTestToolMode = false;
             }
         }

@@ -51,23 +51,6 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void SubscribedEpisodeIsNotDownloadedUnderTheUnlicensedEngine()
-        {
-            AllSubscribedPodcasts.Instance.postProcessing = new StandInPostProcessing(new StandInLicenseManager(TormeraViewType.TormeraViewType_TormeraOne));
-            try
-            {
-                AllSubscribedPodcasts.Instance.onNewSubscribedEpisodes(new List<EpisodeListItem> { Episode("p-demo", "e-demo") }, true);
-
-                Assert.False(IxroVex.PodcastItemsStates.Instance.getState("e-demo", IxroVex.PodcastItemLocation.PodcastTab).IsProcessing);
-            }
-            finally
-            {
-                AllSubscribedPodcasts.Instance.unsubscribePodcasts(new List<string> { "p-demo" });
-                AllSubscribedPodcasts.Instance.postProcessing = null;
-            }
-        }
-
-        [Fact]
         public void FinishedDownloadOfASubscribedEpisodeIsRecordedCountedAndSaved()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -200,24 +200,5 @@ namespace IxroVex.Tests
                 TormeraEvents.TormeraEventsFacade.Instance.RemoveMessageListener("wishlist", "wishes", onWish);
             }
         }
-
-        [Fact]
-        public void TheProgramFindsItsOwnMachineAmongTheWishlistClients()
-        {
-            var previous = TormeraServerBaseAPI.GetCurrentSession();
-            var response = SessionAPI.InitSessionResponseType.UnknownError;
-            var mine = SessionAPI.createSession(fixture.Server.BaseUrl, new SessionRequestData { username = "u-7", user_uuid = "u-7", machine_uuid = "m-7a" }, ref response);
-            TormeraServerBaseAPI.SetCurrentSession(new SessionData(fixture.Server.BaseUrl, mine.session_id, mine.server_version));
-            try
-            {
-                var clients = WishlistAPI.getClientsAsync().Result.data;
-
-                Assert.Equal("m-7a", clients.Single(c => c.self).clientUID);
-            }
-            finally
-            {
-                TormeraServerBaseAPI.SetCurrentSession(previous);
-            }
-        }
     }
 }

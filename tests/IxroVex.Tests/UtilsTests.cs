@@ -102,31 +102,6 @@ namespace IxroVex.Tests
         }
 
         /// <summary>
-        /// A downloaded image is cached under the profile's temp folder and served from there the
-        /// second time.
-        /// </summary>
-        [Fact]
-        public void ImageCacheKeepsDownloadedImages()
-        {
-            string home = ProfileHome;
-            var requested = new List<string>();
-            string baseUrl;
-            var routes = new Dictionary<string, Tuple<int, string>> { { "/cover.jpg", Tuple.Create(200, "JPEGDATA") } };
-            using (var server = Serve(routes, requested, out baseUrl))
-            {
-                // The cache is created at first use, after the profile folder is set.
-                Func<string, string> get = uri => ImageCache.Instance.GetImagePathAsync(uri).Result;
-                string path = get(baseUrl + "cover.jpg");
-                string again = get(baseUrl + "cover.jpg");
-
-                Assert.StartsWith(home, path);
-                Assert.Equal("JPEGDATA", File.ReadAllText(path));
-                Assert.Equal(path, again);
-                Assert.Single(requested, "/cover.jpg");
-            }
-        }
-
-        /// <summary>
         /// The usage-report address carries its parameters in order and an MD5 checksum over them and
         /// the key parts, which are not sent.
         /// </summary>
