@@ -1,5 +1,5 @@
 // Stand-in for the product's servers: starts StandInServer (see Server.cs) until Enter is pressed.
-// Usage: ServerStandIn [httpPort=8085] [xmppPort=5222]
+// Usage: ServerStandIn [8085 [5222]]
 using System;
 
 namespace ServerStandIn
