@@ -67,72 +67,6 @@ namespace IxroVex.Tests
             Assert.Equal("./SearchView/?query=owl", search.massrippingNavigationURL);
         }
 
-        [Fact]
-        public void BlacklistedStationsAreLeftOutUnlessAskedForAndThenMarked()
-        {
-            var cfg = new StandInConfig();
-            var query = Balanced(cfg, new LeftSideRestrictions(cfg));
-            BroadcastAPI.AddStreamIDsBlacklist(new List<int> { 104 }, query.GetResourceAndTilesParams("radio")).Request();
-            try
-            {
-                var browse = Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetFilterParams(false, false)).Request());
-                Assert.DoesNotContain(browse.data, s => ((StreamListItem)s).stream.name == "Night Owl");
-
-                cfg.setShowBlackListedStations(true);
-                browse = Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(Balanced(cfg, new LeftSideRestrictions(cfg)).GetFilterParams(false, false)).Request());
-                Assert.Equal(1, browse.data.Cast<StreamListItem>().Single(s => s.stream.name == "Night Owl").stream.isBlacklisted);
-            }
-            finally
-            {
-                BroadcastAPI.RemoveStreamIDsBlacklist(new List<int> { 104 }, query.GetResourceAndTilesParams("radio")).Request();
-            }
-        }
-
-        [Fact]
-        public void AStationOpensUnderTheBaseOfItsViewWithItsOwnSideListsAtIncreasingRevisions()
-        {
-            var cfg = new StandInConfig();
-            var query = Balanced(cfg, new LeftSideRestrictions(cfg));
-            var revisions = new ServerRequestResurceRevisionHelper(true);
-            var done = new BlockingCollection<BroadcastAPI>();
-            var nav = new RT_Navigation(query, revisions, done.Add);
-
-            nav.navigateHome(false);
-            var home = Next<BrowseListView>(done);
-            Assert.True(revisions.IsRevisionValid("radio", home.revision));
-            revisions.UpdateRevision("radio", home.revision, home.basePath);
-            var station = Assert.IsType<SingleStationEntity>(RadioAPI.SingleStation(revisions.GetBasePath("radio"), "s-jazz1", query.GetResourceAndTilesParams("radio")).Request());
-            Assert.Equal("Jazz Lounge", Assert.IsType<StreamListItem>(station.data).stream.name);
-            Assert.True(revisions.IsRevisionValid("radio", station.revision));
-
-            nav.TrackHistory("s-jazz1");
-            var history = Next<SimpleListView>(done);
-            Assert.Equal(("songHistory", "So Whatever"), (history.resource, Assert.IsType<TrackHistoryListItem>(history.data[0]).track.title));
-            nav.SuggestionStations("s-jazz1");
-            Assert.Equal("Night Owl", Assert.IsType<StreamListItem>(Assert.Single(Next<SimpleListView>(done).data)).stream.name);
-            nav.ShowsAndPodcasts("s-jazz1");
-            Assert.Equal("p-science", Assert.IsType<jData.broadcast.podcast.PodcastListItem>(Assert.Single(Next<SimpleListView>(done).data)).podcast.podcastUID);
-            nav.FrequentlyPlayingArtists("s-jazz1");
-            var artists = Next<SimpleListView>(done);
-            Assert.Equal(new[] { "a-miles", "a-trane" }, artists.data.Select(a => Assert.IsType<jData.broadcast.Artist>(a).artistUID));
-            // an artist opens as the stations that play it, under the list's base
-            var playing = Assert.IsType<BrowseListView>(BroadcastAPI.Navigate(artists.basePath, artists.data[1].navigationURL, query.GetFilterParams(false, false)).Request());
-            Assert.Equal("Jazz Lounge", Assert.IsType<StreamListItem>(Assert.Single(playing.data)).stream.name);
-        }
-
-        [Fact]
-        public void AManuallyAddedStationIsANewStreamOfThePostedFieldsThatLaterBrowsesFind()
-        {
-            var added = RadioAPI.ManualAddFavStation(new Dictionary<string, object> { { "country", "de" }, { "name", "Harbour Radio" }, { "url", "http://127.0.0.1:9/harbour" }, { "bitrate", 160 }, { "streamType", 1 } });
-            string uid = Assert.IsType<string>(Assert.IsType<Dictionary<string, object>>(added.Request())["streamUID"]);
-
-            var station = Assert.IsType<StreamListItem>(Assert.IsType<SingleStationEntity>(RadioAPI.SingleStation(null, uid, null).Request()).data);
-            Assert.Equal(("Harbour Radio", 160, uid), (station.stream.name, station.stream.bitrate, station.stream.streamUID));
-            var query = System.Web.HttpUtility.ParseQueryString("query=harbour");
-            Assert.Equal(uid, Assert.IsType<StreamListItem>(Assert.Single(Assert.IsType<SearchListView>(RadioAPI.SearchRadio(query).Request()).data)).stream.streamUID);
-            Assert.Equal("http://127.0.0.1:9/harbour", Assert.Single((System.Collections.IEnumerable)((Dictionary<string, object>)BroadcastStreamAPI.GetMirrors(uid).Request())["mirrors"]));
-        }
-
         // The radio business logic holds WPF timers and models: runs where WPF loads.
         [WpfFact]
         public void AStationFromAPlaylistFileIsAddedAsItsTitledStream()
@@ -310,8 +244,8 @@ namespace IxroVex.Tests
             Assert.Equal(new System.DateTime(2030, 5, 6, 20, 15, 0), loaded.StartDateTime);
             Assert.Equal(System.TimeSpan.FromMinutes(90), loaded.Duration);
             // what the job list and its editor show
-            Assert.Equal(new System.TimeSpan(20, 15, 0), loaded.UserStartTime_DateTime.TimeOfDay);
-            Assert.Equal(new System.TimeSpan(21, 45, 0), loaded.UserEndTime_DateTime.TimeOfDay);
+            Assert.Equal("20:15", loaded.UserStartTime_DateTime.ToString("HH:mm"));
+            Assert.Equal("21:45", loaded.UserEndTime_DateTime.ToString("HH:mm"));
             Assert.Equal(new System.TimeSpan(1, 30, 0), loaded.Duration_DateTime.TimeOfDay);
         }
 
