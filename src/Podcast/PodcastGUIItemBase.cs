@@ -99,6 +99,8 @@ namespace Podcast
         {
             PodcastName = podcast.podcastName;
             updateGUIItemData(podcast, episode, listItem);
+            if (listItem is PodcastListItem)
+                IsSubscribed = 1 == ((PodcastListItem)listItem).isSubscribed;
             // Rebuilt on the next getDisplayItem from the new server data.
             livingItemDisplayData = null;
         }

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace ServerStandIn
@@ -121,10 +122,13 @@ namespace ServerStandIn
                 .Any(p => NameFields.Contains(p.Name) && !string.IsNullOrEmpty((string)p.Value) && text.IndexOf((string)p.Value, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
-        /// <summary>A period "year_all" (or none) holds every compilation, a year or month its year's.</summary>
-        private static bool InPeriod(JToken compilation, string period)
+        /// <summary>A period "year_all" (or none) holds every compilation, "year_{y}" those of the year, "year_{y}_month_{m}" those of the month; "year_now" is the newest year.</summary>
+        private bool InPeriod(JToken compilation, string period)
         {
-            return string.IsNullOrEmpty(period) || period == "year_all" || ((string)compilation["year"] ?? "").StartsWith(period.Substring(0, Math.Min(4, period.Length)));
+            if (string.IsNullOrEmpty(period) || period == "year_all") return true;
+            var m = Regex.Match(period, "^year_(now|\\d+)(_month_(\\d+))?$");
+            string year = m.Groups[1].Value == "now" ? data["compilations"].Max(c => (string)c["year"]) : m.Groups[1].Value;
+            return m.Success && (string)compilation["year"] == year && (!m.Groups[3].Success || (string)compilation["month"] == m.Groups[3].Value);
         }
 
         private JArray Genres(string text)

@@ -195,6 +195,7 @@ namespace ServerStandIn
             {
                 var c = (JObject)i.DeepClone();
                 c["isFavorite"] = Marked("/favor", (string)i["itemID"]) ? 1 : 0;
+                if (c["podcast"] != null) c["isSubscribed"] = Marked("/subscribe", (string)i["itemID"]) ? 1 : 0;
                 if (c["stream"] != null) c["stream"]["isBlacklisted"] = Marked("/blacklist", (string)i["itemID"]) ? 1 : 0;
                 return c;
             }));
@@ -227,8 +228,7 @@ namespace ServerStandIn
         /// <summary>A list reply of the resource, served under basePath (the client navigates its items under it).</summary>
         private JObject View(string type, string resource, string basePath, JArray items)
         {
-            int pinned = marks.ContainsKey(resource + "/pin") ? marks[resource + "/pin"].Count : 0;
-            return new JObject { ["$type"] = type, ["resource"] = resource, ["basePath"] = basePath, ["revision"] = Revise(resource), ["isPinned"] = pinned, ["data"] = items, ["breadcrumbs"] = new JArray() };
+            return new JObject { ["$type"] = type, ["resource"] = resource, ["basePath"] = basePath, ["revision"] = Revise(resource), ["isPinned"] = 0, ["data"] = items, ["breadcrumbs"] = new JArray() };
         }
 
         private JObject Mark(string key, bool remove, params string[] ids)

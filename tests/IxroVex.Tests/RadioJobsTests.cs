@@ -134,18 +134,64 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void PinnedCategoryMarksTheViewPinnedUntilUnpinned()
+        public void RecordingJobsGetTheirStationsFromTheServer()
+        {
+            // the request and reading of RTBusinessLogic.LoadStreamsForRecordingJobs (its class holds WPF types): the jobs' stream uids
+            var cfg = new StandInConfig();
+            var resource = new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), new LeftSideRestrictions(cfg), null).GetResourceAndTilesParams("radio");
+            var request = new Dictionary<string, object> { { "items", new List<string> { "s-rock1", "s-gone" } }, { resource.GetKey(0), resource.GetValues(0)[0] } };
+            var streams = (RadioAPI.ResolveRecordingJob(request).Request() as StreamsList).streams.Select(s => new RTStreamItem(s));
+
+            Assert.Equal(new[] { ("s-rock1", "Rock Arena") }, streams.Select(s => (s.StreamUID, s.StreamName)));
+            // the start asks even without jobs
+            request["items"] = new List<string>();
+            Assert.Empty(Assert.IsType<StreamsList>(RadioAPI.ResolveRecordingJob(request).Request()).streams);
+        }
+
+        [Fact]
+        public void PinningTheCurrentViewMarksThatViewPinnedUntilUnpinned()
         {
             var cfg = new StandInConfig();
             var query = new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg), new LeftSideRestrictions(cfg), null);
+            var jazz = Assert.IsType<BrowseListView>(BroadcastAPI.Navigate("broadcast/radio/browse/HomeView/", "./genre/g-jazz", query.GetResourceAndTilesParams("radio")).Request());
+            Assert.Equal(0, jazz.isPinned);
 
-            BroadcastAPI.PinItem(12, query.GetResourceAndTilesParams("radio")).Request();
-            Assert.True(fixture.Received("GET ", "/broadcast/common/pin/12?", "resource=radio"));
-            Assert.Equal(1, Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetResourceAndTilesParams("radio")).Request()).isPinned);
-
-            BroadcastAPI.UnPinItem(12, query.GetResourceAndTilesParams("radio")).Request();
-            Assert.True(fixture.Received("GET ", "/broadcast/common/unpin/12?", "resource=radio"));
+            // as RTBusinessLogic.PinCurrentView: no item id
+            BroadcastAPI.PinItem(null, query.GetResourceAndTilesParams("radio")).Request();
+            Assert.True(fixture.Received("GET ", "/broadcast/common/pin/?", "resource=radio"));
+            Assert.Equal(1, Assert.IsType<BrowseListView>(BroadcastAPI.Navigate(jazz.basePath, "./g-jazz", query.GetResourceAndTilesParams("radio")).Request()).isPinned);
             Assert.Equal(0, Assert.IsType<BrowseListView>(RadioAPI.BrowseRadio(query.GetResourceAndTilesParams("radio")).Request()).isPinned);
+
+            BroadcastAPI.Navigate(jazz.basePath, "./g-jazz", query.GetResourceAndTilesParams("radio")).Request();
+            BroadcastAPI.UnPinItem(null, query.GetResourceAndTilesParams("radio")).Request();
+            Assert.Equal(0, Assert.IsType<BrowseListView>(BroadcastAPI.Navigate(jazz.basePath, "./g-jazz", query.GetResourceAndTilesParams("radio")).Request()).isPinned);
+        }
+
+        [Fact]
+        public void BackServesThePreviousViewWithItsFiltersAndLeftPaneAndTheBreadcrumbsFollowThePath()
+        {
+            var cfg = new StandInConfig();
+            cfg.setRestrictionType("subgenres");
+            var left = new LeftSideRestrictions(cfg);
+            left.ChangeRestrictionValues("801", "");
+            var query = Balanced(cfg, left);
+            var done = new BlockingCollection<BroadcastAPI>();
+            var nav = new RT_Navigation(query, new ServerRequestResurceRevisionHelper(true), done.Add);
+            nav.navigateHome(true);
+            var home = Next<BrowseListView>(done);
+            nav.navigateTo("./genre/g-jazz", home.basePath, true);
+            var jazz = Next<BrowseListView>(done);
+            Assert.True(jazz.isBackEnabled);
+            Assert.Equal(new[] { ("Home", "/broadcast/radio/browse/HomeView/"), ("Jazz", "/broadcast/radio/browse/HomeView/genre/g-jazz") }, jazz.breadcrumbs.Select(b => (b.text, b.navigationURL)));
+            RadioAPI.SingleStation(jazz.basePath, "s-jazz1", query.GetResourceAndTilesParams("radio")).Request();
+
+            // Back sends only the resource: the list comes back as it was asked for
+            nav.navigateBack();
+            var back = Next<BrowseListView>(done);
+            Assert.Equal((jazz.basePath, "subgenres", 801), (back.basePath, back.leftSideMode, Assert.Single(back.leftSideSelectedItems)));
+            Assert.Equal(new[] { "Jazz Lounge", "Night Owl" }, back.data.Cast<StreamListItem>().Select(s => s.stream.name));
+            nav.navigateBack();
+            Assert.False(Next<BrowseListView>(done).isBackEnabled);
         }
     }
 

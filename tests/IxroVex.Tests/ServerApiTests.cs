@@ -164,12 +164,13 @@ namespace IxroVex.Tests
             Assert.Equal("Wild Nature", Assert.IsType<jData.broadcast.tv.ProgramListItem>(Assert.Single(found.data)).program.programName);
             Assert.True(fixture.Received("broadcast/tv/browse/HomeView/SearchView/?", "resource=tvtab", "leftSideMode=genreName", "leftSideItems=Documentary,Talk", "orderBy=DATE", "tvCountry=DE"));
 
+            // the rows TVProgramsBusinessLogic.updateEpisodeListView shows
             var episodes = Assert.IsType<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("t-evening", new TVProgramsAPI_ParametersData()).Request());
-            Assert.Equal("Guests", Assert.IsType<jData.broadcast.tv.EpisodeListItem>(Assert.Single(episodes.data)).episode.episodeName);
+            Assert.Equal(new[] { "Guests", "Late Guests" }, episodes.data.OfType<jData.broadcast.tv.EpisodeDetailListItem>().Select(e => e.episode.episodeName));
             Assert.True(fixture.Received("broadcast/tv/ProgramEpisodeList/?", "resource=tvtabsublist", "programUID=t-evening"));
 
             var play = BroadcastEpisodeAPI.getTVPlayInfo("e-tv-1");
-            Assert.Equal("/media/e-tv-1.mp4", play.playableUrl);
+            Assert.Equal(fixture.Server.BaseUrl + "media/e-tv-1.mp4", play.playableUrl);
             Assert.Equal(new System.Windows.Int32Rect(0, 0, 1280, 720), play.viewport);
         }
 
@@ -177,17 +178,17 @@ namespace IxroVex.Tests
         public void EpisodeInfoGivesPlayAndDownloadDataForPodcastsAndTV()
         {
             var playing = BroadcastEpisodeAPI.getPodcastEpisodePlayingInfo("e-sci-1");
-            Assert.Equal(new[] { "/media/e-sci-1.mp3", "Comets", "p-science" }, new[] { playing.url, playing.episodeName, playing.podcastUID });
+            Assert.Equal(new[] { fixture.Server.BaseUrl + "media/e-sci-1.mp3", "Comets", "p-science" }, new[] { playing.url, playing.episodeName, playing.podcastUID });
             Assert.False(playing.isHtml);
             Assert.Null(BroadcastEpisodeAPI.getPodcastEpisodePlayingInfo("e-unknown"));
 
             var podcast = BroadcastEpisodeAPI.getBroadcastEpisodeDownloadInfo("e-sci-2", SolneTor.SourceType.enterPrisePodcastsUID);
-            Assert.Equal(new[] { "/media/e-sci-2.mp4", "Science Weekly", "http://science.example" }, new[] { podcast.url, podcast.parentName, podcast.parentUrl });
+            Assert.Equal(new[] { fixture.Server.BaseUrl + "media/e-sci-2.mp4", "Science Weekly", "http://science.example" }, new[] { podcast.url, podcast.parentName, podcast.parentUrl });
             Assert.True(podcast.isVideo);
 
             // TV: the download goes to downloadUrl, the playable url is the parent url
             var tv = BroadcastEpisodeAPI.getBroadcastEpisodeDownloadInfo("e-tv-1", SolneTor.SourceType.tvProgrammsUID);
-            Assert.Equal(new[] { "/download/e-tv-1.mp4", "/media/e-tv-1.mp4", "Evening Show", "/static/thumb/e-tv-1.jpg" }, new[] { tv.url, tv.parentUrl, tv.parentName, tv.logo });
+            Assert.Equal(new[] { fixture.Server.BaseUrl + "download/e-tv-1.mp4", fixture.Server.BaseUrl + "media/e-tv-1.mp4", "Evening Show", "/static/thumb/e-tv-1.jpg" }, new[] { tv.url, tv.parentUrl, tv.parentName, tv.logo });
             Assert.True(tv.isVideo);
         }
 
@@ -302,6 +303,16 @@ namespace IxroVex.Tests
 
             var rock = Assert.IsType<jData.media.TrackSearchResults>(SearchResultsAPI.searchByCompilation("c-rock", new SearchRequestData { resource = "search-c" }).Request());
             Assert.Equal("Road Song", Assert.IsType<jData.media.TrackSearchResult>(Assert.Single(rock.searchresults)).title);
+        }
+
+        [Fact]
+        public void TopSongsOfAPeriodAreTheCompilationsOfItsYearOrMonth()
+        {
+            // the periods of the recentness menu (RecentnessOptionMenuItem): the current charts, a year, a month
+            Assert.Equal("c-rock", Assert.Single(ArtistBrowserAPI.getCompilations(new TimePeriodOrRecentness(true, "year_now")).data).compilationUID);
+            Assert.Equal("c-jazz", Assert.Single(ArtistBrowserAPI.getGenreCompilations(null, new TimePeriodOrRecentness(true, "year_1960")).data).compilationUID);
+            Assert.Equal("c-jazz", Assert.Single(ArtistBrowserAPI.getCompilations(new TimePeriodOrRecentness(true, "year_1960_month_4")).data).compilationUID);
+            Assert.Empty(ArtistBrowserAPI.getCompilations(new TimePeriodOrRecentness(true, "year_1960_month_5")).data);
         }
 
         [Fact]

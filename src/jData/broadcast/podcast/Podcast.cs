@@ -22,6 +22,7 @@ namespace jData.broadcast.podcast
     {
         public Podcast podcast { get; set; }
         public PodcastEpisode latestEpisode { get; set; }
+        public int isSubscribed { get; set; }
     }
 
     public class EpisodeListItem : jData.CommonDataListItem

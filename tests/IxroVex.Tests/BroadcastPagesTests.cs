@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Linq;
+using IxroVex.TormeraServerAPI;
+using jData.broadcast.podcast;
+using jData.broadcast.tv;
+using Podcast;
+using TVPrograms;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    /// <summary>
+    /// The podcast and TV tabs' lists and pages: their business logic holds WPF types, so its requests are made
+    /// here and the answers turned into the rows and left pane entries it makes of them.
+    /// </summary>
+    [Collection("Server")]
+    public class BroadcastPagesTests
+    {
+        private readonly ServerFixture fixture;
+
+        public BroadcastPagesTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void APodcastsPageListsItsEpisodesAndTheListShowsSubscribedPodcastsWithBreadcrumbs()
+        {
+            var page = Assert.IsType<jData.broadcast.podcast.EpisodeListView>(PodcastAPI.podcastEpisodeList("p-science", new PodcastAPI_ParametersData()).Request());
+            var science = new jData.broadcast.podcast.Podcast { podcastUID = "p-science", author = "Lab Team" };
+            Assert.Equal(new[] { "Comets", "Black holes" }, page.data.Select(e => new EpisodeDetailItem(e, science, PodcastItemLocation.PodcastTab).Title));
+
+            Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.Podcast, new[] { 202 }, true, true));
+            try
+            {
+                var found = Assert.IsType<jData.broadcast.podcast.BrowseListView>(PodcastAPI.search("Cooking", new PodcastAPI_ParametersData()).Request());
+                // a row as PodcastBusinessLogic.createItem makes it
+                var row = new PodcastItem(found.data[0], false, "p-cooking", PodcastItemLocation.PodcastTab);
+                row.updateFromServer(((PodcastListItem)found.data[0]).podcast, ((PodcastListItem)found.data[0]).latestEpisode, found.data[0]);
+                Assert.True(row.IsSubscribed);
+                Assert.Equal(new[] { ("Home", "/broadcast/podcast/browse/HomeView/"), ("Cooking", "/broadcast/podcast/browse/HomeView/SearchView/?query=Cooking") }, found.breadcrumbs.Select(b => (b.text, b.navigationURL)));
+            }
+            finally
+            {
+                BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.Podcast, new[] { 202 }, false, false);
+            }
+        }
+
+        private static IEnumerable<string> Names(object view)
+        {
+            return Assert.IsType<jData.broadcast.tv.BrowseListView>(view).data.Cast<ProgramListItem>().Select(p => p.program.programName);
+        }
+
+        [Fact]
+        public void TVListsFollowTheCountryLeftPaneOrderAndMinimalDuration()
+        {
+            var uk = Names(TVProgramsAPI.navigateHome(new TVProgramsAPI_ParametersData { tvCountry = "UK" }).Request());
+            Assert.Contains("Match Day", uk);
+            Assert.DoesNotContain("Evening Show", uk);
+
+            // the left pane as TVProgramsBusinessLogic.updateLeftSide shows it; a chosen entry goes back as its id (TVProgramsLeftViewItem.ValueForServer)
+            var gui = new TVProgramsAPI_ParametersData { tvCountry = "DE", useLeftFilterData = true, leftFilterType = LeftViewFilterType.Genres };
+            var genres = Assert.IsType<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.navigateHome(gui).Request());
+            Assert.Equal(LeftViewFilterType.Genres, TVProgramsAPI_ParametersData.convertFilterStringToType(genres.leftSideMode));
+            Assert.Equal(new[] { ("Talk", 1), ("Documentary", 1) }, genres.leftSideItems.Select(i => (Assert.IsType<Genre>(i).text, ((Genre)i).count)));
+            gui.leftSelection.AddRange(genres.leftSideItems.Select(i => i.itemID.ToString()));
+            Assert.Equal(new[] { "Wild Nature", "Evening Show" }, Names(TVProgramsAPI.navigateHome(gui).Request()));
+            gui.itemsOrderType = ItemsOrderType.broadcastName;
+            Assert.Equal(new[] { "Evening Show", "Wild Nature" }, Names(TVProgramsAPI.navigateHome(gui).Request()));
+            // a live station has no duration
+            gui.minDuration = 50;
+            Assert.Equal(new[] { "Wild Nature" }, Names(TVProgramsAPI.navigateHome(gui).Request()));
+        }
+
+        [Fact]
+        public void AnAddedTVStationIsListedAsLiveAndPlaysFromItsAddress()
+        {
+            TVProgramsAPI.add(new Dictionary<string, object> { { "name", "Harbour TV" }, { "url", "http://127.0.0.1:9/harbour-tv" } }).Request();
+
+            var list = Assert.IsType<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.search("Harbour", new TVProgramsAPI_ParametersData { query = "Harbour", tvCountry = "DE" }).Request());
+            var station = Assert.IsType<ProgramListItem>(Assert.Single(list.data));
+            // TVProgramsBusinessLogic.createTVItem shows a programme with its latest episode
+            Assert.True(TVProgramItem.isLive(station));
+            Assert.Equal("http://127.0.0.1:9/harbour-tv", BroadcastEpisodeAPI.getTVPlayInfo(station.latestEpisode.programEpisodeUID).playableUrl);
+        }
+    }
+}
