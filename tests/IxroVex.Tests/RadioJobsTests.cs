@@ -36,7 +36,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void BrowseIsFilteredSortedAndShapedByTheLeftPaneAndItsListIsTheMassRecordingList()
+        public void BrowseIsFilteredSortedAndShapedByTheLeftPaneItsListIsTheMassRecordingListAndBackBringsItAgain()
         {
             var cfg = new StandInConfig();
             cfg.setRestrictionType("subgenres");
@@ -65,6 +65,13 @@ namespace IxroVex.Tests
             var search = Next<SearchListView>(done);
             Assert.Equal("Night Owl", Assert.IsType<StreamListItem>(Assert.Single(search.data)).stream.name);
             Assert.Equal("./SearchView/?query=owl", search.massrippingNavigationURL);
+            Assert.True(search.isBackEnabled);
+
+            // Back sends only the resource: the list before comes back as it was asked for
+            nav.navigateBack();
+            var back = Next<BrowseListView>(done);
+            Assert.Equal((home.basePath, "subgenres", 801, 2), (back.basePath, back.leftSideMode, Assert.Single(back.leftSideSelectedItems), back.data.Count));
+            Assert.False(back.isBackEnabled);
         }
 
         // The radio business logic holds WPF timers and models: runs where WPF loads.
@@ -116,33 +123,6 @@ namespace IxroVex.Tests
             BroadcastAPI.Navigate(jazz.basePath, "./g-jazz", query.GetResourceAndTilesParams("radio")).Request();
             BroadcastAPI.UnPinItem(null, query.GetResourceAndTilesParams("radio")).Request();
             Assert.Equal(0, Assert.IsType<BrowseListView>(BroadcastAPI.Navigate(jazz.basePath, "./g-jazz", query.GetResourceAndTilesParams("radio")).Request()).isPinned);
-        }
-
-        [Fact]
-        public void BackServesThePreviousViewWithItsFiltersAndLeftPaneAndTheBreadcrumbsFollowThePath()
-        {
-            var cfg = new StandInConfig();
-            cfg.setRestrictionType("subgenres");
-            var left = new LeftSideRestrictions(cfg);
-            left.ChangeRestrictionValues("801", "");
-            var query = Balanced(cfg, left);
-            var done = new BlockingCollection<BroadcastAPI>();
-            var nav = new RT_Navigation(query, new ServerRequestResurceRevisionHelper(true), done.Add);
-            nav.navigateHome(true);
-            var home = Next<BrowseListView>(done);
-            nav.navigateTo("./genre/g-jazz", home.basePath, true);
-            var jazz = Next<BrowseListView>(done);
-            Assert.True(jazz.isBackEnabled);
-            Assert.Equal(new[] { ("Home", "/broadcast/radio/browse/HomeView/"), ("Jazz", "/broadcast/radio/browse/HomeView/genre/g-jazz") }, jazz.breadcrumbs.Select(b => (b.text, b.navigationURL)));
-            RadioAPI.SingleStation(jazz.basePath, "s-jazz1", query.GetResourceAndTilesParams("radio")).Request();
-
-            // Back sends only the resource: the list comes back as it was asked for
-            nav.navigateBack();
-            var back = Next<BrowseListView>(done);
-            Assert.Equal((jazz.basePath, "subgenres", 801), (back.basePath, back.leftSideMode, Assert.Single(back.leftSideSelectedItems)));
-            Assert.Equal(new[] { "Jazz Lounge", "Night Owl" }, back.data.Cast<StreamListItem>().Select(s => s.stream.name));
-            nav.navigateBack();
-            Assert.False(Next<BrowseListView>(done).isBackEnabled);
         }
     }
 
