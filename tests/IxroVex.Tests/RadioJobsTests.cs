@@ -91,6 +91,28 @@ namespace IxroVex.Tests
             Assert.True(fixture.Received("POST", "broadcast/radio/add", "Lighthouse FM", "lighthouse"));
         }
 
+        // The radio business logic holds WPF timers and models: runs where WPF loads.
+        [WpfFact]
+        public void AStationPageAndItsSideListLeaveTheListsLeftPaneAndMassRecording()
+        {
+            var radio = new RTBusinessLogic(new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne));
+            radio.LeftSideRestrictions.ChangeRestrictionType(eLeftSideNavigationType.subgenres);
+            radio.LeftSideRestrictions.ChangeRestrictionValues("801", "");
+            var done = new BlockingCollection<BroadcastAPI>();
+            var nav = new RT_Navigation(Balanced(new StandInConfig(), radio.LeftSideRestrictions), new ServerRequestResurceRevisionHelper(true), done.Add);
+            // as OnNewApiNavigateDone; a refresh, so the station page starts no side requests of its own
+            System.Func<object> load = () => { BroadcastAPI api; Assert.True(done.TryTake(out api, 10000)); radio.LoadServerResponse((RadioViewServerResponse)new AutoRipServerListParser().ParseNewApiResponse(api.Response), true); return api.Response; };
+
+            nav.navigateHome(true);
+            var home = Assert.IsType<BrowseListView>(load());
+            nav.singleStation(new RTStreamItem(((StreamListItem)home.data[0]).stream), home.basePath);
+            Assert.IsType<SingleStationEntity>(load());
+            nav.ShowsAndPodcasts(((StreamListItem)home.data[0]).stream.streamUID);
+            Assert.IsType<SimpleListView>(load());
+
+            Assert.Equal((home.massrippingNavigationURL, eLeftSideNavigationType.subgenres, 801), (radio.MassRecordingUrl, radio.LeftSideRestrictions.LeftSideRestrictionType, Assert.Single(radio.LeftSideRestrictions.LeftSideRestrictionValues)));
+        }
+
         [Fact]
         public void RecordingJobsGetTheirStationsFromTheServer()
         {
