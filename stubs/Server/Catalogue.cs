@@ -232,7 +232,7 @@ namespace ServerStandIn
         {
             string target = (string)r.Body["targetSessionId"];
             if (target == null || !sessions.ContainsKey(target))
-                target = sessions.Keys.Where(s => User(s) == User(r.Session) && Plugins(s).Count > 0).OrderBy(s => s == r.Session ? 0 : 1).FirstOrDefault();
+                target = SessionsOfUser(r.Session).Where(s => Plugins(s).Count > 0).OrderBy(s => s == r.Session ? 0 : 1).FirstOrDefault();
             var sources = r.Body["searchSources"]?.Values<string>().ToList() ?? new List<string>();
             var plugins = target == null ? new List<string>() : Plugins(target).Where(p => sources.Count == 0 || sources.Contains(p)).ToList();
             if (string.IsNullOrEmpty(searchString) || plugins.Count == 0) return false;

@@ -164,8 +164,7 @@ namespace ServerStandIn
         private void WishlistChanged(Req r, string type, JObject w)
         {
             int revision = wishlistsRevision++;
-            string user = User(r.Session);
-            foreach (var sid in sessions.Keys.Where(s => User(s) == user).ToList())
+            foreach (var sid in SessionsOfUser(r.Session))
             {
                 var ev = new JObject { ["functionality"] = "wishlist", ["resource"] = "wishlists", ["revision"] = revision };
                 if (type.EndsWith("DeleteItems")) ev["itemIds"] = new JArray(w["itemID"]);

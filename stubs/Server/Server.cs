@@ -188,23 +188,27 @@ namespace ServerStandIn
                 ?? i["albumUID"] ?? i["compilationUID"] ?? i["artistUID"] ?? i["genreUID"] ?? i["countryUID"]);
         }
 
-        /// <summary>Copies of the set's items whose names hold the text, with the user's marks (favourite, blacklisted).</summary>
+        /// <summary>Copies of the set's items whose names hold the text, with the user's marks.</summary>
         private JArray Items(string set, string text)
         {
-            return new JArray(((JArray)data[set] ?? new JArray()).Where(i => Matches(i, text)).Select(i =>
-            {
-                var c = (JObject)i.DeepClone();
-                c["isFavorite"] = Marked("/favor", (string)i["itemID"]) ? 1 : 0;
-                if (c["podcast"] != null) c["isSubscribed"] = Marked("/subscribe", (string)i["itemID"]) ? 1 : 0;
-                if (c["stream"] != null) c["stream"]["isBlacklisted"] = Marked("/blacklist", (string)i["itemID"]) ? 1 : 0;
-                return c;
-            }));
+            return new JArray(((JArray)data[set] ?? new JArray()).Where(i => Matches(i, text)).Select(Copy));
         }
 
-        /// <summary>The set's item with that uid exactly, or null.</summary>
+        /// <summary>A copy of the set's item with that uid exactly, with the user's marks, or null.</summary>
         private JObject Find(string set, string uid)
         {
-            return (JObject)Items(set, null).FirstOrDefault(i => Uid(i) == uid);
+            var item = ((JArray)data[set] ?? new JArray()).FirstOrDefault(i => Uid(i) == uid);
+            return item == null ? null : Copy(item);
+        }
+
+        /// <summary>A copy of the item with the user's marks (favourite, subscribed, blacklisted).</summary>
+        private JObject Copy(JToken i)
+        {
+            var c = (JObject)i.DeepClone();
+            c["isFavorite"] = Marked("/favor", (string)i["itemID"]) ? 1 : 0;
+            if (c["podcast"] != null) c["isSubscribed"] = Marked("/subscribe", (string)i["itemID"]) ? 1 : 0;
+            if (c["stream"] != null) c["stream"]["isBlacklisted"] = Marked("/blacklist", (string)i["itemID"]) ? 1 : 0;
+            return c;
         }
 
         private bool Marked(string kind, string id)
@@ -460,9 +464,15 @@ namespace ServerStandIn
         /// <summary>Sends the event to every session of the session's user.</summary>
         private void PushUser(string sid, string type, JObject ev)
         {
-            string user = User(sid);
-            foreach (var s in sessions.Keys.Where(k => User(k) == user).ToList())
+            foreach (var s in SessionsOfUser(sid))
                 Push(s, type, (JObject)ev.DeepClone());
+        }
+
+        /// <summary>The sessions of the session's user, itself included.</summary>
+        private List<string> SessionsOfUser(string sid)
+        {
+            string user = User(sid);
+            return sessions.Keys.Where(k => User(k) == user).ToList();
         }
     }
 }
