@@ -11,11 +11,6 @@ namespace EngineStandIn
         public List<SearchResultData> Recording { get; } = new List<SearchResultData>();
 
         /// <summary>
-        /// The result last played: taken as playing, though the stand-in plays no media.
-        /// </summary>
-        public SearchResultData Playing { get; private set; }
-
-        /// <summary>
         /// The engine's item for the result: processing until the user cancels it.
         /// </summary>
         public ManagedSolneTortate StartRecord(SearchResultData searchResult, bool forceEncodeAsAudio, IxroVex.AlternativeQualityFormat qualityFormat)
@@ -34,7 +29,7 @@ namespace EngineStandIn
 
         /// <summary>
         /// The result's extra info: the album of its track on the server (name, year, cover), the
-        /// result's own cover where the server has none, and its bitrate; no lyrics or preview.
+        /// result's own cover where the server has none; no lyrics or preview.
         /// </summary>
         public void LoadExtraInfoAndPreview(ExtraInfoBuilder extraInfoBuilder)
         {
@@ -43,15 +38,16 @@ namespace EngineStandIn
             int year;
             extraInfoBuilder.Album = album?.name ?? string.Empty;
             extraInfoBuilder.Year = int.TryParse(album?.year, out year) ? year : 0;
-            extraInfoBuilder.Bitrate = result.Bitrate;
             string resultCover = (result.ListItemData as jData.media.TrackSearchResult)?.coverUrl ?? (result.ListItemData as jData.media.LocalTrack)?.coverUrl;
             extraInfoBuilder.SetPictureFromURL(string.IsNullOrEmpty(album?.coverUrl) ? resultCover : album.coverUrl);
             extraInfoBuilder.Success = true;
         }
 
+        /// <summary>
+        /// Taken as playing, though the stand-in plays no media.
+        /// </summary>
         public bool Play(SearchResultData searchResult)
         {
-            Playing = searchResult;
             return true;
         }
 
