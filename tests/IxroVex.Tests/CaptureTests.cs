@@ -207,8 +207,7 @@ namespace IxroVex.Tests
         [WpfFact]
         public void EnginesSitesAreListedAndASaveAllSessionListsTheStreamItCaptures()
         {
-            var engine = new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne);
-            var capture = new CaptureDataModel(engine.getCaptureCoreManaged(), engine.Config, engine.getLicenseManager(), engine.getFeaturesValidator());
+            var capture = newCaptureModel(new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne));
             ICaptureVideoDataModel video = capture.VideoDataModel;
             SiteSessionInfo site = video.getAllSites().First(s => s.Method == CaptureSessionMethod.SaveAll);
             Assert.Same(site, video.FindSite(capture.DomainRecognizer.GetSiteHintSourceKey(site.SiteUrl)));

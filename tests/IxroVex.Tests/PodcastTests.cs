@@ -50,17 +50,27 @@ namespace IxroVex.Tests
             return new EpisodeListItem { podcast = new jData.broadcast.podcast.Podcast { podcastUID = podcastUID }, episode = new PodcastEpisode { episodeUID = episodeUID } };
         }
 
+        /// <summary>
+        /// Loads the recorded-episodes file, its counts reported into counts, and joins the
+        /// subscribed podcasts to a licensed queue whose downloads finish only when told.
+        /// </summary>
+        private static StandInPostProcessing LoadWithQueue(string file, Dictionary<string, int> counts)
+        {
+            PodcastRecordedEpisodes.Instance.Load(file, (podcast, count) => counts[podcast] = count);
+            var licensed = new RadioFake<IFeaturesValidator>();
+            licensed.Values["isFeatureAllowed"] = true;
+            var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
+            AllSubscribedPodcasts.Instance.postProcessing = queue;
+            return queue;
+        }
+
         [Fact]
         public void FinishedDownloadOfASubscribedEpisodeIsRecordedCountedAndSaved()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string file = Path.Combine(dir, "RecordedEpisodes_A12.txt");
             var counts = new Dictionary<string, int>();
-            PodcastRecordedEpisodes.Instance.Load(file, (podcast, count) => counts[podcast] = count);
-            var licensed = new RadioFake<IFeaturesValidator>();
-            licensed.Values["isFeatureAllowed"] = true;
-            var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
-            AllSubscribedPodcasts.Instance.postProcessing = queue;
+            var queue = LoadWithQueue(file, counts);
             var first = IxroVex.PodcastItemsStates.Instance.getState("e-done-1", IxroVex.PodcastItemLocation.PodcastTab);
             var second = IxroVex.PodcastItemsStates.Instance.getState("e-done-2", IxroVex.PodcastItemLocation.PodcastTab);
             try
@@ -94,11 +104,7 @@ namespace IxroVex.Tests
         public void EpisodeRecordedByHandIsRecordedWhenItsDownloadFinishes()
         {
             var counts = new Dictionary<string, int>();
-            PodcastRecordedEpisodes.Instance.Load(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "RecordedEpisodes_A12.txt"), (podcast, count) => counts[podcast] = count);
-            var licensed = new RadioFake<IFeaturesValidator>();
-            licensed.Values["isFeatureAllowed"] = true;
-            var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
-            AllSubscribedPodcasts.Instance.postProcessing = queue;
+            var queue = LoadWithQueue(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "RecordedEpisodes_A12.txt"), counts);
             EpisodeListItem listItem = Episode("p-hand", "e-hand");
             var row = new PodcastItem(listItem, true, "e-hand", IxroVex.PodcastItemLocation.PodcastTab);
             row.updateFromServer(listItem.podcast, listItem.episode, listItem);

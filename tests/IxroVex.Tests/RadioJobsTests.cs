@@ -101,14 +101,19 @@ namespace IxroVex.Tests
             var done = new BlockingCollection<BroadcastAPI>();
             var nav = new RT_Navigation(Balanced(new StandInConfig(), radio.LeftSideRestrictions), new ServerRequestResurceRevisionHelper(true), done.Add);
             // as OnNewApiNavigateDone; a refresh, so the station page starts no side requests of its own
-            System.Func<object> load = () => { BroadcastAPI api; Assert.True(done.TryTake(out api, 10000)); radio.LoadServerResponse((RadioViewServerResponse)new AutoRipServerListParser().ParseNewApiResponse(api.Response), true); return api.Response; };
+            T load<T>()
+            {
+                T response = Next<T>(done);
+                radio.LoadServerResponse((RadioViewServerResponse)new AutoRipServerListParser().ParseNewApiResponse(response), true);
+                return response;
+            }
 
             nav.navigateHome(true);
-            var home = Assert.IsType<BrowseListView>(load());
+            var home = load<BrowseListView>();
             nav.singleStation(new RTStreamItem(((StreamListItem)home.data[0]).stream), home.basePath);
-            Assert.IsType<SingleStationEntity>(load());
+            load<SingleStationEntity>();
             nav.ShowsAndPodcasts(((StreamListItem)home.data[0]).stream.streamUID);
-            Assert.IsType<SimpleListView>(load());
+            load<SimpleListView>();
 
             Assert.Equal((home.massrippingNavigationURL, eLeftSideNavigationType.subgenres, 801), (radio.MassRecordingUrl, radio.LeftSideRestrictions.LeftSideRestrictionType, Assert.Single(radio.LeftSideRestrictions.LeftSideRestrictionValues)));
         }
