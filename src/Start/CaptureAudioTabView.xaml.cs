@@ -26,12 +26,7 @@ namespace IxroVex.Start
             DataContext = model;
             sessions.ItemsSource = soundMethods.Select(model.GetCaptureSession).ToList();
             soundVolume.DataContext = ((SoundRecordingAudioSession)model.GetCaptureSession(soundMethods[0])).SoundRecording;
-            sites.ItemsSource = model.getAllSites();
-            model.OnSessionInformationsReceived += () => Dispatcher.BeginInvoke(new Action(() =>
-            {
-                sites.ItemsSource = null;
-                sites.ItemsSource = model.getAllSites();
-            }));
+            TabLists.JoinSites(sites, model);
         }
 
         private void start(CaptureSessionInfo info)

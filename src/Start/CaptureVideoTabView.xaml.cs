@@ -23,12 +23,7 @@ namespace IxroVex.Start
             model = kernel.CaptureModel.VideoDataModel;
             DataContext = model;
             screenRecording.DataContext = model.RecordScreenManualVideoSession;
-            sites.ItemsSource = model.getAllSites();
-            model.OnSessionInformationsReceived += () => Dispatcher.BeginInvoke(new Action(() =>
-            {
-                sites.ItemsSource = null;
-                sites.ItemsSource = model.getAllSites();
-            }));
+            TabLists.JoinSites(sites, model);
             filterType.ItemsSource = Enum.GetValues(typeof(EVideoFilterType));
             filterType.SelectedItem = model.CurrentVideoFilter;
         }

@@ -18,6 +18,7 @@ namespace IxroVex.Start
     {
         private readonly DashboardBusinessLogic logic;
         private readonly FavoritesBusinessLogic favoritesLogic = FavoritesBusinessLogic.Instance;
+        private readonly Action navigateProposals;
 
         public DashboardTabView(StartKernel kernel)
         {
@@ -25,8 +26,7 @@ namespace IxroVex.Start
             logic = kernel.DashboardComponent.getBusinessLogic();
             DataContext = logic.DataModel;
             TabLists.JoinItemDisplay(items, kernel.DashboardPlaylist);
-            proposals.DataContext = DialogAPI.Instance.dashboardProposalsWebCtrlDataModel;
-            DialogAPI.Instance.dashboardProposalsWebCtrlDataModel.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(new Action(navigateProposals));
+            navigateProposals = TabLists.FollowAddress(proposals, DialogAPI.Instance.dashboardProposalsWebCtrlDataModel);
             colours.ItemsSource = Enumerable.Range(0, 8).ToList();
             colours.SelectedIndex = 0;
             Loaded += onFirstLoaded;
@@ -41,15 +41,6 @@ namespace IxroVex.Start
             logic.IsViewInitialized = true;
             logic.navigateHome();
             navigateProposals();
-        }
-
-        private void navigateProposals()
-        {
-            string address = DialogAPI.Instance.dashboardProposalsWebCtrlDataModel.AddressUrl;
-            if (!string.IsNullOrEmpty(address) && proposals.Source?.ToString() != address)
-            {
-                proposals.Navigate(address);
-            }
         }
 
         private void Home_Click(object sender, RoutedEventArgs e) { logic.navigateHome(); }

@@ -92,9 +92,7 @@ namespace IxroVex.Start
             StateChanged += (s, e) => { if (WindowState == WindowState.Minimized) MainWndCommands.Instance.Minimize(); };
             DialogAPI.Instance.actionRefreshButtons = () => Dispatcher.BeginInvoke(new Action(refreshBuyNowButton));
             refreshBuyNowButton();
-            footer.DataContext = DialogAPI.Instance.mainWndFooterWebCtrlDataModel;
-            DialogAPI.Instance.mainWndFooterWebCtrlDataModel.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(new Action(navigateFooter));
-            navigateFooter();
+            TabLists.FollowAddress(footer, DialogAPI.Instance.mainWndFooterWebCtrlDataModel)();
             seekTimer.Tick += (s, e) => updateSeekSlider();
             seekTimer.Start();
         }
@@ -122,15 +120,6 @@ namespace IxroVex.Start
             status.IsUpgradeButtonEnabled = data.isEnabled;
             status.ButtonUpgradeCaption = string.IsNullOrEmpty(data.caption) ? "Buy now!" : data.caption;
             status.ButtonUpgradeTooltip = data.tooltip ?? string.Empty;
-        }
-
-        private void navigateFooter()
-        {
-            string address = DialogAPI.Instance.mainWndFooterWebCtrlDataModel.AddressUrl;
-            if (!string.IsNullOrEmpty(address) && footer.Source?.ToString() != address)
-            {
-                footer.Navigate(address);
-            }
         }
 
         /// <summary>
@@ -174,10 +163,7 @@ namespace IxroVex.Start
             }
             else if (item is MusicSearchItem music && Wishlist.WishesAndSearchBusinessLogicBase.Instance is SearchMusic.SearchMusicBusinessLogic search)
             {
-                SearchProposalItem proposal = music is MusicSearchArtist artist ? new ArtistProposal(artist)
-                                            : music is MusicSearchArtistTrack track ? (SearchProposalItem)new ArtistTrackProposal(track)
-                                            : new CompilationProposal((MusicSearchCompilation)music);
-                search.searchNewProposal(proposal, music.getSubTab());
+                search.searchNewProposal(DialogAPI.createSearchProposal(music), music.getSubTab());
             }
         }
 

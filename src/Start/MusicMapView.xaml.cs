@@ -88,16 +88,16 @@ namespace IxroVex.Start
                     RenderTransformOrigin = new Point(0.5, 0.5), RenderTransform = new RotateTransform(genre.TextRotateAngle)
                 };
                 genre.VisualElementForGenreName = label;
-                place(genre, area, new GenreProposal(genre.UId, genre.Text));
+                place(genre, area, () => new GenreProposal(genre.UId, genre.Text));
                 place(label);
                 genre.UpdateCanvasSizeAndPosition();
             }
             foreach (MusicUniverseBaseItem item in map.ArtistsSectionDataModel.GetItemsToDisplay().Concat(map.TracksSectionDataModel.GetItemsToDisplay()))
             {
                 MusicUniverseTrackItemData track = item as MusicUniverseTrackItemData;
-                SearchProposalItem proposal = track != null ? new ArtistTrackProposal(map.ArtistsSectionDataModel.SearchSource.FirstOrDefault(a => a.Text == track.ArtistName)?.UId,
-                                                                                    track.ArtistName, track.TrackUId, track.Text)
-                                                            : (SearchProposalItem)new ArtistProposal(item.UId, item.Text, item.ImageUrl);
+                Func<SearchProposalItem> proposal = () => track != null ? new ArtistTrackProposal(map.ArtistsSectionDataModel.SearchSource.FirstOrDefault(a => a.Text == track.ArtistName)?.UId,
+                                                                                                track.ArtistName, track.TrackUId, track.Text)
+                                                                        : (SearchProposalItem)new ArtistProposal(item.UId, item.Text, item.ImageUrl);
                 UIElement element;
                 if (item.ItemSize == MusicUniverseItemSize.points)
                 {
@@ -122,12 +122,12 @@ namespace IxroVex.Start
 
         /// <summary>
         /// Adds the item's element to the canvas, measured, so that the item can centre it on its
-        /// position; a click makes the item the map's main item.
+        /// position; a click makes the item, as the proposal built then, the map's main item.
         /// </summary>
-        private void place(MusicUniverseBaseItem item, UIElement element, SearchProposalItem proposal)
+        private void place(MusicUniverseBaseItem item, UIElement element, Func<SearchProposalItem> proposal)
         {
             item.VisualElement = element;
-            element.MouseLeftButtonUp += (s, e) => businessLogic.selectMainItemInCurrentTab(proposal, true);
+            element.MouseLeftButtonUp += (s, e) => businessLogic.selectMainItemInCurrentTab(proposal(), true);
             place(element);
         }
 

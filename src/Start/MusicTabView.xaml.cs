@@ -146,14 +146,9 @@ namespace IxroVex.Start
             browseMenu.IsOpen = true;
         }
 
-        private List<SearchResultData> selectedResults()
-        {
-            return DataModel.BuildListForTracksAndSearchResults(resultsList.SelectedItems).OfType<SearchResultData>().ToList();
-        }
-
-        private void Record_Click(object sender, RoutedEventArgs e) { businessLogic.Record(selectedResults()); }
-        private void RecordAsAudio_Click(object sender, RoutedEventArgs e) { businessLogic.RecordAsAudio(selectedResults()); }
-        private void StopRecord_Click(object sender, RoutedEventArgs e) { businessLogic.StopRecord(selectedResults().Where(r => r.TormeraItem?.IsProcessing == true).ToList()); }
+        private void Record_Click(object sender, RoutedEventArgs e) { businessLogic.Record(DataModel.BuildSearchResultList(resultsList.SelectedItems)); }
+        private void RecordAsAudio_Click(object sender, RoutedEventArgs e) { businessLogic.RecordAsAudio(DataModel.BuildSearchResultList(resultsList.SelectedItems)); }
+        private void StopRecord_Click(object sender, RoutedEventArgs e) { businessLogic.StopRecord(DataModel.BuildSearchResultList(resultsList.SelectedItems).Where(r => r.TormeraItem?.IsProcessing == true).ToList()); }
 
         /// <summary>
         /// Toggles the wish of each item selected in the list the button names (its Tag).

@@ -1,4 +1,8 @@
+using System;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Capture;
+using Dialog_API;
 using GlobalPlayer;
 using SolneTor;
 
@@ -33,6 +37,39 @@ namespace IxroVex.Start
                     playList.playObject(item, true);
                 }
             };
+        }
+
+        /// <summary>
+        /// The capture view's sites list shows the data model's sites, again each time the server's
+        /// session informations arrive.
+        /// </summary>
+        public static void JoinSites(ListBox sites, CommonAudioVideoDataModel model)
+        {
+            sites.ItemsSource = model.getAllSites();
+            model.OnSessionInformationsReceived += () => sites.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                sites.ItemsSource = null;
+                sites.ItemsSource = model.getAllSites();
+            }));
+        }
+
+        /// <summary>
+        /// The browser shows the web control data model's address whenever it changes; the action
+        /// returned navigates to it now.
+        /// </summary>
+        public static Action FollowAddress(WebBrowser browser, WebCtrlDataModel model)
+        {
+            browser.DataContext = model;
+            Action navigate = () =>
+            {
+                string address = model.AddressUrl;
+                if (!string.IsNullOrEmpty(address) && browser.Source?.ToString() != address)
+                {
+                    browser.Navigate(address);
+                }
+            };
+            model.PropertyChanged += (s, e) => browser.Dispatcher.BeginInvoke(navigate);
+            return navigate;
         }
     }
 }

@@ -36,9 +36,7 @@ namespace IxroVex.Start
         /// </summary>
         public static MediaTypes SavedMediaType()
         {
-            WishlistJobSettingsDialogDataModel settings = new WishlistJobSettingsDialogDataModel(false);
-            settings.initJobSettingsDataModel(false);
-            return settings.WishJobMediaType;
+            return BelsaTra.Types.EnumUtil<MediaTypes>.SafeCast(ManagedConfig.WishlistJobSettingsConfig.Instance.MediaFormatType, MediaTypes.Audio);
         }
 
         private void Defaults_Click(object sender, RoutedEventArgs e) { settings.resetToDefault(true); }
