@@ -10,7 +10,8 @@ namespace IxroVex.Start
 {
     /// <summary>
     /// What each tab view's list does with the shared item display and player bar, as the program's
-    /// lists expect of their views: the selected item is shown in the item display, a double-click plays it.
+    /// lists expect of their views: the selected item is shown in the item display, a double-click plays it;
+    /// and the joins that more than one view makes: a capture view's sites, a browser's address.
     /// </summary>
     public static class TabLists
     {
