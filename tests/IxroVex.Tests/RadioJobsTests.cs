@@ -91,33 +91,6 @@ namespace IxroVex.Tests
             Assert.True(fixture.Received("POST", "broadcast/radio/add", "Lighthouse FM", "lighthouse"));
         }
 
-        // The radio business logic holds WPF timers and models: runs where WPF loads.
-        [WpfFact]
-        public void AStationPageAndItsSideListLeaveTheListsLeftPaneAndMassRecording()
-        {
-            var radio = new RTBusinessLogic(new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne));
-            radio.LeftSideRestrictions.ChangeRestrictionType(eLeftSideNavigationType.subgenres);
-            radio.LeftSideRestrictions.ChangeRestrictionValues("801", "");
-            var done = new BlockingCollection<BroadcastAPI>();
-            var nav = new RT_Navigation(Balanced(new StandInConfig(), radio.LeftSideRestrictions), new ServerRequestResurceRevisionHelper(true), done.Add);
-            // as OnNewApiNavigateDone; a refresh, so the station page starts no side requests of its own
-            T load<T>()
-            {
-                T response = Next<T>(done);
-                radio.LoadServerResponse((RadioViewServerResponse)new AutoRipServerListParser().ParseNewApiResponse(response), true);
-                return response;
-            }
-
-            nav.navigateHome(true);
-            var home = load<BrowseListView>();
-            nav.singleStation(new RTStreamItem(((StreamListItem)home.data[0]).stream), home.basePath);
-            load<SingleStationEntity>();
-            nav.ShowsAndPodcasts(((StreamListItem)home.data[0]).stream.streamUID);
-            load<SimpleListView>();
-
-            Assert.Equal((home.massrippingNavigationURL, eLeftSideNavigationType.subgenres, 801), (radio.MassRecordingUrl, radio.LeftSideRestrictions.LeftSideRestrictionType, Assert.Single(radio.LeftSideRestrictions.LeftSideRestrictionValues)));
-        }
-
         [Fact]
         public void RecordingJobsGetTheirStationsFromTheServer()
         {

@@ -1074,15 +1074,11 @@ namespace IxroVex.AutoRipContext
                     // matches the active list's name, ignoring case.
                     _rtDataModel.IsCurrentFavlistActive = (CurrentRadioNavigationType == eRadioViewNavigationType.favorite && string.Equals(CurrentFavLisName, Favorites.FavoritesDataModel.Instance.ActiveList?.Name, StringComparison.OrdinalIgnoreCase));
                 }
-                AllowedDropTarget = response.DropTargetTypes;
-                // The list state comes with list responses; a station page and its side lists
-                // carry none and leave the list's state as it is.
-                if (!response.IsSimpleListViewResponse && response.StationDetails == null)
-                {
                 _rtDataModel.RipDataContext.TotatlStations = response.TotalStationsCount;
                 _rtDataModel.RipDataContext.FilteredStations = response.FilterStationsCount;
                 MassRecordingUrl = response.MassRecordingUrl;
                 SearchQuery = response.SearchQuery;
+                AllowedDropTarget = response.DropTargetTypes;
 
                 _rtDataModel.MassRippingTitle = response.MassRecordingTitle;
 
@@ -1090,12 +1086,11 @@ namespace IxroVex.AutoRipContext
                 _rtDataModel.ColumnViewButtonState = _leftSideRestrictions.LayoutView;
                 _rtDataModel.RipDataContext.UpdateLeftSide(_leftSideRestrictions, response.LeftSideList, response.LeftSideOwnList);
 
-                // Server filters are always replaced, so a list response without filters clears them.
+                // Server filters are always replaced, so a response without filters clears them.
                 _rtDataModel.ServerSideFilters.Clear();
                 if (response.Filters != null && response.Filters.Count>0)
                 {
                     _rtDataModel.ServerSideFilters.AddRange(response.Filters);
-                }
                 }
 
                 // Replace events that arrived before this response, queued with its revision, are
