@@ -162,7 +162,8 @@ namespace EngineStandIn
             if (RunningSession == method)
             {
                 RunningSession = Capture.CaptureSessionMethod.None;
-                streams.ForEach(item => item.IsRunning = false);
+                // a stream that ends with its session is saved
+                streams.ForEach(item => { item.IsRunning = false; item.IsSaved = true; });
                 streams.Clear();
                 listener?.OnSessionFinished();
             }
@@ -285,19 +286,20 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// A stream the capture core reports, made from its session's site. Nothing is recorded, so it
-    /// runs until its session stops or it is cancelled, and never reaches the music organizer.
+    /// A stream the capture core reports, made from its session's site. It runs until its session
+    /// stops, which saves it (it is then in the music organizer), or it is cancelled, which leaves it unsaved.
     /// </summary>
     public class StandInCapturedItem : Capture.CapturedItem, CaptureCore.ICaptureCoreItem
     {
         private class State : CaptureCore.CaptureCoreTormeraItemBase
         {
             public bool Running = true;
+            public bool Saved;
 
             // The only activity state the program tells apart: with nothing recorded, an item
             // never completes without errors.
             public override ActivityStateType ActivityState { get { return ActivityStateType.COMPLETED_WITH_ERRORS; } }
-            public override bool IsInMO { get { return false; } }
+            public override bool IsInMO { get { return Saved; } }
             public override bool IsFailed { get { return false; } }
             public override bool isRunning() { return Running; }
         }
@@ -311,6 +313,7 @@ namespace EngineStandIn
         }
 
         public bool IsRunning { get { return state.Running; } set { state.Running = value; } }
+        public bool IsSaved { get { return state.Saved; } set { state.Saved = value; } }
 
         public override CaptureCore.ICaptureCoreItem CoreItem { get { return this; } }
         public override CaptureCore.CaptureCoreTormeraItemBase TormeraItem { get { return state; } }

@@ -205,7 +205,7 @@ namespace IxroVex.Tests
 
         // The capture data model holds WPF types (session logos, dispatcher timers): runs where WPF loads.
         [WpfFact]
-        public void EnginesSitesAreListedAndASaveAllSessionListsTheStreamItCaptures()
+        public void EnginesSitesAreListedAndASaveAllSessionListsTheStreamItCapturesAndSavesItWhenItStops()
         {
             var capture = newCaptureModel(new StandInEngine(null, TormeraViewType.TormeraViewType_TormeraOne));
             ICaptureVideoDataModel video = capture.VideoDataModel;
@@ -221,6 +221,9 @@ namespace IxroVex.Tests
             video.StopCaptureSession();
             Assert.Null(video.ActiveSession);
             Assert.False(item.TormeraItem.isRunning());
+            // ended with its session, it is saved: the Saved filter (and the URL queue's count) takes it
+            video.setCurrentVideoFilter(EVideoFilterType.ShowSaved);
+            Assert.Same(item, Assert.Single(video.FilteredItems));
         }
 
         [Fact]
