@@ -181,7 +181,9 @@ namespace ServerStandIn
             switch (area)
             {
                 case "podcast":
-                    return View("jData.broadcast.podcast.BrowseListView", resource, basePath, Items("podcasts", r["query"]));
+                    var podcasts = View("jData.broadcast.podcast.BrowseListView", resource, basePath, Items("podcasts", r["query"]));
+                    podcasts["query"] = r["query"];
+                    return podcasts;
                 case "tv":
                     return TVView(r, resource, basePath);
                 case "dashboard":
@@ -218,11 +220,12 @@ namespace ServerStandIn
         /// <summary>
         /// A TV list: the programmes of the request's country (ZZ or none: all; a programme without one is in every
         /// country) and minimal duration (a live one has none) and of the left pane's selected channels, genres or dates,
-        /// in its order, with the left pane of its mode (none without one).
+        /// in its order, with its query and the left pane of its mode (a request that names none gets the channels, the
+        /// server deciding the pane; an unknown mode none).
         /// </summary>
         private JObject TVView(Req r, string resource, string basePath)
         {
-            string mode = new[] { "channelName", "genreName", "date" }.Contains(r["leftSideMode"]) ? r["leftSideMode"] : null, country = r["tvCountry"];
+            string mode = r["leftSideMode"] == null ? "channelName" : new[] { "channelName", "genreName", "date" }.Contains(r["leftSideMode"]) ? r["leftSideMode"] : null, country = r["tvCountry"];
             Func<JToken, string> side = t => mode == "genreName" ? (string)t["program"]["genreName"] : mode == "date" ? (string)t["latestEpisode"]?["displayDate"] : (string)t["program"]["channelName"];
             int min;
             int.TryParse(r["minDuration"], out min);
@@ -235,6 +238,7 @@ namespace ServerStandIn
             shown = r["orderBy"] == "NAME" ? shown.OrderBy(t => (string)t["program"]["programName"], StringComparer.OrdinalIgnoreCase)
                 : r["orderBy"] == "DATE" ? shown.OrderByDescending(t => (string)t["latestEpisode"]?["displayDate"] ?? "") : shown.OrderByDescending(t => (int?)t["ranking"] ?? 0);
             var view = View("jData.broadcast.tv.BrowseListView", resource, basePath, new JArray(shown));
+            view["query"] = r["query"];
             view["leftSideMode"] = mode ?? "none";
             view["leftSideItems"] = new JArray(mode == null ? Enumerable.Empty<JObject>() : entries.Where(e => programs.Any(t => side(t) == e)).Select(e => new JObject { ["$type"] = mode == "genreName" ? "jData.broadcast.tv.Genre" : mode == "date" ? "jData.broadcast.tv.Date" : "jData.broadcast.tv.Channel",
                 ["itemID"] = 401 + entries.IndexOf(e), ["text"] = e, ["count"] = programs.Count(t => side(t) == e) }));
@@ -322,7 +326,7 @@ namespace ServerStandIn
                     && ((int?)st["isBlacklisted"] != 1 || r["showBlacklistedStations"] == "1")
                     && (genres.Count == 0 || st["genreNames"].Values<string>().Any(genres.Contains))
                     && (countries.Count == 0 || countries.Contains((string)st["country"]))
-                    && Matches(s, r["query"]);
+                    && Matches(s["stream"], r["query"]);
             });
             bool desc = r["orderdirection"] == "desc";
             switch (r["orderby"])

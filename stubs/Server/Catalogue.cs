@@ -41,8 +41,9 @@ namespace ServerStandIn
                 var tracks = TracksOf(r.M.Groups[1].Value).Select(Uid).ToList();
                 return Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => c["trackUIDs"].Values<string>().Any(tracks.Contains) && InPeriod(c, r["timeperiod"])), r));
             });
+            // a sub-genre's compilations are its main genre's
             On("GET", "media/kind/music/([^/]+)/([^/]+)/compilations", r => Set("jData.media.CompilationResultSet", Take(Items("compilations", null)
-                .Where(c => (r.M.Groups[1].Value == "genre_all" || (string)c["genreUID"] == r.M.Groups[1].Value) && InPeriod(c, r.M.Groups[2].Value)), r)));
+                .Where(c => (r.M.Groups[1].Value == "genre_all" || (string)c["genreUID"] == r.M.Groups[1].Value || (string)c["genreUID"] == MainGenre(r.M.Groups[1].Value)) && InPeriod(c, r.M.Groups[2].Value)), r)));
             On("GET", "media/kind/music/([^/]+)/charts", r => Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => InPeriod(c, r.M.Groups[1].Value)).OrderByDescending(c => (string)c["year"]), r)));
             On("GET", "media/kind/music/close", r => Mark("closed", false, r["resource"] ?? ""));
             On("GET", "media/kind/music/ismusic", r => Items("tracks", null).Concat(Items("stations", null)).Concat(Items("compilations", null)).Any(i => Mentioned(r["fullName"], i))
@@ -131,10 +132,18 @@ namespace ServerStandIn
             return m.Success && (string)compilation["year"] == year && (!m.Groups[3].Success || (string)compilation["month"] == m.Groups[3].Value);
         }
 
+        /// <summary>The genres with their covers; a genre without a main genre (data.json's majorGenre) is the super genre of its own.</summary>
         private JArray Genres(string text)
         {
             return new JArray(data["genres"].Where(g => Matches(g, text)).Select(g => new JObject { ["$type"] = "jData.media.Genre", ["itemID"] = g["itemID"], ["genreUID"] = g["genreUID"], ["genre"] = g["genre"],
-                ["majorGenre"] = g["genre"], ["isSuperGenre"] = true }));
+                ["majorGenre"] = g["majorGenre"] ?? g["genre"], ["isSuperGenre"] = g["majorGenre"] == null, ["coverUrl"] = g["coverUrl"] }));
+        }
+
+        /// <summary>The uid of the genre's main genre (the genre named by its majorGenre), or null.</summary>
+        private string MainGenre(string uid)
+        {
+            string major = (string)data["genres"].FirstOrDefault(g => (string)g["genreUID"] == uid)?["majorGenre"];
+            return (string)data["genres"].FirstOrDefault(g => major != null && (string)g["genre"] == major)?["genreUID"];
         }
 
         /// <summary>The artists of a genre ("genre_all": all) or of a favourites list.</summary>

@@ -2,7 +2,8 @@
 // API calls POST /1.1/{session}/dialog/clientinfo, restrictedfeature and getaction, answered from data.json's
 // "messaging" block (the update block with its dialogs and web panels, the restricted-feature answer, the action
 // list) and the request; the pages they name (/messaging/...), the survey page (/survey), which lists the
-// parameters it received, and a small image for each /static/... name data.json gives (and for captchas).
+// parameters it received, a small image for each /static/... name data.json gives (and for captchas), and a
+// small media file for each episode and TV station address on this server (/media/, /download/, /live/).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -26,6 +27,8 @@ namespace ServerStandIn
             Match m;
             if ((m = Regex.Match(path, "^/+static/(.+)$")).Success)
                 return Image(m.Groups[1].Value);
+            if (Regex.IsMatch(path, "^/(media|download|live)/"))
+                return Media(path);
             if (path == "/survey")
                 return Page("text/html", "<!DOCTYPE html><html><head><title>Survey</title></head><body><h1>Survey</h1><p>Parameters received:</p><table>"
                     + string.Join("", r.Query.AllKeys.Where(k => k != null).Select(k => "<tr><td>" + SecurityElement.Escape(k) + "</td><td>" + SecurityElement.Escape(r.Query[k]) + "</td></tr>")) + "</table></body></html>");
@@ -105,6 +108,19 @@ namespace ServerStandIn
                 throw new Fail(404, 2, "no image: /static/" + name);
             int colour = name.Aggregate(17, (h, c) => h * 31 + c) & 0xFFFFFF;
             return new Content { Type = "image/png", Bytes = Png(16, 16, (x, y) => colour) };
+        }
+
+        /// <summary>
+        /// The media at an episode's or TV station's address on this server (its url or downloadUrl in data.json): a
+        /// file of its type that holds no sound or picture, an MP3 frame of silence or an MP4 file type box; others 404.
+        /// </summary>
+        private object Media(string path)
+        {
+            if (!data["episodes"].Concat(data["tvprograms"]).Any(i => (string)i["url"] == path || (string)i["downloadUrl"] == path))
+                throw new Fail(404, 2, "no media: " + path);
+            if (path.EndsWith(".mp3"))
+                return new Content { Type = "audio/mpeg", Bytes = new byte[] { 0xFF, 0xFB, 0x90, 0x44 }.Concat(new byte[413]).ToArray() };
+            return new Content { Type = "video/mp4", Bytes = BigEndian(20).Concat(Encoding.ASCII.GetBytes("ftypisom")).Concat(BigEndian(0x200)).Concat(Encoding.ASCII.GetBytes("isom")).ToArray() };
         }
 
         /// <summary>An RGB PNG of the pixels rgb(x, y) gives (0xRRGGBB).</summary>

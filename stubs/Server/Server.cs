@@ -201,14 +201,26 @@ namespace ServerStandIn
             return item == null ? null : Copy(item);
         }
 
-        /// <summary>A copy of the item with the user's marks (favourite, subscribed, blacklisted).</summary>
+        /// <summary>A copy of the item with the user's marks (favourite, subscribed, blacklisted); a station with the track it played last.</summary>
         private JObject Copy(JToken i)
         {
             var c = (JObject)i.DeepClone();
             c["isFavorite"] = Marked("/favor", (string)i["itemID"]) ? 1 : 0;
             if (c["podcast"] != null) c["isSubscribed"] = Marked("/subscribe", (string)i["itemID"]) ? 1 : 0;
-            if (c["stream"] != null) c["stream"]["isBlacklisted"] = Marked("/blacklist", (string)i["itemID"]) ? 1 : 0;
+            if (c["stream"] != null)
+            {
+                c["stream"]["isBlacklisted"] = Marked("/blacklist", (string)i["itemID"]) ? 1 : 0;
+                var last = History(Uid(c)).LastOrDefault();
+                if (last != null) c["currentlyPlaying"] = new JObject { ["artist"] = last["artist"], ["title"] = last["title"], ["artistUID"] = last["artistUID"] };
+            }
             return c;
+        }
+
+        /// <summary>The covers and thumbnails of a reply that are on this server ("/static/...") as absolute addresses.</summary>
+        private void AbsoluteImages(JToken reply)
+        {
+            foreach (var image in Tree(reply).OfType<JProperty>().Where(p => (p.Name == "coverUrl" || p.Name == "thumbnailUrl") && p.Value.Type == JTokenType.String && ((string)p.Value).StartsWith("/")).ToList())
+                image.Value = BaseUrl + ((string)image.Value).Substring(1);
         }
 
         private bool Marked(string kind, string id)
@@ -316,6 +328,8 @@ namespace ServerStandIn
                 status = 400;
                 reply = new JObject { ["type"] = "custom", ["errorno"] = -1, ["description"] = e.Message };
             }
+            if (reply is JToken)
+                AbsoluteImages((JToken)reply);
             var content = reply as Content ?? new Content { Type = "application/json", Bytes = Encoding.UTF8.GetBytes(((JToken)reply).ToString(Formatting.None)) };
             try
             {

@@ -34,6 +34,8 @@ namespace IxroVex.Tests
             try
             {
                 var found = Assert.IsType<jData.broadcast.podcast.BrowseListView>(PodcastAPI.search("Cooking", new PodcastAPI_ParametersData()).Request());
+                // the search box shows the answer's query (BroadcastViewDataModel.updateCommonViewData)
+                Assert.Equal("Cooking", found.query);
                 // a row as PodcastBusinessLogic.createItem makes it
                 var row = new PodcastItem(found.data[0], false, "p-cooking", PodcastItemLocation.PodcastTab);
                 row.updateFromServer(((PodcastListItem)found.data[0]).podcast, ((PodcastListItem)found.data[0]).latestEpisode, found.data[0]);
@@ -53,9 +55,14 @@ namespace IxroVex.Tests
         [Fact]
         public void TVListsFollowTheCountryAndTheLeftPane()
         {
-            var uk = Names(TVProgramsAPI.navigateHome(new TVProgramsAPI_ParametersData { tvCountry = "UK" }).Request());
+            var home = TVProgramsAPI.navigateHome(new TVProgramsAPI_ParametersData { tvCountry = "UK" }).Request();
+            var uk = Names(home);
             Assert.Contains("Match Day", uk);
             Assert.DoesNotContain("Evening Show", uk);
+            // asked with the pane off (no left-side mode), the answer opens it: updateLeftSide turns two columns on for a known mode with entries
+            var pane = (jData.broadcast.tv.BrowseListView)home;
+            Assert.Equal(LeftViewFilterType.Channels, TVProgramsAPI_ParametersData.convertFilterStringToType(pane.leftSideMode));
+            Assert.NotEmpty(pane.leftSideItems);
 
             // the left pane as TVProgramsBusinessLogic.updateLeftSide shows it; a chosen entry goes back as its id (TVProgramsLeftViewItem.ValueForServer)
             var gui = new TVProgramsAPI_ParametersData { tvCountry = "DE", useLeftFilterData = true, leftFilterType = LeftViewFilterType.Genres };
@@ -73,6 +80,7 @@ namespace IxroVex.Tests
 
             var list = Assert.IsType<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.search("Harbour", new TVProgramsAPI_ParametersData { query = "Harbour", tvCountry = "DE" }).Request());
             var station = Assert.IsType<ProgramListItem>(Assert.Single(list.data));
+            Assert.Equal("Harbour", list.query);
             // TVProgramsBusinessLogic.createTVItem shows a programme with its latest episode
             Assert.True(TVProgramItem.isLive(station));
             Assert.Equal("http://127.0.0.1:9/harbour-tv", BroadcastEpisodeAPI.getTVPlayInfo(station.latestEpisode.programEpisodeUID).playableUrl);

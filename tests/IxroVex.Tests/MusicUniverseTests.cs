@@ -6,6 +6,7 @@ using Xunit;
 
 namespace IxroVex.Tests
 {
+    [Collection("Server")]
     public class MusicUniverseTests
     {
         /// <summary>
@@ -31,7 +32,8 @@ namespace IxroVex.Tests
         /// <summary>
         /// The map that ships with the program (found in the program's folder) loads into the
         /// map's sections: the whole map shows its top genres (under the catalogue's genre UIDs)
-        /// and its artists, and an artist is proposed by name from it.
+        /// and its artists, and an artist is proposed by name from it. Each genre it draws is in the catalogue:
+        /// picked, it lists top artists and top songs (the music search's requests for a genre).
         /// </summary>
         [WpfFact]
         public void TheShippedMapLoadsItsGenresAndArtists()
@@ -43,6 +45,11 @@ namespace IxroVex.Tests
             Assert.Contains(model.GenresSectionDataModel.GenreList, g => g.Text == "Jazz" && g.UId == "g-jazz" && ((MusicUniverseGenreItemData)g).Opacity == 1.0);
             Assert.Equal(2, model.ArtistsSectionDataModel.GetItemsToDisplay().Count);
             Assert.Equal("a-miles", model.SearchDataModel.SearchProposalDelegate("miles", 5).artists.Single().artistUID);
+            Assert.All(model.GenresSectionDataModel.GenreList, genre =>
+            {
+                Assert.NotEmpty(IxroVex.TormeraServerAPI.ArtistBrowserAPI.getArtistsOfGenreOrFavlist(genre.UId, "search", 10).data);
+                Assert.NotEmpty(IxroVex.TormeraServerAPI.ArtistBrowserAPI.getGenreCompilations(genre.UId, new IxroVex.TormeraServerAPI.TimePeriodOrRecentness(true, "year_all")).data);
+            });
         }
     }
 }

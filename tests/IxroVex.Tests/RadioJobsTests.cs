@@ -52,7 +52,7 @@ namespace IxroVex.Tests
             Assert.Equal(new[] { "Jazz Lounge", "Night Owl" }, home.data.Cast<StreamListItem>().Select(s => s.stream.name));
             var count = Assert.IsType<StreamCount>(RadioAPI.Count(query.GetFilterParams(false, false, false, "radio")).Request());
             Assert.Equal(("subgenres", 801, count.total_count, 2, 2), (home.leftSideMode, Assert.Single(home.leftSideSelectedItems), home.allStationsCount, home.filteredStationsCount, count.filtered_count));
-            Assert.Equal(new[] { 801, 802, 803 }, home.leftSideItems.Select(i => Assert.IsType<jData.broadcast.Genre>(i).itemID));
+            Assert.Equal(new[] { 801, 804, 805, 802, 806, 807, 803, 808, 809, 810 }, home.leftSideItems.Select(i => Assert.IsType<jData.broadcast.Genre>(i).itemID));
             string request = fixture.Server.Log.Last(l => l.Contains("/browse/HomeView/"));
             Assert.Contains("orderby=alpha&orderdirection=asc", request);
             Assert.Contains("leftSideMode=subgenres&leftSideItems=801", request);

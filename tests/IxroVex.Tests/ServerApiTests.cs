@@ -116,6 +116,15 @@ namespace IxroVex.Tests
             Assert.Equal(SessionAPI.PingResponseType.OK, SessionAPI.pingCurrentSession("2024-01-01 00:00:00.000Z"));
         }
 
+        // The radio list's row holds its station's logo image (WPF): runs where WPF loads.
+        [WpfFact]
+        public void AStationRowShowsTheTrackItPlayedLast()
+        {
+            var home = Assert.IsType<jData.broadcast.radio.BrowseListView>(RadioAPI.BrowseRadio(HttpUtility.ParseQueryString(string.Empty)).Request());
+            var row = new AutoRipContext.RTListServerItem(home.data.Cast<jData.broadcast.radio.StreamListItem>().Single(s => s.stream.streamUID == "s-jazz1"));
+            Assert.Equal(("Trane Trio", "Giant Stride"), (row.ArtistName, row.TitleName));
+        }
+
         [Fact]
         public void SyncRoundTripThroughTheStorage()
         {
@@ -188,7 +197,7 @@ namespace IxroVex.Tests
 
             // TV: the download goes to downloadUrl, the playable url is the parent url
             var tv = BroadcastEpisodeAPI.getBroadcastEpisodeDownloadInfo("e-tv-1", SolneTor.SourceType.tvProgrammsUID);
-            Assert.Equal(new[] { fixture.Server.BaseUrl + "download/e-tv-1.mp4", fixture.Server.BaseUrl + "media/e-tv-1.mp4", "Evening Show", "/static/thumb/e-tv-1.jpg" }, new[] { tv.url, tv.parentUrl, tv.parentName, tv.logo });
+            Assert.Equal(new[] { fixture.Server.BaseUrl + "download/e-tv-1.mp4", fixture.Server.BaseUrl + "media/e-tv-1.mp4", "Evening Show", fixture.Server.BaseUrl + "static/thumb/e-tv-1.jpg" }, new[] { tv.url, tv.parentUrl, tv.parentName, tv.logo });
             Assert.True(tv.isVideo);
         }
 
@@ -243,6 +252,18 @@ namespace IxroVex.Tests
         {
             // the default period of the recentness menu (RecentnessOptionMenuItem)
             Assert.Equal("c-rock", Assert.Single(ArtistBrowserAPI.getCompilations(new TimePeriodOrRecentness(true, "year_now")).data).compilationUID);
+        }
+
+        [Fact]
+        public void GenreMenuIconsAndAnAlbumsExtraInfoPictureLoadFromTheirCovers()
+        {
+            // the browse menu makes each super genre's icon of its cover (SearchMusicBusinessLogic.createProposalsBrowsingUserControl: new Uri)
+            var superGenres = NewArtistBrowser.ArtistsDataProvider.getAllGenresAndSuperGenres().Where(g => g.IsSuperGenre).ToList();
+            Assert.NotEmpty(superGenres);
+            var covers = superGenres.Select(g => new Uri(g.GenreDisplayImageUrl)).ToList();
+            // extra info takes the picture of the track's album (the engine's LoadExtraInfoAndPreview), downloaded as ExtraInfoBuilder.SetPictureFromURL does
+            covers.Add(new Uri(ArtistBrowserAPI.getAlbumOfTrack("Miles Quartet", "So Whatever", null).coverUrl));
+            Assert.All(covers, cover => Assert.Equal(new byte[] { 137, 80, 78, 71 }, new WebClient().DownloadData(cover).Take(4)));
         }
 
         [Fact]
