@@ -41,9 +41,13 @@ namespace ServerStandIn
                 var tracks = TracksOf(r.M.Groups[1].Value).Select(Uid).ToList();
                 return Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => c["trackUIDs"].Values<string>().Any(tracks.Contains) && InPeriod(c, r["timeperiod"])), r));
             });
-            // a sub-genre's compilations are its main genre's
-            On("GET", "media/kind/music/([^/]+)/([^/]+)/compilations", r => Set("jData.media.CompilationResultSet", Take(Items("compilations", null)
-                .Where(c => (r.M.Groups[1].Value == "genre_all" || (string)c["genreUID"] == r.M.Groups[1].Value || (string)c["genreUID"] == MainGenre(r.M.Groups[1].Value)) && InPeriod(c, r.M.Groups[2].Value)), r)));
+            On("GET", "media/kind/music/([^/]+)/([^/]+)/compilations", r =>
+            {
+                // a sub-genre's compilations are its main genre's
+                string genre = r.M.Groups[1].Value, main = MainGenre(genre);
+                return Set("jData.media.CompilationResultSet", Take(Items("compilations", null)
+                    .Where(c => (genre == "genre_all" || (string)c["genreUID"] == genre || (string)c["genreUID"] == main) && InPeriod(c, r.M.Groups[2].Value)), r));
+            });
             On("GET", "media/kind/music/([^/]+)/charts", r => Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => InPeriod(c, r.M.Groups[1].Value)).OrderByDescending(c => (string)c["year"]), r)));
             On("GET", "media/kind/music/close", r => Mark("closed", false, r["resource"] ?? ""));
             On("GET", "media/kind/music/ismusic", r => Items("tracks", null).Concat(Items("stations", null)).Concat(Items("compilations", null)).Any(i => Mentioned(r["fullName"], i))
