@@ -192,6 +192,13 @@ namespace Capture
             ApplyCurrentFilters();
         }
 
+        /// <summary>The session's streams are saved or failed when it ends: the lists show them so.</summary>
+        public override void OnSessionFinished()
+        {
+            base.OnSessionFinished();
+            ApplyCurrentFilters();
+        }
+
         public override string getReportProblemUrl() => GUIUtils.GetStringResource("SaveVideo_ReportProblemUrl");
 
         public override List<AlternativeQualityFormat> GetLinkAlternativeQualityFormats(string url) => new List<AlternativeQualityFormat>();

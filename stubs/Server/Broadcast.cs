@@ -95,7 +95,7 @@ namespace ServerStandIn
 
         /// <summary>
         /// A view of broadcast/{area}/{path}, kept as the session's current view of the resource (a refresh serves the
-        /// current path again with its own query; mass recording lists are not kept), with its back state, pin and
+        /// current path again, with the current query when it names none; mass recording lists are not kept), with its back state, pin and
         /// breadcrumbs. Back and next serve the kept views before and after the current one again.
         /// </summary>
         private JToken BroadcastView(Req r, bool keep)
@@ -104,7 +104,12 @@ namespace ServerStandIn
             string resource = r["resource"] ?? (area == "tv" ? "tvtab" : area), key = r.Session + "/" + resource;
             bool refresh = Regex.IsMatch(path, "(^|/)refresh/?$");
             if (refresh)
-                path = Current(key)?.Item2 ?? "browse/HomeView/";
+            {
+                var current = Current(key);
+                path = current?.Item2 ?? "browse/HomeView/";
+                if (string.IsNullOrEmpty(r["query"]) && current?.Item3["query"] != null)
+                    r.Query = new NameValueCollection(r.Query) { ["query"] = current.Item3["query"] };
+            }
             var view = (JObject)ViewOf(r, area, path, resource);
             if (keep && !refresh && !path.StartsWith("massripping/"))
             {

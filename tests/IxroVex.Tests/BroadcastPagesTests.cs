@@ -40,6 +40,9 @@ namespace IxroVex.Tests
                 var row = new PodcastItem(found.data[0], false, "p-cooking", PodcastItemLocation.PodcastTab);
                 row.updateFromServer(((PodcastListItem)found.data[0]).podcast, ((PodcastListItem)found.data[0]).latestEpisode, found.data[0]);
                 Assert.True(row.IsSubscribed);
+                // the refresh after a favourite or subscription (PodcastBusinessLogic.refreshCurrentView) names no query: the search stays
+                var refreshed = Assert.IsType<jData.broadcast.podcast.BrowseListView>(PodcastAPI.refresh(new PodcastAPI_ParametersData()).Request());
+                Assert.Equal(("Cooking", found.data.Count), (refreshed.query, refreshed.data.Count));
             }
             finally
             {

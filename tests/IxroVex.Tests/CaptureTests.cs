@@ -218,11 +218,11 @@ namespace IxroVex.Tests
             Assert.Same(video.SaveAllVideoSession, video.ActiveSession);
             Assert.True(item.TormeraItem.isRunning());
 
+            video.setCurrentVideoFilter(EVideoFilterType.ShowSaved);
             video.StopCaptureSession();
             Assert.Null(video.ActiveSession);
             Assert.False(item.TormeraItem.isRunning());
-            // ended with its session, it is saved: the Saved filter (and the URL queue's count) takes it
-            video.setCurrentVideoFilter(EVideoFilterType.ShowSaved);
+            // ended with its session, it is saved: the picked Saved filter (and the URL queue's count) takes it
             Assert.Same(item, Assert.Single(video.FilteredItems));
         }
 

@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using IxroVex.TormeraServerAPI;
+using jData.favorites;
 using Wishlist;
 using Xunit;
 
@@ -36,13 +39,24 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void AutoMusicWishlistIsRegeneratedFromTheActiveFavourites()
+        public void AutoMusicWishesAreTheArtistsOfTheFavouritesListAndWithSpreadTheirSimilarOnes()
         {
             var auto = WishlistAPI.getAutoMusicWishlistAsync("client-auto").Result;
+            // the first list made may be the active one, which the favourites view would load: it stays empty
+            string empty = ((Favlist)FavoritesAPI.New("Nothing yet", 1).Request()).favlistUID, jazz = ((Favlist)FavoritesAPI.New("Jazz picks", 2).Request()).favlistUID;
+            FavoritesAPI.Add(jazz, new[] { "a-miles" }).Request();
+            Func<string, double, IEnumerable<string>> generate = (favlist, spread) =>
+            {
+                var response = WishlistAPI.generate(auto.wishlistUID, favlist, 20, spread, 0.8);
+                Assert.Equal(ArtistWishesSelectionType.TopHitsOnly, response.strategy);
+                return WishlistAPI.getWishes(true, auto.wishlistUID, null, false, WishesSortMethod.ByOrder, null).data.Cast<jData.wishlist.Artist>().Select(a => a.artistUID);
+            };
 
-            var response = WishlistAPI.generate(auto.wishlistUID, "fav-1", 20, 0.5, 0.8);
-            Assert.True(fixture.Received("/wishlist/" + auto.wishlistUID + "/wishes/generate", "fav-1"));
-            Assert.Equal(ArtistWishesSelectionType.TopHitsOnly, response.strategy);
+            Assert.Equal(new[] { "a-miles" }, generate(jazz, 0));
+            Assert.Equal(new[] { "a-miles", "a-trane" }, generate(jazz, 0.5));
+            Assert.Empty(generate(empty, 0.5));
+            FavoritesAPI.Delete(jazz).Request();
+            FavoritesAPI.Delete(empty).Request();
         }
 
         // The wishes business logic holds WPF types: runs where WPF loads.
