@@ -63,8 +63,9 @@ namespace ServerStandIn
                 // the favourites list's artists, with a spread above 0 also the artists similar to them; they replace the wishes
                 var favourites = ArtistsOf(r["favlistUID"] ?? "").Select(Uid).ToList();
                 var artists = ((double?)r.Body["spread"] > 0 ? favourites.Concat(favourites.SelectMany(a => Similar(a, false).Select(Uid))) : favourites).Distinct().Take(Math.Max(1, (int?)r.Body["limit"] ?? 1)).ToList();
-                var wishes = Wl(r)["wishes"].Values<string>().ToList();
-                ChangeWishes(r, Wl(r), artists.Except(wishes).ToList(), wishes.Except(artists).ToList());
+                var w = Wl(r);
+                var wishes = w["wishes"].Values<string>().ToList();
+                ChangeWishes(r, w, artists.Except(wishes).ToList(), wishes.Except(artists).ToList());
                 return new JObject { ["maxTracksPerArtist"] = Math.Max(1, ((int?)r.Body["limit"] ?? 1) / Math.Max(1, artists.Count)).ToString(), ["strategyArtistWishes"] = (double?)r.Body["importance"] > 0.5 ? "tophits" : "all" };
             });
             On("POST", "wishlist/([^/]+)/([^/]+)/(start|stop|resetFulfillmentState)", r =>

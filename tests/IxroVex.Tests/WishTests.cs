@@ -11,13 +11,6 @@ namespace IxroVex.Tests
     [Collection("Server")]
     public class WishTests
     {
-        private readonly ServerFixture fixture;
-
-        public WishTests(ServerFixture fixture)
-        {
-            this.fixture = fixture;
-        }
-
         // WishlistAPI's error texts come from the WPF resources: runs where WPF loads.
         [WpfFact]
         public void WishlistsFromTheServerAreListedByNameBeforeTheCreateButton()
