@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -64,15 +65,25 @@ namespace Capture
     {
       if (bitmap == null)
         return (BitmapSource) null;
+      IntPtr hBitmap = IntPtr.Zero;
       try
       {
-        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        hBitmap = bitmap.GetHbitmap();
+        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
       }
       catch
       {
         return (BitmapSource) null;
       }
+      finally
+      {
+        if (hBitmap != IntPtr.Zero)
+          DeleteObject(hBitmap);
+      }
     }
+
+    [DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
 
     /// <summary>
     /// Fills only the empty help texts from the method entry, so site-specific text always wins.
