@@ -181,7 +181,7 @@ internal class DialogManager {
 				case eDialogStyle_Type.HeaderAndFooter:
 					dlgWnd.WindowStyle = WindowStyle.SingleBorderWindow;
 					header	= Visibility.Visible;
-					footer	= Visibility.Collapsed;
+					footer	= Visibility.Visible;
 					break;
 			}
 
