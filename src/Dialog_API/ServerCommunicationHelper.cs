@@ -85,27 +85,29 @@ namespace Dialog_API
             }
 
             Logger.Instance().DialogAPILog(LogLevels.L_DIAG, "Sending json: " + jsonData);
+            HttpWebRequest localRequest = null;
             try
             {
+                localRequest = WebRequest.Create(URL) as HttpWebRequest;
                 // Only the assignment is locked, so that abortAPICall always sees either null or a
                 // complete request.
                 lock (syncObject)
-                    request = WebRequest.Create(URL) as HttpWebRequest;
+                    request = localRequest;
 
-                request.ServicePoint.Expect100Continue = false;
+                localRequest.ServicePoint.Expect100Continue = false;
                 // A lease timeout of 0 and KeepAlive set to false stop the connection being reused
                 // between calls.
-                request.ServicePoint.ConnectionLeaseTimeout = 0;
-                request.Method = "POST";
-                request.KeepAlive = false;
+                localRequest.ServicePoint.ConnectionLeaseTimeout = 0;
+                localRequest.Method = "POST";
+                localRequest.KeepAlive = false;
                 // The header collection is replaced as a whole with the signature headers built
                 // from this URL.
-                request.Headers = (new TormeraViewsSignature(URL, null, null)).GetAuthentificationHeader();
+                localRequest.Headers = (new TormeraViewsSignature(URL, null, null)).GetAuthentificationHeader();
 
                 // With no JSON, the POST is sent with no body and no request stream is opened.
                 if (!String.IsNullOrEmpty(jsonData)) // the body is optional
                 {
-                    using (Stream writeStream = request.GetRequestStream())
+                    using (Stream writeStream = localRequest.GetRequestStream())
                     {
                         using (StreamWriter writer = new StreamWriter(writeStream, new UTF8Encoding(false)))
                         {
@@ -119,17 +121,19 @@ namespace Dialog_API
                 Logger.Instance().DialogAPILog(LogLevels.L_DEBUG, String.Format("Cannot create DialogAPI request {0}; reason: {1}", callType, ex.Message));
                 // Clearing the request makes the response step below skip the network call.
                 lock (syncObject)
-                    request = null;
+                    if (request == localRequest)
+                        request = null;
+                localRequest = null;
             }
 
             HttpWebResponse response = null;
             string result = String.Empty;
 
-            if (null != request)
+            if (null != localRequest)
             {
                 try
                 {
-                    response = request.GetResponse() as HttpWebResponse;
+                    response = localRequest.GetResponse() as HttpWebResponse;
 
                     using (StreamReader reader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                     {
@@ -144,7 +148,7 @@ namespace Dialog_API
                 }
 
                 // Abort runs even after a successful read and releases the connection.
-                request.Abort();
+                localRequest.Abort();
             }
 
             if (null != response)
@@ -152,7 +156,8 @@ namespace Dialog_API
 
             // Clears the shared request so that a later abortAPICall has nothing to abort.
             lock (syncObject)
-                request = null;
+                if (request == localRequest)
+                    request = null;
 
             return result;
         }
