@@ -86,7 +86,10 @@ namespace IxroVex
                 // Keyed by the part of the display name after the last '@', or the whole name if
                 // there is none. Rediscovering the same key replaces its endpoint, so each key
                 // holds at most one entry. Only the first service's port is kept.
-                allDevices[host.DisplayName.Split('@').Last()] = new Endpoint(host.IPAddress, host.Services.Values.First().Port);
+                lock (allDevices)
+                {
+                    allDevices[host.DisplayName.Split('@').Last()] = new Endpoint(host.IPAddress, host.Services.Values.First().Port);
+                }
                 // Becomes true once one device is stored and is never set back to false here.
                 Instance.IsAirplayDetected = allDevices.Count > 0;
             }
