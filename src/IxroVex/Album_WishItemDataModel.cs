@@ -22,8 +22,8 @@ namespace IxroVex
         }
 
         /// <summary>
-        /// Builds an artist album from server data; unlike the compilation and track constructors
-        /// it does not apply the server state here.
+        /// Builds an artist album from server data; like the compilation and track constructors
+        /// it applies the server state here.
         /// </summary>
         public Album_WishItemDataModel(jData.wishlist.Album serverData) : base 
             (WishItemType.ArtistAlbum, serverData.albumUID, serverData.itemID) {
@@ -41,6 +41,7 @@ namespace IxroVex
             }
 
             setCoverPath(serverData.coverUrl);
+            updateWishItemState(serverData.clientState, serverData.fulfillmentState);
         }
 
         /// <summary>
