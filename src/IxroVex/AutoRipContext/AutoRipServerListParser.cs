@@ -154,7 +154,7 @@ namespace IxroVex.AutoRipContext
 		{
 			var rtList = new List<object>();
 
-			foreach( var item in jsonList )
+			foreach( var item in jsonList ?? new List<ListItem>() )
 			{
 				var newItem = JSONItemToRTListItem(item, leftSide, ownItems, resource, basePath);
 				// Null conversions are skipped, so the result can be shorter than the input list.
@@ -341,8 +341,8 @@ namespace IxroVex.AutoRipContext
 							else if (blv is jData.broadcast.radio.WishListView) ret.RadioNavType = eRadioViewNavigationType.wishhunting;
 							else if (blv is jData.broadcast.radio.BlackListView) ret.RadioNavType = eRadioViewNavigationType.banned;
 
-							// blv.data is used without a null check here, unlike the simple list
-							// view branch.
+							// blv.data is passed on without a null check here; a missing list
+							// converts to an empty one.
 							ret.Data = JsonListToRTList(blv.data, false, false, ret.Resource, ret.BasePath);
 							foreach (var item in ret.Data)
 							{
