@@ -131,6 +131,8 @@ namespace IxroVex.Tests
             Assert.Equal(BandwidthThreshold.eAction.shouldStart, new BandwidthThreshold(cfg.Object).CheckAction(0, 0, 0));
             // two 128 kbit/s stations over 5 s should bring ~160 KB; nothing arrived: stop one
             Assert.Equal(BandwidthThreshold.eAction.shouldStop, new BandwidthThreshold(cfg.Object).CheckAction(256, 0, 2));
+            // with nothing running the next check comes after 2 s + 6 s
+            Assert.Equal(System.TimeSpan.FromSeconds(8), new BandwidthThreshold(cfg.Object).GetTimerTickcount(0));
         }
     }
 
