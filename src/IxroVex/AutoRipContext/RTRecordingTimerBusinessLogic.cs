@@ -308,6 +308,7 @@ namespace IxroVex.AutoRipContext
                 // second is failed, not started late.
                 if(CheckIfExpired(tt))
                 {
+                    SplitRecurringJob(tt);
                     tt.RecordingStatus = eRecordingTimerStatus.failed;
                     tt.StopCode = eRecordingTimerStopCode.time_expired;
                     continue;
