@@ -160,8 +160,8 @@ namespace IxroVex.AutoRipContext
         /// </summary>
         public ValidationResult SaveToConfig()
         {
-            Int32 minSongLength = Convert.ToInt32(MinSongLengthInSeconds, CultureInfo.InvariantCulture);
-            Int32 maxSongLength = Convert.ToInt32(MaxSongLengthInMinutes, CultureInfo.InvariantCulture);
+            Int32 minSongLength = string.IsNullOrWhiteSpace(MinSongLengthInSeconds) ? 0 : Convert.ToInt32(MinSongLengthInSeconds, CultureInfo.InvariantCulture);
+            Int32 maxSongLength = string.IsNullOrWhiteSpace(MaxSongLengthInMinutes) ? 0 : Convert.ToInt32(MaxSongLengthInMinutes, CultureInfo.InvariantCulture);
 
 
             // Both lengths must be from 1 to 999, the minimum in seconds and the maximum in
