@@ -549,7 +549,7 @@ namespace IxroVex.AutoRipContext
             // server name + comment maximum 50 characters, otherwise comment cut off
             string serverPart = ServerName;
             int serverPartLength = serverPart.Length;
-            int commentPartLength = Comment.Length;
+            int commentPartLength = Comment == null ? 0 : Comment.Length;
             string commentPart = Comment;
             int maxLength = 50;
 
