@@ -69,7 +69,7 @@ namespace IxroVex.Favorites
                 {
                     modified = value;
                     // Any value above 0 clears IsNew; a value of 0 or below sets it.
-                    isNew = value > 0;
+                    isNew = value <= 0;
                 }
             }
         }
