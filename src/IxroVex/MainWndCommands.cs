@@ -124,6 +124,10 @@ namespace IxroVex
                 // Switching back to taskbar mode leaves ShowInTaskbar as it is.
                 if (mainWnd.WindowState == WindowState.Minimized)
                 {
+                    if (!tormeraKernel.IsTormeraNotifierRunning())
+                    {
+                        tormeraTrayIcon.Show();
+                    }
                     mainWnd.ShowInTaskbar = false;
                 }
             }
