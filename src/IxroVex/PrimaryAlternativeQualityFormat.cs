@@ -306,7 +306,8 @@ namespace IxroVex
 
         /// <summary>
         /// The first audio stream is taken as the starting choice whatever its extension; later
-        /// ones replace it only if their extension matches the video and their bitrate is higher.
+        /// ones replace it only if their extension matches the video and either the current choice
+        /// does not match or their bitrate is higher.
         /// Returns null only for an empty list.
         /// </summary>
         private static PrimaryAlternativeQualityFormat GetBestQualityAudioOnlyFormat(List<PrimaryAlternativeQualityFormat> audioOnlyFormatList, PrimaryAlternativeQualityFormat videoOnlyFormat)
@@ -320,7 +321,8 @@ namespace IxroVex
                     continue;
                 }
                 if (itAudioFormat.JsonObj.ext.ToLower().Equals(videoOnlyFormat.JsonObj.ext.ToLower()) &&
-                    itAudioFormat.JsonObj.audio_bitrate > bestFormat.JsonObj.audio_bitrate)
+                    (!bestFormat.JsonObj.ext.ToLower().Equals(videoOnlyFormat.JsonObj.ext.ToLower()) ||
+                    itAudioFormat.JsonObj.audio_bitrate > bestFormat.JsonObj.audio_bitrate))
                 {
                     bestFormat = itAudioFormat;
                 }
