@@ -649,9 +649,9 @@ namespace IxroVex.TormeraServerAPI
             }
             var uriBuilder = currentSession.PrepareRequest(functionality, url, string.Empty, queryParams);
             queryParams = HttpUtility.ParseQueryString(uriBuilder.Query);
-            // The values are URL-decoded because PrepareRequest returns them encoded in the query
-            // string.
-            var queryParamsDict = queryParams.AllKeys.ToDictionary(key => key, key => (object)HttpUtility.UrlDecode(queryParams[key]));
+            // The values are already URL-decoded by ParseQueryString, although PrepareRequest
+            // returns them encoded in the query string.
+            var queryParamsDict = queryParams.AllKeys.ToDictionary(key => key, key => (object)queryParams[key]);
             return POST(functionality, url, queryParamsDict, false);
         }
 
