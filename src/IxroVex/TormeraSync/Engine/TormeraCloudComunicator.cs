@@ -117,6 +117,10 @@ namespace IxroVex.TormeraSync.Engine
             }
             catch (Exception ex)
             {
+                WebException webEx = ex as WebException;
+                if (webEx != null && webEx.Response != null)
+                    webEx.Response.Close();
+
                 Logger.Instance().WriteLog(LogLevels.lgEXTERNAL, ex.Message);
 
                 if (authenticationFailed != null)
