@@ -147,11 +147,14 @@ namespace IxroVex.TormeraSync
                 String uuid = pldlist.ElementAt(index).GetUUID();
                 if (uuidLst.Contains(uuid))
                 {
-                    // After a move the positions shift, so the loop may skip an item that has just
-                    // moved into the current index. Note that uuidLst is emptied by this method,
-                    // so callers lose the list they passed in.
+                    // After a move down the positions shift, so the list is read again and the
+                    // current index is checked again for the item that has just moved into it. Note
+                    // that uuidLst is emptied by this method, so callers lose the list they passed in.
                     TormeraSync.Instance().Playlists.MoveItem(index, targetIdx, String.Empty);
                     uuidLst.Remove(uuid);
+                    pldlist = TormeraSync.Instance().Playlists.ItemsFromList(String.Empty);
+                    if (index < targetIdx)
+                        index--;
                 }
                 if (uuidLst.Count == 0)
                     return;
