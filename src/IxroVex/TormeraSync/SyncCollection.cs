@@ -1015,9 +1015,9 @@ namespace IxroVex.TormeraSync
                         {
                             if (GetKeepLocalOnMerge(foundItem))
                             {
-                                // This break stops processing every remaining item, not just this
-                                // one, and the timestamp has already been advanced past it.
-                                break;
+                                // Only this item is skipped; the remaining items are still
+                                // processed, and the timestamp has already been advanced past it.
+                                continue;
                             }
                         }
 
