@@ -206,7 +206,7 @@ namespace IxroVex
                                     {
                                         lock (requestsQueue)
                                         {
-                                            // Only the first session_id is taken. Later responses
+                                            // Only the first session_id of a session is taken. Later responses
                                             // carrying one leave SessionId, BaseUrl and the timer
                                             // alone, so the URL prefix is never appended twice.
                                             if (string.IsNullOrEmpty(SessionId))
@@ -272,6 +272,7 @@ namespace IxroVex
                     // "ude/1.0".
                     builder.Path = string.Format("ude/{0}", HttpUtility.UrlEncode(ApiVersion));
                     BaseUrl = VirtualPathUtility.AppendTrailingSlash(builder.Uri.AbsoluteUri);
+                    SessionId = string.Empty;
                     // The session is marked active only after the URL has been built. A malformed
                     // server name throws before this point and leaves the session inactive.
                     isSessionActive = true;
