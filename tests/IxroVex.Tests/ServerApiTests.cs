@@ -276,6 +276,8 @@ namespace IxroVex.Tests
 
             Assert.StartsWith(home, logo);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(logo).Take(4));
+            // a logo the server does not have is not cached
+            Assert.Null(Utils.ImageCache.Instance.GetLocalPathSync(fixture.Server.BaseUrl + "static/s-none.png"));
         }
 
         [Fact]

@@ -226,6 +226,7 @@ namespace IxroVex.Utils
                 using (var http = new HttpClient())
                 {
                     var res = await http.GetAsync(requestUrl).ConfigureAwait(false);
+                    res.EnsureSuccessStatusCode();
                     using (var outputStream = File.Open(localPath, FileMode.Create))
                     {
                         await res.Content.CopyToAsync(outputStream).ConfigureAwait(false);
