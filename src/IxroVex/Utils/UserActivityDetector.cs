@@ -78,7 +78,7 @@ namespace IxroVex.Utils
             {
                 // dwTime is the tick count of the last input; only a newer value fires the event,
                 // so each input burst fires it once per tick.
-                if (lastInputTime > previousInputTime)
+                if (unchecked((int)((uint)lastInputTime - (uint)previousInputTime.Value)) > 0)
                 {
                     previousInputTime = lastInputTime;
 
@@ -104,7 +104,7 @@ namespace IxroVex.Utils
             {
                 logger.Warn("Failed to GetLastInputInfo");
             }
-            // On failure dwTime stays 0, which is never newer than the baseline, so no event
+            // On failure dwTime stays 0, which is usually not newer than the baseline, so no event
             // fires.
             return plii.dwTime;
         }
