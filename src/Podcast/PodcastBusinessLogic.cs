@@ -365,12 +365,12 @@ namespace Podcast
                     // A detail response is followed by an episode list request. Its answer is
                     // handled in updateEpisodeListView, which reads singlePodcast and
                     // singleEpisode as set just above.
-                    RequestPodcastEpisodeList(dataModel.PodcastDetailView_Podcast.PodcastUID);
+                    RequestPodcastEpisodeList(singlePodcast.podcastUID);
 				}
 				else if (currentApi.Response is jData.broadcast.podcast.SingleEpisodeView)
 				{
 					updateSingleEpisodeView(currentApi.Response as jData.broadcast.podcast.SingleEpisodeView);
-					RequestPodcastEpisodeList(dataModel.PodcastDetailView_Podcast.PodcastUID);
+					RequestPodcastEpisodeList(singlePodcast.podcastUID);
 				}
 				else if (currentApi.Response is jData.broadcast.podcast.EpisodeListView)
 				{
@@ -835,6 +835,10 @@ namespace Podcast
 		private void onPodcastEpisodesRecordedCountChanged(string podcastUID, int count)
 		{
 			List<object> currentPodcastList = dataModel.CurrentListData;
+			if (currentPodcastList == null)
+			{
+				return;
+			}
 			// Only the first list entry with this podcast UID is updated.
 			foreach (PodcastItem item in currentPodcastList.OfType<PodcastItem>())
 			{
