@@ -59,12 +59,14 @@ public class RTPTiming
 
 		mStop = false;
 		Byte[] receiveBytes = null;
+		IAsyncResult res = null;
 		while (!mStop)
 		{
 			System.Console.WriteLine("RTPTiming waiting");
 			try
 			{
-				var res = mServerSocket.BeginReceive(null, null);
+				if (res == null)
+					res = mServerSocket.BeginReceive(null, null);
 
 				// A 1 s timeout means a sync packet goes out about once a second when no requests
 				// arrive, but only after SetServerPort has set the control endpoint.
@@ -80,6 +82,7 @@ public class RTPTiming
 				}
 
 				receiveBytes = mServerSocket.EndReceive(res, ref mGgroupEP);
+				res = null;
 					System.Console.WriteLine("RTPTiming received");
 				
 			}
