@@ -117,7 +117,7 @@ namespace SearchMusic
                     // it.
                     if (bitmapImage.CanFreeze) bitmapImage.Freeze();
                 }
-                catch (InvalidOperationException ex)
+                catch (Exception ex)
                 {
                     Logger.Instance().WriteLog(BelsaTra.Utils.LogLevels.LOG_ERROR, "[ExtraInfoBuilder] Failed to build downloaded thumbnail: " + ex.Message);
                     bitmapImage = null;
