@@ -262,10 +262,15 @@
 				// Awaiting the completion source resumes on the calling context, so storing the
 				// extra info into the search result happens back on the caller's thread, not on
 				// the worker thread. If the worker failed, the exception set on the completion
-				// source is rethrown here and the store step is skipped; in an async void method
-				// it is not returned to the caller.
-				var token = await tcs.Task;
-				extraInfoBuilder.StoreExtraInfoIntoSearchResult();
+				// source is caught here and the store step is skipped.
+				try
+					{
+					var token = await tcs.Task;
+					extraInfoBuilder.StoreExtraInfoIntoSearchResult();
+					}
+				catch (Exception)
+					{
+					}
 				}
 			}
 
@@ -974,7 +979,7 @@
 					guiArtists = topArtists.Select(item => new SearchArtistGUIData(item)).ToList();
 					}
 
-			BelsaTra.Utils.UIDispatcher.BeginInvoke(new System.Action(() => { updateTopArtistsCollection(guiArtists); }));
+			BelsaTra.Utils.UIDispatcher.BeginInvoke(new System.Action(() => { if (proposal == DataModel.MainItemSelection) updateTopArtistsCollection(guiArtists); }));
 			}
 
 		private void MO_CollectionsChanged(object sender, System.EventArgs e)
@@ -1188,6 +1193,8 @@
 					majorGenreMenuItem = null;
 					currentMajorGenre = string.Empty;
 
+					item.Click += (object o, RoutedEventArgs e) => onProposalsBrowsingItemSelected(new ArtistBrowser.GenreProposal(genreItem.GenreUID, genreItem.GenreDisplayName, genreItem.GenreDisplayImageUrl),
+					                                                                               searchMusicDropDownMenu);
 					searchMusicDropDownMenu.Items.Add(item);
 					continue;
 					}
