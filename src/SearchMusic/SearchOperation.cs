@@ -620,6 +620,12 @@ namespace SearchMusic
         {
             Logger.Instance().WriteLog(LogLevels.DEBUG, mySearchLogId + " Begin AddInitialSearchResultsToGui");
 
+            lock (this)
+            {
+                if (isDestroyed)
+                    return;
+            }
+
             // Clear resource because it might be a reused search model
             srDataModel.clearSearchDataModel(false);
             _cachedGroup.Clear();
