@@ -22,7 +22,8 @@ namespace SearchMusic
             if (isSearchFinished) return;
 
             // STEP (1a/2): register the new ServerControlledSearchOperation 
-            var searchOp = new ServerControlledSearchOperation(doSearchEvent, OnSearchFinished, backgroundSearcher);
+            ServerControlledSearchOperation searchOp = null;
+            searchOp = new ServerControlledSearchOperation(doSearchEvent, id => OnSearchOpFinished(searchOp, id), backgroundSearcher);
             Logger.Instance().WriteLog(LogLevels.eOperationalData, $"ServerSearch.DoSearch - Starting search: {searchOp}");
             // Registered before the start so a quick finish callback finds it in runningSearches.
             var existingSearchOp = syncAddSearchOp(searchOp, runningSearches);
@@ -31,8 +32,8 @@ namespace SearchMusic
             searchOp.StartSearchAsync();
 
             // The old operation with the same id was replaced in the dictionary and is cancelled
-            // without being moved to canceledSearches, so its finish callback can find neither
-            // entry and logs a warning.
+            // without being moved to canceledSearches, so its finish callback only logs that
+            // it was replaced.
             if (existingSearchOp != null)
             {
                 // STEP (3a/5.2): detected duplicate searchID
@@ -149,6 +150,20 @@ namespace SearchMusic
                 }
                 else
                     Logger.Instance().WriteLog(LogLevels.eWarning, "ServerSearch - Finished search, but search ID not found: " + searchId);
+            }
+        }
+
+        private void OnSearchOpFinished(ServerControlledSearchOperation searchOp, string searchId)
+        {
+            lock (runningSearches)
+            {
+                ServerControlledSearchOperation current;
+                if (runningSearches.TryGetValue(searchId, out current) && !ReferenceEquals(current, searchOp))
+                {
+                    Logger.Instance().WriteLog(LogLevels.eOperationalData, "ServerSearch - Finished REPLACED search: " + searchOp);
+                    return;
+                }
+                OnSearchFinished(searchId);
             }
         }
 
