@@ -74,8 +74,8 @@ namespace SearchMusic
 
         private void NotifyPluginsViewModel()
         {
-            // The view model is notified at most once for the life of the store;
-            // isPluginsViewModelNotified is never reset, not even by resetPluginActions.
+            // The view model is notified at most once per registration;
+            // resetPluginActions clears isPluginsViewModelNotified.
             if (!this.isPluginsViewModelNotified && onReadyForPluginsViewModel != null)
             {
                 isPluginsViewModelNotified = true;
@@ -88,6 +88,7 @@ namespace SearchMusic
             this.onSearchPluginsInitialized = null;
             this.onSearchPluginsChanged = null;
             this.onReadyForPluginsViewModel = null;
+            this.isPluginsViewModelNotified = false;
         }
         #endregion // Initialization and Setup
 
