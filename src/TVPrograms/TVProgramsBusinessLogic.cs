@@ -66,8 +66,8 @@ namespace TVPrograms
         public void startNewWorkerAsync(DoWorkEventHandler eventHandler)
         {
             // A busy worker is only asked to cancel and is then replaced. It keeps its
-            // RunWorkerCompleted subscription, so its result can still reach updateData after the
-            // new worker's request has started.
+            // RunWorkerCompleted subscription, but onNavigateDone ignores results from a worker
+            // that is no longer current.
             if (_worker.IsBusy) { _worker.CancelAsync(); }
             _worker = new BackgroundWorker();
             _worker.WorkerSupportsCancellation = true;
@@ -83,7 +83,9 @@ namespace TVPrograms
         {
             // RunWorkerCompleted is not guaranteed to run on the UI thread. The update is posted
             // through UIDispatcher because it touches bound data-model properties.
-            UIDispatcher.BeginInvoke(new Action(() => updateData(e.Result)));
+            var worker = sender as BackgroundWorker;
+            var result = (e.Error == null && !e.Cancelled) ? e.Result : null;
+            UIDispatcher.BeginInvoke(new Action(() => { if (worker == _worker) updateData(result); }));
         }
 
         private void UpdateSingleView(jData.broadcast.ListView listView, ListItem listItem, Program program, ProgramLiveEpisode episode)
