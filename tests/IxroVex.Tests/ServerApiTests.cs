@@ -212,11 +212,13 @@ namespace IxroVex.Tests
             BroadcastStreamAPI.ShoutcastTagChanged("s-rock1", "Ärger", pos, 2).Request();
             BroadcastStreamAPI.TrackCutBegin("s-rock1", pos, "song-1", "good", 3, 3).Request();
             BroadcastStreamAPI.RippingConnectionFailed("s-rock1", "http://mirror/1", "503").Request();
+            BroadcastStreamAPI.RippingConnectionFailed("s-rock1", "http://mirror/2?sid=1&type=a+b", "404").Request();
 
             Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/connectionsucceeded", "\"header\":\"Q2Fm6Q==\"", "\"timestamp\":\"1601-01-01 00:00:00.000Z\"", "\"requestNumber\":1"));
             Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/tagschanged", "\"fullTagstring\":\"xHJnZXI=\"", "\"bytecount\":\"4096\"", "\"sequenceOffset\":\"12\""));
             Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/trackcutbegin", "\"songID\":\"song-1\"", "\"characteristicSequence\":\"abc\"", "\"requestNumber\":3"));
             Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/connectionfailed", "\"httpStatus\":\"503\"", "\"mirrorUrl\":\"http://mirror/1\""));
+            Assert.True(fixture.Received("POST", "broadcaststream/s-rock1/connectionfailed", "\"httpStatus\":\"404\"", "\"mirrorUrl\":\"http://mirror/2?sid=1&type=a+b\""));
         }
 
         [Fact]

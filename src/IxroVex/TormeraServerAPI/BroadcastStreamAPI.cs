@@ -65,7 +65,7 @@ namespace IxroVex.TormeraServerAPI
 		public static BroadcastStreamAPI RippingConnectionFailed(string streamUID, string mirrorUrl, string reason)
 		{
 			var queryParams = System.Web.HttpUtility.ParseQueryString(string.Empty);
-			queryParams.Add("mirrorUrl", mirrorUrl);
+			queryParams.Add("mirrorUrl", System.Web.HttpUtility.UrlEncode(mirrorUrl));
 			// The "httpStatus" field carries the reason string that was passed in.
 			queryParams.Add("httpStatus", reason);
 			return Post(string.Format("broadcaststream/{0}/connectionfailed", System.Web.HttpUtility.UrlEncode(streamUID)), queryParams);
