@@ -85,6 +85,7 @@ namespace IxroVex.SearchProposal
             }
             catch (WebException e)
             {
+                e.Response?.Close();
                 Logger.Instance().WriteLog(LogLevels.Warn, "YouTubeRequest WEBexception:" + e.ToString());
             }
             catch (Exception e)

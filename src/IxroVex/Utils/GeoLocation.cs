@@ -54,9 +54,10 @@ namespace IxroVex.Utils
                 sr = new StreamReader(res.GetResponseStream());
                 ret = sr.ReadToEnd();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Ignore
+                // Ignore; only an error response is closed
+                (ex as WebException)?.Response?.Close();
             }
             finally
             {
