@@ -31,7 +31,7 @@ namespace IxroVex.Start
 
         /// <summary>
         /// The views that open each tab; a tab's first view here is the one it shows on entering it.
-        /// Views that the first commit's own mapping knows (MainWndStatus.getTabTypeFromValidViewType)
+        /// Views that the program's own mapping knows (MainWndStatus.getTabTypeFromValidViewType)
         /// are taken from there.
         /// </summary>
         private static readonly KeyValuePair<TormeraTabViews, TormeraTabs>[] viewsOfTabs =
