@@ -28,7 +28,7 @@ namespace Capture
       bool markAsFernsehen = false,
       bool isQueuedRecording = false)
     {
-      CaptureSessionInfo captureSessionInfo = (CaptureSessionInfo) null;
+      CaptureSessionInfo captureSessionInfo = null;
       switch (method)
       {
         case CaptureSessionMethod.SaveAll:
@@ -72,10 +72,10 @@ namespace Capture
       this.ReduceScreenResolution = false;
       this.MaxVideoHeight = 720;
       this.Popular = false;
-      this.DarkSkinsLogoBitmap = (Bitmap) null;
-      this.LightSkinsLogoBitmap = (Bitmap) null;
-      this.DarkSkinsLogoBitmapSource = (BitmapSource) null;
-      this.LightSkinsLogoBitmapSource = (BitmapSource) null;
+      this.DarkSkinsLogoBitmap = null;
+      this.LightSkinsLogoBitmap = null;
+      this.DarkSkinsLogoBitmapSource = null;
+      this.LightSkinsLogoBitmapSource = null;
       this.IsBitmapSourcePresents = false;
       this.PlayerType = SiteHintPlayerType.Web;
       this.setDefaultBrowserProtectionData();
@@ -95,7 +95,7 @@ namespace Capture
 
     protected void setDefaultBrowserProtectionData()
     {
-      this.StartableBrowser = (SiteHintBrowser) null;
+      this.StartableBrowser = null;
       this.UnprotectedBrowsersList = string.Empty;
     }
 

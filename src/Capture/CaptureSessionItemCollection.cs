@@ -72,7 +72,7 @@ namespace Capture
     public CapturedItem GetFront()
     {
       lock (this)
-        return this.Count <= 0 ? (CapturedItem) null : this[0];
+        return this.Count <= 0 ? null : this[0];
     }
 
     public bool IsEmpty()

@@ -9,7 +9,7 @@ namespace Capture
   /// </summary>
   public class CaptureUICallbacks
   {
-    public static CaptureUICallbacks.EnforceNonHsdSystemDefaultPlaybackDeviceDialogDelegate EnforceNonHsdSystemDefaultPlaybackDeviceDialog = (CaptureUICallbacks.EnforceNonHsdSystemDefaultPlaybackDeviceDialogDelegate) null;
+    public static CaptureUICallbacks.EnforceNonHsdSystemDefaultPlaybackDeviceDialogDelegate EnforceNonHsdSystemDefaultPlaybackDeviceDialog = null;
     public static ShowAskToOpenBrowserDialogDelegate ShowAskToOpenBrowserDialog;
     public static ShowNotEnoughRamToStartVideoRecordingDialogDelegate ShowNotEnoughRamToStartVideoRecordingDialog;
     public static ShowAverageRamForVideoRecordingDialogDelegate ShowAverageRamForVideoRecordingDialog;

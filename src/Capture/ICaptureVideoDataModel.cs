@@ -11,7 +11,7 @@ namespace Capture
 {
   public abstract class ICaptureVideoDataModel : CommonAudioVideoDataModel
   {
-    protected ManagedInterfaces.IFeaturesValidator _featuresValidator = (ManagedInterfaces.IFeaturesValidator) null;
+    protected ManagedInterfaces.IFeaturesValidator _featuresValidator = null;
     private CaptureVideoRecordingMode _recordingMode = CaptureVideoRecordingMode.Normal;
     private CaptureVideoNormalSubmode normalSubmode = CaptureVideoNormalSubmode.ChooseSource;
     private bool autoDownloadVideo = false;
@@ -84,7 +84,7 @@ namespace Capture
 
     public override CaptureSession GetCaptureSession(CaptureSessionMethod method)
     {
-      CaptureSession captureSession = (CaptureSession) null;
+      CaptureSession captureSession = null;
       switch (method)
       {
         case CaptureSessionMethod.PickVideo:
@@ -217,15 +217,15 @@ namespace Capture
     public ICaptureVideoDataModel(ICaptureDataModel captureDataModel)
       : base(captureDataModel)
     {
-      this.StatusDataModel = (IVideoStatusDataModel) null;
+      this.StatusDataModel = null;
       this.CurrentVideoFilter = EVideoFilterType.ShowAll;
       this.AutoDetectVideo = false;
       this.HideVideoLinks = false;
-      this.SaveAllVideoSession = (ISaveAllVideoSession) null;
-      this.PickVideoSession = (IPickVideoSession) null;
-      this.RecordScreenAutoVideoSession = (IRecordScreenVideoSession) null;
-      this.RecordScreenManualVideoSession = (IRecordScreenVideoSession) null;
-      this.Config = (ManagedInterfaces.ICaptureVideoConfig) null;
+      this.SaveAllVideoSession = null;
+      this.PickVideoSession = null;
+      this.RecordScreenAutoVideoSession = null;
+      this.RecordScreenManualVideoSession = null;
+      this.Config = null;
     }
 
     public override void StartOperations() => this.QueuedMode.Load();
@@ -265,7 +265,7 @@ namespace Capture
     /// </summary>
     protected VideoSession GetVideoSession(CapturedItem item)
     {
-      VideoSession video_session = (VideoSession) null;
+      VideoSession video_session = null;
       if (item.CoreItem.IsScreenCaptured)
       {
         video_session = this.AutoDetectVideo ? (VideoSession) this.RecordScreenAutoVideoSession : (VideoSession) this.RecordScreenManualVideoSession;
@@ -274,7 +274,7 @@ namespace Capture
       {
         video_session = !this.AutoDownloadVideo ? (VideoSession) this.PickVideoSession : (VideoSession) this.SaveAllVideoSession;
       }
-      return video_session != null && video_session.IsStarted ? video_session : (VideoSession) null;
+      return video_session != null && video_session.IsStarted ? video_session : null;
     }
 
     /// <summary>
@@ -340,7 +340,7 @@ namespace Capture
           UserDataEvents.SaveVideo_PickVideoStop(id, resultStage);
           break;
       }
-      this.ActiveSession = (CaptureSession) null;
+      this.ActiveSession = null;
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace Capture
 {
   public class SiteHintHelper
   {
-    private ICaptureDataModel _captureDataModel = (ICaptureDataModel) null;
+    private ICaptureDataModel _captureDataModel = null;
 
     public SiteHintHelper(ICaptureDataModel captureDataModel)
     {
@@ -56,7 +56,7 @@ namespace Capture
     /// </summary>
     public SiteSessionInfo GetMaxVideoHeightSite(List<SiteSessionInfo> sites)
     {
-      SiteSessionInfo maxVideoHeightSite = (SiteSessionInfo) null;
+      SiteSessionInfo maxVideoHeightSite = null;
       foreach (SiteSessionInfo site in sites)
       {
         if (maxVideoHeightSite == null)

@@ -64,7 +64,7 @@ namespace Capture
     private BitmapSource GetBitmapImage(Bitmap bitmap)
     {
       if (bitmap == null)
-        return (BitmapSource) null;
+        return null;
       IntPtr hBitmap = IntPtr.Zero;
       try
       {
@@ -73,7 +73,7 @@ namespace Capture
       }
       catch
       {
-        return (BitmapSource) null;
+        return null;
       }
       finally
       {
@@ -116,24 +116,24 @@ namespace Capture
       // empty.
       if (num2 == browsers.Count)
       {
-        this.StartableBrowser = (SiteHintBrowser) null;
-        this.UnprotectedBrowsersList = (string) null;
+        this.StartableBrowser = null;
+        this.UnprotectedBrowsersList = null;
       }
       else if (num3 == 0)
       {
-        this.StartableBrowser = (SiteHintBrowser) null;
+        this.StartableBrowser = null;
         this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
       }
       else
       {
-        SiteHintBrowser siteHintBrowser = (SiteHintBrowser) null;
+        SiteHintBrowser siteHintBrowser = null;
         // The installed default browser is preferred. A default that is not installed counts as
         // none.
         if (0 < browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault)))
         {
           siteHintBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault));
           if (!siteHintBrowser.IsInstalled)
-            siteHintBrowser = (SiteHintBrowser) null;
+            siteHintBrowser = null;
         }
         if (siteHintBrowser != null && !siteHintBrowser.IsProtected)
           this.StartableBrowser = siteHintBrowser;
@@ -141,7 +141,7 @@ namespace Capture
           this.StartableBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsDefault && !browser.IsProtected));
         // With no protected browsers there is nothing to contrast, so no list is shown.
         if (num2 == 0)
-          this.UnprotectedBrowsersList = (string) null;
+          this.UnprotectedBrowsersList = null;
         else
           this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
       }
