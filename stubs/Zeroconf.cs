@@ -40,8 +40,7 @@ namespace Zeroconf
         public static async Task<IReadOnlyList<string>> BrowseDomainsAsync()
         {
             var records = await Task.Run(() => Query(ServiceDiscovery.ServiceName, CancellationToken.None));
-            IReadOnlyList<string> types = records.OfType<PTRRecord>().Where(r => r.Name == ServiceDiscovery.ServiceName).Select(r => r.DomainName + ".").Distinct().ToList();
-            return types;
+            return records.OfType<PTRRecord>().Where(r => r.Name == ServiceDiscovery.ServiceName).Select(r => r.DomainName + ".").Distinct().ToList();
         }
 
         /// <summary>

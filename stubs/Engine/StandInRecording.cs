@@ -111,22 +111,22 @@ namespace EngineStandIn
         public bool Playing { get; private set; }
         public bool IsRecording { get; private set; }
 
-        private void set(string mode, bool isRecording)
+        private void start(string mode, bool isRecording)
         {
             Mode = mode;
             IsRecording = isRecording;
             manager.started(this);
         }
 
-        public void StartManual(bool continous) { Continous = continous; set("manual", true); }
-        public void StartAutomatic() { set("automatic", true); }
-        public void Start_NEW_WishHunting(ExtendedStreamData extendedStreamData) { set("wishhunting", true); }
-        public void StartRecordingTimer(string recordingJobComment) { set("timer", true); }
-        public void StartPlayOnly() { Playing = true; set("play", false); }
-        public void SetManual(bool continous) { Continous = continous; set("manual", true); }
+        public void StartManual(bool continous) { Continous = continous; start("manual", true); }
+        public void StartAutomatic() { start("automatic", true); }
+        public void Start_NEW_WishHunting(ExtendedStreamData extendedStreamData) { start("wishhunting", true); }
+        public void StartRecordingTimer(string recordingJobComment) { start("timer", true); }
+        public void StartPlayOnly() { Playing = true; start("play", false); }
+        public void SetManual(bool continous) { Continous = continous; start("manual", true); }
         public void SetPlay(bool play) { Playing = play; }
-        public void SetRecordingTimer() { set("timer", true); }
-        public void SwitchPlayOnly() { Playing = true; set("play", false); }
+        public void SetRecordingTimer() { start("timer", true); }
+        public void SwitchPlayOnly() { Playing = true; start("play", false); }
         public void Stop(int stopCode) { manager.stopped(this, stopCode); }
         public void ResetRequestNumber() { }
     }

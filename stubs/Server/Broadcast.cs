@@ -88,7 +88,7 @@ namespace ServerStandIn
             On("GET", "broadcaststream/(.+)/mirrors", r =>
             {
                 var station = Find("stations", r.M.Groups[1].Value) ?? NotFound(r);
-                return new JObject { ["mirrors"] = station["mirrors"] ?? new JArray("http://127.0.0.1:" + Port + "/stream/" + r.M.Groups[1].Value) };
+                return new JObject { ["mirrors"] = station["mirrors"] ?? new JArray(BaseUrl + "stream/" + r.M.Groups[1].Value) };
             });
             On("POST", "broadcaststream/(.+)/(\\w+)", r => Mark("stream/" + r.M.Groups[1].Value, false, r.M.Groups[2].Value));
         }
@@ -193,13 +193,13 @@ namespace ServerStandIn
                     return TVView(r, resource, basePath);
                 case "dashboard":
                     var view = View(search ? "jData.globalsearch.ListView" : "jData.dashboard.StartView", resource, basePath,
-                        new JArray(Items("stations", r["query"]).Concat(Items("podcasts", r["query"])).Concat(Items("tvprograms", r["query"])).Take(Count(r, "broadcastItems"))));
-                    view["artists"] = new JArray(Items("artists", r["query"]).Take(Count(r, "artists")));
-                    view["compilations"] = new JArray(Items("compilations", r["query"]).Take(Count(r, "compilations")));
+                        new JArray(Items("stations", r["query"]).Concat(Items("podcasts", r["query"])).Concat(Items("tvprograms", r["query"])).Take(Limit(r, "broadcastItems"))));
+                    view["artists"] = new JArray(Items("artists", r["query"]).Take(Limit(r, "artists")));
+                    view["compilations"] = new JArray(Items("compilations", r["query"]).Take(Limit(r, "compilations")));
                     if (search)
                     {
-                        view["tracks"] = new JArray(Items("tracks", r["query"]).Take(Count(r, "artistTracks")));
-                        view["tracksForAnyArtist"] = new JArray(Items("tracks", r["query"]).Take(Count(r, "tracksForAnyArtist")));
+                        view["tracks"] = new JArray(Items("tracks", r["query"]).Take(Limit(r, "artistTracks")));
+                        view["tracksForAnyArtist"] = new JArray(Items("tracks", r["query"]).Take(Limit(r, "tracksForAnyArtist")));
                     }
                     return view;
             }
@@ -351,7 +351,7 @@ namespace ServerStandIn
         /// <summary>The tracks a station played, from data.json's stationLists.</summary>
         private IEnumerable<JToken> History(string streamUID)
         {
-            return (data["stationLists"]?[streamUID]?["track_history"] ?? new JArray()).Select(h => (JToken)Find("tracks", (string)h["trackUID"])).Where(t => t != null);
+            return (data["stationLists"]?[streamUID]?["track_history"] ?? new JArray()).Select(h => Find("tracks", (string)h["trackUID"])).Where(t => t != null);
         }
 
         /// <summary>The stations that played a track of the artist.</summary>
@@ -463,7 +463,7 @@ namespace ServerStandIn
             }
         }
 
-        private static int Count(Req r, string key)
+        private static int Limit(Req r, string key)
         {
             int n;
             return int.TryParse(r[key], out n) && n > 0 ? n : 100;

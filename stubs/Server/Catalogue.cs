@@ -17,38 +17,38 @@ namespace ServerStandIn
 
         private void CatalogueRoutes()
         {
-            On("GET", "media/kind/music/artistsbyname", r => Set("jData.media.ArtistResultSet", Take(Items("artists", r["name"]), r)));
-            On("GET", "media/kind/music/([^/]+)/artists", r => Set("jData.media.ArtistResultSet", Take(ArtistsOf(r.M.Groups[1].Value), r)));
-            On("GET", "media/kind/music/([^/]+)/similar", r => Set("jData.media.ArtistResultSet", Take(Similar(r.M.Groups[1].Value, string.Equals(r["includeSelf"], "true", StringComparison.OrdinalIgnoreCase)), r)));
-            On("GET", "media/kind/music/albumsbynames", r => Set("jData.media.AlbumResultSet", Take(Items("albums", null).Where(a => Same(a["albumArtist"], r["artistname"])
+            On("GET", "media/kind/music/artistsbyname", r => ResultSet("jData.media.ArtistResultSet", Take(Items("artists", r["name"]), r)));
+            On("GET", "media/kind/music/([^/]+)/artists", r => ResultSet("jData.media.ArtistResultSet", Take(ArtistsOf(r.M.Groups[1].Value), r)));
+            On("GET", "media/kind/music/([^/]+)/similar", r => ResultSet("jData.media.ArtistResultSet", Take(Similar(r.M.Groups[1].Value, string.Equals(r["includeSelf"], "true", StringComparison.OrdinalIgnoreCase)), r)));
+            On("GET", "media/kind/music/albumsbynames", r => ResultSet("jData.media.AlbumResultSet", Take(Items("albums", null).Where(a => Same(a["albumArtist"], r["artistname"])
                 && (r["albumname"] != null ? Same(a["name"], r["albumname"]) : Items("tracks", null).Any(t => (string)t["albumUID"] == Uid(a) && Same(t["title"], r["trackname"])))), r)));
             On("GET", "media/kind/music/([^/]+)/([^/]+)/albums", r =>
             {
                 string genre = r.M.Groups[1].Value, artist = r.M.Groups[2].Value;
                 if (Find("artists", artist) == null) NotFound(r);
-                return Set("jData.media.AlbumResultSet", new JArray(Items("albums", null).Where(a => (string)a["artistUID"] == artist && (genre == "genre_all" || (string)a["genreUID"] == genre))));
+                return ResultSet("jData.media.AlbumResultSet", new JArray(Items("albums", null).Where(a => (string)a["artistUID"] == artist && (genre == "genre_all" || (string)a["genreUID"] == genre))));
             });
-            On("GET", "media/kind/music/tracksbynames", r => Set("jData.media.TrackResultSet", Take(Items("tracks", null).Where(t => Holds(t["artist"], r["artistname"]) && Holds(t["title"], r["trackname"]))
+            On("GET", "media/kind/music/tracksbynames", r => ResultSet("jData.media.TrackResultSet", Take(Items("tracks", null).Where(t => Holds(t["artist"], r["artistname"]) && Holds(t["title"], r["trackname"]))
                 .OrderBy(t => Same(t["title"], r["trackname"]) ? 0 : 1), r)));
-            On("GET", "media/kind/music/genres", r => Set("jData.media.GenreResultSet", Genres(null)));
+            On("GET", "media/kind/music/genres", r => ResultSet("jData.media.GenreResultSet", Genres(null)));
             On("GET", "media/kind/music/proposalsbyname", r => new JObject { ["$type"] = "jData.media.SearchProposalResults", ["artists"] = Items("artists", r["name"]), ["genres"] = Genres(r["name"]), ["tracks"] = Items("tracks", r["name"]) });
             On("POST", "media/kind/music/(usecollection)", r => JValue.CreateNull());
-            On("POST", "media/kind/music/startartists", r => Set("jData.media.ArtistResultSet", new JArray(Items("artists", null).Where(a => r.Body["collection"].Any(n => (string)n == (string)a["artist"])).Take((int?)r.Body["limit"] ?? 100))));
+            On("POST", "media/kind/music/startartists", r => ResultSet("jData.media.ArtistResultSet", new JArray(Items("artists", null).Where(a => r.Body["collection"].Any(n => (string)n == (string)a["artist"])).Take((int?)r.Body["limit"] ?? 100))));
             On("POST", "media/kind/music/artistsbynames", r => new JObject { ["$type"] = "jData.media.ArtistResultMap",
                 ["data"] = new JObject(Items("artists", null).Where(a => r.Body["collection"].Any(n => (string)n == (string)a["artist"])).Select(a => new JProperty((string)a["artist"], a))) });
             On("GET", "media/kind/music/([^/]+)/similarcompilations", r =>
             {
                 var tracks = TracksOf(r.M.Groups[1].Value).Select(Uid).ToList();
-                return Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => c["trackUIDs"].Values<string>().Any(tracks.Contains) && InPeriod(c, r["timeperiod"])), r));
+                return ResultSet("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => c["trackUIDs"].Values<string>().Any(tracks.Contains) && InPeriod(c, r["timeperiod"])), r));
             });
             On("GET", "media/kind/music/([^/]+)/([^/]+)/compilations", r =>
             {
                 // a sub-genre's compilations are its main genre's
                 string genre = r.M.Groups[1].Value, main = MainGenre(genre);
-                return Set("jData.media.CompilationResultSet", Take(Items("compilations", null)
+                return ResultSet("jData.media.CompilationResultSet", Take(Items("compilations", null)
                     .Where(c => (genre == "genre_all" || (string)c["genreUID"] == genre || (string)c["genreUID"] == main) && InPeriod(c, r.M.Groups[2].Value)), r));
             });
-            On("GET", "media/kind/music/([^/]+)/charts", r => Set("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => InPeriod(c, r.M.Groups[1].Value)).OrderByDescending(c => (string)c["year"]), r)));
+            On("GET", "media/kind/music/([^/]+)/charts", r => ResultSet("jData.media.CompilationResultSet", Take(Items("compilations", null).Where(c => InPeriod(c, r.M.Groups[1].Value)).OrderByDescending(c => (string)c["year"]), r)));
             On("GET", "media/kind/music/close", r => Mark("closed", false, r["resource"] ?? ""));
             On("GET", "media/kind/music/ismusic", r => Items("tracks", null).Concat(Items("stations", null)).Concat(Items("compilations", null)).Any(i => Mentioned(r["fullName"], i))
                 ? new JObject { ["$type"] = "jData.media.TrackTags" } : NotFound(r));
@@ -107,7 +107,7 @@ namespace ServerStandIn
 
         private static JArray Take(IEnumerable<JToken> items, Req r)
         {
-            return new JArray(items.Take(Count(r, "limit")));
+            return new JArray(items.Take(Limit(r, "limit")));
         }
 
         private static bool Same(JToken value, string text)

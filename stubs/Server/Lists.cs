@@ -22,12 +22,12 @@ namespace ServerStandIn
             // favourites lists
             On("GET", "favorites/favlists", r => new JObject { ["$type"] = "jData.favorites.FavlistResultSet", ["resource"] = r["resource"], ["revision"] = favRevision, ["data"] = new JArray(favlists.Values.Select(Favlist)) });
             On("GET", "favorites/([^/]+)/favorites", r => new JObject { ["$type"] = "jData.favorites.FavoritesResultSet", ["resource"] = r["resource"], ["revision"] = favRevision,
-                ["artists"] = new JArray(Items("artists", null).Where(a => Fl(r)["items"].Any(u => (string)u == (string)a["artistUID"]))),
-                ["streams"] = new JArray(Items("stations", null).Where(s => Fl(r)["items"].Any(u => (string)u == (string)s["stream"]["streamUID"])).Select(s => { s["$type"] = "jData.broadcast.radio.StreamListItemNonNav"; return s; })) });
+                ["artists"] = new JArray(Items("artists", null).Where(a => FavlistOfPath(r)["items"].Any(u => (string)u == (string)a["artistUID"]))),
+                ["streams"] = new JArray(Items("stations", null).Where(s => FavlistOfPath(r)["items"].Any(u => (string)u == (string)s["stream"]["streamUID"])).Select(s => { s["$type"] = "jData.broadcast.radio.StreamListItemNonNav"; return s; })) });
             On("POST", "favorites/new", r => { var uid = "f" + ++nextId; favlists[uid] = new JObject { ["favlistUID"] = uid, ["name"] = r["name"], ["colorIndex"] = r.Body["colorIndex"], ["isActive"] = favlists.Count == 0, ["items"] = new JArray() }; FavChanged(r); return Favlist(favlists[uid]); });
             On("POST", "favorites/([^/]+)/(activate|delete|rename|color|add|remove)", r =>
             {
-                var f = Fl(r);
+                var f = FavlistOfPath(r);
                 var items = (JArray)f["items"];
                 var given = (r.Body["items"] ?? new JArray()).Values<string>().ToList();
                 switch (r.M.Groups[2].Value)
@@ -48,29 +48,29 @@ namespace ServerStandIn
             // wishlists
             On("GET", "wishlist/wishlists", r => new JObject { ["$type"] = "jData.wishlist.WishlistResultSet", ["resource"] = r["resource"], ["revision"] = wishlistsRevision, ["data"] = new JArray(wishlists.Values.Select(w => Wishlist(w, r.Session))) });
             // one client per machine of the user's sessions
-            On("GET", "wishlist/clients", r => Set("jData.wishlist.ClientResultSet", new JArray(sessions.Where(s => User(s.Key) == User(r.Session) && !string.IsNullOrEmpty((string)s.Value["machine_uuid"]))
+            On("GET", "wishlist/clients", r => ResultSet("jData.wishlist.ClientResultSet", new JArray(sessions.Where(s => User(s.Key) == User(r.Session) && !string.IsNullOrEmpty((string)s.Value["machine_uuid"]))
                 .GroupBy(s => (string)s.Value["machine_uuid"]).Select(g => new JObject { ["$type"] = "jData.wishlist.ClientForDisplay", ["clientUID"] = g.Key, ["self"] = g.Any(s => s.Key == r.Session) }))));
             On("POST", "wishlist/(new|import)", r => NewWishlist(r, r["name"], (string)r.Body["renameAsNeeded"] == "true" || (string)r.Body["renameAsNeeded"] == "True", (r["content"] ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)));
             On("GET", "wishlist/([^/]+)/clientWishlist", r =>
             {
                 var w = wishlists.Values.FirstOrDefault(x => (string)x["client"] == r.M.Groups[1].Value) ?? (JObject)NewWishlist(r, "AutoMusic " + r.M.Groups[1].Value, true, new string[0])["wishlist"];
                 w["client"] = r.M.Groups[1].Value;
-                return Set("jData.wishlist.WishlistResultSet", new JArray(Wishlist(w, r.Session)));
+                return ResultSet("jData.wishlist.WishlistResultSet", new JArray(Wishlist(w, r.Session)));
             });
-            On("POST", "wishlist/([^/]+)/clone", r => NewWishlist(r, (string)Wl(r)["name"], true, Wl(r)["wishes"].Values<string>()));
+            On("POST", "wishlist/([^/]+)/clone", r => NewWishlist(r, (string)WishlistOfPath(r)["name"], true, WishlistOfPath(r)["wishes"].Values<string>()));
             On("POST", "wishlist/([^/]+)/wishes/generate", r =>
             {
                 // the favourites list's artists, with a spread above 0 also the artists similar to them; they replace the wishes
                 var favourites = ArtistsOf(r["favlistUID"] ?? "").Select(Uid).ToList();
                 var artists = ((double?)r.Body["spread"] > 0 ? favourites.Concat(favourites.SelectMany(a => Similar(a, false).Select(Uid))) : favourites).Distinct().Take(Math.Max(1, (int?)r.Body["limit"] ?? 1)).ToList();
-                var w = Wl(r);
+                var w = WishlistOfPath(r);
                 var wishes = w["wishes"].Values<string>().ToList();
                 ChangeWishes(r, w, artists.Except(wishes).ToList(), wishes.Except(artists).ToList());
                 return new JObject { ["maxTracksPerArtist"] = Math.Max(1, ((int?)r.Body["limit"] ?? 1) / Math.Max(1, artists.Count)).ToString(), ["strategyArtistWishes"] = (double?)r.Body["importance"] > 0.5 ? "tophits" : "all" };
             });
             On("POST", "wishlist/([^/]+)/([^/]+)/(start|stop|resetFulfillmentState)", r =>
             {
-                var w = Wl(r);
+                var w = WishlistOfPath(r);
                 bool running = (string)w["fulfilling"] == r.M.Groups[2].Value;
                 if (r.M.Groups[3].Value == "start" && running) throw new Fail(409, 8, "the wishlist is already being fulfilled");
                 if (r.M.Groups[3].Value == "stop" && !running) throw new Fail(409, 9, "the wishlist is not being fulfilled");
@@ -80,12 +80,12 @@ namespace ServerStandIn
                 WishlistChanged(r, "jData.events.List.ReplaceItems", w);
                 return Wishlist(w, r.Session);
             });
-            On("POST", "wishlist/([^/]+)/(wishes/removeFulfilled|refreshResultingTracks)", r => Mark("wishlist/" + Wl(r)["wishlistUID"] + "/" + r.M.Groups[2].Value, false, r["target"] ?? ""));
-            On("POST", "wishlist/([^/]+)/rename", r => { Wl(r)["name"] = r["name"]; WishlistChanged(r, "jData.events.List.ReplaceItems", Wl(r)); return Wishlist(Wl(r), r.Session); });
-            On("POST", "wishlist/([^/]+)/delete", r => { var w = Wl(r); wishlists.Remove((string)w["wishlistUID"]); WishlistChanged(r, "jData.events.List.DeleteItems", w); return new JObject { ["status"] = "ok" }; });
+            On("POST", "wishlist/([^/]+)/(wishes/removeFulfilled|refreshResultingTracks)", r => Mark("wishlist/" + WishlistOfPath(r)["wishlistUID"] + "/" + r.M.Groups[2].Value, false, r["target"] ?? ""));
+            On("POST", "wishlist/([^/]+)/rename", r => { WishlistOfPath(r)["name"] = r["name"]; WishlistChanged(r, "jData.events.List.ReplaceItems", WishlistOfPath(r)); return Wishlist(WishlistOfPath(r), r.Session); });
+            On("POST", "wishlist/([^/]+)/delete", r => { var w = WishlistOfPath(r); wishlists.Remove((string)w["wishlistUID"]); WishlistChanged(r, "jData.events.List.DeleteItems", w); return new JObject { ["status"] = "ok" }; });
             On("POST", "wishlist/([^/]+)/wishes/(add|remove)", r =>
             {
-                var w = Wl(r);
+                var w = WishlistOfPath(r);
                 var given = r.Body["wishUID"].Values<string>().Distinct().ToList();
                 if (r.M.Groups[2].Value == "add")
                 {
@@ -99,15 +99,15 @@ namespace ServerStandIn
             });
             On("GET", "wishlist/([^/]+)/wishes", r =>
             {
-                shownWishes[r.Session + "/" + r["resource"]] = (string)Wl(r)["wishlistUID"];
-                return new JObject { ["$type"] = "jData.wishlist.WishesResultSet", ["resource"] = r["resource"], ["revision"] = (int?)Wl(r)["revision"] ?? 0, ["groups"] = new JArray(),
-                    ["data"] = new JArray(Wl(r)["wishes"].Select(u => Wish((string)u)).Where(t => t != null)
+                shownWishes[r.Session + "/" + r["resource"]] = (string)WishlistOfPath(r)["wishlistUID"];
+                return new JObject { ["$type"] = "jData.wishlist.WishesResultSet", ["resource"] = r["resource"], ["revision"] = (int?)WishlistOfPath(r)["revision"] ?? 0, ["groups"] = new JArray(),
+                    ["data"] = new JArray(WishlistOfPath(r)["wishes"].Select(u => Wish((string)u)).Where(t => t != null)
                         .OrderBy(t => r["order"] == "alphabetical" ? (string)(t["title"] ?? t["artist"] ?? t["name"] ?? t["compilation"]) : "")) };
             });
-            On("POST", "wishlist/([^/]+)/export", r => new JObject { ["name"] = Wl(r)["name"], ["content"] = string.Join("\n", Wl(r)["wishes"].Values<string>()) });
+            On("POST", "wishlist/([^/]+)/export", r => new JObject { ["name"] = WishlistOfPath(r)["name"], ["content"] = string.Join("\n", WishlistOfPath(r)["wishes"].Values<string>()) });
         }
 
-        private JObject Fl(Req r)
+        private JObject FavlistOfPath(Req r)
         {
             JObject f;
             if (!favlists.TryGetValue(r.M.Groups[1].Value, out f)) throw new Fail(404, 2, "favourites list not found");
@@ -138,7 +138,7 @@ namespace ServerStandIn
             return new JObject { ["wishlistUID"] = uid, ["wishlist"] = wishlists[uid] };
         }
 
-        private JObject Wl(Req r)
+        private JObject WishlistOfPath(Req r)
         {
             JObject w;
             if (!wishlists.TryGetValue(r.M.Groups[1].Value, out w)) throw new Fail(404, 2, "wishlist not found");

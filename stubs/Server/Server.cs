@@ -228,7 +228,7 @@ namespace ServerStandIn
             return marks.Any(k => k.Key.EndsWith(kind) && k.Value.Contains(id));
         }
 
-        private static JObject Set(string type, JArray items)
+        private static JObject ResultSet(string type, JArray items)
         {
             return new JObject { ["$type"] = type, ["data"] = items };
         }

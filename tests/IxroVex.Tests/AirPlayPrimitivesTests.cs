@@ -13,7 +13,7 @@ namespace IxroVex.Tests
             bits.WriteBits(0x5, 3);     // 101
             bits.WriteBits(0xABC, 12);  // 1010 1011 1100
             bits.WriteBits(0x1, 1);     // 1
-            // 101 10101 | 0111 1001 | 1 ... read as one bit string: 1011 0101 0111 1001
+            // 101 10101 | 0111100 1 | (third byte unused): 1011 0101 0111 1001
             Assert.Equal(new byte[] { 0xB5, 0x79, 0x00 }, bits.Buffer);
         }
 

@@ -13,8 +13,8 @@ namespace IxroVex.Tests
 {
     /// <summary>
     /// The capture sessions and the site hints hold CaptureSessionInfo (BitmapSource logos), which does not
-    /// load under Mono, so CaptureDataModel cannot be built here; its queued recording, health state and
-    /// statistics are reached directly.
+    /// load under Mono, so CaptureDataModel cannot be built there; its queued recording, health state and
+    /// statistics are reached directly, and the [WpfFact] tests build it where WPF loads.
     /// </summary>
     public class CaptureTests
     {

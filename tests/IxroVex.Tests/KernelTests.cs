@@ -8,7 +8,7 @@ using Xunit;
 namespace IxroVex.Tests
 {
     /// <summary>
-    /// Points the program's app-data folder (settings, statistics, engine data) at a temp folder.
+    /// The kernel's start tab, exit and exit veto; they run where WPF loads.
     /// </summary>
     [Collection("Start")]
     public class KernelTests

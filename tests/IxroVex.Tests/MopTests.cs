@@ -48,8 +48,8 @@ namespace IxroVex.Tests
             GlobalPlayer.PlayList.LivePlayerInstance = engine.LivePlayer;
             engine.MusicOrganizer.Files.Add(new ManagedInterfaces.MoFileInfo { Path = "band-song-128.mp3", Artist = "Band", Title = "Song", Bitrate = 128, IsMusic = true });
             engine.MusicOrganizer.Files.Add(new ManagedInterfaces.MoFileInfo { Path = "band-song-320.mp3", Artist = "band", Title = "SONG", Bitrate = 320, IsMusic = true });
-            GlobalPlayer.ICustomLivePlayer search = new Wishlist.WishesAndSearchBusinessLogic(new RadioFake<ManagedInterfaces.ISearchPluginsManaged>().Object,
-                                                                                               new RadioFake<ManagedInterfaces.ISearchResultsManaged>().Object);
+            GlobalPlayer.ICustomLivePlayer search = new Wishlist.WishesAndSearchBusinessLogic(new InterfaceFake<ManagedInterfaces.ISearchPluginsManaged>().Object,
+                                                                                               new InterfaceFake<ManagedInterfaces.ISearchResultsManaged>().Object);
             var wish = new ResultingTrackItem(new jData.wishlist.ResultingTrack { artist = "Band", title = "Song", clientState = new jData.wishlist.ClientState { numLocallyAvailable = 2 } }, true, false);
             var notThere = new ResultingTrackItem(new jData.wishlist.ResultingTrack { artist = "Band", title = "Other", clientState = new jData.wishlist.ClientState { numLocallyAvailable = 1 } }, true, false);
 

@@ -57,7 +57,7 @@ namespace IxroVex.Tests
         private static StandInPostProcessing LoadWithQueue(string file, Dictionary<string, int> counts)
         {
             PodcastRecordedEpisodes.Instance.Load(file, (podcast, count) => counts[podcast] = count);
-            var licensed = new RadioFake<IFeaturesValidator>();
+            var licensed = new InterfaceFake<IFeaturesValidator>();
             licensed.Values["isFeatureAllowed"] = true;
             var queue = new StandInPostProcessing(licensed.Object) { DownloadSeconds = 3600 };
             AllSubscribedPodcasts.Instance.postProcessing = queue;

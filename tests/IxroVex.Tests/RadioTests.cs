@@ -12,15 +12,16 @@ using Xunit;
 namespace IxroVex.Tests
 {
     /// <summary>
-    /// Minimal double of a kernel face: setX/getX (and properties) share one store, other calls
-    /// are recorded and answer default values (isFeatureAllowed gives false: unlicensed).
+    /// Minimal double of an interface: every call is recorded in Calls; a one-argument setX stores its
+    /// argument under X, and any call answers Values[X] if present, else the default value
+    /// (isFeatureAllowed gives false: unlicensed).
     /// </summary>
-    class RadioFake<T> : RealProxy
+    class InterfaceFake<T> : RealProxy
     {
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public readonly List<KeyValuePair<string, object[]>> Calls = new List<KeyValuePair<string, object[]>>();
 
-        public RadioFake() : base(typeof(T)) { }
+        public InterfaceFake() : base(typeof(T)) { }
 
         public T Object { get { return (T)GetTransparentProxy(); } }
 
@@ -45,9 +46,9 @@ namespace IxroVex.Tests
         [Fact]
         public void UnlicensedRecordingLimitsAreCappedAtSevenStations()
         {
-            var features = new RadioFake<IFeaturesValidator>();
-            var cfg = new RadioFake<IAutoRipConfig>();
-            var ripper = new RadioFake<IRipperManagerLimits>();
+            var features = new InterfaceFake<IFeaturesValidator>();
+            var cfg = new InterfaceFake<IAutoRipConfig>();
+            var ripper = new InterfaceFake<IRipperManagerLimits>();
             cfg.Values["NoLimitAutoRipRipping"] = true;
             cfg.Values["ListServersCount"] = "1,3,5,7,10,20";
             cfg.Values["BandwidthLimits"] = "256,512,1024";
@@ -71,7 +72,7 @@ namespace IxroVex.Tests
         public void StoredStationLimitReachesTheRipperThroughTheEnginesChoices()
         {
             var cfg = new EngineStandIn.StandInConfig();
-            var ripper = new RadioFake<IRipperManagerLimits>();
+            var ripper = new InterfaceFake<IRipperManagerLimits>();
             cfg.setNoLimitAutoRipRipping(false);
             cfg.setLimitServers(true);
             cfg.setMaxNrOfServers(3);
@@ -96,7 +97,7 @@ namespace IxroVex.Tests
         [Fact]
         public void SimplePresetIsAppliedAndStoredOnLoad()
         {
-            var cfg = new RadioFake<IRadioStationsRestrictionsCfg>();
+            var cfg = new InterfaceFake<IRadioStationsRestrictionsCfg>();
             cfg.Values["RadioSettingsSimpleMode"] = (int)RadioStationsRestrictionsDataModel.eRadioSettingsSimpleModes.eVeryHigh;
             cfg.Values["MinMP3BrowseBitrate"] = 32;
 
@@ -124,7 +125,7 @@ namespace IxroVex.Tests
             Assert.True(failed.IsServerFailed("s1"));
             Assert.False(failed.IsServerFailed("s2"));
 
-            var cfg = new RadioFake<IRippingThresholdConfig>();
+            var cfg = new InterfaceFake<IRippingThresholdConfig>();
             cfg.Values["BadLimit"] = 50; cfg.Values["BadLimitThresholdRel"] = 80;
             cfg.Values["GoodLimit"] = 10; cfg.Values["GoodLimitThresholdRel"] = 95;
             cfg.Values["UnitTime"] = 2000; cfg.Values["UnitTimeRel"] = 6;

@@ -16,12 +16,12 @@ namespace IxroVex.Tests
         public void RecordedResultKeepsTheEnginesItemWhichStopCancels()
         {
             new StartKernel();
-            var engine = new RadioFake<ISearchResultsManaged>();
+            var engine = new InterfaceFake<ISearchResultsManaged>();
             var item = new ManagedSolneTortate { IsProcessing = true };
             ManagedSolneTortate.Action? requested = null;
             item.ActionRequested += action => requested = action;
             engine.Values["StartRecord"] = item;
-            var bl = new WishesAndSearchBusinessLogic(new RadioFake<ISearchPluginsManaged>().Object, engine.Object);
+            var bl = new WishesAndSearchBusinessLogic(new InterfaceFake<ISearchPluginsManaged>().Object, engine.Object);
             var result = new SearchResultData(new TrackSearchResult { title = "Song", artist = "Band" }, null, null, false, false);
             UserConfirmationDialogsManager.set_LegalWarning_SearchMusicRecord_Delegate(config => true);
             try

@@ -109,7 +109,7 @@ namespace IxroVex.Tests
         [WpfFact]
         public void StarterSearchesTheArtistOrTrackFoundByItsName()
         {
-            var bl = new WishesAndSearchBusinessLogic(new SearchPluginsDouble(), new RadioFake<ISearchResultsManaged>().Object);
+            var bl = new WishesAndSearchBusinessLogic(new SearchPluginsDouble(), new InterfaceFake<ISearchResultsManaged>().Object);
             var starter = new Search.SearchMusicGUISearchStarter(bl);
 
             starter.startSearchForArtistOrTrack("Miles Quartet", null);

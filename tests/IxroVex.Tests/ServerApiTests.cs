@@ -17,7 +17,7 @@ namespace IxroVex.Tests
     /// <summary>
     /// One server stand-in and one session for all server tests (the client keeps its session and
     /// discovery static). Discovery goes to an unresolvable domain whose first numbered host is mapped
-    /// onto the stand-in; the events channel goes to the stand-in's XMPP port. The config store lives in a temp dir.
+    /// onto the stand-in; the events channel goes to the stand-in's XMPP port.
     /// </summary>
     public class ServerFixture : IDisposable
     {
