@@ -16,7 +16,7 @@ namespace GlobalPlayer
         /// When this list and the current list are both single-station lists, this list may stop
         /// the current item.
         /// </summary>
-        public bool IS_SINGLE_STATION_PLAYLIST = false;    // Fix: Record Live Player - Do not stop playing when switching from single station record mode to connected mode
+        public bool IS_SINGLE_STATION_PLAYLIST = false;    // Record Live Player: do not stop playing when switching from single station record mode to connected mode
         public bool HandleTrackEndedNotification { get; set; }
         public bool IsTormeraServerList { get; set; }
         public bool DontSendSelectionChange { get; set; }   //for multi selection
@@ -348,7 +348,7 @@ namespace GlobalPlayer
         {
             // Only the current list may stop playback; a single-station list may also stop a
             // current single-station list.
-            if (   (GlobalPlayerControlsDataModel.Instance.CurrentPlayList.IS_SINGLE_STATION_PLAYLIST && IS_SINGLE_STATION_PLAYLIST)  // Fix: Record Live Player - Do not stop playing when switching from single station record mode to connected mode
+            if (   (GlobalPlayerControlsDataModel.Instance.CurrentPlayList.IS_SINGLE_STATION_PLAYLIST && IS_SINGLE_STATION_PLAYLIST)  // Record Live Player: do not stop playing when switching from single station record mode to connected mode
                  || GlobalPlayerControlsDataModel.Instance.CurrentPlayList == this)
             {
                 if (GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem.IsPlaying)

@@ -112,7 +112,7 @@ namespace IxroVex
                     // Sleep is prevented for as long as any tab has a running or pending action.
                     PowerManagement.Instance.preventSleep(isStopAllEnabled, "AllActionsActivityStatesHandler");
 
-                    // for MB-27271 we need to call this in UI TOKEN otherwise we have race condition logic 
+                    // this has to run on the UI thread, otherwise there is a race condition
                     UIDispatcher.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         // Runs on the UI dispatcher, the same thread that edits

@@ -240,7 +240,7 @@ namespace IxroVex
         #endregion
         #endregion
 
-        #region   SPRINT B - 3.3/3.5
+        #region   Tab selection and tab-view flags
         #region Tab Selection
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace IxroVex
             }
         }
         #endregion
-        #endregion         SPRINT B - 3.3/3.5 part VI
+        #endregion         Tab selection and tab-view flags
 
         #region CannotRecordOnLiveDevice message box
         private bool cannotRecordAnything = false;
@@ -443,7 +443,7 @@ namespace IxroVex
         }
         #endregion CannotRecordOnLiveDevice message box
 
-        #region SPRINT B - 4.4 Embedded item display support
+        #region Embedded item display support
         private string iconSetName = "Dark";
         public string IconSetName
         {
@@ -474,7 +474,7 @@ namespace IxroVex
         public double MaxHeightAvailableForEmbeddedItemDisplay { get; set; }
         #endregion
 
-        #region SPRINT C - 1.11.3 / 1.11.5 : Win 8 integration
+        #region Win 8 integration
         private bool isWin8TouchMode = false;
 
         public bool IsWin8TouchMode
@@ -639,7 +639,7 @@ namespace IxroVex
         }
         #endregion profiles
 
-        #region Buy now button - JIRA AUD-1556 - properties for all SKUs with buy now topbar button
+        #region Buy now button - properties for all SKUs with buy now topbar button
         private bool isUpgradeButtonVisible = false;
         public bool IsUpgradeButtonVisible
         {
@@ -771,7 +771,7 @@ namespace IxroVex
             return availableTabs.Contains(getTabTypeFromValidViewType(tabView));
         }
 
-        // SPRINT F - AUD-995 / AUD-994 Inconsistent menue(s)
+        // Maps a view to the tab it belongs to
         public static TormeraTabs getTabTypeFromValidViewType(TormeraTabViews view)
         {
             switch (view)
@@ -862,7 +862,7 @@ namespace IxroVex
         #endregion AvailableTabs
 
 
-        #region BL		- SPRINT E - Tivo-Slider: Sender selection, that shows/hides stuff 
+        #region BL		- Tivo-Slider: Sender selection, that shows/hides stuff 
         // presentation support for overriding TormeraTVPlayer video placeholder show/hide status
         // it is overriden in TormeraTVPlayerStreamingService when pending channel change has fatal errors
         private bool overrideShowVideoPlaceHolderInTormeraTVPlayer = false;

@@ -146,7 +146,7 @@ namespace IxroVex
                 TormeraInfo.Instance.IsComputerBuild2019_SPECIAL = this.isSPECIALCobiPartnerId;
             }
 
-            // #15750 - we don't allow purchases from TV Recorder, allowEnterLicenceKey not enough to determine this
+            // we don't allow purchases from TV Recorder, allowEnterLicenceKey not enough to determine this
             // TV recorder must ask for a new trial / license if there is no trial
             if (TormeraInfo.Instance.IsTormeraTVRecorder && !licenseManager.IsDemoLicense())
             {

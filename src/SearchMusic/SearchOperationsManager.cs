@@ -21,14 +21,14 @@ namespace SearchMusic
             // After shutdown has begun, new searches are ignored.
             if (isSearchFinished) return;
 
-            // STEP (1a/2): register the new ServerControlledSearchOperation 
+            // register the new ServerControlledSearchOperation
             ServerControlledSearchOperation searchOp = null;
             searchOp = new ServerControlledSearchOperation(doSearchEvent, id => OnSearchOpFinished(searchOp, id), backgroundSearcher);
             Logger.Instance().WriteLog(LogLevels.eOperationalData, $"ServerSearch.DoSearch - Starting search: {searchOp}");
             // Registered before the start so a quick finish callback finds it in runningSearches.
             var existingSearchOp = syncAddSearchOp(searchOp, runningSearches);
 
-            //STEP (2/5): start concurrent search
+            // start concurrent search
             searchOp.StartSearchAsync();
 
             // The old operation with the same id was replaced in the dictionary and is cancelled
@@ -36,7 +36,7 @@ namespace SearchMusic
             // it was replaced.
             if (existingSearchOp != null)
             {
-                // STEP (3a/5.2): detected duplicate searchID
+                // detected duplicate searchID
                 Logger.Instance().WriteLog(LogLevels.eWarning, $"ServerSearch.DoSearch - Found duplicate search ID: {existingSearchOp} -> {searchOp}");
                 existingSearchOp.CancelSearchAsync(false);
             }
@@ -134,7 +134,7 @@ namespace SearchMusic
         /// </summary>
         private void OnSearchFinished(string searchId)
         {
-            // STEP (3b/5.3): remove from running searches
+            // remove from running searches
             var searchOp = syncRemoveSearchOp(searchId, runningSearches);
             if (searchOp != null)
             {
@@ -142,7 +142,7 @@ namespace SearchMusic
             }
             else
             {
-                // STEP (3c/5.3): remove from canceled searches
+                // remove from canceled searches
                 searchOp = syncRemoveSearchOp(searchId, canceledSearches);
                 if (searchOp != null)
                 {
