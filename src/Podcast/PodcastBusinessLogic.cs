@@ -864,10 +864,10 @@ namespace Podcast
 			int indexTarget = -1;
 			// The translated indexes are written into the two refs. Items are then read back by
 			// these indexes and passed to MoveItem by item id.
-			DropInfo.defaultTranslateDragAndDropItems(dropInfo, ref indexTarget, ref indexSource);
+			DropInfo.defaultTranslateDragAndDropItems(dropInfo, ref indexSource, ref indexTarget);
 
-			PodcastItem sourceItem = getPodcastItemAtIndex(indexTarget);
-			PodcastItem targetItem = getPodcastItemAtIndex(indexSource);
+			PodcastItem sourceItem = getPodcastItemAtIndex(indexSource);
+			PodcastItem targetItem = getPodcastItemAtIndex(indexTarget);
 			if (sourceItem != null && targetItem != null)
 			{
 				int sourceItemId = sourceItem.ItemId;
@@ -880,7 +880,7 @@ namespace Podcast
 
 				// The relative order of the two indexes decides whether the server gets "before"
 				// or "after" as the drop position.
-				MoveItem(sourceItemId, targetItemId, indexSource < indexTarget);
+				MoveItem(sourceItemId, targetItemId, indexTarget < indexSource);
 			}
 		}
 

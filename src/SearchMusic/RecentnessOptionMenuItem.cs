@@ -239,7 +239,7 @@ namespace SearchMusic
             // The current decade is listed year by year at the top level; older years are gathered
             // under their decade year.
             int decade = DateTime.Now.Year/ 10;
-            List<RecentnessOptionMenuItem> lastItem = null;
+            List<RecentnessOptionMenuItem> gatheredYearItems = null;
             for (int i = DateTime.Now.Year; i > startYear; i--)
             {
                 // Years outside the current decade that are not round are gathered; a round year
@@ -247,24 +247,24 @@ namespace SearchMusic
                 // submenu 2019..2010.
                 if (decade != (i / 10) && i % 10 != 0)
                 {
-                    if(lastItem == null)
+                    if(gatheredYearItems == null)
                     {
-                        lastItem = new List<RecentnessOptionMenuItem>();
+                        gatheredYearItems = new List<RecentnessOptionMenuItem>();
                     }
-                    lastItem.Add(CreateYearOptionItem(i));
+                    gatheredYearItems.Add(CreateYearOptionItem(i));
                 }
                 else
                 {
                     var decadeItem = CreateYearOptionItem(i);
                     // With no gathered years (the current decade) the item stays a plain top-level
                     // year.
-                    if(lastItem != null)
+                    if(gatheredYearItems != null)
                     {
                         decadeItem.SubmenuItems = new List<RecentnessOptionMenuItem>();
-                        decadeItem.SubmenuItems.AddRange(lastItem);
+                        decadeItem.SubmenuItems.AddRange(gatheredYearItems);
                         decadeItem.SubmenuItems.Add(CreateYearOptionItem(i));
-                        lastItem.Clear();
-                        lastItem = null;
+                        gatheredYearItems.Clear();
+                        gatheredYearItems = null;
                         decade = i / 10;
                     }
                     result.Add(decadeItem);

@@ -237,7 +237,7 @@ namespace SearchMusic
 
         private bool checkForDeletedSearchPlugins(ICollection<string> allSearchPluginNames)
         {
-            bool noLonger = false;
+            bool anyPluginRemoved = false;
             // Remove search plugins NO LONGER available (deinstalled)
             foreach (string pluginName in this.pluginsByNameOnly.Keys.ToList())
             {
@@ -246,10 +246,10 @@ namespace SearchMusic
                     SearchPluginInfo pluginInfo = this.pluginsByNameOnly[pluginName];
                     this.pluginsByNameOnly.Remove(pluginName);
                     this.pluginsByNameVersion.Remove(pluginInfo.NameAndVersion);
-                    noLonger = true;
+                    anyPluginRemoved = true;
                 }
             }
-            return noLonger;
+            return anyPluginRemoved;
         }
 
         private void NotifyAboutPluginChangedState()

@@ -15,26 +15,26 @@ namespace SearchMusic
         /// The pinned item always stays at index 0; the overrides below keep other edits from
         /// moving, replacing or removing it.
         /// </summary>
-        private object pinnendItem;
+        private object pinnedItem;
         public object PinnedItem
         {
             get
             {
-                return pinnendItem;
+                return pinnedItem;
             }
             set
             {
-                if (pinnendItem != value)
+                if (pinnedItem != value)
                 {
-                    var syncronously = pinnendItem;
+                    var previousPinnedItem = pinnedItem;
                     // Cleared before Remove, since RemoveItem refuses index 0 while an item is
                     // pinned.
-                    pinnendItem = null;
-                    if (syncronously != null) Remove(syncronously);
+                    pinnedItem = null;
+                    if (previousPinnedItem != null) Remove(previousPinnedItem);
                     // Inserted while the field is still null, so InsertItem does not shift it to
                     // index 1.
                     if (value != null) Insert(0, value);
-                    pinnendItem = value;
+                    pinnedItem = value;
                 }
             }
         }
@@ -52,33 +52,33 @@ namespace SearchMusic
             // Clear empties the list and then puts the pinned item back, so the collection never
             // stays empty while pinned.
             base.ClearItems();
-            if (pinnendItem != null)
-                this.Insert(0, pinnendItem);
+            if (pinnedItem != null)
+                this.Insert(0, pinnedItem);
         }
         protected override void InsertItem(int index, object item)
         {
             // Other items inserted at the front go after the pinned item.
-            if (index == 0 && pinnendItem != null && pinnendItem != item)
+            if (index == 0 && pinnedItem != null && pinnedItem != item)
                 index = 1;
             base.InsertItem(index, item);
         }
         protected override void MoveItem(int oldIndex, int newIndex)
         {
             // Moves of the pinned item are ignored silently.
-            if (oldIndex == 0 && pinnendItem != null) return;
-            if (newIndex == 0 && pinnendItem != null)
+            if (oldIndex == 0 && pinnedItem != null) return;
+            if (newIndex == 0 && pinnedItem != null)
                 newIndex = 1;
             base.MoveItem(oldIndex, newIndex);
         }
         protected override void RemoveItem(int index)
         {
             // Removing or replacing index 0 while pinned is silently ignored.
-            if (index > 0 || pinnendItem == null)
+            if (index > 0 || pinnedItem == null)
                 base.RemoveItem(index);
         }
         protected override void SetItem(int index, object item)
         {
-            if (index > 0 || pinnendItem == null)
+            if (index > 0 || pinnedItem == null)
                 base.SetItem(index, item);
         }
     }
