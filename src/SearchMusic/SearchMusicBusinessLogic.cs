@@ -204,8 +204,8 @@
          LinkSearchResultsToPlayer(searchResults);
          }
 
-      public bool Record(System.Collections.Generic.IList<SearchResultData> searchResults) { AlternativeQualityFormat qualityFormat = null; return startRecord(searchResults, false, qualityFormat); }
-      public bool RecordAsAudio(System.Collections.Generic.IList<SearchResultData> searchResults) { AlternativeQualityFormat qualityFormat = null; return startRecord(searchResults, true, qualityFormat); }
+      public bool Record(System.Collections.Generic.IList<SearchResultData> searchResults) { return startRecord(searchResults, false, null); }
+      public bool RecordAsAudio(System.Collections.Generic.IList<SearchResultData> searchResults) { return startRecord(searchResults, true, null); }
       public bool RecordVideoInSpecificFormat(System.Collections.Generic.IList<SearchResultData> searchResults, AlternativeQualityFormat qualityFormat) { return startRecord(searchResults, false, qualityFormat); }
 
       public void StopRecord(System.Collections.Generic.IList<SearchResultData> searchResults)
@@ -265,7 +265,7 @@
 				// source is caught here and the store step is skipped.
 				try
 					{
-					var token = await tcs.Task;
+					await tcs.Task;
 					extraInfoBuilder.StoreExtraInfoIntoSearchResult();
 					}
 				catch (Exception)
@@ -1090,16 +1090,14 @@
 			selectMainItemInCurrentTab(item, false);
 			}
 
-		private TextBlock makeMenuItemWithBoldHeader(string header)
+		private TextBlock makeMenuItemHeader(string header)
 			{
-			var textBlock = new TextBlock()
+			return new TextBlock()
 				{
 				Text = header,
 				FontWeight = FontWeights.Regular,
 				FontSize = SEARCH_PROPOSAL_DROPDOWN_MAIN_ITEM_FONT_SIZE
 				};
-
-			return textBlock;
 			}
 
 		// may only return new instances on each call (usage may differ)
@@ -1113,7 +1111,7 @@
 			if (!TormeraInfo.Instance.IsTormeraUniverse)
 				{
 				var favMenuItem = new BelsaTra.RSControls.SearchProposalDropdownMenuItem();
-				favMenuItem.Header = makeMenuItemWithBoldHeader("");
+				favMenuItem.Header = makeMenuItemHeader("");
             ((TextBlock) favMenuItem.Header).SetBinding(TextBlock.TextProperty,
                  new Binding("ActiveList.Name") { Source = FavoritesDataModel.Instance });
 				favMenuItem.Click += (object sender, RoutedEventArgs e) => { onProposalsBrowsingItemSelected(new ArtistBrowser.SpecialProposal_FavList(), searchMusicDropDownMenu); 
@@ -1134,7 +1132,7 @@
 				searchMusicDropDownMenu.Items.Add(favMenuItem);
 
 				var chartsMenuItem = new BelsaTra.RSControls.SearchProposalDropdownMenuItem();
-				chartsMenuItem.Header = makeMenuItemWithBoldHeader(BelsaTra.Utils.GUIUtils.GetStringResource("Search_GenreMenuItem_TopCharts"));
+				chartsMenuItem.Header = makeMenuItemHeader(BelsaTra.Utils.GUIUtils.GetStringResource("Search_GenreMenuItem_TopCharts"));
 				chartsMenuItem.Icon = new Image { Source = BelsaTra.Utils.GUIUtils.GetResource("ic_artistBrowser_topcharts", null) as BitmapImage };
 				chartsMenuItem.Click += (object sender, RoutedEventArgs e) => { onProposalsBrowsingItemSelected(new ArtistBrowser.SpecialProposal_TopCharts(), searchMusicDropDownMenu); };
 				chartsMenuItem.Width = SEARCH_PROPOSAL_DROPDOWN_WIDTH;
@@ -1142,7 +1140,7 @@
 				searchMusicDropDownMenu.Items.Add(chartsMenuItem);
 
 				var mymusicMenuItem = new BelsaTra.RSControls.SearchProposalDropdownMenuItem();
-				mymusicMenuItem.Header = makeMenuItemWithBoldHeader(BelsaTra.Utils.GUIUtils.GetStringResource("Search_GenreMenuItem_MyMusic"));
+				mymusicMenuItem.Header = makeMenuItemHeader(BelsaTra.Utils.GUIUtils.GetStringResource("Search_GenreMenuItem_MyMusic"));
 				mymusicMenuItem.Icon = new Image { Source = BelsaTra.Utils.GUIUtils.GetResource("ic_tab_media_music", null) as BitmapImage };
 				mymusicMenuItem.Click += (object sender, RoutedEventArgs e) => { onProposalsBrowsingItemSelected(new ArtistBrowser.SpecialProposal_MyMusic(), searchMusicDropDownMenu); };
 				mymusicMenuItem.Width = SEARCH_PROPOSAL_DROPDOWN_WIDTH;

@@ -945,8 +945,7 @@ namespace SearchMusic
 
         }
       }
-      var result = collectedResults.ToList();
-      return result;
+      return collectedResults.ToList();
     }
 
     public SearchTrackData FindSearchTrackData(SearchResultData searchResult)

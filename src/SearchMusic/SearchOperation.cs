@@ -33,7 +33,7 @@ namespace SearchMusic
 
         private readonly SearchMusicDataModel srDataModel;
         private TrackAndSearchResultCollection visibleListBoxItems;
-        private readonly SearchMusicBusinessLogic bussinesLogic;
+        private readonly SearchMusicBusinessLogic businessLogic;
         private readonly Action<IWishableItem> actionUpdateWishedState;
         private readonly bool showArtists;
         private volatile Action onTopHitsGroupLoaded;
@@ -70,12 +70,12 @@ namespace SearchMusic
         /// <param name="resourceId">Search Operation ID.</param>
         /// <param name="visibleListBoxItems">Items to add Loaded Search results to.</param>
         /// <param name="srDataModel">Current datamodel for Search Music component.</param>
-        /// <param name="bussinesLogic">The business logic which will load and fill Search Music datamodel</param>
+        /// <param name="businessLogic">The business logic which will load and fill Search Music datamodel</param>
         /// <param name="actionUpdateWishedState">A Action called when an item is loaded to determine it's wished state.</param>
         /// <param name="onTopHitsGroupLoaded">A Action called when top hits group is loaded or timed out.</param>
         /// <param name="prevSearchOp">Reference of previous search operation, will be destroyed before current search operation starts loading items.</param>
         public SearchOperation(string resourceId, TrackAndSearchResultCollection visibleListBoxItems, SearchMusicDataModel srDataModel, 
-            SearchMusicBusinessLogic bussinesLogic, Action<IWishableItem> actionUpdateWishedState, Action onTopHitsGroupLoaded, SearchOperation prevSearchOp)
+            SearchMusicBusinessLogic businessLogic, Action<IWishableItem> actionUpdateWishedState, Action onTopHitsGroupLoaded, SearchOperation prevSearchOp)
         {
             // Set search log id
             mySearchLogId = srDataModel.SearchLogId + " (search.op)";
@@ -84,7 +84,7 @@ namespace SearchMusic
             this.resourceId = resourceId;
             this.visibleListBoxItems = visibleListBoxItems;
             this.srDataModel = srDataModel;
-            this.bussinesLogic = bussinesLogic;
+            this.businessLogic = businessLogic;
             this.actionUpdateWishedState = actionUpdateWishedState;
             this.onTopHitsGroupLoaded = onTopHitsGroupLoaded;
             this.previousSearchOperation = prevSearchOp;
@@ -197,7 +197,7 @@ namespace SearchMusic
 
                     // Blocking lookup of the current year's first top-charts compilation. If none
                     // is found, no request is built and startServerRequest returns false.
-                    string compUid = ArtistBrowserAPI.getTopChartsFirstCompilation(new TimePeriodOrRecentness(true, "year_now"));
+                    string compUid = ArtistBrowserAPI.getTopChartsFirstCompilation(new TimePeriodOrRecentness(true, ArtistBrowserAPI.YEAR_NOW));
 
                     if (!string.IsNullOrEmpty(compUid))
                     {
@@ -355,14 +355,14 @@ namespace SearchMusic
 
         private void TimedWaitForWorkerToFinish(string workerName, ManualResetEvent workerEvent)
         {
-            int tw0 = Environment.TickCount;
+            int waitStart = Environment.TickCount;
             // The outcome is only logged. Callers continue whether the worker finished or the wait
             // timed out.
             bool hasFinished = workerEvent.WaitOne(PREV_SEARCH_WAIT_TIMEOUT);
 
-            int td = Environment.TickCount - tw0;
+            int waitDuration = Environment.TickCount - waitStart;
             Logger.Instance().WriteLog(LogLevels.DEBUG, string.Format("{0}  DONE Waiting for {1} - finished={2}, duration={3} ms", 
-                mySearchLogId, workerName, hasFinished, td));
+                mySearchLogId, workerName, hasFinished, waitDuration));
         }
 
         public void HandleSearchEvent(jData.events.TormeraAPIEventBase searchEvent)
@@ -561,12 +561,12 @@ namespace SearchMusic
                 // add also a Show all item, if there are more results available ...
                 if (grp.HasMoreAvailable && !grp.WasExpanded)
                 {
-                    visibleListBoxItems.Add(BuildShowALLItemList(grp.ListItemData));
+                    visibleListBoxItems.Add(BuildShowAllItem(grp.ListItemData));
                 }
             }
         }
 
-        private ShowAllResultsOfGroupItem BuildShowALLItemList(ListItem itemData)
+        private ShowAllResultsOfGroupItem BuildShowAllItem(ListItem itemData)
         {
             return new ShowAllResultsOfGroupItem(itemData, MyShowAllHandler);
         }
@@ -699,7 +699,7 @@ namespace SearchMusic
             if (searchResultOrLocalTrack is TrackSearchResult)
             {
                 TrackSearchResult srResult = searchResultOrLocalTrack as TrackSearchResult;
-                SearchPluginInfo plugin = bussinesLogic.PluginsStore.FindSearchPlugin(srResult.source);
+                SearchPluginInfo plugin = businessLogic.PluginsStore.FindSearchPlugin(srResult.source);
 
                 srDataItem = new SearchResultData(srResult, parentGroup, plugin, isBestOnlyMode && canBeDisplayedOnTwoLines, isBestOnlyMode);
             }
@@ -897,7 +897,7 @@ namespace SearchMusic
         private int GetGroupIndexToInsertInVisibleList(int? predecessorItemID)
         {
             // With no predecessor, the group goes to the top of the list.
-            if (!predecessorItemID.HasValue || (predecessorItemID.HasValue && !predecessorItemID.HasValue) )
+            if (!predecessorItemID.HasValue)
             {
                 return 0;
             }
@@ -954,7 +954,7 @@ namespace SearchMusic
             int insertIndex = GetGroupIndexToInsertInVisibleList(predecessorItemID);
 
             Logger.Instance().WriteLog(LogLevels.DEBUG, mySearchLogId + string.Format(" InsertGroupItem: Item ID: {0}, predecessorItemID= {1}, insertIndex ={2}",
-                groupItem.ListItemData.itemID, (predecessorItemID.HasValue && predecessorItemID.HasValue) ? predecessorItemID.Value : -1, insertIndex));
+                groupItem.ListItemData.itemID, predecessorItemID.HasValue ? predecessorItemID.Value : -1, insertIndex));
 
 
             if (insertIndex < 0)
@@ -984,7 +984,7 @@ namespace SearchMusic
                     if (groupItem.HasMoreAvailable && !groupItem.WasExpanded)
                     {
                         insertIndex++;
-                        InsertData(BuildShowALLItemList(groupItem.ListItemData), insertIndex);
+                        InsertData(BuildShowAllItem(groupItem.ListItemData), insertIndex);
                     }
                 }
                 else
@@ -1075,7 +1075,7 @@ namespace SearchMusic
                 SearchMusicItemBase predecessor = null;
 
                 // Calculate position
-                if (predecessorItemID.HasValue && predecessorItemID.HasValue)
+                if (predecessorItemID.HasValue)
                 {
                     predecessor = GetItemFromVisibleList(predecessorItemID.Value);
                 }
@@ -1182,10 +1182,10 @@ namespace SearchMusic
             // isDestroyed is checked again because the handlers above may run while DestroySearch
             // is in progress.
             if (scrollToItem && !isDestroyed)
-                bussinesLogic.updateScrollPosition();
+                businessLogic.updateScrollPosition();
 
             if (selectItem != null && !isDestroyed)
-                bussinesLogic.SelectItemInList(selectItem);
+                businessLogic.SelectItemInList(selectItem);
         }
 
         private object HandleReplaceEvent(ReplaceItems replaceEvent)
@@ -1272,16 +1272,16 @@ namespace SearchMusic
 
         private void MyShowAllHandler(int groupItemId)
         {
-            int? limitencoded = null;
+            int? resultLimit = null;
 
             if (isBestOnlyMode)
             {
                 // In best-only mode a "show more" click asks for at most 4 results. Otherwise the
                 // limit stays null.
-                limitencoded = showMoreMaxResultNumber_forbestonlymode;
+                resultLimit = showMoreMaxResultNumber_forbestonlymode;
             }
 
-            SearchResultsAPI additionalResAPIOp = SearchResultsAPI.additionalSearchResults(groupItemId, resourceId, limitencoded, null);
+            SearchResultsAPI additionalResAPIOp = SearchResultsAPI.additionalSearchResults(groupItemId, resourceId, resultLimit, null);
             Logger.Instance().WriteLog(LogLevels.INFO, mySearchLogId + " Show all clicked groupID: " + groupItemId);
 
             // The request runs on its own worker, which this operation does not track.
@@ -1334,7 +1334,7 @@ namespace SearchMusic
 
             if (idx >= 0)
             {
-                existingShowAllItem = BuildShowALLItemList(groupItem);
+                existingShowAllItem = BuildShowAllItem(groupItem);
                 visibleListBoxItems.Insert(idx, existingShowAllItem);
             }
         }

@@ -69,13 +69,13 @@ namespace SearchMusic
                 var artistWish = new Wishlist.ArtistWish(artistUid, artistName);
                 // Each album adds two rows, one built with false and one with true, so one album
                 // always takes two entries in the list.
-                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, false) as SearchMusicItemBase);
-                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, true) as SearchMusicItemBase);
+                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, false));
+                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, true));
             }
             else
             {
-                listViewResults.Add(new ListView_AlbumItem(albumData, false) as SearchMusicItemBase);
-                listViewResults.Add(new ListView_AlbumItem(albumData, true) as SearchMusicItemBase);
+                listViewResults.Add(new ListView_AlbumItem(albumData, false));
+                listViewResults.Add(new ListView_AlbumItem(albumData, true));
             }
         }
 

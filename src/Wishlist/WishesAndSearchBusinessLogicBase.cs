@@ -256,9 +256,9 @@ namespace Wishlist
             {
                 foreach (var client in clientResultSet.data)
                 {
-                    if (((jData.ClientForDisplay)client).self)
+                    if (client.self)
                     {
-                        MyClientUID = ((jData.ClientForDisplay)client).clientUID ?? string.Empty;
+                        MyClientUID = client.clientUID ?? string.Empty;
 
                         //We need some client-UID to be  used in the name of the »Auto« wishlist, so we
                         //should delay the following call until MyClientUID has been set:

@@ -101,7 +101,6 @@ namespace BelsaTra.ArtistBrowser
       this.StreamUId = streamItem.StreamUID;
       this.StationName = streamItem.StreamName;
       this.SearchProposal_DisplayText = streamItem.StreamName;
-      string logoUrl = ArtistBrowserAPI.getStationLogo(streamItem.Logo);
       this.SearchProposal_PlaceholderImageSource = GUIUtils.GetResource("ic_radioStationPlaceholderMediumTiles") as BitmapImage;
       this.SearchProposal_DisplayImageSource = EvaluateAndSetImage(ArtistBrowserAPI.getStationLogo(streamItem.Logo));
     }
@@ -205,7 +204,7 @@ namespace BelsaTra.ArtistBrowser
     /// <summary>
     /// Top charts use the "genre_all" id as their main item.
     /// </summary>
-    public override string getMainItemUid() { return "genre_all"; }
+    public override string getMainItemUid() { return ArtistBrowserAPI.GENRE_ALL; }
     protected override bool hasSameProposalData(SearchProposalItem other) { return true; }
   }
 
