@@ -154,11 +154,10 @@ namespace Capture
     {
       if (!(obj is CaptureSessionInfo captureSessionInfo))
         return false;
-      int num1 = (this.SiteSourceKey == captureSessionInfo.SiteSourceKey && this.SiteUrl == captureSessionInfo.SiteUrl ? 1 : 0) == 0 ? 0 : (this.Method == captureSessionInfo.Method ? 1 : 0);
-      return num1 != 0;
+      return this.SiteSourceKey == captureSessionInfo.SiteSourceKey && this.SiteUrl == captureSessionInfo.SiteUrl && this.Method == captureSessionInfo.Method;
     }
 
-    public override int GetHashCode() => string.Format("{0}:{1}:{2}", (object) this.SiteSourceKey, (object) this.SiteUrl, (object) this.Method).GetHashCode();
+    public override int GetHashCode() => string.Format("{0}:{1}:{2}", this.SiteSourceKey, this.SiteUrl, this.Method).GetHashCode();
 
     public string Instructions { get; set; }
 

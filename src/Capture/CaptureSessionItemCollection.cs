@@ -20,7 +20,7 @@ namespace Capture
         lock (this)
         {
           int num = 0;
-          foreach (CapturedItem capturedItem in (ObservableCollection<CapturedItem>) this)
+          foreach (CapturedItem capturedItem in this)
           {
             if (capturedItem.CoreItem.IsVideoWindowValid)
               ++num;
@@ -84,7 +84,7 @@ namespace Capture
     public bool IsFull()
     {
       lock (this)
-        return this.Count >= 5;
+        return this.Count >= keepLastItemCount;
     }
 
     public bool HasItems()
@@ -113,16 +113,16 @@ namespace Capture
     {
       lock (this)
       {
-        TimeSpan timeSpan1 = new TimeSpan(0, 0, stalledTimeSec);
+        TimeSpan stalledLimit = new TimeSpan(0, 0, stalledTimeSec);
         List<CapturedItem> capturedItemList = new List<CapturedItem>();
-        foreach (CapturedItem capturedItem in (ObservableCollection<CapturedItem>) this)
+        foreach (CapturedItem capturedItem in this)
         {
           if (capturedItem.IsStalled)
           {
             // StalledTimeStamp is compared as ticks against DateTime.Now, so it must be taken from
             // local time.
-            TimeSpan timeSpan2 = new TimeSpan(DateTime.Now.Ticks - capturedItem.StalledTimeStamp);
-            if (timeSpan2.CompareTo(timeSpan1) > 0)
+            TimeSpan stalledFor = new TimeSpan(DateTime.Now.Ticks - capturedItem.StalledTimeStamp);
+            if (stalledFor.CompareTo(stalledLimit) > 0)
               capturedItemList.Add(capturedItem);
           }
         }

@@ -197,11 +197,11 @@ namespace Capture
         this.physicalRamBytes = MachineConfiguration.GetPhysicalRamBytes();
       // Thresholds: 1.5 GiB (1610612736) and 3 GiB (3221225472). For example, 2 GiB is rated
       // Average and 4 GiB is rated Good.
-      long num1 = 1610612736;
-      long num2 = 3221225472;
+      long poorRamLimitBytes = 1610612736;
+      long averageRamLimitBytes = 3221225472;
       if (this.physicalRamBytes <= 0L)
         return RamLevelForRecording.Good;
-      return this.physicalRamBytes < num1 ? RamLevelForRecording.Poor : (this.physicalRamBytes < num2 ? RamLevelForRecording.Average : RamLevelForRecording.Good);
+      return this.physicalRamBytes < poorRamLimitBytes ? RamLevelForRecording.Poor : (this.physicalRamBytes < averageRamLimitBytes ? RamLevelForRecording.Average : RamLevelForRecording.Good);
     }
 
     public ManagedInterfaces.ICaptureVideoConfig Config { get; protected set; }

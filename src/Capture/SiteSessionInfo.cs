@@ -109,41 +109,40 @@ namespace Capture
     {
       if (browsers == null || browsers.Count <= 0)
         return;
-      int num1 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled));
-      int num2 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsProtected));
-      int num3 = browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => !browser.IsProtected && browser.IsInstalled));
+      int protectedCount = browsers.Count(browser => browser.IsProtected);
+      int installedUnprotectedCount = browsers.Count(browser => !browser.IsProtected && browser.IsInstalled);
       // Every listed browser is protected, so there is nothing to offer and the list is null, not
       // empty.
-      if (num2 == browsers.Count)
+      if (protectedCount == browsers.Count)
       {
         this.StartableBrowser = null;
         this.UnprotectedBrowsersList = null;
       }
-      else if (num3 == 0)
+      else if (installedUnprotectedCount == 0)
       {
         this.StartableBrowser = null;
-        this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
+        this.UnprotectedBrowsersList = string.Join(", ", browsers.Where(browser => !browser.IsProtected).Select(browser => browser.Name).ToArray());
       }
       else
       {
         SiteHintBrowser siteHintBrowser = null;
         // The installed default browser is preferred. A default that is not installed counts as
         // none.
-        if (0 < browsers.Count<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault)))
+        if (0 < browsers.Count(browser => browser.IsDefault))
         {
-          siteHintBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsDefault));
+          siteHintBrowser = browsers.First(browser => browser.IsDefault);
           if (!siteHintBrowser.IsInstalled)
             siteHintBrowser = null;
         }
         if (siteHintBrowser != null && !siteHintBrowser.IsProtected)
           this.StartableBrowser = siteHintBrowser;
         else
-          this.StartableBrowser = browsers.First<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsDefault && !browser.IsProtected));
+          this.StartableBrowser = browsers.First(browser => browser.IsInstalled && !browser.IsDefault && !browser.IsProtected);
         // With no protected browsers there is nothing to contrast, so no list is shown.
-        if (num2 == 0)
+        if (protectedCount == 0)
           this.UnprotectedBrowsersList = null;
         else
-          this.UnprotectedBrowsersList = string.Join(", ", browsers.Where<SiteHintBrowser>((Func<SiteHintBrowser, bool>) (browser => browser.IsInstalled && !browser.IsProtected)).Select<SiteHintBrowser, string>((Func<SiteHintBrowser, string>) (browser => browser.Name)).ToArray<string>());
+          this.UnprotectedBrowsersList = string.Join(", ", browsers.Where(browser => browser.IsInstalled && !browser.IsProtected).Select(browser => browser.Name).ToArray());
       }
     }
   }
