@@ -365,9 +365,9 @@ namespace TVPrograms
 
             // Only ProgramEpisode carries date and duration; live episodes get a null DisplayDate
             // and a DurationMins of 0.
-            var daysUntil = episode as ProgramEpisode;
-            DisplayDate = daysUntil?.displayDate;
-            DurationMins = daysUntil?.durationMins ?? 0;
+            var programEpisode = episode as ProgramEpisode;
+            DisplayDate = programEpisode?.displayDate;
+            DurationMins = programEpisode?.durationMins ?? 0;
 
             IsDownloadable = episode.supportsDownload;
             // Only downloadable episodes get a shared cached state.

@@ -124,8 +124,8 @@ namespace TVPrograms
         private void RequestTVProgramEpisodeList(string programUID)
         {
             // tvprograms/episodelist/{programUID}
-            TVProgramsAPI episodes = TVProgramsAPI.programEpisodeList(programUID, getCurrentParametersData());
-            this.startNewWorkerAsync(episodes.Request);
+            TVProgramsAPI episodeListRequest = TVProgramsAPI.programEpisodeList(programUID, getCurrentParametersData());
+            this.startNewWorkerAsync(episodeListRequest.Request);
         }
 
         /// <summary>
@@ -221,12 +221,12 @@ namespace TVPrograms
                 }
                 else if (tvProgAPI.Response is SingleEpisodeView)
                 {
-                    var episode = tvProgAPI.Response as SingleEpisodeView;
-                    UpdateSingleEpisodeView(episode);
+                    var singleEpisodeView = tvProgAPI.Response as SingleEpisodeView;
+                    UpdateSingleEpisodeView(singleEpisodeView);
                     // The episode ID is already stored in singleEpisode by
                     // UpdateSingleEpisodeView. updateEpisodeListView needs it to select the
                     // matching row when the list arrives.
-                    RequestTVProgramEpisodeList(episode.data.program.programUID);
+                    RequestTVProgramEpisodeList(singleEpisodeView.data.program.programUID);
                 }
                 else if (tvProgAPI.Response is EpisodeListView)
                 {
@@ -370,16 +370,16 @@ namespace TVPrograms
         {
             // Both the current play item and the current display item are read once per created
             // item. Matching rows get their live state from the start.
-            TVProgram_LivingItemDisplayData retrievedItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentPlayItem<TVProgram_LivingItemDisplayData>();
-            TVProgram_LivingItemDisplayData currentDispayItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentDisplayItem<TVProgram_LivingItemDisplayData>();
+            TVProgram_LivingItemDisplayData currentPlayItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentPlayItem<TVProgram_LivingItemDisplayData>();
+            TVProgram_LivingItemDisplayData currentDisplayItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentDisplayItem<TVProgram_LivingItemDisplayData>();
             ListItemBase tvItem = null;
             if (listItem is ProgramListItem)
             {
                 var itemToAdd = listItem as ProgramListItem;
                 if (itemToAdd.latestEpisode != null && itemToAdd.program != null)
                 {
-                    tvItem = createProgramItem(listItem as ProgramListItem, currentDispayItem
-                        , retrievedItem, basePath, resource);
+                    tvItem = createProgramItem(listItem as ProgramListItem, currentDisplayItem
+                        , currentPlayItem, basePath, resource);
                 }
             }
             else if (listItem is EpisodeListItem)
@@ -387,14 +387,14 @@ namespace TVPrograms
                 var itemToAdd = listItem as EpisodeListItem;
                 if (itemToAdd.episode != null && itemToAdd.program != null)
                 {
-                    tvItem = createEpisodeItem(listItem as EpisodeListItem, currentDispayItem
-                        , retrievedItem, basePath, resource);
+                    tvItem = createEpisodeItem(listItem as EpisodeListItem, currentDisplayItem
+                        , currentPlayItem, basePath, resource);
                 }
             }
             else if (listItem is EpisodeDetailListItem)
             {
-                tvItem = createEpisodeItem(listItem as EpisodeDetailListItem, currentDispayItem
-                    , retrievedItem, basePath, resource);
+                tvItem = createEpisodeItem(listItem as EpisodeDetailListItem, currentDisplayItem
+                    , currentPlayItem, basePath, resource);
             }
             else
             {
@@ -472,8 +472,8 @@ namespace TVPrograms
 
         public void navigateInSameView()
         {
-            var what = TVProgramsAPI.navigate("", getCurrentParametersData());
-            this.startNewWorkerAsync(what.Request);
+            var request = TVProgramsAPI.navigate("", getCurrentParametersData());
+            this.startNewWorkerAsync(request.Request);
         }
 
         /// <summary>
@@ -489,8 +489,8 @@ namespace TVPrograms
             else
             {
                 this.isRefreshRequestInProgress = true;
-                var what = TVProgramsAPI.refresh(getCurrentParametersData());
-                this.startNewWorkerAsync(what.Request);
+                var request = TVProgramsAPI.refresh(getCurrentParametersData());
+                this.startNewWorkerAsync(request.Request);
             }
         }
 
@@ -500,14 +500,14 @@ namespace TVPrograms
             // The old left-side selection belongs to the previous filter type, so it is cleared
             // before navigating with the new type.
             parametersData.leftSelection.Clear();
-            var what = TVProgramsAPI.navigate("", parametersData);
-            this.startNewWorkerAsync(what.Request);
+            var request = TVProgramsAPI.navigate("", parametersData);
+            this.startNewWorkerAsync(request.Request);
         }
 
         public void navigateBack()
         {
-            var what = TVProgramsAPI.navigateBack(getCurrentParametersData());
-            this.startNewWorkerAsync(what.Request);
+            var request = TVProgramsAPI.navigateBack(getCurrentParametersData());
+            this.startNewWorkerAsync(request.Request);
         }
 
         /// <summary>
@@ -525,8 +525,8 @@ namespace TVPrograms
                     // Going home clears the favourites selection and the search text before the
                     // parameters are built, so neither is sent with the request.
                     dataModel.resetSearchTextTo(string.Empty);
-                    var what = TVProgramsAPI.navigateHome(getCurrentParametersData());
-                    this.startNewWorkerAsync(what.Request);
+                    var request = TVProgramsAPI.navigateHome(getCurrentParametersData());
+                    this.startNewWorkerAsync(request.Request);
                     break;
                 case ServerRequestType.search:
                     var tvProgSearchAPI = TVProgramsAPI.search(dataModel.SearchText, getCurrentParametersData());
@@ -642,21 +642,21 @@ namespace TVPrograms
         /// </summary>
         public void RefreshCountries()
         {
-            var countWithCountries = BroadcastAPI.RequestTvCountries();
-            var countList = (countWithCountries.Request() as CountryListView)?.data;
-            if (countList != null)
+            var countriesRequest = BroadcastAPI.RequestTvCountries();
+            var countries = (countriesRequest.Request() as CountryListView)?.data;
+            if (countries != null)
             {
                 // With no country chosen yet, the country reported by the server is used.
                 var currentTvCountryCode = dataModel.CurrentTvCountryCode ?? CommonConfig.Instance.CountryCodeFromServer;
-                var contries = dataModel.TvCountries;
-                contries.Clear();
+                var tvCountries = dataModel.TvCountries;
+                tvCountries.Clear();
                 // The All entry is offered only while a debugger is attached.
-                if (Debugger.IsAttached) contries.Add(TvCountryItem.All);
-                countList.ForEach(i => contries.Add(new TvCountryItem(i)));
+                if (Debugger.IsAttached) tvCountries.Add(TvCountryItem.All);
+                countries.ForEach(i => tvCountries.Add(new TvCountryItem(i)));
 
                 // Codes are compared case-insensitively. An unknown code falls back to "ZZ", the
                 // all-countries value.
-                if (!contries.Any(c => string.Equals(c.Code, currentTvCountryCode, StringComparison.OrdinalIgnoreCase)))
+                if (!tvCountries.Any(c => string.Equals(c.Code, currentTvCountryCode, StringComparison.OrdinalIgnoreCase)))
                     dataModel.CurrentTvCountryCode = "ZZ"; //all
                 else dataModel.CurrentTvCountryCode = currentTvCountryCode;
             }
@@ -723,19 +723,19 @@ namespace TVPrograms
             // captured context.
             var collection = await Task.Run(() => XmlSerializerHelper
                 .Deserialize<UserTVCollection>(fileToImport, false));
-            var dataModel = this.UserTVImporterDataModel;
-            dataModel.UserTVCollection = collection;
-            dataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.Importing;
+            var importerDataModel = this.UserTVImporterDataModel;
+            importerDataModel.UserTVCollection = collection;
+            importerDataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.Importing;
             foreach (var item in collection.Items)
             {
                 if (cancellingImport)
                 {
                     cancellingImport = false;
-                    dataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.CancelledByUser;
+                    importerDataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.CancelledByUser;
                     return;
                 }
 
-                dataModel.CurrentItem = item;
+                importerDataModel.CurrentItem = item;
                 // With validation off, every item counts as valid. Otherwise each URL is checked
                 // with a 5000 limit value.
                 var isOk = !validateStations || await UserTVHelper.IsUserStationUrlValid(item.Name, item.Url, 5000);
@@ -745,16 +745,16 @@ namespace TVPrograms
                     // Each add starts a new worker, which cancels the previous add's worker if it
                     // is still busy.
                     AddUserStation(item.Name, item.Url);
-                    dataModel.StationsAdded++;
+                    importerDataModel.StationsAdded++;
                 }
-                else dataModel.StationsFailed++;
+                else importerDataModel.StationsFailed++;
 
                 // Any playback started by the validation is stopped, and there is a 500 ms pause
                 // before the next item.
                 UserTVHelper.StopPlayingIfNeeded();
                 await Task.Delay(500);
             }
-            dataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.Finished;
+            importerDataModel.State = TVPrograms.UserTVImporterDataModel.ImportState.Finished;
         }
 
         /// <summary>
