@@ -724,8 +724,8 @@ namespace Dashboard
         /// exactly one, and when there are several only if the show-all toggle is on.
         /// </summary>
         private void updateGlobalSearchListView(jData.globalsearch.ListView listView) {
-            string basePath = listView != null ? ((jData.ListView)listView).basePath : null;
-            string resource = listView != null ? ((jData.ListView)listView).resource : null;
+            string basePath = listView != null ? listView.basePath : null;
+            string resource = listView != null ? listView.resource : null;
             List<ListItemBase> newItems = new List<ListItemBase>();
 
             List<GlobalItem> captureItems = getGlobalSearchCaptureItems();
@@ -907,7 +907,7 @@ namespace Dashboard
                     }
 
                     if (TormeraInfo.Instance.HasDashboardCaptureVideo) {
-                        List<Capture.SiteSessionInfo> sites = sites = captureDataModel.VideoDataModel.getAllSites();
+                        List<Capture.SiteSessionInfo> sites = captureDataModel.VideoDataModel.getAllSites();
                         List<GlobalItem> videoItems = getCaptureItems(sites, false, GlobalCaptureItem.ItemType.NoMethod);
                         trimExcess<GlobalItem>(ref videoItems, maxCount: DataModel.TilesInfo.CaptureButtonTilesCount - 1);
                         videoItems.Add(new GlobalCaptureOtherItem());
@@ -992,7 +992,7 @@ namespace Dashboard
                 }
             }
             if (TormeraInfo.Instance.HasDashboardCaptureVideo) {
-                List<SiteSessionInfo> sites; sites = sites = captureDataModel.VideoDataModel.getAllSites();
+                List<SiteSessionInfo> sites = captureDataModel.VideoDataModel.getAllSites();
                 GlobalCaptureItem item = getCaptureItem(sites, false);
                 if (item != null) items.Add(item);
             }

@@ -33,7 +33,7 @@ namespace Dashboard
         {
             // The callback sets Cover through its setter, which notifies the binding when the
             // image arrives.
-            ImageCache.Instance.RequestImage(JDataCompilation.coverUrl, (Action<BitmapImage>)(img => this.Cover = img));
+            ImageCache.Instance.RequestImage(JDataCompilation.coverUrl, img => this.Cover = img);
         }
 
         /// <summary>

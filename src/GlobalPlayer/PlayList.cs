@@ -184,7 +184,7 @@ namespace GlobalPlayer
 
         public void playObject(object item, bool popUpVideoWindow)
         {
-            playDisplayItem((ItemDisplayData)convertToItemDisplayData(item), popUpVideoWindow);
+            playDisplayItem(convertToItemDisplayData(item), popUpVideoWindow);
         }
         /// <summary>
         /// A failed start (or an item with no playable item) falls through to auto-advance with the

@@ -437,7 +437,7 @@ namespace Podcast
 		public static bool isPodcastListItem(object listItem)
 		{
 			return (listItem is jData.broadcast.podcast.PodcastListItem || listItem is jData.broadcast.podcast.EpisodeListItem ||
-				(listItem is jData.broadcast.Label && ((listItem as jData.broadcast.Label) as jData.ListItem).isNavigationTargetAreaPodcast()));
+				(listItem is jData.broadcast.Label && ((jData.broadcast.Label)listItem).isNavigationTargetAreaPodcast()));
 		}
 
 		public static bool isPodcastItem(object item)
@@ -470,8 +470,7 @@ namespace Podcast
 			}
 			else if (listItem is jData.broadcast.Label)
 			{
-				var item = BroadcastLabelItem.tryCreateBroadcastLabelItem(listItem);
-				retVal = item;
+				retVal = BroadcastLabelItem.tryCreateBroadcastLabelItem(listItem);
 			}
 			
 			if(retVal!=null && retVal is PodcastItem)
