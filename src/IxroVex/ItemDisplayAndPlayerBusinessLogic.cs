@@ -40,7 +40,6 @@ namespace IxroVex
             public RequestParams()
             {
                 this.startPlaying = false;
-                this.startPlaying = false;
                 this.basePath = null;
                 this.originResource = null;
                 this.spawnResource = null;
@@ -118,7 +117,7 @@ namespace IxroVex
         // static version of functions
         public static bool isCurrentDisplayList(GlobalPlayer.PlayList pl)
         {
-            return (object)pl == (object)GlobalItemDisplayDataModel.Instance.CurrentDisplayList;
+            return pl == GlobalItemDisplayDataModel.Instance.CurrentDisplayList;
         }
 
         // = is currently playing in connected mode
@@ -126,25 +125,25 @@ namespace IxroVex
         {
             if (selectedItem is Radio_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is Radio_LivingItemDisplayData)
             {
-                Radio_LivingItemDisplayData x = selectedItem as Radio_LivingItemDisplayData;
-                Radio_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Radio_LivingItemDisplayData;
+                Radio_LivingItemDisplayData selected = selectedItem as Radio_LivingItemDisplayData;
+                Radio_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Radio_LivingItemDisplayData;
 
-                if (x.RadioStreamItem != null && xx.RadioStreamItem != null)
-                    return x.RadioStreamItem.StreamUID.Equals(xx.RadioStreamItem.StreamUID);
+                if (selected.RadioStreamItem != null && playing.RadioStreamItem != null)
+                    return selected.RadioStreamItem.StreamUID.Equals(playing.RadioStreamItem.StreamUID);
             }
             else if (selectedItem is Podcast_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is Podcast_LivingItemDisplayData)
             {
-                Podcast_LivingItemDisplayData x = selectedItem as Podcast_LivingItemDisplayData;
-                Podcast_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Podcast_LivingItemDisplayData;
+                Podcast_LivingItemDisplayData selected = selectedItem as Podcast_LivingItemDisplayData;
+                Podcast_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Podcast_LivingItemDisplayData;
 
-                return x.PlayableEpisodeUID == xx.PlayableEpisodeUID;
+                return selected.PlayableEpisodeUID == playing.PlayableEpisodeUID;
             }
             else if (selectedItem is TVProgram_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is TVProgram_LivingItemDisplayData)
             {
-                TVProgram_LivingItemDisplayData x = selectedItem as TVProgram_LivingItemDisplayData;
-                TVProgram_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as TVProgram_LivingItemDisplayData;
+                TVProgram_LivingItemDisplayData selected = selectedItem as TVProgram_LivingItemDisplayData;
+                TVProgram_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as TVProgram_LivingItemDisplayData;
 
-                return x.PlayableEpisodeUID == xx.PlayableEpisodeUID;
+                return selected.PlayableEpisodeUID == playing.PlayableEpisodeUID;
 
 
             }
@@ -160,27 +159,27 @@ namespace IxroVex
         {
             if (GlobalItemDisplayDataModel.Instance.CurrentDisplayItem is Radio_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is Radio_LivingItemDisplayData)
             {
-                Radio_LivingItemDisplayData x = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as Radio_LivingItemDisplayData;
-                Radio_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Radio_LivingItemDisplayData;
+                Radio_LivingItemDisplayData displayed = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as Radio_LivingItemDisplayData;
+                Radio_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Radio_LivingItemDisplayData;
 
-                if (x.RadioStreamItem != null && xx.RadioStreamItem != null)
-                    return x.RadioStreamItem.StreamUID == xx.RadioStreamItem.StreamUID;
+                if (displayed.RadioStreamItem != null && playing.RadioStreamItem != null)
+                    return displayed.RadioStreamItem.StreamUID == playing.RadioStreamItem.StreamUID;
             }
             else if (GlobalItemDisplayDataModel.Instance.CurrentDisplayItem is Podcast_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is Podcast_LivingItemDisplayData)
             {
-                Podcast_LivingItemDisplayData x = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as Podcast_LivingItemDisplayData;
-                Podcast_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Podcast_LivingItemDisplayData;
+                Podcast_LivingItemDisplayData displayed = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as Podcast_LivingItemDisplayData;
+                Podcast_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as Podcast_LivingItemDisplayData;
 
-                if (x.PlayableEpisodeUID != null && xx.PlayableEpisodeUID != null)
-                    return x.PlayableEpisodeUID == xx.PlayableEpisodeUID;
+                if (displayed.PlayableEpisodeUID != null && playing.PlayableEpisodeUID != null)
+                    return displayed.PlayableEpisodeUID == playing.PlayableEpisodeUID;
             }
             else if (GlobalItemDisplayDataModel.Instance.CurrentDisplayItem is TVProgram_LivingItemDisplayData && GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem is TVProgram_LivingItemDisplayData)
             {
-                TVProgram_LivingItemDisplayData x = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as TVProgram_LivingItemDisplayData;
-                TVProgram_LivingItemDisplayData xx = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as TVProgram_LivingItemDisplayData;
+                TVProgram_LivingItemDisplayData displayed = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem as TVProgram_LivingItemDisplayData;
+                TVProgram_LivingItemDisplayData playing = GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem as TVProgram_LivingItemDisplayData;
 
-                if (x.PlayableEpisodeUID != null && xx.PlayableEpisodeUID != null)
-                    return x.PlayableEpisodeUID == xx.PlayableEpisodeUID;
+                if (displayed.PlayableEpisodeUID != null && playing.PlayableEpisodeUID != null)
+                    return displayed.PlayableEpisodeUID == playing.PlayableEpisodeUID;
 
 
             }
@@ -198,24 +197,24 @@ namespace IxroVex
         {
             if (!GlobalPlayer.GlobalPlayerControlsDataModel.Instance.CurrentPlayingItem.IsPlaying)
             {
-                GlobalPlayer.PlayableItem xx = null;
+                GlobalPlayer.PlayableItem playableItem = null;
 
-                ItemDisplayData di = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem;
-                if (di != null)
-                    xx = di.getPlayableItem();
+                ItemDisplayData displayItem = GlobalItemDisplayDataModel.Instance.CurrentDisplayItem;
+                if (displayItem != null)
+                    playableItem = displayItem.getPlayableItem();
 
-                if (xx is LivingItemDisplayData)
+                if (playableItem is LivingItemDisplayData)
                 {
                     // The check is made on the playable item returned by getPlayableItem, not on
                     // the display item itself.
-                    if (GlobalItemDisplayDataModel.Instance.CurrentDisplayList.IsTormeraServerList && (xx as LivingItemDisplayData).IsBroadcastItem)
+                    if (GlobalItemDisplayDataModel.Instance.CurrentDisplayList.IsTormeraServerList && (playableItem as LivingItemDisplayData).IsBroadcastItem)
                     {
                         RequestSpawn_CurrentlyPlaying();
                     }
                     else
                     {
                         this.PlayingItem_DataModel.CurrentPlayList = this.DisplayItem_DataModel.CurrentDisplayList;
-                        this.PlayingItem_DataModel.setPlayingItemNEW(xx);
+                        this.PlayingItem_DataModel.setPlayingItemNEW(playableItem);
                     }
 
                 }
@@ -237,7 +236,7 @@ namespace IxroVex
         {
             this.PlayingItem_DataModel.CurrentPlayList = pl;
 
-            if ((object)this.DisplayItem_DataModel.CurrentDisplayItem == (object)item)
+            if (this.DisplayItem_DataModel.CurrentDisplayItem == item)
             {
                 this.PlayingItem_DataModel.UpdateNext_Prev(this.DisplayItem_DataModel.IsNextEnabled, this.DisplayItem_DataModel.IsPrevEnabled);
 
@@ -267,7 +266,7 @@ namespace IxroVex
 
             // Next/prev state is taken from the display only for server lists, whose button state
             // comes from server replies.
-            if ((object)this.DisplayItem_DataModel.CurrentDisplayItem == (object)item && pl.IsTormeraServerList)
+            if (this.DisplayItem_DataModel.CurrentDisplayItem == item && pl.IsTormeraServerList)
             {
                 this.PlayingItem_DataModel.UpdateNext_Prev(this.DisplayItem_DataModel.IsNextEnabled, this.DisplayItem_DataModel.IsPrevEnabled);
             }
@@ -498,7 +497,7 @@ namespace IxroVex
         /// </summary>
         private LivingItemDisplayData Request_PlayingItem_and_ItemDisplay(LivingItemDisplayData item, bool playAfter, PlayList displayList, PlayList playList)
         {
-            LivingItemDisplayData l = this.Request_PlayingItem(item, playAfter, playList);
+            LivingItemDisplayData playingItem = this.Request_PlayingItem(item, playAfter, playList);
 
             RequestParams requestParamsItemDisplay = new RequestParams();
             requestParamsItemDisplay.resource = BroadcastDisplayAPI.RESOURCE_ITEMDISPLAY;
@@ -509,7 +508,7 @@ namespace IxroVex
 
             this.RequestSpawn(requestParamsItemDisplay, displayList, playList);
 
-            return l;
+            return playingItem;
         }
 
         /// <summary>
