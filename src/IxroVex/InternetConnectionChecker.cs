@@ -12,8 +12,8 @@ namespace IxroVex
     {
       bool connected = true;
       OperatingSystem os = Environment.OSVersion;
-      bool isWin7OrNewer = (os.Platform == PlatformID.Win32NT) && !(os.Version.Major < 6);
-      if (isWin7OrNewer)
+      bool isVistaOrNewer = (os.Platform == PlatformID.Win32NT) && !(os.Version.Major < 6);
+      if (isVistaOrNewer)
       {
         try
         {

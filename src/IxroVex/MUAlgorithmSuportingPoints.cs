@@ -75,7 +75,6 @@ namespace IxroVex
         /// </summary>
         public override string ToString()
         {
-            CultureInfo cul = CultureInfo.CurrentCulture;
             StringBuilder strBuilder = new StringBuilder();
             strBuilder.Append(ZoomLevel);
             strBuilder.Append(": ");
@@ -136,11 +135,11 @@ namespace IxroVex
             NumberStyles style = NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands;
             CultureInfo culture = CultureInfo.CurrentCulture;
             MUAlgorithmSuportingPoints algPts = null;
-            int indexOfDoublePoint = text.IndexOf(":");
-            if (indexOfDoublePoint >= 0)
+            int colonIndex = text.IndexOf(":");
+            if (colonIndex >= 0)
             {
                 algPts = new MUAlgorithmSuportingPoints();
-                string zoomStr = text.Substring(0, indexOfDoublePoint).Trim(' ');
+                string zoomStr = text.Substring(0, colonIndex).Trim(' ');
                 double zoom = 0.0f;
                 if (Double.TryParse(zoomStr, style, culture, out zoom))
                 {
@@ -151,16 +150,16 @@ namespace IxroVex
                     outError = "parsing zoom number failed";
                     return null;
                 }
-                string pointStr = text.Substring(indexOfDoublePoint+1);
-                string[] splitedNumber = pointStr.Split(new char[] { MUSectionDataModel.ITEM_SEPARATOR });
+                string pointStr = text.Substring(colonIndex+1);
+                string[] numberTexts = pointStr.Split(new char[] { MUSectionDataModel.ITEM_SEPARATOR });
                 // Only exactly 9 or 2 values are accepted. Any other count fails, regardless of
                 // the wording of the error text.
-                if ((splitedNumber != null) && ((splitedNumber.Count() == 9) || (splitedNumber.Count() == 2)))
+                if ((numberTexts != null) && ((numberTexts.Count() == 9) || (numberTexts.Count() == 2)))
                 {
-                    for (int i = 0; i < splitedNumber.Count(); i++)
+                    for (int i = 0; i < numberTexts.Count(); i++)
                     {
                         double importanceValue = 0.0;
-                        if (Double.TryParse(splitedNumber[i].Trim(' '), style, culture, out importanceValue))
+                        if (Double.TryParse(numberTexts[i].Trim(' '), style, culture, out importanceValue))
                         {
                             algPts.AddImportance(i, importanceValue);
                         }

@@ -411,13 +411,13 @@ namespace IxroVex
                 for (int j = 0; j < middlePoint.ImportanceList.Count; j++)
                 {
                     KeyValuePair<int, double> middlePointKeyVal = middlePoint.ImportanceList[j];
-                    KeyValuePair<int, double> lesscPointKeyVal = pointBasedOnVisibility.ImportanceList[j];
+                    KeyValuePair<int, double> blendPointKeyVal = pointBasedOnVisibility.ImportanceList[j];
                     // Blends each mid threshold with the Less or More list, weighted by
                     // |VisibilityFactor| out of 10. With factor 4, mid 0.022 and More 0.017:
                     // 0.022*6/10 + 0.017*4/10 = 0.020. Factor 0 keeps the mid list unchanged, and
                     // factor ±10 uses the other list alone. Values of |factor| above 10 produce
                     // negative weights on the mid list.
-                    double newImportance = middlePointKeyVal.Value * (10 - Math.Abs(Parent.VisibilityFactor)) / 10 + lesscPointKeyVal.Value * Math.Abs(Parent.VisibilityFactor) / 10;
+                    double newImportance = middlePointKeyVal.Value * (10 - Math.Abs(Parent.VisibilityFactor)) / 10 + blendPointKeyVal.Value * Math.Abs(Parent.VisibilityFactor) / 10;
                     newPoint.AddImportance(middlePointKeyVal.Key, newImportance);
                 }
                 updatedPoints.Add(newPoint);
@@ -520,7 +520,7 @@ namespace IxroVex
 
         public void UpdateFixedGroupsValues()
         {
-            List<MusicUniverseItemSizeGroup> oldData = _fixedGroupsItemsize.ConvertAll<MusicUniverseItemSizeGroup>((MusicUniverseItemSizeGroup i) => { return new MusicUniverseItemSizeGroup(i.ElementsInGroup, i.ItemSize, i.UpdateElemnetNmber); });
+            List<MusicUniverseItemSizeGroup> oldData = _fixedGroupsItemsize.ConvertAll<MusicUniverseItemSizeGroup>((MusicUniverseItemSizeGroup i) => { return new MusicUniverseItemSizeGroup(i.ElementsInGroup, i.ItemSize, i.ElementsInGroupChanged); });
 
             bool isError = false;
             string[] items = FixedAmountItemsTextFormat.Split(ITEM_SEPARATOR);

@@ -16,23 +16,23 @@ namespace IxroVex
         /// <summary>
         /// Called after ElementsInGroup changes so the owner can regroup. It may be null.
         /// </summary>
-        private Action updateElemnetNUmber = null;
+        private Action elementsInGroupChanged = null;
         private int _elementsInGroup = 10;
 
-        public MusicUniverseItemSizeGroup(int n, MusicUniverseItemVisibility s, Action updateNUmber)
+        public MusicUniverseItemSizeGroup(int n, MusicUniverseItemVisibility s, Action elementsInGroupChangedCallback)
         {
             // This goes through the setter, so the callback runs now only if n differs from the
-            // default of 10. It fires before updateElemnetNUmber is assigned, so the callback is
+            // default of 10. It fires before elementsInGroupChanged is assigned, so the callback is
             // null at that point and is not invoked.
             ElementsInGroup = n;
             _itemSize = s;
-            this.updateElemnetNUmber = updateNUmber;
+            this.elementsInGroupChanged = elementsInGroupChangedCallback;
             _items = new List<MusicUniverseBaseItem>();
         }
 
         public List<MusicUniverseBaseItem> Items { get { return _items; } }
 
-        public Action UpdateElemnetNmber { get { return updateElemnetNUmber; } }
+        public Action ElementsInGroupChanged { get { return elementsInGroupChanged; } }
 
 
         public MusicUniverseItemVisibility ItemSize
@@ -62,9 +62,9 @@ namespace IxroVex
                     _elementsInGroup = value;
                     Notify("ElementsInGroup");
 
-                    if(UpdateElemnetNmber != null)
+                    if(ElementsInGroupChanged != null)
                     {
-                        UpdateElemnetNmber.Invoke();
+                        ElementsInGroupChanged.Invoke();
                     }
                 }
             }

@@ -59,7 +59,7 @@ namespace IxroVex
         /// null means "data line or unknown header". The regex is anchored at the start but not at
         /// the end, so text after the closing bracket is ignored.
         /// </summary>
-        private static string IsSection(string line)
+        private static string GetSectionName(string line)
         {
             string s = null;
             var match=SectionMatch.Match(line);
@@ -136,7 +136,7 @@ namespace IxroVex
                         // A section header switches the target list and the line parser together;
                         // data lines before the first header are skipped because isSectionNeeded
                         // starts false.
-                        if ((sectionFound=IsSection(line)) != null)
+                        if ((sectionFound=GetSectionName(line)) != null)
                         {
                             section = sectionFound;
                             currentSectionData = InitSection(section);
@@ -200,7 +200,7 @@ namespace IxroVex
                         progressData.LoadingPercentage= (int)Math.Ceiling((((double)actualLine) / totalLinesCount) * 100);
 
 
-                        if ((sectionFound = IsSection(line)) != null)
+                        if ((sectionFound = GetSectionName(line)) != null)
                         {
                             section = sectionFound;
                             currentSectionData = InitSection(section);
