@@ -17,7 +17,7 @@ namespace IxroVex {
         /// id -1.
         /// </summary>
         public Artist_WishItemDataModel(string artist)
-            : base(WishItemType.Artist, "UNDEFINED_WISH_UID", -1) {
+            : base(WishItemType.Artist, "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID) {
             WishesListBoxDisplayName = Artist = artist;
         }
 

@@ -136,7 +136,7 @@ namespace IxroVex
 
         // Keys whose value is null or whitespace are left out entirely. Keys and values are
         // URL-encoded and joined as k=v&k=v.
-        String res = String.Join(
+        return String.Join(
           "&",
           feedbackParams.AllKeys
             .Where(key => !string.IsNullOrWhiteSpace(feedbackParams[key]))
@@ -149,7 +149,6 @@ namespace IxroVex
               ))
             ))
         );
-        return res;
       }
       catch (Exception ex)
       {

@@ -39,15 +39,11 @@ namespace IxroVex
         {
             // Requires podcast and latestEpisode to be non-null. The latest episode becomes the
             // playable one.
-            Podcast_LivingItemDisplayData liveItemDisplayData = new Podcast_LivingItemDisplayData(o.podcast.podcastUID, o.podcast.podcastUID, o.latestEpisode.episodeUID, origResource, basePath, o.navigationURL);
-
-            return liveItemDisplayData;
+            return new Podcast_LivingItemDisplayData(o.podcast.podcastUID, o.podcast.podcastUID, o.latestEpisode.episodeUID, origResource, basePath, o.navigationURL);
         }
         public static Podcast_LivingItemDisplayData CreatePocastLivingItemFrom_EpisodeListItem(EpisodeListItem o, string origResource, string basePath)
         {
-            Podcast_LivingItemDisplayData liveItemDisplayData = new Podcast_LivingItemDisplayData(o.episode.episodeUID, o.podcast.podcastUID, o.episode.episodeUID, origResource, basePath, o.navigationURL);
-
-            return liveItemDisplayData;
+            return new Podcast_LivingItemDisplayData(o.episode.episodeUID, o.podcast.podcastUID, o.episode.episodeUID, origResource, basePath, o.navigationURL);
         }
 
         /// <summary>

@@ -62,8 +62,7 @@ namespace IxroVex
             if (jsonObj == null)
                 return null;
 
-            PrimaryAlternativeQualityFormat format = new PrimaryAlternativeQualityFormat(jsonText, jsonObj, formatNumber);
-            return format;
+            return new PrimaryAlternativeQualityFormat(jsonText, jsonObj, formatNumber);
         }
 
         #endregion
@@ -147,8 +146,7 @@ namespace IxroVex
 
         private string GetFileExtension()
         {
-            string fileExt = JsonObj.ext.ToUpper();
-            return fileExt;
+            return JsonObj.ext.ToUpper();
         }
 
         public PrimaryAlternativeQualityFormat(string jsonText, JsonObject jsonObj, int formatNumber)

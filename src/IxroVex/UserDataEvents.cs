@@ -699,7 +699,7 @@ namespace IxroVex
 
         public static void SaveVideo_PickVideoStart(string sessionId, Capture.CaptureSessionInfo sessionInfo, Dictionary<string, string> extraStats)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/pickVideo/start"));
+            EventRequest eventRequest = new EventRequest("savevideo/pickVideo/start");
 
             AddParameters_VideoSessionId(eventRequest, sessionId);
             AddParameters_CaptureSessionInfo(eventRequest, sessionInfo);
@@ -710,7 +710,7 @@ namespace IxroVex
 
         public static void SaveVideo_PickVideoStop(string sessionId, SaveVideoResultStage resultStage)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/pickVideo/stop"));
+            EventRequest eventRequest = new EventRequest("savevideo/pickVideo/stop");
 
             AddParameters_VideoSessionId(eventRequest, sessionId);
             AddParameters_ResultStage(eventRequest, resultStage);
@@ -720,7 +720,7 @@ namespace IxroVex
 
         public static void SaveVideo_SaveAllStart(string sessionId, Capture.CaptureSessionInfo sessionInfo, Dictionary<string, string> extraStats)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/saveAll/start"));
+            EventRequest eventRequest = new EventRequest("savevideo/saveAll/start");
 
             AddParameters_VideoSessionId(eventRequest, sessionId);
             AddParameters_CaptureSessionInfo(eventRequest, sessionInfo);
@@ -731,7 +731,7 @@ namespace IxroVex
 
         public static void SaveVideo_SaveAllStop(string sessionId, SaveVideoResultStage resultStage)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/saveAll/stop"));
+            EventRequest eventRequest = new EventRequest("savevideo/saveAll/stop");
 
             AddParameters_VideoSessionId(eventRequest, sessionId);
             AddParameters_ResultStage(eventRequest, resultStage);
@@ -763,7 +763,7 @@ namespace IxroVex
 
         public static void SaveVideo_ScreenCaptureDetect(string sessionId, bool isSuccessfull, int x, int y, int w, int h)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/screenCapture/detect"));
+            EventRequest eventRequest = new EventRequest("savevideo/screenCapture/detect");
 
             AddParameters_VideoSessionId(eventRequest, sessionId);
             eventRequest.Parameters.Add("status", isSuccessfull ? "ok" : "err");
@@ -824,7 +824,7 @@ namespace IxroVex
 
         public static void SaveVideo_Incident(SaveVideoIncidentType type, int itemId, string sessionId, Dictionary<string, string> extraStats)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("savevideo/incident"));
+            EventRequest eventRequest = new EventRequest("savevideo/incident");
 
             eventRequest.Parameters.Add("type", type.ToString());
             AddParameters_ItemId(eventRequest, itemId);
@@ -1015,7 +1015,7 @@ namespace IxroVex
 
         public static void SaveAudio_Start(Capture.CaptureSessionMethod sessionType, string sessionId, Capture.CaptureSessionInfo sessionInfo, Dictionary<string, string> extraStats)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("saveaudio/start"));
+            EventRequest eventRequest = new EventRequest("saveaudio/start");
 
             eventRequest.Parameters.Add("session", GetSaveAudioSessionType(sessionType).ToString());
             AddParameters_AudioSessionId(eventRequest, sessionId);
@@ -1027,7 +1027,7 @@ namespace IxroVex
 
         public static void SaveAudio_Stop(Capture.CaptureSessionMethod sessionType, string sessionId)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("saveaudio/stop"));
+            EventRequest eventRequest = new EventRequest("saveaudio/stop");
 
             eventRequest.Parameters.Add("session", GetSaveAudioSessionType(sessionType).ToString());
             AddParameters_AudioSessionId(eventRequest, sessionId);
@@ -1037,7 +1037,7 @@ namespace IxroVex
 
         public static void SaveAudio_Incident(SaveAudioIncidentType type, int itemId, string sessionId, Dictionary<string, string> extraStats)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("saveaudio/incident"));
+            EventRequest eventRequest = new EventRequest("saveaudio/incident");
 
             eventRequest.Parameters.Add("type", type.ToString());
             AddParameters_ItemId(eventRequest, itemId);
@@ -1128,7 +1128,7 @@ namespace IxroVex
 
         public static void AutotagStatsRequest(string source, int successes, int failures, int downloadsSuccesses, int downloadFailures)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("stats/autotag"));
+            EventRequest eventRequest = new EventRequest("stats/autotag");
 
             eventRequest.Parameters.Add("Source", source);
             eventRequest.Parameters.Add("Successes", successes);
@@ -1170,7 +1170,7 @@ namespace IxroVex
                                                            long TotalMillis, int RequestIntervalMillis,
                                                            int ResponseWarningMillis, int ResponseTimeoutMillis)
         {
-            EventRequest eventRequest = new EventRequest(string.Format("threadpingstats"));
+            EventRequest eventRequest = new EventRequest("threadpingstats");
 
             eventRequest.Parameters.Add("PingWarnings", PingWarnings);
             eventRequest.Parameters.Add("PingTimeouts", PingTimeouts);

@@ -741,7 +741,7 @@ List<ListAPIEventBase> wishesEventsList = new List<ListAPIEventBase>();
         public void startWishlistFulfilling(MediaTypes fulfillmentMediaType, ManagedInterfaces.IFeaturesValidator featuresValidator)
         {
             // This cast yields null unless this object is an AutoMusicTabDataModel.
-            var parentDataModel = (object)this as AutoMusicTabDataModel;
+            var parentDataModel = this as AutoMusicTabDataModel;
 
             if (this.ParentWishlist != null &&
                     featuresValidator.isFeatureAllowed(EnumTormeraFeatures.TormeraMusicRecorder_CreateAutomusicJobAndFulfill_InternetRadio, warnUserIfNotAllowed: true))
