@@ -36,14 +36,14 @@ namespace IxroVex
         /// create action object
         /// </summary>
         /// <returns>registered action object</returns>
-        public TormeraAction addNewAction(bool activeOrPassive)
+        public TormeraAction addNewAction(bool isActive)
         {
             TormeraAction ret = new TormeraAction(this);
 
             // Creation happens outside the lock; only the list insertion needs to be serialized.
             lock (this)
             {
-                if (activeOrPassive)
+                if (isActive)
                     activeActionsList.Add(ret);
                 else
                     passiveActionsList.Add(ret);

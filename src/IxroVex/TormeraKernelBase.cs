@@ -84,38 +84,38 @@ namespace IxroVex
         /// </summary>
         public static TormeraTabViews getStartingTab()
         {
-            TormeraTabViews pressedButton = MainWndStatus.Instance.DefaultStartingTab;
+            TormeraTabViews startingTab = MainWndStatus.Instance.DefaultStartingTab;
             // Stays empty when the stored tab is rejected, so the report then carries an empty
             // value unless the dashboard rule below replaces it.
             string reportString = "";
 
-            int TabView = CommonConfig.Instance.AppGuiTabView;
+            int storedTabViewValue = CommonConfig.Instance.AppGuiTabView;
             // Zero or negative values are treated as "no stored preference" and fall through to
             // the default without logging.
-            if (TabView > 0)
+            if (storedTabViewValue > 0)
             {
-                if (Enum.IsDefined(typeof(TormeraTabViews), TabView) == true)
+                if (Enum.IsDefined(typeof(TormeraTabViews), storedTabViewValue) == true)
                 {
-                    TormeraTabViews testTabView = (TormeraTabViews)TabView;
-                    if (MainWndStatus.Instance.isValidTabViewSelection(testTabView) == true)
+                    TormeraTabViews storedTabView = (TormeraTabViews)storedTabViewValue;
+                    if (MainWndStatus.Instance.isValidTabViewSelection(storedTabView) == true)
                     {
-                        pressedButton = testTabView;
-                        reportString = getTabSelectionNameForStatistics(testTabView);
+                        startingTab = storedTabView;
+                        reportString = getTabSelectionNameForStatistics(storedTabView);
                     }
                     else
                     {
-                        Logger.Instance().WriteLog(LogLevels.NORMALWITHTIME, string.Format("Starting tab {0} is not present in current view", testTabView.ToString()));   //don't localize
+                        Logger.Instance().WriteLog(LogLevels.NORMALWITHTIME, string.Format("Starting tab {0} is not present in current view", storedTabView.ToString()));   //don't localize
                     }
                 }
                 else
                 {
-                    Logger.Instance().WriteLog(LogLevels.NORMALWITHTIME, string.Format("Invalid registry setting '{0}' for current tab selection", TabView));   //don't localize
+                    Logger.Instance().WriteLog(LogLevels.NORMALWITHTIME, string.Format("Invalid registry setting '{0}' for current tab selection", storedTabViewValue));   //don't localize
                 }
             }
 
             // This applies whether the dashboard came from config or from the default, so a
             // dashboard start is always reported as "EMPTY" rather than "Dashboard".
-            if (TormeraTabViews.TormeraDashboard == pressedButton)
+            if (TormeraTabViews.TormeraDashboard == startingTab)
             {
                 Logger.Instance().WriteLog(LogLevels.NORMALWITHTIME, "Will show the start view (dashboard).");
                 reportString = "EMPTY";
@@ -132,7 +132,7 @@ namespace IxroVex
             // Reported even when reportString is empty, so a rejected stored tab still produces a
             // TabStarting entry.
             UsageStatistics.Report("TabStarting", reportString);	//don't localize
-            return pressedButton;
+            return startingTab;
         }
 
         /// <summary>

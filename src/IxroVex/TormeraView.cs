@@ -547,9 +547,9 @@ namespace IxroVex
             }
             // The button exists even when the user has hidden the tab. Only its visibility comes
             // from VisibleTabsConfig.
-            var tabTab = new TabButtonSelectionData(tab, tabResourceType, groupType, !VisibleTabsConfig.Instance.GetTabHidden(tab.ToString()));
+            var tabButton = new TabButtonSelectionData(tab, tabResourceType, groupType, !VisibleTabsConfig.Instance.GetTabHidden(tab.ToString()));
             // The order of addTab calls is the order of the buttons in the selection model.
-            tabButtons.Add(tabTab);
+            tabButtons.Add(tabButton);
             //This allows a fast enough check of isTabAllowed in other parts of the code. Band-aid solution for now.
             MainWndStatus.Instance.addAvailableTab(tab);
         }

@@ -102,14 +102,14 @@ namespace IxroVex
             FulfilledInJobCount = fst.numFulfilledInJob;
             CurrentlyRecordingInJobCount = fst.numCurrentlyRecordingInJob;
             WontLoadBecauseExhaustedCount = fst.numNotFulfilledBecauseExhausted;
-            int tbf = -1;
+            int toBeFulfilledCount = -1;
             // The target is text on the server and may be "unlimited"; any non-numeric value gives
             // -1.
-            if (int.TryParse(fst.numToBefulfilledInJob, out tbf))
+            if (int.TryParse(fst.numToBefulfilledInJob, out toBeFulfilledCount))
             {
                 // The target also counts local files so it matches FulfilledAndLocalFilesCount,
                 // e.g. 20 + 6 = 26.
-                FilesToBeFulfilledInJobPlusLocallyAvailableCount = tbf + fst.numFulfilledBecauseLocallyAvailable;
+                FilesToBeFulfilledInJobPlusLocallyAvailableCount = toBeFulfilledCount + fst.numFulfilledBecauseLocallyAvailable;
             }
             else 
             {
@@ -562,16 +562,16 @@ namespace IxroVex
             }
             else if (null != sessionLimits && sessionLimits.limitType == "endTime") 
             {
-                DateTime tmpMaxDt;
-                DateTime tmpMinDt;
+                DateTime parsedEndTime;
+                DateTime parsedBeginTime;
                 // Both times must parse, or the error is logged and the previous limit and values
                 // are kept.
-                if (DateTime.TryParse(sessionLimits.time, out tmpMaxDt)
-                    && DateTime.TryParse(fst.lastFulfillmentStart, out tmpMinDt))
+                if (DateTime.TryParse(sessionLimits.time, out parsedEndTime)
+                    && DateTime.TryParse(fst.lastFulfillmentStart, out parsedBeginTime))
                 {
                     JobLimitType = FulfillingJobType.EndTime;
-                    endTime = tmpMaxDt;
-                    beginTime = tmpMinDt;
+                    endTime = parsedEndTime;
+                    beginTime = parsedBeginTime;
                     updateTimeBasedValues();
                 }
                 else
@@ -608,14 +608,14 @@ namespace IxroVex
 
             if (null != fj.perWishedConceptTargetLimits)
             {
-                int tmpNr = -1;
-                if(int.TryParse(fj.perWishedConceptTargetLimits.maxVersionsPerTrack, out tmpNr))
-                    CurrentFulfillmentJob.MaxVersionsPerTrack = tmpNr.ToString();
+                int parsedNumber = -1;
+                if(int.TryParse(fj.perWishedConceptTargetLimits.maxVersionsPerTrack, out parsedNumber))
+                    CurrentFulfillmentJob.MaxVersionsPerTrack = parsedNumber.ToString();
                 else
                     CurrentFulfillmentJob.MaxVersionsPerTrack = string.Empty;
 
-                if(int.TryParse(fj.perWishedConceptTargetLimits.maxTracksPerArtist, out tmpNr))
-                    CurrentFulfillmentJob.MaxTracksPerArtist = tmpNr.ToString();
+                if(int.TryParse(fj.perWishedConceptTargetLimits.maxTracksPerArtist, out parsedNumber))
+                    CurrentFulfillmentJob.MaxTracksPerArtist = parsedNumber.ToString();
                 else
                     CurrentFulfillmentJob.MaxTracksPerArtist = string.Empty;
 
@@ -660,11 +660,11 @@ namespace IxroVex
         private WishlistState fulfillingState = WishlistState.Idle;
         private bool isWaitingForWishes = false;
 
-        public WishlistItem(string name, int dataCount, string wishlistUid, int listItemId)
+        public WishlistItem(string name, int wishesCount, string wishlistUid, int listItemId)
         {
             WishlistName = name;
             WishlistUID = wishlistUid;
-            WishesCount = dataCount;
+            WishesCount = wishesCount;
             ListItemId = listItemId;
         }
 

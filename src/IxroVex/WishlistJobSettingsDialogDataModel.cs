@@ -365,7 +365,7 @@ namespace IxroVex
                 AutostopDurationMinutes = ManagedConfig.WishlistJobSettingsConfig.Instance.AutoStopLimitDurationMinutes;
                 // The stored text is parsed with the current culture, matching the ToString used
                 // when saving. If parsing fails, the end time defaults to one hour from now.
-                AutostopEndTime = DateTime.TryParse(ManagedConfig.WishlistJobSettingsConfig.Instance.AutoStopLimitEndTime, out DateTime dtimeoff) ? dtimeoff : DateTime.Now + TimeSpan.FromHours(1);
+                AutostopEndTime = DateTime.TryParse(ManagedConfig.WishlistJobSettingsConfig.Instance.AutoStopLimitEndTime, out DateTime storedEndTime) ? storedEndTime : DateTime.Now + TimeSpan.FromHours(1);
                 AutostopDataAmountMB = ManagedConfig.WishlistJobSettingsConfig.Instance.AutoStopLimitDataAmountMB;
             }
             else
