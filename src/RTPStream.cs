@@ -44,10 +44,10 @@ public class RTPStream
 		mBegin = true;
 		mSeqNumber = 0;
 		mTimestamp = 0;
-		Random ramdom = new Random();
+		Random random = new Random();
 		// Next excludes 32768, so the value is always non-negative and bytes 8 and 9 of the header
 		// are always zero.
-		mSsrc = (short)ramdom.Next(0, 32768);
+		mSsrc = (short)random.Next(0, 32768);
 		mSocket = new UdpClient();
 	
 		mThread = new Thread(this.DoWork);

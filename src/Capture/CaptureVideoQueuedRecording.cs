@@ -67,11 +67,11 @@ namespace Capture
         /// </summary>
         public CaptureSessionInfo GetCaptureSessionInfo()
         {
-            bool forceDefault = true;
+            bool isQueuedRecording = true;
             SiteSessionInfo firstSiteHint = QueuedItems.GetFirstSiteHint();
-            CaptureSessionInfo sessionInfo = firstSiteHint != null ? firstSiteHint.Copy(forceDefault) : null;
+            CaptureSessionInfo sessionInfo = firstSiteHint != null ? firstSiteHint.Copy(isQueuedRecording) : null;
             if (sessionInfo == null)
-                sessionInfo = CaptureSessionInfo.getMethodSessionInfo(CaptureSessionMethod.SaveAll, false, forceDefault);
+                sessionInfo = CaptureSessionInfo.getMethodSessionInfo(CaptureSessionMethod.SaveAll, false, isQueuedRecording);
             return sessionInfo;
         }
 

@@ -61,7 +61,7 @@ namespace Capture
 
 		#endregion
 
-		#region Protected movements
+		#region Protected Constructors
 
 		protected SiteHintBrowser()
 		{

@@ -156,11 +156,11 @@ namespace Capture
         { 
             List<SiteHintBrowser> browsers = new List<SiteHintBrowser>();
 
-            foreach (SiteSessionInfo scrape in _dataModel.VideoDataModel.getAllSites())
+            foreach (SiteSessionInfo site in _dataModel.VideoDataModel.getAllSites())
             {
-                if (scrape.Browsers != null)
+                if (site.Browsers != null)
                 {
-                    browsers.AddRange( scrape.Browsers );
+                    browsers.AddRange( site.Browsers );
                     // Only the first site that has a non-null browser list is used; other sites
                     // add nothing.
                     break;

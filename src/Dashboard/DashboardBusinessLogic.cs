@@ -952,9 +952,9 @@ namespace Dashboard
             List<GlobalItem> captureItems = new List<GlobalItem>();
             foreach (var site in sites) {
                 if (!addCaptureSite(site, captureItems)) {
-                    var caputeItem =
+                    var captureItem =
                         new GlobalCaptureItem(site, isMusic, type);
-                    captureItems.Add(caputeItem);
+                    captureItems.Add(captureItem);
 
                 }
             }
@@ -965,9 +965,9 @@ namespace Dashboard
             List<GlobalItem> captureItems = new List<GlobalItem>();
             foreach (var site in sites) {
                 if ((site.Popular) && !addCaptureSite(site, captureItems)) {
-                    var caputeItem =
+                    var captureItem =
                         new GlobalCaptureItem(site, isMusic, type);
-                    captureItems.Add(caputeItem);
+                    captureItems.Add(captureItem);
 
                 }
             }
@@ -1089,9 +1089,9 @@ namespace Dashboard
             int nrArtistsNeeded = DataModel.TilesInfo.getArtistsCount(true);
             if (TormeraInfo.Instance.HasDashboardTopArtists) nrArtistsNeeded--;
             List<GlobalArtistItem> artistItems = new List<GlobalArtistItem>();
-            foreach (string clArtist in TormeraConcept.lastUsedArtists) {
+            foreach (string lastUsedArtist in TormeraConcept.lastUsedArtists) {
                 if (artistItems.Count >= nrArtistsNeeded) break;
-                GlobalArtistItem artistItem = new GlobalArtistItem(clArtist, defaultSearchOrWishesTab);
+                GlobalArtistItem artistItem = new GlobalArtistItem(lastUsedArtist, defaultSearchOrWishesTab);
                 artistItems.Add(artistItem);
             }
             int nrServerArtistsNeeded = nrArtistsNeeded - artistItems.Count();

@@ -600,10 +600,10 @@ namespace Podcast
 				}
 				else
 				{
-					var lbli = BroadcastLabelItem.tryCreateBroadcastLabelItem(item);
-					if ((lbli) != null)
+					var labelItem = BroadcastLabelItem.tryCreateBroadcastLabelItem(item);
+					if ((labelItem) != null)
 					{
-						newlist.Add(lbli);
+						newlist.Add(labelItem);
 					}
 				}
 
@@ -624,17 +624,17 @@ namespace Podcast
 		/// </summary>
 		private void updateEpisodeListView(jData.broadcast.podcast.EpisodeListView response)
 		{
-			EpisodeDetailItem selecteItem = null;
+			EpisodeDetailItem selectedItem = null;
 			List<object> newlist = new List<object>();
 			if (response.data != null)
 			{
 				Podcast_LivingItemDisplayData playItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentPlayItem<Podcast_LivingItemDisplayData>();
 				Podcast_LivingItemDisplayData displayItem = ItemDisplayAndPlayerBusinessLogic.Instance.getCurrentDisplayItem<Podcast_LivingItemDisplayData>();
-				foreach (jData.broadcast.podcast.EpisodeDetailListItem eli in response.data)
+				foreach (jData.broadcast.podcast.EpisodeDetailListItem episodeListItem in response.data)
 				{
-					if (eli.episode != null)
+					if (episodeListItem.episode != null)
 					{
-						EpisodeDetailItem episodeItem = new EpisodeDetailItem(eli, singlePodcast, PodcastItemLocation.PodcastTab);
+						EpisodeDetailItem episodeItem = new EpisodeDetailItem(episodeListItem, singlePodcast, PodcastItemLocation.PodcastTab);
 						episodeItem.BasePath = response.basePath;
 						episodeItem.OriginResource = response.resource;
 						linkToLivingItem(displayItem, playItem, episodeItem);
@@ -645,17 +645,17 @@ namespace Podcast
 						// is selected.
 						if (singleEpisode != null && episodeItem.EpisodeUID.Equals(singleEpisode.episodeUID))
 						{
-							selecteItem = episodeItem;
+							selectedItem = episodeItem;
 						}
 					}
 				}
 			}
 			
-			if (selecteItem != null) 
+			if (selectedItem != null) 
 			{
 				// tabView must have been set through setTabView before any episode list response
 				// arrives.
-				tabView.setSelectedItem(selecteItem);
+				tabView.setSelectedItem(selectedItem);
 				tabView.focus();
 			}
 			
