@@ -2054,7 +2054,7 @@ namespace IxroVex.AutoRipContext
         /// </summary>
         public void ReportRecordState(string streamUId, eRecordRipType recType, bool start)
         {
-            int countWishHunting= 0;
+            int countAutomatic= 0;
             int countAll = 0;
             lock (_connectedServersSynckLock)
             {
@@ -2067,13 +2067,13 @@ namespace IxroVex.AutoRipContext
                     _connectedServers.Remove(streamUId);
                 }
                 countAll = _connectedServers.Count;
-                countWishHunting = _connectedServers.Where(i => i.Value == eRecordRipType.eRecordRipType_Automatic).Count();
+                countAutomatic = _connectedServers.Where(i => i.Value == eRecordRipType.eRecordRipType_Automatic).Count();
             }
             Logger.Instance().WriteLog(LogLevels.DEBUG, string.Format(
                 "ReportRecordState streamUId={0}, recType={1}, start={2}, totalConnected={3}",
                  streamUId,recType,start, countAll));
             //----
-            _rtDataModel.AutomaticStationsCounter = countWishHunting;
+            _rtDataModel.AutomaticStationsCounter = countAutomatic;
             NotifyTormeraServerOnRecordingItems();
             //----
             UserDataEvents.eRadioRecordType type = UserDataEvents.eRadioRecordType.manual;

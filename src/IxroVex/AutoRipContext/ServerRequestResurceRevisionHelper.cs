@@ -66,7 +66,7 @@ namespace IxroVex.AutoRipContext
         /// <returns></returns>
         public bool IsRevisionValid(string resourceName, int? responseRevisionNumber, bool isRefresh = false)
         {
-            var valid                       = int.MinValue;
+            var storedRevision              = int.MinValue;
             ServerResponse serverResponse   = null; 
 
             // An unknown resource, empty name or missing revision is always rejected.
@@ -74,11 +74,11 @@ namespace IxroVex.AutoRipContext
             {
                 // Example: with a stored revision of 5, a response of 6 is accepted; 5 is accepted
                 // only on refresh; 4 never.
-                valid = serverResponse.Revision;
+                storedRevision = serverResponse.Revision;
                 //
                 // Refresh requests may carry the same revision as the last accepted response,
                 // so for a refresh an equal revision is accepted as well.
-                return (  responseRevisionNumber > valid || (isRefresh && responseRevisionNumber >= valid));
+                return (  responseRevisionNumber > storedRevision || (isRefresh && responseRevisionNumber >= storedRevision));
             }
 
             return false;

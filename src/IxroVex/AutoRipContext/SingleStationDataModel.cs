@@ -856,9 +856,9 @@ namespace IxroVex.AutoRipContext
                     {
                         // Compares with the previous entry. Since separators go before index, the
                         // first differing date in a run gets exactly one header.
-                        RTHistoryItem itemCurrentPlusOne = guiList[index - 1] as RTHistoryItem;
-                        DateTime currentPlusOneDate = new DateTime(itemCurrentPlusOne.LocalTime.Year, itemCurrentPlusOne.LocalTime.Month, itemCurrentPlusOne.LocalTime.Day);
-                        if (currentPlusOneDate != currentDate)
+                        RTHistoryItem previousItem = guiList[index - 1] as RTHistoryItem;
+                        DateTime previousDate = new DateTime(previousItem.LocalTime.Year, previousItem.LocalTime.Month, previousItem.LocalTime.Day);
+                        if (previousDate != currentDate)
                         {
                             // we have to add a date separator if there is a change in the dates shown
                             retIndexList.Add(new DateTimeSeparatorIndex(index, currentDate));

@@ -58,8 +58,8 @@ namespace IxroVex.TormeraEvents
         }
         public bool WaitOperation() {
             // True means signalled, not a timeout. After 30 000 ms it returns false.
-            bool timeIsUp = syncWaiter.WaitOne(WAIT_TIMEOUT_MS, false);
-            if(timeIsUp) {
+            bool signalled = syncWaiter.WaitOne(WAIT_TIMEOUT_MS, false);
+            if(signalled) {
                 return wasSuccess;
             } else {
                 Logger.Instance().WriteLog(LogLevels.LOG_WARN, "WAIT TIMEOUT");

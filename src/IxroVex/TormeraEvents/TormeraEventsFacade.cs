@@ -264,12 +264,12 @@ namespace IxroVex.TormeraEvents {
             string username;
             string resource;
             try {
-                int lastAtIndex = fullJid.IndexOf('@');
+                int atIndex = fullJid.IndexOf('@');
                 // With no '/' the index is -1, so the length goes negative and Substring throws,
                 // which is caught below.
-                int firstSlashIndex = fullJid.IndexOf('/', lastAtIndex + 1);
-                username = fullJid.Substring(0, lastAtIndex);
-                server = fullJid.Substring(lastAtIndex + 1, firstSlashIndex - lastAtIndex - 1);
+                int firstSlashIndex = fullJid.IndexOf('/', atIndex + 1);
+                username = fullJid.Substring(0, atIndex);
+                server = fullJid.Substring(atIndex + 1, firstSlashIndex - atIndex - 1);
                 resource = fullJid.Substring(firstSlashIndex + 1);
             } catch(ArgumentOutOfRangeException) {
                 Logger.Instance().WriteLog(LogLevels.LOG_ERROR, $"TormeraEvents.Login for jabber - invalid FJID: {fullJid}");

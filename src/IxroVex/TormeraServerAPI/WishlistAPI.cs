@@ -216,13 +216,13 @@ namespace IxroVex.TormeraServerAPI
         {
             if (Enum.IsDefined(typeof(ServerResponseError), errorNumber))
             {
-                ServerResponseError enumerable = (ServerResponseError)errorNumber;
+                ServerResponseError error = (ServerResponseError)errorNumber;
                 // An error code is only trusted when the HTTP status matches the one expected for
                 // it; a matching number with a different status yields null, so the server's own
                 // description is shown instead.
                 if ((int)httpStatusCode == getExpectedHttpStatusCode((ServerResponseError)errorNumber))
                 {
-                    return enumerable;
+                    return error;
                 }
             }
 

@@ -472,7 +472,7 @@ namespace IxroVex.TormeraSync
 
         public void Insert(IEnumerable<TPayload> items, int index)
         {
-			bool autoReduce = false;
+			bool insertedWithReserve = false;
 			int itemsCount = items.Count();
 
 			if (itemsCount == 0)
@@ -482,11 +482,11 @@ namespace IxroVex.TormeraSync
 			// Reserve refuses, InsertItemsWithReserve returns false and the plain insert runs
 			// instead.
 			if (itemsCount > 100)
-				autoReduce = InsertItemsWithReserve(items, index, 0);
+				insertedWithReserve = InsertItemsWithReserve(items, index, 0);
 			else if (index == 0 && CannotInsertOnTop(items))
-				autoReduce = InsertItemsWithReserve(items, index, 10000000);
+				insertedWithReserve = InsertItemsWithReserve(items, index, 10000000);
 			
-			if(!autoReduce)
+			if(!insertedWithReserve)
 				InsertItems(items, index);
         }
 
@@ -1111,9 +1111,9 @@ namespace IxroVex.TormeraSync
                         writer.Write('[');
                         WBOToJSONConverter converter = new WBOToJSONConverter(_serializeNullValues); // process in 1000 chunkgs
 
-                        foreach (var key in _GroupedPayloadToWboSyncItem.Values)
+                        foreach (var groupCollection in _GroupedPayloadToWboSyncItem.Values)
                         {
-                            foreach (var item in key.Items())
+                            foreach (var item in groupCollection.Items())
                             {
                                 WeaveBasicObject itemWbo = WboSyncItemConverter<TPayload>.ConvertBack(item, _serializeNullValues);
                                 chunk.Add(itemWbo);

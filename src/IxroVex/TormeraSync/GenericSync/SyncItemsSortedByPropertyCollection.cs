@@ -71,30 +71,30 @@ namespace IxroVex.TormeraSync.GenericSync
                 if (_collection.Count > 0 && _collection[0].SyncInfo.SortIndex == -2) return 1; else return 0;
             }
 
-            int held = 0, floor = _collection.Count;
-            while (floor > held)
+            int low = 0, high = _collection.Count;
+            while (high > low)
             {
-                int test = (held + floor) / 2;
+                int mid = (low + high) / 2;
                 // The comparer returning true means the existing payload sorts before the new one,
                 // so the search moves right.
-                if (_comparer(_collection[test].Payload, item.Payload))
-                    held = test + 1;
-                else floor = test;
+                if (_comparer(_collection[mid].Payload, item.Payload))
+                    low = mid + 1;
+                else high = mid;
             }
 
-            if (floor == held && held != _collection.Count)
+            if (high == low && low != _collection.Count)
             {
                 // Modified == -1 marks a locally changed item, which wins over a server copy and
                 // sits before the found neighbour.
-                if (item.SyncInfo.Modified == -1 ||  item.SyncInfo.Modified > _collection[held].SyncInfo.Modified)
+                if (item.SyncInfo.Modified == -1 ||  item.SyncInfo.Modified > _collection[low].SyncInfo.Modified)
                 {
-                    position = held;
+                    position = low;
                     //item is newer, o sit before
                     if (item.SyncInfo.SortIndex == 0)
                     {
                         // Takes over the neighbour's index and then pushes later items up, so
                         // indexes stay ascending from this position.
-                        item.SyncInfo.SortIndex = _collection[held].SyncInfo.SortIndex;
+                        item.SyncInfo.SortIndex = _collection[low].SyncInfo.SortIndex;
                         IncrementSortIndexFromPosition(position, ref itemsToUpload);
                     }
                     else
@@ -112,12 +112,12 @@ namespace IxroVex.TormeraSync.GenericSync
                 {
                     // Places the item at the found spot unless that spot is the last item of a
                     // list with more than one item.
-                    if (held != _collection.Count - 1 || held == 0)
+                    if (low != _collection.Count - 1 || low == 0)
                     {
-                        position = held;
+                        position = low;
                         if (item.SyncInfo.SortIndex == 0)
                         {
-                            item.SyncInfo.SortIndex = _collection[held].SyncInfo.SortIndex;
+                            item.SyncInfo.SortIndex = _collection[low].SyncInfo.SortIndex;
                         IncrementSortIndexFromPosition(position, ref itemsToUpload);
                     }
                         if (position != 0 && position != _collection.Count - 1 && _collection[position - 1].SyncInfo.SortIndex > item.SyncInfo.SortIndex && _collection[position + 1].SyncInfo.SortIndex < item.SyncInfo.SortIndex)
@@ -144,7 +144,7 @@ namespace IxroVex.TormeraSync.GenericSync
             else
             {
                 //item is put after the currenmt item
-                position = held;//0 because we have no item yet. after the positon-1 one
+                position = low;//0 because we have no item yet. after the positon-1 one
                 if (item.SyncInfo.SortIndex == 0)
                 {
                     highestSortIndex += 100;

@@ -193,30 +193,30 @@ namespace IxroVex.TormeraSync.GenericSync
                 if (_collection.Count > 0 && _collection[0].SyncInfo.SortIndex == -2) return 1; else return 0;
             }
 
-            int held = 0, floor = _collection.Count;
-            while (floor > held)
+            int low = 0, high = _collection.Count;
+            while (high > low)
             {
-                int test = (held + floor) / 2;
-                if (_collection[test].SyncInfo.SortIndex < item.SyncInfo.SortIndex)
-                    held = test + 1;
-                else floor = test;
+                int mid = (low + high) / 2;
+                if (_collection[mid].SyncInfo.SortIndex < item.SyncInfo.SortIndex)
+                    low = mid + 1;
+                else high = mid;
             }
 
             // An equal index means a collision, resolved by Modified: the newer item goes first
             // and later items are bumped up.
-            if (floor == held && held != _collection.Count && _collection[held].SyncInfo.SortIndex == item.SyncInfo.SortIndex)
+            if (high == low && low != _collection.Count && _collection[low].SyncInfo.SortIndex == item.SyncInfo.SortIndex)
             {
-                if (item.SyncInfo.Modified == -1 || item.SyncInfo.Modified > _collection[held].SyncInfo.Modified)
+                if (item.SyncInfo.Modified == -1 || item.SyncInfo.Modified > _collection[low].SyncInfo.Modified)
                 {
-                    position = held;
+                    position = low;
                     //item is newer, o sit before
                     IncrementSortIndexFromPosition(position, ref itemsToUpload);
                 }
                 else
                 {
-                    if (held != _collection.Count - 1)
+                    if (low != _collection.Count - 1)
                     {
-                        position = held+1;
+                        position = low+1;
                         IncrementSortIndexFromPosition(position, ref itemsToUpload);
                     }
                     else
@@ -229,7 +229,7 @@ namespace IxroVex.TormeraSync.GenericSync
             else
             {
                 //item is put after the currenmt item
-                position = held;//0 because we have no item yet. after the positon-1 one
+                position = low;//0 because we have no item yet. after the positon-1 one
             }
 
             return position;
