@@ -312,8 +312,8 @@ namespace IxroVex.AutoRipContext
 							ret.IsBackEnabled = blv.isBackEnabled;
 
 							ret.MassRecordingTitle = blv.massrippingTitle;
-							ret.TotalStationsCount = (int)(blv.allStationsCount);
-							ret.FilterStationsCount = (int)(blv.filteredStationsCount);
+							ret.TotalStationsCount = blv.allStationsCount;
+							ret.FilterStationsCount = blv.filteredStationsCount;
 							ret.MassRecordingUrl = blv.massrippingNavigationURL;
 							ret.RestrictionType = blv.leftSideMode;
 							ret.RestrictionValues = blv.leftSideSelectedItems;

@@ -99,7 +99,7 @@ namespace IxroVex.AutoRipContext
 
 			// The cast truncates timeUnit before multiplying, so 1.9 s counts as 1 s here.
 			int runningBitrateInByte = (int)timeUnit*(totalBitrate/8);
-			int currentActivityLevel = (int)(runningBitrateInByte/runningServers);
+			int currentActivityLevel = runningBitrateInByte/runningServers;
 			double totalDownloadInKb = totalDownload/1000.0;
 
 			double runningBitrateInKb = totalBitrate*timeUnit/8.0;

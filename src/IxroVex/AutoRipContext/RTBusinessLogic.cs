@@ -154,9 +154,7 @@ namespace IxroVex.AutoRipContext
         {
            List <RTListItem> changeList= new List<RTListItem>();
 
-            ReplaceItems rplItems = replaceItems as ReplaceItems;
-
-            foreach (var itm in rplItems.data.OfType<jData.broadcast.radio.StreamListItem>())
+            foreach (var itm in replaceItems.data.OfType<jData.broadcast.radio.StreamListItem>())
             {
                 //have valid stream, but no currently playing => json had invalid age
                 //(this is why we'll use some default value = 1 sec)
@@ -169,7 +167,7 @@ namespace IxroVex.AutoRipContext
                 }
 
                 RTListServerItem changedItem = new RTListServerItem(itm);
-                changedItem.ResourceName = rplItems.resource;
+                changedItem.ResourceName = replaceItems.resource;
 
                 changeList.Add(changedItem);
             }
@@ -275,7 +273,7 @@ namespace IxroVex.AutoRipContext
 
                 // Registers a veto used on exit: exiting is refused while scheduled recording jobs
                 // exist and the registered handler says no.
-                TormeraKernelBase.addActionThatCanPreventTormeraExit((TormeraKernelBase.CanExitTormeraDelegate)this.CanExitTormera);
+                TormeraKernelBase.addActionThatCanPreventTormeraExit(this.CanExitTormera);
 
                 _mediaItemIDHelper = new MediaItemIDHelper();
             }

@@ -374,7 +374,7 @@ namespace IxroVex.AutoRipContext
                     {
                         tt.StopCode = eRecordingTimerStopCode.connect_error;
                     }
-                    else if (stopCode == 6)
+                    else if (stopCode == (int)RipperManager.eKillItemCode.user_request)
                     {
                         tt.StopCode = eRecordingTimerStopCode.cancelled;
                     }

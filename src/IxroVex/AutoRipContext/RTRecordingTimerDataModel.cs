@@ -154,8 +154,8 @@ namespace IxroVex.AutoRipContext
             double timespan = ds.TotalSeconds;
             // Integer truncation of seconds; 125.5 seconds has remainder 5, so the result is 3
             // minutes.
-            int remainder = (int)timespan % (int)60;
-            int division = (int)timespan / (int)60;
+            int remainder = (int)timespan % 60;
+            int division = (int)timespan / 60;
             if (remainder > 0)
             {
                 result = division + 1;

@@ -340,7 +340,7 @@ namespace IxroVex.TormeraServerAPI
         public void Request(Uri requestUrl)
         {
             Error = null;
-            if ((Uri)null == requestUrl)
+            if (requestUrl == null)
             {
                 BelsaTra.Utils.Logger.Instance().WriteLog(BelsaTra.Utils.LogLevels.Error, "TormeraServerBaseAPI: RequestURL is null !!!");
                 return;
@@ -449,7 +449,7 @@ namespace IxroVex.TormeraServerAPI
         public async Task RequestAsync(Uri requestUrl)
         {
             Error = null;
-            if ((Uri)null == requestUrl)
+            if (requestUrl == null)
             {
                 BelsaTra.Utils.Logger.Instance().WriteLog(BelsaTra.Utils.LogLevels.Error, "TormeraServerBaseAPI: RequestURL is null !!!");
                 return;
