@@ -195,13 +195,13 @@ namespace IxroVex.AutoRipContext
 		/// </summary>
 		private static Dictionary<string, List<string>> ExtractDropTargetTypes(object lst)
 		{
-			string ccmdSuffix = "_dropTargetForTypes";
+			string dropTargetSuffix = "_dropTargetForTypes";
 
 			var result = new Dictionary<string, List<string>>();
 
 			var props = lst.GetType()
 				.GetProperties(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public)
-				.Where(f => f.Name.EndsWith(ccmdSuffix)).ToList();
+				.Where(f => f.Name.EndsWith(dropTargetSuffix)).ToList();
 
 			foreach (var item in props)
 			{
@@ -209,7 +209,7 @@ namespace IxroVex.AutoRipContext
 				// Each matching property must be a List<string>; any other type throws an invalid
 				// cast.
 				var val = (List<string>)item.GetValue(lst, null);
-				var idx = name.IndexOf(ccmdSuffix);
+				var idx = name.IndexOf(dropTargetSuffix);
 
 				if (idx != -1)
 				{

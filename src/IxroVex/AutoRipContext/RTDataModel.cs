@@ -37,7 +37,7 @@ namespace IxroVex.AutoRipContext
             RipDataContext = new RTListDataContext(this, cfg);
             // Running items are keyed by stream UID, so one stream has at most one running entry;
             // adding the same UID again replaces the entry.
-            _runnnigServers = new Dictionary<string, Object>();
+            _runningItems = new Dictionary<string, Object>();
             IsMainInit = false;
             RipDataContext.IsLeftViewVisible = false;
             _columnViewButtonState = eColumnLayoutView.layout_1_column;
@@ -138,10 +138,10 @@ namespace IxroVex.AutoRipContext
             set { if (value != isRippingButtonEnabled) { isRippingButtonEnabled = value; Notify("IsRippingButtonEnabled"); } }
         }
 
-        protected Dictionary<string, Object> _runnnigServers = null;
+        protected Dictionary<string, Object> _runningItems = null;
         public Dictionary<string, Object> RunningItems
         {
-            get { return _runnnigServers; }
+            get { return _runningItems; }
         }
  
         private int automaticStationsCounter = 0;

@@ -632,8 +632,8 @@ namespace IxroVex.AutoRipContext
         {
             if (obj is RTListServerItem)
             {
-                RTListServerItem handlerItem = (RTListServerItem)obj;
-                return Equals(handlerItem);
+                RTListServerItem other = (RTListServerItem)obj;
+                return Equals(other);
             }
             else
                 return false;

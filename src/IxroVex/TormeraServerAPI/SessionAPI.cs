@@ -249,16 +249,16 @@ namespace IxroVex.TormeraServerAPI
         /// </summary>
         public static PingResponseType pingCurrentSession(string pingTime = null)
         {
-            NameValueCollection heads = HttpUtility.ParseQueryString(string.Empty);
+            NameValueCollection queryParams = HttpUtility.ParseQueryString(string.Empty);
 
             if (pingTime != null)
             {
-                heads.Add("time", pingTime);
+                queryParams.Add("time", pingTime);
             }
 
             // Uses the separate ping functionality, which may be handled differently from the
             // empty functionality of the other session calls.
-            SessionAPI api = new SessionAPI(TormeraServerBaseAPI.GET(FUNCTIONALITY_PING, "session/ping", heads));
+            SessionAPI api = new SessionAPI(TormeraServerBaseAPI.GET(FUNCTIONALITY_PING, "session/ping", queryParams));
             api.Request();
 
             PingResponseType retval = PingResponseType.Error;
@@ -272,12 +272,12 @@ namespace IxroVex.TormeraServerAPI
 
         public static void reportPingStats(string pingTime, string pongTime)
         {
-            NameValueCollection heads = HttpUtility.ParseQueryString(string.Empty);
+            NameValueCollection queryParams = HttpUtility.ParseQueryString(string.Empty);
 
-            heads.Add("pingtime", pingTime);
-            heads.Add("pongtime", pongTime);
+            queryParams.Add("pingtime", pingTime);
+            queryParams.Add("pongtime", pongTime);
 
-            SessionAPI api = new SessionAPI(TormeraServerBaseAPI.GET(FUNCTIONALITY_PING, "session/reportpingstats", heads ));
+            SessionAPI api = new SessionAPI(TormeraServerBaseAPI.GET(FUNCTIONALITY_PING, "session/reportpingstats", queryParams ));
             api.Request();
         }
 

@@ -36,12 +36,12 @@ namespace IxroVex.TormeraServerAPI
         {
             // Asks for the extended object, which carries the webContent block holding the widget
             // links.
-            NameValueCollection x = HttpUtility.ParseQueryString(@"extended=1");
+            NameValueCollection queryParams = HttpUtility.ParseQueryString(@"extended=1");
             StaticInfoAPI api = new StaticInfoAPI(GET(
                 string.Empty,
                 string.Format("staticinfo/getobject/{0}", HttpUtility.UrlEncode(streamUID)),
                 null,
-                x
+                queryParams
             ));
             // Must be set before Request, because ProcessJSON reads it while the response is
             // parsed.
@@ -65,12 +65,12 @@ namespace IxroVex.TormeraServerAPI
 
         public static KeyValuePair<string, string> GetArtistTwitterAndFacebook(string artistUID)
         {
-            NameValueCollection x = HttpUtility.ParseQueryString(@"extended=1");
+            NameValueCollection queryParams = HttpUtility.ParseQueryString(@"extended=1");
             StaticInfoAPI api = new StaticInfoAPI(GET(
                 string.Empty,
                 string.Format("staticinfo/getobject/{0}", HttpUtility.UrlEncode(artistUID)),
                 null,
-                x
+                queryParams
             ));
             // Same endpoint as for streams; only this value decides that the body is read as an
             // artist.

@@ -15,31 +15,31 @@ namespace IxroVex.Utils
         /// </summary>
         static public string GetProcessFilePath(int processId)
         {
-            IntPtr fileHandle = Kernel32.OpenProcess(
+            IntPtr processHandle = Kernel32.OpenProcess(
                 (Kernel32.ProcessAccessFlags)
                         (Kernel32.ProcessAccessFlags.QueryInformation |
                         Kernel32.ProcessAccessFlags.VMRead),
                 false,
                 processId);
 
-            if (fileHandle != IntPtr.Zero)
+            if (processHandle != IntPtr.Zero)
             {
                 // The length of a MAX_PATH in VS is 260
                 StringBuilder processFilePath = new StringBuilder(1024);
                 // len passes the buffer capacity in characters, here 1024.
                 int len = processFilePath.Capacity;
                 if (Psapi.GetModuleFileNameEx(
-                        fileHandle,
+                        processHandle,
                         IntPtr.Zero,
                         processFilePath,
                         ref len) != 0)
                 {
                     string path = processFilePath.ToString();
-                    Kernel32.CloseHandle(fileHandle);
+                    Kernel32.CloseHandle(processHandle);
                     return path;
                 }
 
-                Kernel32.CloseHandle(fileHandle);
+                Kernel32.CloseHandle(processHandle);
             }
 
             return string.Empty;
