@@ -1,4 +1,0 @@
-// Imported by GlobalPlayer/ItemPlayerBase.cs and GlobalPlayer/PlayList.cs; no type from it is used.
-namespace TormeraServices.RemotePlayer
-{
-}
