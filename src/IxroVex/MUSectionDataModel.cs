@@ -653,8 +653,6 @@ namespace IxroVex
 
         public List<MusicUniverseBaseItem> GetItemsToDisplay_ByAlg()
         {
-            List<MusicUniverseBaseItem> retList = new List<MusicUniverseBaseItem>();
-
             Parent.DebugDataModel.UpdateLog(String.Format("-----------"));
             HighPerfCounterNET getVisibleItemCounter = new HighPerfCounterNET("GetVisibleItems");
             getVisibleItemCounter.Start();
@@ -768,8 +766,7 @@ namespace IxroVex
 
             list.Sort(delegate (MusicUniverseBaseItem a, MusicUniverseBaseItem b) { if (a.Visability > b.Visability) return -1; else return 1; });
             Parent.DebugDataModel.UpdateLog(String.Format("----------- size {0}", list.Count));
-            retList = list;
-            return retList;
+            return list;
         }
 
         private int FindFirstGreaterOrEqual_ByVisibility(MusicUniverseBaseItem item, List<MusicUniverseBaseItem> source, int startIndexSearch = 0)

@@ -65,7 +65,6 @@ namespace IxroVex
 
         private void CaptureVideoDataModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            bool hasBeenStarted = captureVideoDataModel.IsTVRecordingStarted && captureVideoDataModel.IsFeatureStarted;
             if (e.PropertyName == nameof(ICaptureVideoDataModel.IsTVRecordingStarted) || e.PropertyName == nameof(ICaptureVideoDataModel.IsFeatureStarted))
             {
                 onRecordingStateChanged();
@@ -179,7 +178,7 @@ namespace IxroVex
                 tags.Title = item.Title;
                 // This strips the " - <channel>" suffix from the headline to leave the show name.
                 // For example, "News - Ch1" with channel "Ch1" becomes "News".
-                tags.TvShow = ((PlayableItem)item).Headline.Replace(" - " + item.ChannelName, "");
+                tags.TvShow = item.Headline.Replace(" - " + item.ChannelName, "");
                 tags.Year = Convert.ToString(item.Year);
                 tags.TvNetworkName = item.ChannelName;
                 tags.Source = item.ChannelName;
