@@ -262,8 +262,7 @@ public class RTPStream
 	}
 	public int getDuration()
 	{
-		int val = 0;
-		return val;
+		return 0;
 	}
 
 

@@ -160,8 +160,7 @@ public class RTPTiming
 			seconds |= 0x80000000L;
 		}
 
-		long l = (seconds << 32) | fraction;
-		return (ulong)l;
+		return (ulong)((seconds << 32) | fraction);
 	}
 
 

@@ -648,8 +648,8 @@ namespace GlobalPlayer
                     ILog log = LogManager.GetLogger("MAIN");
                     log.FatalFormat("videoHost not initialized properly!");
                     log.FatalFormat("  typeof(visualRoot)='{0}' but should be 'MainWindow'", visualRoot.GetType().Name);
-                    DependencyObject foo = GUIUtils.FindVisualRoot(videoPlaceHolders[currentVideoHostState].VideoPlaceHolder);
-                    log.FatalFormat("  typeof(VideoPlaceHolder)='{0}' but should be 'MainWindow'", foo.GetType().Name);
+                    DependencyObject placeHolderRoot = GUIUtils.FindVisualRoot(videoPlaceHolders[currentVideoHostState].VideoPlaceHolder);
+                    log.FatalFormat("  typeof(VideoPlaceHolder)='{0}' but should be 'MainWindow'", placeHolderRoot.GetType().Name);
                     throw new Exception("videoHost not initialized properly");
                 }
             }

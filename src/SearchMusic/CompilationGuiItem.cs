@@ -35,11 +35,11 @@ namespace SearchMusic {
                 }
 
                 if(!string.IsNullOrEmpty(year) && !string.IsNullOrEmpty(month)) {
-                    int uiMonth = 0, uiYear = 0;
+                    int monthNumber = 0, yearNumber = 0;
 
-                    if(int.TryParse(year, out uiYear) && int.TryParse(month, out uiMonth)
-                        && uiYear >= 1 && uiMonth >= 1 && uiMonth <= 12) {
-                        result = new DateTime(uiYear, uiMonth, 15);
+                    if(int.TryParse(year, out yearNumber) && int.TryParse(month, out monthNumber)
+                        && yearNumber >= 1 && monthNumber >= 1 && monthNumber <= 12) {
+                        result = new DateTime(yearNumber, monthNumber, 15);
                     }
                 }
             }

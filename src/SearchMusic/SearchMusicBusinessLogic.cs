@@ -74,7 +74,7 @@
          {
          DataModel = dm;
          CurrentWishlistChangesNotifier.Instance.addWishlistChangesListener(this);
-         FavoritesDataModel.Instance.PropertyChanged += Instance_PropertyChanged;
+         FavoritesDataModel.Instance.PropertyChanged += FavoritesDataModel_PropertyChanged;
          }
 
       #endregion // Constructors
@@ -1061,7 +1061,7 @@
 
 		#endregion // TopArtists
 
-		private void Instance_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		private void FavoritesDataModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 			{
 			// Only a change of the active favorites list while the music tab is showing the
 			// favorites item reselects it, posted to the UI dispatcher.

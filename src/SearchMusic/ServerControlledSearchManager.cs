@@ -177,16 +177,16 @@ namespace SearchMusic
         /// </summary>
         private void onCancelingBackgroundWorker(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            bool _isAlreadyCanceled = false;
+            bool isAlreadyCanceled = false;
             lock (this)
             {
-                _isAlreadyCanceled = isCanceled;
+                isAlreadyCanceled = isCanceled;
                 isCanceled = true;
             }
 
             // Runs on its own worker; isCanceled is tested and set under one lock, so a second
             // cancel only logs and returns.
-            if (_isAlreadyCanceled)
+            if (isAlreadyCanceled)
             {
                 Logger.Instance().WriteLog(LogLevels.LOG_INFO, myToString + " Already canceled native search worker");
                 return;

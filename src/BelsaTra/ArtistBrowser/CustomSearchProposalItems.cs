@@ -82,15 +82,15 @@ namespace BelsaTra.ArtistBrowser
   /// </summary>
   public class RadioStationProposal : SearchProposalItem
   {
-    public RadioStationProposal(jData.broadcast.radio.StreamListItem stItm) : base(SearchProposals.RadioStation)
+    public RadioStationProposal(jData.broadcast.radio.StreamListItem streamListItem) : base(SearchProposals.RadioStation)
     {
-      this.StationUId = stItm.stream.stationUID;
-      this.StationName = stItm.stream.name;
-      this.SearchProposal_DisplayText = stItm.stream.name;
-      this.StationLogoPath = stItm.stream.logo;
+      this.StationUId = streamListItem.stream.stationUID;
+      this.StationName = streamListItem.stream.name;
+      this.SearchProposal_DisplayText = streamListItem.stream.name;
+      this.StationLogoPath = streamListItem.stream.logo;
       this.SearchProposal_PlaceholderImageSource = GUIUtils.GetResource("ic_radioStationPlaceholderMediumTiles") as BitmapImage;
-      this.SearchProposal_DisplayImageSource = EvaluateAndSetImage(ArtistBrowserAPI.getStationLogo(stItm.stream.logo));
-      this.StreamUId = stItm.stream.streamUID;
+      this.SearchProposal_DisplayImageSource = EvaluateAndSetImage(ArtistBrowserAPI.getStationLogo(streamListItem.stream.logo));
+      this.StreamUId = streamListItem.stream.streamUID;
     }
     /// <summary>
     /// This path leaves StationLogoPath unset, unlike the StreamListItem constructor.
