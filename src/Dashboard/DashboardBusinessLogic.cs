@@ -118,9 +118,11 @@ namespace Dashboard
             }
         }
 
+        /// <summary>
+        /// ExtractSites clears the stored keys once applied and keeps them while no sites exist.
+        /// </summary>
         private void AnalizeOpenedSourcesFromBackup() {
             AnalizeOpenedSources(storedSourceKeys);
-            storedSourceKeys = null;
         }
 
         /// <summary>
@@ -1030,16 +1032,15 @@ namespace Dashboard
 
         private List<ListItemBase> cachedDashboardDataItems = new List<ListItemBase>();
         /// <summary>
-        /// A non-null dashboard or search view overwrites the cache used for offline dashboard
-        /// rebuilds. A separator is added between a run of labels and the next item that is not a
-        /// label.
+        /// A non-null dashboard view overwrites the cache used for offline dashboard rebuilds. A
+        /// separator is added between a run of labels and the next item that is not a label.
         /// </summary>
         private List<ListItemBase> getDataItems(jData.broadcast.BrowseListView listView, bool isDashboard) {
             if (listView == null) {
                 if (isDashboard) return cachedDashboardDataItems;
                 else return null;
             }
-            cachedDashboardDataItems.Clear();
+            if (isDashboard) cachedDashboardDataItems.Clear();
             List<ListItemBase> freshItems = new List<ListItemBase>();
             bool isPreviousLabel = false;
             foreach (jData.ListItem listItem in listView.data) {
@@ -1051,7 +1052,7 @@ namespace Dashboard
                 }
                 isPreviousLabel = isCurrentLabel;
             }
-            cachedDashboardDataItems = new List<ListItemBase>(freshItems);
+            if (isDashboard) cachedDashboardDataItems = new List<ListItemBase>(freshItems);
             return freshItems;
         }
 

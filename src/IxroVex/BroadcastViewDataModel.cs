@@ -135,8 +135,8 @@ namespace IxroVex
                     // auch mit UpdateSourceTrigger=Explicit gibt es keine Möglichkeit abzufragen, warum die Source geupdatet wird.
                     // Deshalb wird die nächste Änderung ignoriert, wenn der Text von leer ~> !leer oder !leer ~> leer wechselt.
                     // http://msdn.microsoft.com/en-us/library/system.windows.data.binding.updatesourcetrigger.aspx
-                    SearchText = newText;
                 }
+                SearchText = newText;
             }
         }
 

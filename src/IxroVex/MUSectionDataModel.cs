@@ -331,9 +331,9 @@ namespace IxroVex
             string[] linesPoints = AlgDataTextFormat.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
             
             // The item-size section is parsed first. It returns the lines after the first empty
-            // line, and the visibility section is parsed from those. If the size section fails, an
-            // empty array reaches the visibility parse. That parse then also fails on "no
-            // supporting points found", so neither list changes only when the first section fails.
+            // line, and the visibility section is parsed from those. If the size section fails or
+            // has no empty line after it, an empty array reaches the visibility parse. That parse
+            // then fails on "no supporting points found" and leaves the visibility list as it is.
             UpdateAlgDataForList(false, UpdateAlgDataForList(true, linesPoints));
 
             // Replacement lists are built in text order and have to be re-sorted before
@@ -347,6 +347,7 @@ namespace IxroVex
             string errorMessage = "";
             bool isError = false;
             List<MUAlgorithmSuportingPoints> alg_its = new List<MUAlgorithmSuportingPoints>();
+            string[] nextSectionLines = new string[0];
             int i = 0;
             foreach (string line in lines)
             {
@@ -355,7 +356,7 @@ namespace IxroVex
                 {
                     // An empty line ends this section. Everything after it, capped at 100 lines,
                     // is handed back for the next section.
-                    lines = lines.Skip(i).Take(100).ToArray();
+                    nextSectionLines = lines.Skip(i).Take(100).ToArray();
                     break;
                 }
                 MUAlgorithmSuportingPoints alg = MUAlgorithmSuportingPoints.LoadFromText(line, out errorMessage);
@@ -386,9 +387,9 @@ namespace IxroVex
                     _suportingPointsListForItemsize = alg_its;
                 else
                     _suportingPointsListForItemVisibility = alg_its;
-                // A section ending at the last line without an empty line returns the whole input
-                // unchanged. The next section would then reparse the same lines.
-                return lines;
+                // A section ending at the last line without an empty line leaves no lines for the
+                // next section.
+                return nextSectionLines;
             }
             return new string[0];
         }
@@ -401,17 +402,16 @@ namespace IxroVex
             {
                 MUAlgorithmSuportingPoints middlePoint = pointsMid[i];
 
-                // Indexes the Less or More list by the mid list's position. All three lists must
-                // have the same count and the same importance count per point, or this throws.
-                // After UpdateAlgData replaces only the mid lists, that can fail to hold.
-                MUAlgorithmSuportingPoints pointBasedOnVisibility = Parent.VisibilityFactor > 0 ? pointsMore[i] : pointsLess[i];
+                // Blends with the Less or More point of the same zoom level. After UpdateAlgData
+                // replaces only the mid lists, a zoom level without one blends with itself.
+                MUAlgorithmSuportingPoints pointBasedOnVisibility = (Parent.VisibilityFactor > 0 ? pointsMore : pointsLess).FirstOrDefault(p => p.ZoomLevel == middlePoint.ZoomLevel) ?? middlePoint;
 
                 MUAlgorithmSuportingPoints newPoint = new MUAlgorithmSuportingPoints();
                 newPoint.ZoomLevel = middlePoint.ZoomLevel;
                 for (int j = 0; j < middlePoint.ImportanceList.Count; j++)
                 {
                     KeyValuePair<int, double> middlePointKeyVal = middlePoint.ImportanceList[j];
-                    KeyValuePair<int, double> blendPointKeyVal = pointBasedOnVisibility.ImportanceList[j];
+                    KeyValuePair<int, double> blendPointKeyVal = j < pointBasedOnVisibility.ImportanceList.Count ? pointBasedOnVisibility.ImportanceList[j] : middlePointKeyVal;
                     // Blends each mid threshold with the Less or More list, weighted by
                     // |VisibilityFactor| out of 10. With factor 4, mid 0.022 and More 0.017:
                     // 0.022*6/10 + 0.017*4/10 = 0.020. Factor 0 keeps the mid list unchanged, and

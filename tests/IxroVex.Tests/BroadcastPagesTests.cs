@@ -50,6 +50,16 @@ namespace IxroVex.Tests
             }
         }
 
+        // The TV data model holds the tiles panel, a WPF type: runs where WPF loads.
+        [WpfFact]
+        public void TheSearchBoxShowsTheQueryOfEachAnsweredSearch()
+        {
+            var model = new TVProgramsDataModel();
+            foreach (string query in new[] { "news", "sport" })
+                model.updateCommonViewData(new jData.broadcast.tv.BrowseListView { query = query });
+            Assert.Equal("sport", model.SearchText);
+        }
+
         private static IEnumerable<string> Names(object view)
         {
             return Assert.IsType<jData.broadcast.tv.BrowseListView>(view).data.Cast<ProgramListItem>().Select(p => p.program.programName);

@@ -27,6 +27,13 @@ namespace IxroVex.Tests
 
             Assert.Equal(new[] { 0.9, 0.5, 0.04 }, shown.Select(i => i.Visability));
             Assert.All(shown, i => Assert.Equal(MusicUniverseItemSize.points, i.ItemSize));
+
+            // edited item sizes for more zoom levels than the defaults, without the separator line:
+            // the visibility thresholds stay as they were
+            var section = model.ArtistsSectionDataModel;
+            section.AlgDataTextFormat = string.Join(System.Environment.NewLine, new[] { 1, 2, 3, 4, 5 }.Select(z => new MUAlgorithmSuportingPoints(z, new[] { 0.8, 0.3 }).ToString()));
+            section.CmdAlgFixedAmountItems.Execute(null);
+            Assert.Equal(new[] { 0.9, 0.5, 0.04 }, section.GetItemsToDisplay().Select(i => i.Visability));
         }
 
         /// <summary>

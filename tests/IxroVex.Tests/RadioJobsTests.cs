@@ -72,6 +72,12 @@ namespace IxroVex.Tests
             var back = Next<BrowseListView>(done);
             Assert.Equal((home.basePath, "subgenres", 801, 2), (back.basePath, back.leftSideMode, Assert.Single(back.leftSideSelectedItems), back.data.Count));
             Assert.False(back.isBackEnabled);
+
+            // a left pane made without settings keeps its changes in memory
+            var unsaved = new LeftSideRestrictions();
+            Assert.True(unsaved.ChangeRestrictionType(eLeftSideNavigationType.countries));
+            Assert.True(unsaved.ChangeLayoutView());
+            Assert.Equal((eLeftSideNavigationType.countries, eColumnLayoutView.layout_1_column), (unsaved.LeftSideRestrictionType, unsaved.LayoutView));
         }
 
         // The radio business logic holds WPF timers and models: runs where WPF loads.
@@ -246,6 +252,38 @@ namespace IxroVex.Tests
             for (int i = 0; i < 100 && engine.RipManager.Running.Count > 0; i++) System.Threading.Thread.Sleep(50);
             Assert.False(jobs.IsJobRunning);
             Assert.Empty(engine.RipManager.Running);
+        }
+    }
+
+    public class RadioPlaybackTests
+    {
+        // The radio business logic holds WPF timers and models: runs where WPF loads.
+        [WpfFact]
+        public void PlaybackOfARecordingStopsAloneAndAHuntedStreamStaysWhileAListenerRemains()
+        {
+            IxroVex.TormeraEvents.TormeraEventsFacade.InitInstance(false);
+            var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
+            var radio = new RTBusinessLogic(engine);
+            radio.SetRipManagerWrapper(engine.RipManager);
+            radio.ManagedRadioBussinessLogic = engine.Radio;
+            engine.Radio.Connect(radio);
+
+            var recorded = new RTStreamItem { StreamUID = "rec", StationUID = "rec", Bitrate = 128, StreamType = AutoRip.eStreamType.ST_ICY_MP3 };
+            radio.RipManager.StartItemManual(recorded, false);
+            radio.RipManager.StartPlay(recorded);
+            Assert.True(engine.RipManager.Running["rec"].Playing);
+            radio.RipManager.StopPlay();
+            Assert.Equal((false, true), (engine.RipManager.Running["rec"].Playing, engine.RipManager.Running["rec"].IsRecording));
+
+            // the hunted stream fills the wish-hunting limit itself, and still takes its second listener
+            radio.RipManager.Set_WishHunting_Limits(1, 1000);
+            var hunted = new jData.broadcaststream.radio.ExtendedStreambase { streamUID = "hunt", bitrate = 128, mirrors = new List<string>() };
+            radio.RipManager.StartListenEventHandler(hunted);
+            radio.RipManager.StartListenEventHandler(hunted);
+            radio.RipManager.StopListenEventHandler("hunt");
+            Assert.True(engine.RipManager.Running.ContainsKey("hunt"));
+            radio.RipManager.StopListenEventHandler("hunt");
+            Assert.False(engine.RipManager.Running.ContainsKey("hunt"));
         }
     }
 

@@ -131,5 +131,14 @@ namespace IxroVex.Tests
             Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Charts 2014-13"));
             Assert.Null(CompilationGuiItem.ExtractYearMonthFromTitle("Evergreens"));
         }
+
+        [Fact]
+        public void VideoSuggestionsAreCutToTheAskedCount()
+        {
+            const string reply = "window.yt.www.suggest.handleResponse([\"brit\",[[\"britney\",0],[\"british\",0],[\"brit awards\",0]],{}])";
+            var parser = new IxroVex.SearchProposal.YouTubeParseResponse();
+            Assert.Equal(new[] { "britney", "british" }, parser.Parse(reply, 2));
+            Assert.Equal(3, parser.Parse(reply, 0).Count);
+        }
     }
 }

@@ -37,7 +37,7 @@ namespace IxroVex.AutoRipContext
 
         /// <summary>
         /// The config is kept so later changes can be written back; the other constructor leaves it
-        /// null, so saving from that instance would throw.
+        /// null, so that instance keeps its changes in memory only.
         /// </summary>
         public LeftSideRestrictions(IRadioLeftSideRestrictionConfig cfg)
         {
@@ -78,6 +78,7 @@ namespace IxroVex.AutoRipContext
         /// <param name="cfg"></param>
         protected void SaveToConfig(IRadioLeftSideRestrictionConfig cfg)
         {
+            if (cfg == null) return;
             cfg.setColumnView((int)LayoutView);
             cfg.setRestrictionType(_leftSideRestrictionType.ToString());
         }
@@ -231,7 +232,7 @@ namespace IxroVex.AutoRipContext
             {
                 // When changing LayoutView from layout_1_column to layout_2_column, LeftSideRestrictionType might remain eLeftSideNavigationType.none
                 // in such a case, we must switch LeftSideRestrictionType to one of the valid values.
-                _leftSideRestrictionType = (eLeftSideNavigationType)Enum.Parse(typeof(eLeftSideNavigationType), _config.getRestrictionType(), true); // need to parse something like "subGenres"
+                if (_config != null) _leftSideRestrictionType = (eLeftSideNavigationType)Enum.Parse(typeof(eLeftSideNavigationType), _config.getRestrictionType(), true); // need to parse something like "subGenres"
 
                 if (LayoutView == eColumnLayoutView.layout_2_column)
                 {

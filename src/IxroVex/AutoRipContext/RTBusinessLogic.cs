@@ -83,7 +83,7 @@ namespace IxroVex.AutoRipContext
         /// Replaces entries of list in place with queued replacements matching this revision and
         /// resource; position is kept so the view order does not shift.
         /// </summary>
-        private void ApplyStoredReplaceItemsForCurrentView(List<RTListItem> list, int revision, String livingObject)
+        private void ApplyStoredReplaceItemsForCurrentView(List<object> list, int revision, String livingObject)
         {
             List<RTListItem> changeList = GetListForStoredReplaceItems(revision, livingObject);
 
@@ -94,7 +94,7 @@ namespace IxroVex.AutoRipContext
             {
                 // Only the first item with a matching ItemID is replaced; later duplicates in list
                 // stay as they were.
-                RTListItem oldItem = list.FirstOrDefault(itm => itm.ItemID == newItm.ItemID);
+                RTListItem oldItem = list.OfType<RTListItem>().FirstOrDefault(itm => itm.ItemID == newItm.ItemID);
 
                 if (oldItem != null)
                 {
@@ -1092,14 +1092,13 @@ namespace IxroVex.AutoRipContext
                 }
 
                 // Replace events that arrived before this response, queued with its revision, are
-                // applied now. This consumes them from the queue, so the radio single station
-                // branch below can find no queued items for this revision.
+                // applied now to the response's data, which the views below load. This consumes
+                // them from the queue, so the radio single station branch below can find no
+                // queued items for this revision.
                 if (response.Data != null)
                 {
-                    List<RTListItem> viewList = response.Data.OfType<RTListItem>().ToList();
-
                     //---- apply stored replece items - needed because of cautht up issue      
-                    ApplyStoredReplaceItemsForCurrentView(viewList, revision, resourceName);   
+                    ApplyStoredReplaceItemsForCurrentView(response.Data, revision, resourceName);   
                 }
 
 
@@ -1743,7 +1742,8 @@ namespace IxroVex.AutoRipContext
 
         /// <summary>
         /// Can be called from ripper threads; the stop is queued under the lock and processed on
-        /// the timer tick.
+        /// the timer tick. The track and media item state that the UI thread uses is cleared on
+        /// that thread.
         /// </summary>
         public void OnRipperStopped(String streamID, int stopCode)
         {
@@ -1751,14 +1751,17 @@ namespace IxroVex.AutoRipContext
             {
                 _stoppedServers.Add(new KeyValuePair<string, int>(streamID, stopCode));
             }
-            _currentRecordingTracks.Remove(streamID);
-            Remove_FakeItemForPPQ(streamID);
+            UIDispatcher.BeginInvoke(() =>
+            {
+                _currentRecordingTracks.Remove(streamID);
+                Remove_FakeItemForPPQ(streamID);
+            });
             // The timer is started only when idle, so a burst of stops is drained in one tick.
             if (!_processedStoppedEvenst.IsEnabled)
             {
                 _processedStoppedEvenst.Start();
             }
-            MediaItemIDHelper.OnStreamStopped(streamID);
+            UIDispatcher.BeginInvoke(() => MediaItemIDHelper.OnStreamStopped(streamID));
         }
 
         #endregion

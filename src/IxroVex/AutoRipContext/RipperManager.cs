@@ -715,7 +715,8 @@ namespace IxroVex.AutoRipContext
                 return;
             }
 
-            if (Check_WishHunting_UserLimits(item) == false)
+            // A stream already counted takes its next listener whatever the limits say.
+            if (!_mapForStartStopListenEvents.ContainsKey(streamData.streamUID) && Check_WishHunting_UserLimits(item) == false)
             {
                 Logger.Instance().WriteLog(LogLevels.logDEBUG,
                     string.Format("StartListenEventHandler falied becuase there is not enough space: streamID={0}", item.StreamUID));
@@ -879,8 +880,8 @@ namespace IxroVex.AutoRipContext
                 {
                     StopBandwidthManagementTimer();
                     // This branch is for a stream that is found but not active. When the room is
-                    // full, the currently playing stream is dropped first, then the rest are
-                    // cleared by priority.
+                    // full, the currently playing stream is dropped first, then streams are
+                    // cleared by priority until there is room.
                     if (IsRoomFull)
                     {
                         //try to remove playing only stream, find PlayingItem again
@@ -892,9 +893,9 @@ namespace IxroVex.AutoRipContext
                         var rPriorityManager = new RipPriorityManager();
                         bool wmaMustStop;
                         wmaMustStop = MustStopWMA(item);
-                        // Every running server is killed here, not just enough of them to free
-                        // room; the loop ends when no running item is left to remove.
-                        while (RunningServers > 0 )
+                        // Only enough servers to free room are killed; the loop also ends when no
+                        // running item is left to remove.
+                        while (IsRoomFull)
                         {
                             var itemUid = rPriorityManager.GetWorstRunningItem(_rippingItems, 
                                 RipPriorityManager.MAXPRIO_LEVEL, wmaMustStop);
@@ -1192,7 +1193,7 @@ namespace IxroVex.AutoRipContext
                 foundRunningOrNull.IsListening = false;
                 _radioDataModel.UpdateRunningItem(foundRunningOrNull);
                 _bussinesLogic.OnPlayStopped(foundRunningOrNull.StreamItem.StreamUID);
-                IRippingWrapper wrapper = null;
+                IRippingWrapper wrapper = _runningThreads.FirstOrDefault(itm => itm.StreamUID == foundRunningOrNull.StreamItem.StreamUID);
                 // A stream that is playing and also downloading keeps running, and only playback
                 // is switched off.
                 if (foundRunningOrNull.IsDownloading == false)
@@ -1207,8 +1208,8 @@ namespace IxroVex.AutoRipContext
                     }
                 }
 
-                // wrapper is set only when the item was play-only. In that case it has already
-                // been stopped and moved to the dying list at this point.
+                // For a play-only item, wrapper has already been stopped and moved to the dying
+                // list at this point.
                 if (wrapper != null)
                 {
                     wrapper.SetPlay(false);

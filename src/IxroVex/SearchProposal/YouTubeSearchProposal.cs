@@ -18,7 +18,7 @@ namespace IxroVex.SearchProposal
         /// wrapper.
         /// </summary>
         static string pattern = @"(\[.*\])";
-        public List<string> Parse(string response)
+        public List<string> Parse(string response, int maxCount)
         {
             List<string> ret = new List<string>();
             try
@@ -45,11 +45,10 @@ namespace IxroVex.SearchProposal
                 log4net.LogManager.GetLogger("YouTubeParseResponse").Error("Unexpected exception: " + e);
             }
 
-            // At most one suggestion is ever returned from here, whatever maxCount the caller
-            // passes.
-            if (ret.Count > 1)
+            // A maxCount of 0 or less means no limit.
+            if (maxCount > 0 && ret.Count > maxCount)
             {
-                ret = (ret.Take(1)).ToList();
+                ret = (ret.Take(maxCount)).ToList();
             }
             return ret;
         }
@@ -114,7 +113,7 @@ namespace IxroVex.SearchProposal
             {
                 //Parse answer
                 YouTubeParseResponse parser = new YouTubeParseResponse();
-                list = parser.Parse(responseFromServer);
+                list = parser.Parse(responseFromServer, maxCount);
             }
 
             // A maxCount of 0 or less means no limit.
