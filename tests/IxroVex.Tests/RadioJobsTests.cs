@@ -222,22 +222,31 @@ namespace IxroVex.Tests
         }
     }
 
-    public class RadioJobLimitProgressTests
+    // The radio business logic holds WPF timers and models: these run where WPF loads.
+    public class RadioRecorderTests
     {
         private static RTStreamItem Stream(string uid)
         {
             return new RTStreamItem { StreamUID = uid, StationUID = uid, Bitrate = 128, StreamType = AutoRip.eStreamType.ST_ICY_MP3 };
         }
 
-        // The radio business logic holds WPF timers and models: runs where WPF loads.
-        [WpfFact]
-        public void TrackLimitEndsTheJobAndItsRecordingsAtTheLastTrack()
+        /// <summary>
+        /// The radio logic joined to the stand-in engine's recorder, as the start joins it.
+        /// </summary>
+        private static RTBusinessLogic Radio(StandInEngine engine)
         {
             IxroVex.TormeraEvents.TormeraEventsFacade.InitInstance(false);
-            var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
             var radio = new RTBusinessLogic(engine);
             radio.SetRipManagerWrapper(engine.RipManager);
             radio.ManagedRadioBussinessLogic = engine.Radio;
+            return radio;
+        }
+
+        [WpfFact]
+        public void TrackLimitEndsTheJobAndItsRecordingsAtTheLastTrack()
+        {
+            var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
+            var radio = Radio(engine);
             radio.JobLimitBusinessLogic.SetJobManagerWrapper(engine.JobManager);
             var jobs = ((RTDataModel)radio.DataModel).JobLimitDataModel;
             jobs.LoadResources(engine.Radio);
@@ -253,22 +262,15 @@ namespace IxroVex.Tests
             Assert.False(jobs.IsJobRunning);
             Assert.Empty(engine.RipManager.Running);
         }
-    }
 
-    public class RadioPlaybackTests
-    {
-        // The radio business logic holds WPF timers and models: runs where WPF loads.
         [WpfFact]
         public void PlaybackOfARecordingStopsAloneAndAHuntedStreamStaysWhileAListenerRemains()
         {
-            IxroVex.TormeraEvents.TormeraEventsFacade.InitInstance(false);
             var engine = new StandInEngine(null, ManagedInterfaces.TormeraViewType.TormeraViewType_TormeraOne);
-            var radio = new RTBusinessLogic(engine);
-            radio.SetRipManagerWrapper(engine.RipManager);
-            radio.ManagedRadioBussinessLogic = engine.Radio;
+            var radio = Radio(engine);
             engine.Radio.Connect(radio);
 
-            var recorded = new RTStreamItem { StreamUID = "rec", StationUID = "rec", Bitrate = 128, StreamType = AutoRip.eStreamType.ST_ICY_MP3 };
+            var recorded = Stream("rec");
             radio.RipManager.StartItemManual(recorded, false);
             radio.RipManager.StartPlay(recorded);
             Assert.True(engine.RipManager.Running["rec"].Playing);

@@ -1755,13 +1755,13 @@ namespace IxroVex.AutoRipContext
             {
                 _currentRecordingTracks.Remove(streamID);
                 Remove_FakeItemForPPQ(streamID);
+                MediaItemIDHelper.OnStreamStopped(streamID);
             });
             // The timer is started only when idle, so a burst of stops is drained in one tick.
             if (!_processedStoppedEvenst.IsEnabled)
             {
                 _processedStoppedEvenst.Start();
             }
-            UIDispatcher.BeginInvoke(() => MediaItemIDHelper.OnStreamStopped(streamID));
         }
 
         #endregion

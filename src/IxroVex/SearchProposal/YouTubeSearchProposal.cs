@@ -116,10 +116,6 @@ namespace IxroVex.SearchProposal
                 list = parser.Parse(responseFromServer, maxCount);
             }
 
-            // A maxCount of 0 or less means no limit.
-            if (maxCount > 0 && list.Count > maxCount)
-                list = list.GetRange(0, maxCount);
-
             return list;
         }
     }
